@@ -1,0 +1,9 @@
+namespace SharedCode.Entity
+{
+    /// <summary>
+    /// Empty type, kept as declared.
+    /// </summary>
+    internal class Common
+    {
+    }
+}
