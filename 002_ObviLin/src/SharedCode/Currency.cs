@@ -50,6 +50,11 @@ namespace SharedCode
 		public static decimal Round(decimal d, int dec) => Math.Round(d, dec, MidpointRounding.AwayFromZero);
 
 		/// <summary>
+		/// Rounds to the 2 decimals of an amount, as Round(d, 2).
+		/// </summary>
+		public static decimal Round(decimal d) => Round(d, 2);
+
+		/// <summary>
 		/// Several codes share one culture, for example BSD and KYD both use en-US. Unknown codes
 		/// return an empty string.
 		/// </summary>

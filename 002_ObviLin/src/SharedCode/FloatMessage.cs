@@ -41,19 +41,19 @@ namespace SharedCode {
 
 		/// <summary>
 		/// Reuses the snackbar only while it is still visible; otherwise it shows a new short one.
-		/// removeInSeconds and backgroundColor are not used.
+		/// removeInSeconds, backgroundColor and type are not used.
 		/// </summary>
-		public void UpdateText(string str, int removeInSeconds = 0, bool failed = false, EPColor backgroundColor = null) {
+		public void UpdateText(string str, int removeInSeconds = 0, bool isFailed = false, EPColor backgroundColor = null, FloatMessageType type = FloatMessageType.BOTTOM) {
 			try {
 				if (snack.IsShown) {
 					snack.SetText(str);
-					if (failed) {
+					if (isFailed) {
 						snack.SetBackgroundTint((int)Android.Graphics.Color.Red);
 					}
 				}
 				else {
 					var snack2 = Google.Android.Material.Snackbar.Snackbar.Make(ObviLin.Droid.MainApplication.CurrentView, str, Google.Android.Material.Snackbar.Snackbar.LengthShort);
-					if (failed) {
+					if (isFailed) {
 						snack2.SetBackgroundTint((int)Android.Graphics.Color.Red);
 					}
 					snack2.Show();

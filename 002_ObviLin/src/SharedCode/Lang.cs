@@ -29,6 +29,33 @@ namespace SharedCode
 	{
 
 		public static NumberFormatInfo NFI;
+
+        // String resource ids, for calls that take a resource id.
+        public static int DONE => Resource.String.done;
+        public static int CANCEL => Resource.String.cancel;
+        public static int CHANGE_NOT_SAVE_WARNING => Resource.String.change_not_save_warning;
+        public static int PLAID_AUTOEXPENSE_WARNING => Resource.String.plaid_autoexpense_warning;
+        public static int M_303 => Resource.String.m_303;
+        public static int M_321 => Resource.String.m_321;
+        public static int M_341 => Resource.String.m_341;
+        public static int M_699 => Resource.String.m_699;
+        public static int M_702 => Resource.String.m_702;
+        public static int M_705 => Resource.String.m_705;
+        public static int M_706 => Resource.String.m_706;
+        public static int M_709 => Resource.String.m_709;
+        public static int M_710 => Resource.String.m_710;
+        public static int M_712 => Resource.String.m_712;
+
+        // String resource names, kept in tables and turned into text later with Text(key).
+        public const string CamQuality1_Text = "CamQuality1_Text";
+        public const string CamQuality1_DescText = "CamQuality1_DescText";
+        public const string CamQuality2_Text = "CamQuality2_Text";
+        public const string CamQuality2_DescText = "CamQuality2_DescText";
+        public const string CamQuality3_Text = "CamQuality3_Text";
+        public const string CamQuality3_DescText = "CamQuality3_DescText";
+        public const string DistanceUnitMetricLong = "m_528";
+        public const string DistanceUnitImperialLong = "m_529";
+
         static Lang()
         {
             // The currency decimal separator is "." whatever the device locale is.
@@ -118,6 +145,15 @@ namespace SharedCode
             return "";
         }
         
+        /// <summary>
+        /// The text of the string resource named key, or fallback when there is none.
+        /// </summary>
+        public static string Get(string key, string fallback)
+        {
+            var text = Text(key);
+            return text == "" ? fallback : text;
+        }
+
         public static string Text(int key, params object[] arr)
         {
             try

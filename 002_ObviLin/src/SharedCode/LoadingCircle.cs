@@ -16,7 +16,6 @@ using Math = System.Math;
 using View = Android.Views.View;
 using System.Timers;
 using System.Threading;
-using static SharedCode.Common.B4ALayout;
 
 namespace SharedCode {
 	/// <summary>

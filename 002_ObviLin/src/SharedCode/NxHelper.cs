@@ -13,7 +13,8 @@ using SharedCode.Entity;
 
 using Google.Android.Material.BottomSheet;
 
-using Tools = ObviLin.Droid.Tools;
+using Tools = SharedCode.Tools;
+using ObviLin.Droid;
 using Android.Graphics;
 using ObviLin.Droid.Controls;
 using Android.Views;

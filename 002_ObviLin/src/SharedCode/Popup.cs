@@ -121,7 +121,10 @@ namespace SharedCode {
 			d.SetCanceledOnTouchOutside(false);
 			d.Show();
 		}
-		public static void Alert2(string msg, PopupAction action1, PopupAction action2 = null, string title = "", bool showCancel = false) {
+		/// <summary>
+		/// cancelable and wide are not used; the dialog never closes on an outside touch.
+		/// </summary>
+		public static void Alert2(string msg, PopupAction action1, PopupAction action2 = null, string title = "", bool showCancel = false, bool cancelable = true, bool wide = false) {
 			var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(MainApplication.CurrentContext, Resource.Style.AlertDialogTheme);
 			alert.SetTitle(title);
 			alert.SetMessage(msg);
@@ -384,9 +387,9 @@ namespace SharedCode {
 			// fragment manager comes from it.
 			if (MainApplication.CurrenyActivity is AppCompatActivity) a.Show(((AppCompatActivity)MainApplication.CurrenyActivity).SupportFragmentManager, "CheckboxListDialogFragment");
 		}
-		public static void TextField2(string title, string msg, Action<string> action1, string action1Title, ActionStyle action1Style = ActionStyle.Default, Action action2 = null, string action2Title = null, ActionStyle action2Style = ActionStyle.Destructive, string defaultValue = null, string placeholder = null, bool mandatory = false, KeyboardType keyboardType = KeyboardType.Null) {
+		public static void TextField2(string title, string msg, Action<string> action1, string action1Title, ActionStyle action1Style = ActionStyle.Default, Action action2 = null, string action2Title = null, ActionStyle action2Style = ActionStyle.Destructive, string defaultValue = null, string placeholder = null, bool mandatory = false, KeyboardType keyboardType = KeyboardType.Null, bool cancelable = true) {
 
-			// The action1 and action2 style arguments are not passed to the fragment.
+			// The action1 and action2 style arguments and cancelable are not passed to the fragment.
 			var a = new EditTextDialogFragment(title, msg, action1, action1Title, action2, action2Title, defaultValue, placeholder, mandatory, keyboardType);
 			if (MainApplication.CurrenyActivity is AppCompatActivity) a.Show(((AppCompatActivity)MainApplication.CurrenyActivity).SupportFragmentManager, "EditTextDialogFragment");
 

@@ -1,6 +1,7 @@
 using System;
 using ObviLin.Droid.Common;
 using SharedCode.Entity;
+using SharedCode.Controller;
 using Xamarin.Essentials;
 using Android.Content.Res;
 
@@ -327,7 +328,7 @@ namespace SharedCode
         }
 
         // In-memory objects for universal accessibility
-        public static LocationManager LocManager { get; set; }
+        public static LocationManager LocManager { get; set; } = new LocationManager();
 
         public static string UserName
         {

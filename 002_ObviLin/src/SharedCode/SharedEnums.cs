@@ -25,6 +25,20 @@ namespace SharedCode
         Both,
         Company,
         Personal,
+        /// <summary>
+        /// AttendeeEntity.ItemType values: 1 is a person, 2 a group.
+        /// </summary>
+        Attendee = 1,
+        Group = 2,
+    }
+
+    /// <summary>
+    /// Where a float message shows; snackbars always show at the bottom.
+    /// </summary>
+    public enum FloatMessageType
+    {
+        BOTTOM,
+        CENTER,
     }
 
     /// <summary>

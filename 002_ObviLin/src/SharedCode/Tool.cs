@@ -77,7 +77,7 @@ namespace SharedCode
             }
         }
 
-        public static List<T> CreateListFromTable<T>(DataTable dt) where T : new()
+        public static List<T> CreateListFromTable<T>(this DataTable dt) where T : new()
         {
             List<T> list = new List<T>();
             if (dt != null)
@@ -114,7 +114,7 @@ namespace SharedCode
             }
             return dic;
         }
-        public static T CreateItemFromRow<T>(DataRow row) where T : new()
+        public static T CreateItemFromRow<T>(this DataRow row) where T : new()
         {
             var item = new T();
             SetItemFromRow(item, row);

@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using SharedCode;
+using ObviLin.Droid.Controls;
 
 namespace ObviLin.Droid
 { 

@@ -32,6 +32,10 @@ namespace SharedCode.Controller
         Personal,
         CashAdvance,
         CashAdvanceReturn,
+        /// <summary>
+        /// A deleted transaction; it stays in the trash until restored to None.
+        /// </summary>
+        Regular,
     }
 
     /// <summary>
@@ -64,5 +68,16 @@ namespace SharedCode.Controller
         FromNewCashAdv,
         FromWallet,
         FromTrash,
+        /// <summary>
+        /// Names the receipt fields use for the same values: read-only, or opened from a new or
+        /// a saved expense, split or cash advance.
+        /// </summary>
+        None = ReadOnly,
+        Pick = FromNewExpense,
+        Enter = FromNewExpense,
+        Select = FromLinkedExpense,
+        Tag = FromLinkedExpense,
+        New = FromNewCashAdv,
+        Update = FromLinkedCashAdv,
     }
 }

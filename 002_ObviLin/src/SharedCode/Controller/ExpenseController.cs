@@ -69,7 +69,7 @@ using System.Threading.Tasks;
                 }
             }
 
-            public async Task<bool> AddComment(long requestId, string comment, bool isReport)
+            public async Task<bool> AddComment(long requestId, string comment, bool isReport = false)
             {
                 try
                 {
@@ -383,7 +383,7 @@ using System.Threading.Tasks;
                     Popup.TextField2(Lang.Text("m_163") + " " + vendorLabel, "", async (s) =>
                     {
                         loading?.Show();
-                        var result = await mainService.emAdd_Private_Vendor_FromEditor(categoryId, s, authorId, canChange: true);
+                        var result = await mainService.emAdd_Private_Vendor_FromEditor(categoryId, s, authorId, AddToPrivate: true);
 
                         loading?.Hide();
                         completed?.Invoke(result, s);
@@ -408,7 +408,7 @@ using System.Threading.Tasks;
                     Popup.TextField2(projectLabel, "", async (s) =>
                     {
                         loading?.Show();
-                        var result = await mainService.emAdd_Private_Project_FromEditor(s, authorId, canChange: true);
+                        var result = await mainService.emAdd_Private_Project_FromEditor(s, authorId, AddToPrivate: true);
 
                         loading?.Hide();
                         completed?.Invoke(result, s);
@@ -433,7 +433,7 @@ using System.Threading.Tasks;
                     Popup.TextField2(Lang.Text("m_056"), "", async (s) =>
                     {
                         loading?.Show();
-                        var result = await mainService.emAdd_Private_BillableSource_FromEditor(s, authorId, canChange: true);
+                        var result = await mainService.emAdd_Private_BillableSource_FromEditor(s, authorId, AddToPrivate: true);
 
                         loading?.Hide();
                         var item = new BillableSourceEntity();
@@ -837,7 +837,7 @@ using System.Threading.Tasks;
             /// id, or 0 when the trip already has an expense, when the save returns no id, or on
             /// error.
             /// </summary>
-            public async Task<long> AddExpense(TripEntity trip, long reportId, long categoryId, string notes, Loading loading = null)
+            public async Task<long> AddExpense(TripEntity trip, long reportId, long categoryId, string notes = null, Loading loading = null)
             {
                 try
                 {
@@ -1115,7 +1115,7 @@ using System.Threading.Tasks;
                             w.ID != expenseId
                             && !w.IsCashAdvance
                             && ((w.ParentID == null) || (w.ParentID != null && w.ID == w.ParentID))
-                            && (w.ExpenseState == (int) ExpenseStateEnum.Saved || w.ExpenseState == (int) ExpenseStateEnum.Authorized)
+                            && (w.ExpenseState == (int) ExpenseState.Unsubmitted || w.ExpenseState == (int) ExpenseState.Approved)
                         ).ToList();
                         
                         return (expenseId, result);
@@ -1455,7 +1455,7 @@ using System.Threading.Tasks;
             /// and returned. taxList must not be null when expense.TaxList is empty, because its
             /// Count is read.
             /// </summary>
-            public ExpenseEntity CalculateTaxes(ExpenseEntity expense, List<TaxEntity> taxList, List<TaxRegionEntity> taxRegionList, bool init, bool categoryChanged)
+            public ExpenseEntity CalculateTaxes(ExpenseEntity expense, List<TaxEntity> taxList, List<TaxRegionEntity> taxRegionList = null, bool init = false, bool categoryChanged = false)
             {
                 // An existing, non-empty TaxList is kept as it is. Only an empty or null list is
                 // rebuilt from taxList, so taxes the user picked survive recalculation.
@@ -1712,7 +1712,7 @@ using System.Threading.Tasks;
                 }
             }
             
-            public async Task<(List<AttendeeEntity> listAttendee, PageInfoEntity info)> GetAttendeeList(PageInfoEntity page, List<AttendeeEntity> selectedList, AttendeeViewTypeEnum viewType, AttendeeSearchTypeEnum searchType, Action<List<AttendeeEntity>, PageInfoEntity> callback = null, Loading loading = null)
+            public async Task<(List<AttendeeEntity> returnList, PageInfoEntity pageInfo)> GetAttendeeList(PageInfoEntity page, List<AttendeeEntity> selectedList, AttendeeViewTypeEnum viewType, AttendeeSearchTypeEnum searchType, Action<List<AttendeeEntity>, PageInfoEntity> callback = null, Loading loading = null)
             {
                 try
                 {

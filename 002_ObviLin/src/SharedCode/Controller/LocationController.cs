@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Locations;
 using Android.Util;
 using Android.Widget;
-using ObviLin.Droid.Entity;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Tabs;
 using Java.Text;
@@ -737,7 +736,7 @@ namespace SharedCode.Controller
 			// The caller is notified before the expense exists, so the list can refresh
 			// immediately.
 			callback?.Invoke(new List<TripEntity> { trip });
-			var floatMessage = FloatMessage.AddMessage(Lang.Text("m_540"), autoCloseSecond: 0, showLoading:false);
+			var floatMessage = FloatMessage.AddMessage(Lang.Text("m_540"), seconds: 0, noSpinner: true);
 
 			//create expense
 			var controller = new ExpenseController();

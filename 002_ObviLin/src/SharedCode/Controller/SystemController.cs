@@ -26,7 +26,7 @@ namespace SharedCode.Controller
         /// body has one line or its second line is empty. If both requests fail, returns the
         /// localized fallback text with null.
         /// </summary>
-        public async Task<(string, string)> CheckSystemStatus()
+        public async Task<(string Desc, string Url)> CheckSystemStatus()
         {
             // Falls back to the device language when the session has no language, so the first
             // request always carries a language suffix.

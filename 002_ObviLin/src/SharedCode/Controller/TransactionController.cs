@@ -45,7 +45,7 @@ namespace SharedCode.Controller
         /// both flags stay false because the personal call is not read for CompanySettings. On
         /// error it returns (null, false, false).
         /// </summary>
-        public async Task<(List<TransactionEntity>, bool, bool)> GetTransactionList(bool isTrashMode, Loading loading = null)
+        public async Task<(List<TransactionEntity> obj, bool settingAllowTransactionModifications, bool plaidEnabled)> GetTransactionList(bool isTrashMode, Loading loading = null)
         {
             try
             {

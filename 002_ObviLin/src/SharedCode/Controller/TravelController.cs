@@ -1,4 +1,3 @@
-using Android.OS;
 using Android.Provider;
 using Android.Renderscripts;
 using Android.Webkit;

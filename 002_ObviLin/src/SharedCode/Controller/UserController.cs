@@ -369,7 +369,7 @@ namespace SharedCode.Controller
                     }, Popup.AlertAction(Lang.Text("m_148"), () =>
                     {
                         Logout();
-                    }, style: ActionStyle.Cancel));
+                    }, actionStyle: ActionStyle.Cancel));
                 }
 
                 return true;

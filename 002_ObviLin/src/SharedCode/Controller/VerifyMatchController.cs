@@ -62,7 +62,7 @@ namespace SharedCode.Controller
         /// Returns only the Selection rows flagged as possible matches, plus the full DataSet for
         /// later scoring. A userId of 0 is logged, and the method returns (null, null).
         /// </summary>
-        public async Task<(List<VerifyDataEntity>, DataSet)> GetPossibleMatches(long userId, List<long> itemIds, PossibleMatchesItemTypeEnum verifyType, Loading loading = null)
+        public async Task<(List<VerifyDataEntity> list, DataSet dataSet)> GetPossibleMatches(long userId, List<long> itemIds, PossibleMatchesItemTypeEnum verifyType, Loading loading = null)
         {
             try
             {
@@ -138,7 +138,7 @@ namespace SharedCode.Controller
         /// Removes rows whose ID matches any positive ID given; a zero or negative ID is ignored.
         /// The passed DataSet is changed in place and returned as well.
         /// </summary>
-        public (List<VerifyDataEntity> results, DataSet ds) RemoveMatchedItem(DataSet ds, long expenseId, long transactionId, long fileId, long travelId)
+        public (List<VerifyDataEntity> list, DataSet dataSet) RemoveMatchedItem(DataSet ds, long expenseId, long transactionId, long fileId, long travelId)
         {
             // Loops backwards so RemoveAt does not shift the rows still to be checked.
             for (int i = ds.Tables["Items"].Rows.Count - 1; i >= 0; i--)
@@ -206,7 +206,7 @@ namespace SharedCode.Controller
         /// Returns the matched expense and its report; on failure it shows the error and returns
         /// (null, null).
         /// </summary>
-        public async Task<(ExpenseEntity exp, ReportEntity rep)> VerifyMatch(long authorId, long reportId, long expenseId, long transactionId, long fileId, long travelId, string guessedCurrency, Loading loading = null)
+        public async Task<(ExpenseEntity expense, ReportEntity report)> VerifyMatch(long authorId, long reportId, long expenseId, long transactionId, long fileId, long travelId = 0, string guessedCurrency = null, Loading loading = null)
         {
             try
             {

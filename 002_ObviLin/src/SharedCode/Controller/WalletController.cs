@@ -713,7 +713,7 @@ namespace SharedCode.Controller
 		{
 			try {
 
-				Popup.CheckboxDialog(Lang.Text("m_204"),
+				Popup.CheckboxDialog(Lang.Text("m_204"), new PopupAction[] {
 									Popup.AlertAction(
 										Lang.Text("m_315") + (string.IsNullOrEmpty(r.Vendor) ? "" : " (" + r.Vendor + ")"),
 										0L,		// Vendor
@@ -728,7 +728,7 @@ namespace SharedCode.Controller
 										Lang.Text("m_298") + (r.Total != 0 ? " (" + r.Total.ToFixed(2) + ")" : ""),
 										2L,		// Total
 										null, null, ActionStyle.Default
-									),
+									) },
 									async list => {
 										loading?.Show();
 

@@ -1,4 +1,3 @@
-using SharedCode.Localize;
 
 namespace SharedCode.Entity
 {

@@ -1,4 +1,3 @@
-using SharedCode.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +10,23 @@ namespace SharedCode.Entity
     /// </summary>
     public class ExpenseEntity : BaseEntity
     {
+        /// <summary>
+        /// ExpenseState values that show the status in red, as in ExpenseStateTypeEnum.
+        /// </summary>
+        public static class States
+        {
+            public const byte SENDBACK = ExpenseStateTypeEnum.Denied;
+            public const byte SPLITTED = ExpenseStateTypeEnum.Imported;
+        }
+
+        /// <summary>
+        /// ReportEntity.NeedsAttention values, as ReportNeedsAttention.
+        /// </summary>
+        public enum AttentionNeeded
+        {
+            HighRisk = (int)ReportNeedsAttention.NeedsEdit,
+        }
+
         public long ID { get; set; }
         public long? ParentID { get; set; }
         public long ReportID { get; set; }

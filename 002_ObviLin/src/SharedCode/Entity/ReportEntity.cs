@@ -1,5 +1,4 @@
 using System;
-using SharedCode.Localize;
 
 namespace SharedCode.Entity
 {

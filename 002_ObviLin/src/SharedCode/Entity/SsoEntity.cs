@@ -1,8 +1,6 @@
 using System;
 
 namespace SharedCode.Entity {
-    using EepComp = epcompress.compress;
-    using EepCrypt = epcrypt.crypt;
     using System.Xml.Serialization;
     using System.Net.Http;
     using System.Xml.XPath;

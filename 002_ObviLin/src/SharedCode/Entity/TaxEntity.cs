@@ -1,4 +1,3 @@
-using SharedCode.Localize;
 using System;
 
 namespace SharedCode.Entity

@@ -1,4 +1,3 @@
-using SharedCode.Localize;
 using System;
 
 namespace SharedCode.Entity
@@ -8,6 +7,17 @@ namespace SharedCode.Entity
     /// </summary>
     public class TransactionEntity : BaseEntity
     {
+        /// <summary>
+        /// TransactionType values as Controller.TransactionType: REGULAR is a deleted (trashed)
+        /// transaction, BUSINESS one marked as cash advance.
+        /// </summary>
+        public enum TranType
+        {
+            PERSONAL = (int)Controller.TransactionType.Personal,
+            BUSINESS = (int)Controller.TransactionType.CashAdvance,
+            REGULAR = (int)Controller.TransactionType.Regular,
+        }
+
         #region Properties
         public long ID { get; set; }
         public long BatchID { get; set; }

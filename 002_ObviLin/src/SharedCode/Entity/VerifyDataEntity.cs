@@ -1,5 +1,4 @@
 using SharedCode.Controller;
-using SharedCode.Localize;
 using System;
 using System.Collections.Generic;
 

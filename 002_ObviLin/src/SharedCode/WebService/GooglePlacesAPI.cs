@@ -9,7 +9,6 @@ using System.Globalization;
 using System.Threading.Tasks;
 using System.Net.Http;
 
-using SharedCode.Models;
 using Newtonsoft.Json;
 
 namespace SharedCode.WebService

@@ -197,7 +197,7 @@ namespace ObviLin.Droid.Activities
             // both use the singular text.
             vh.ExpenseCount.Text = $"{row.ExpenseCount} {(row.ExpenseCount > 1 ? Lang.Text("m_125") : Lang.Text("m_114"))}";
             vh.Author.Text = row.UserFirstName + " " + row.UserLastName;
-            vh.Total.Text = $"{Lang.Text("m_298")}: {Currency.GetCurrencyString(row.UserTotal, row.CountryLetterCode, withSymbol: true, withLetter: false)}";
+            vh.Total.Text = $"{Lang.Text("m_298")}: {Currency.GetCurrencyString(row.UserTotal, row.CountryLetterCode)}";
 
             // The alternating colour is applied first so the ripple below can wrap it as its
             // content. The ripple is rebuilt on every bind because it takes the current

@@ -9,6 +9,7 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
+using Android.Runtime;
 using Android.Text;
 using Android.Text.Style;
 using Android.Views;
@@ -50,10 +51,10 @@ namespace ObviLin.Droid.Activities {
             itemId = Intent.GetLongExtra(KEY_RequestID, 0);
             itemType = Intent.GetIntExtra(KEY_P1, 0);
             // An item type that is neither Group nor Person leaves the default title.
-            if(itemType == (int)AttendeeType.Group) {
+            if(itemType == (int)AttendeeViewTypeEnum.Group) {
                 SetTitle(itemId > 0 ? Resource.String.AttendeeEdit_GroupTitle : Resource.String.AttendeeAdd_GroupTitle);
 
-            } else if(itemType == (int)AttendeeType.Person) {
+            } else if(itemType == (int)AttendeeViewTypeEnum.Attendee) {
                 SetTitle(itemId > 0 ? Resource.String.AttendeeEdit_PersonTitle : Resource.String.AttendeeAdd_PersonTitle);
             }
 
@@ -107,7 +108,7 @@ namespace ObviLin.Droid.Activities {
             if(requestCode == REQUEST_AttendeeSearchPage && resultCode == Result.Ok && data != null) {
                 List<AttendeeEntity> resultList = data.GetStringArrayListExtra(KEY_AttendeeList).Select(JsonConvert.DeserializeObject<AttendeeEntity>).ToList();
                 if(resultList?.Count > 0) {
-                    if(itemType == (int)AttendeeType.Group) {
+                    if(itemType == (int)AttendeeViewTypeEnum.Group) {
                         foreach(AttendeeEntity item in resultList) {
                             // A result is skipped if an entry with the same ID is already in
                             // GroupList, so picking an existing group twice adds nothing.
@@ -124,7 +125,7 @@ namespace ObviLin.Droid.Activities {
                         adapter.dataList = attendee.ConvertGroupList2AttendeeList();
                         adapter.PopulateTable();
 
-                    } else if(itemType == (int)AttendeeType.Person) {
+                    } else if(itemType == (int)AttendeeViewTypeEnum.Attendee) {
                         foreach(AttendeeEntity item in resultList) {
                             // Members are deduplicated by ID; only results not already in
                             // MemberList are added.
@@ -159,7 +160,7 @@ namespace ObviLin.Droid.Activities {
         /// </summary>
         async void LoadItem(long itemId, int itemType) {
             attendee = await expenseController.GetAttendee(itemId, itemType);
-            txtAttendeeName = new InputItemTextField(this, itemType == (int)AttendeeType.Group ? Resource.String.AttendeeAdd_AttendeeName : Resource.String.AttendeeAdd_PersonName,
+            txtAttendeeName = new InputItemTextField(this, itemType == (int)AttendeeViewTypeEnum.Group ? Resource.String.AttendeeAdd_AttendeeName : Resource.String.AttendeeAdd_PersonName,
                 true, false, attendee.Name, ValidateType.EmptyText, () => EnableSaveButton());
             // The name field must be the first child of layout, because SaveItem starts reading
             // input fields from index 1.
@@ -179,7 +180,7 @@ namespace ObviLin.Droid.Activities {
             addLayout.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
             TextView lblAdd = new TextView(this);
-            lblAdd.SetText(itemType == (int)AttendeeType.Group ? Resource.String.AttendeeAdd_Title : Resource.String.AttendeeAdd_PersonAddGroup);
+            lblAdd.SetText(itemType == (int)AttendeeViewTypeEnum.Group ? Resource.String.AttendeeAdd_Title : Resource.String.AttendeeAdd_PersonAddGroup);
             lblAdd.SetTextColor(Colour.C_2B2B2B.AndroidColor);
             lblAdd.Id = View.GenerateViewId();
             RelativeLayout.LayoutParams lParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
@@ -215,7 +216,7 @@ namespace ObviLin.Droid.Activities {
             layout.AddView(dataView);
 
             lblNoData = new TextView(this);
-            lblNoData.SetText(itemType == (int)AttendeeType.Group ? Resource.String.AttendeeAdd_NoGroup : Resource.String.AttendeeAdd_NoPerson);
+            lblNoData.SetText(itemType == (int)AttendeeViewTypeEnum.Group ? Resource.String.AttendeeAdd_NoGroup : Resource.String.AttendeeAdd_NoPerson);
             lblNoData.SetTextColor(Colour.C_2B2B2B.AndroidColor);
             lblNoData.Gravity = GravityFlags.CenterHorizontal;
             lblNoData.Id = View.GenerateViewId();
@@ -230,7 +231,7 @@ namespace ObviLin.Droid.Activities {
             // nothing to delete.
             if(itemId > 0) {
                 TextView lblDelete = new TextView(this);
-                lblDelete.SetText(itemType == (int)AttendeeType.Group ? Resource.String.AttendeeEdit_Delete_Group : Resource.String.AttendeeEdit_Delete_Person);
+                lblDelete.SetText(itemType == (int)AttendeeViewTypeEnum.Group ? Resource.String.AttendeeEdit_Delete_Group : Resource.String.AttendeeEdit_Delete_Person);
                 lblDelete.SetTextColor(Android.Graphics.Color.Red);
                 lblDelete.Gravity = GravityFlags.CenterHorizontal;
                 lblDelete.Id = View.GenerateViewId();
@@ -248,7 +249,7 @@ namespace ObviLin.Droid.Activities {
 
             // A Group page shows its groups converted to attendee rows; any other type shows
             // MemberList.
-            adapter.dataList = itemType == (int)AttendeeType.Group ? attendee.ConvertGroupList2AttendeeList() : attendee.MemberList;
+            adapter.dataList = itemType == (int)AttendeeViewTypeEnum.Group ? attendee.ConvertGroupList2AttendeeList() : attendee.MemberList;
             adapter.PopulateTable();
 
 
@@ -258,13 +259,13 @@ namespace ObviLin.Droid.Activities {
                 // The caller tag carries the numeric item type, giving the search page a different
                 // mode for group and person editing.
                 intent.PutExtra(KEY_P1, $"AttendeeEditPage_{itemType}"); // AttendeeEditPage_1 AttendeeEditPage_2
-                if(itemType == (int)AttendeeType.Group) {
+                if(itemType == (int)AttendeeViewTypeEnum.Group) {
                     // For a Group page the current groups are sent as Person-type entities
                     // carrying only their ID, so the search page can tell which are already
                     // chosen.
-                    intent.PutStringArrayListExtra(KEY_AttendeeList, attendee.GroupList?.Select(f => JsonConvert.SerializeObject(new AttendeeEntity { ID = f.ID, ItemType = (int)AttendeeType.Person })).ToList());
+                    intent.PutStringArrayListExtra(KEY_AttendeeList, attendee.GroupList?.Select(f => JsonConvert.SerializeObject(new AttendeeEntity { ID = f.ID, ItemType = (int)AttendeeViewTypeEnum.Attendee })).ToList());
 
-                } else if(itemType == (int)AttendeeType.Person) {
+                } else if(itemType == (int)AttendeeViewTypeEnum.Attendee) {
                     intent.PutStringArrayListExtra(KEY_AttendeeList, attendee.MemberList?.Select(f => JsonConvert.SerializeObject(f)).ToList());
                 }
 
@@ -327,7 +328,7 @@ namespace ObviLin.Droid.Activities {
                     }
                 }, Colour.Red, ActionStyle.Cancel),
 
-                itemType == (int)AttendeeType.Group ? Lang.Text("m_747") : Lang.Text("m_750"),
+                itemType == (int)AttendeeViewTypeEnum.Group ? Lang.Text("m_747") : Lang.Text("m_750"),
                 false);
 
         }
@@ -351,7 +352,7 @@ namespace ObviLin.Droid.Activities {
             // The rows hold the opposite kind to the page: a Group page lists Person-type rows and
             // any other page lists Group-type rows. DeleteAttendee only removes rows whose
             // ItemType equals this stored value.
-            this.itemType = itemType == (int)AttendeeType.Group ? (int)AttendeeType.Person : (int)AttendeeType.Group;
+            this.itemType = itemType == (int)AttendeeViewTypeEnum.Group ? (int)AttendeeViewTypeEnum.Attendee : (int)AttendeeViewTypeEnum.Group;
             this.page = page;
         }
 
@@ -377,10 +378,10 @@ namespace ObviLin.Droid.Activities {
                 // stay single-line.
                 vHolder.SubTitle.Visibility = string.IsNullOrWhiteSpace(vHolder.SubTitle.Text) ? ViewStates.Gone : ViewStates.Visible;
                 vHolder.ImgSelected.Visibility = item.Selected ? ViewStates.Visible : ViewStates.Gone;
-                // AttendeeType.Group
-                if(item.ItemType == (int)AttendeeType.Group) {
+                // AttendeeViewTypeEnum.Group
+                if(item.ItemType == (int)AttendeeViewTypeEnum.Group) {
                     vHolder.ImgIcon.SetImageResource(item.Private ? Resource.Drawable.ic_private_account_group : Resource.Drawable.ic_public_account_group);
-                    // AttendeeType.Person
+                    // AttendeeViewTypeEnum.Attendee
                 } else {
                     vHolder.ImgIcon.SetImageResource(item.Private ? Resource.Drawable.ic_private_attendee_purple : Resource.Drawable.ic_public_attendee_purple);
                 }
@@ -488,7 +489,7 @@ namespace ObviLin.Droid.Activities {
             AttendeeEntity item = dataList.Where(w => idList.Contains(w.ID) && w.ItemType == itemType).FirstOrDefault();
             if(item != null) {
                 List<PopupAction> optItems = new List<PopupAction> {
-                    Popup.AlertAction(itemType == (int)AttendeeType.Group ? Resource.String.AttendeeEdit_RemoveGroup : Resource.String.AttendeeEdit_RemovePerson, idList, (ids) => {
+                    Popup.AlertAction(itemType == (int)AttendeeViewTypeEnum.Group ? Resource.String.AttendeeEdit_RemoveGroup : Resource.String.AttendeeEdit_RemovePerson, idList, (ids) => {
 
                         // The row is looked up again from the ids passed to the action, not taken
                         // from the outer lookup.
@@ -496,7 +497,7 @@ namespace ObviLin.Droid.Activities {
                         this.dataList.Remove(removeItem);
                         // On a Person page the rows are groups, so the matching group is also
                         // taken out of GroupList to keep the saved attendee in step with the list.
-                        if(itemType == (int)AttendeeType.Person) {
+                        if(itemType == (int)AttendeeViewTypeEnum.Attendee) {
 
                             AttendeeGroupEntity group = page.attendee.GroupList.Where(w => ids.Contains(w.ID)).FirstOrDefault();
                             page.attendee.GroupList.Remove(group);

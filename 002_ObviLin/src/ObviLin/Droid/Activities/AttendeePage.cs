@@ -35,7 +35,7 @@ internal class AttendeePage : RecyclerViewActivity
 	private AttendeeAdapter adapter;
 
 	public AttendeePage()
-		: base(addBottomPadding: false)
+		: base()
 	{
 	}
 
@@ -53,7 +53,7 @@ internal class AttendeePage : RecyclerViewActivity
 		btnAdd = menuList.AddButton(this, "btnAdd", 2131165420, Lang.Text("m_405"));
 		// The delete button is created with needSingleSelection, and RefreshMenuList hides it
 		// while nothing is selected.
-		MenuButton menuButton = menuList.AddButton(this, "btnDelete", 2131165381, Lang.Text("m_089"), needSingleSelection: true);
+		MenuButton menuButton = menuList.AddButton(this, "btnDelete", 2131165381, Lang.Text("m_089"), hide: true);
 		menuList.AddSeparator(this);
 		// The four callbacks are enter select mode, leave select mode, select all and unselect
 		// all. Entering and leaving also reset the title.

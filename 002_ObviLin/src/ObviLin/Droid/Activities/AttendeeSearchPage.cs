@@ -54,7 +54,7 @@ internal class AttendeeSearchPage : RecyclerViewActivity
         // ID 0 means a new item. Type 1 is an attendee and type 2 is a group.
         menuButton1.ClickAction((Action)(() => EditItem(0L, 1)));
         menuButton2.ClickAction((Action)(() => EditItem(0L, 2)));
-        ((RecyclerView)dataListView).SetAdapter((RecyclerView.Adapter)(adapter = new AttendeeSearchAdapter((Context)this)));
+        ((RecyclerView)dataListView).SetAdapter((RecyclerView.Adapter)(adapter = new AttendeeSearchAdapter(this)));
         adapter.PopulateTable();
     }
 

@@ -22,7 +22,7 @@ using SharedCode;
 namespace ObviLin.Droid.Activities
 {
 	[Activity(Theme = "@style/AppTheme.Fullscreen", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-	class CameraPage : Controls.CommonActivity
+	class CameraPage : CommonActivity
 	{
 		public bool uploadToExpense = false;
 		public long expenseId = 0;
@@ -54,7 +54,7 @@ namespace ObviLin.Droid.Activities
 		public void Finish(string fileId)
 		{
 			Intent data = new Intent();
-			data.PutExtra(Controls.CommonActivity.KEY_ID, fileId);
+			data.PutExtra(CommonActivity.KEY_ID, fileId);
 			SetResult(Result.Ok, data);
 			Finish();
 		}

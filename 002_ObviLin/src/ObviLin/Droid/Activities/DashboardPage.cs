@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
@@ -19,6 +20,7 @@ using SharedCode.Controller;
 using ObviLin.Droid.Controls;
 using ObviLin.Droid.Common;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
+using R = ObviLin.Droid.Resource;
 
 namespace ObviLin.Droid.Activities
 {
@@ -535,7 +537,7 @@ namespace ObviLin.Droid.Activities
 
 				TotalTable.AddView(rgSegment1);
 				//--
-				layout.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null, showDivider : false));
+				layout.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null));
 
 				// Buttons are checked before the handlers are attached, so setting the defaults
 				// does not trigger a load.
@@ -1106,7 +1108,7 @@ namespace ObviLin.Droid.Activities
 
 				TotalTable.AddView(rgSegment1);
 				//--
-				layout.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null, showDivider: false));
+				layout.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null));
 
 				// Checked before the handlers attach, for the same reason as in ShowA1.
 				u1s0b0.Checked = true;
@@ -1439,7 +1441,7 @@ namespace ObviLin.Droid.Activities
                         j++;
                     }
 
-                    tb.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null, showDivider: false));
+                    tb.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null));
                 }, null, new Loading(this.Activity));
 			}
 			else
@@ -1705,7 +1707,7 @@ namespace ObviLin.Droid.Activities
 				a.Label = f.CategoryTitle;
 				// The value label omits the currency symbol to keep slice labels short. The legend
 				// table shows amounts with the symbol.
-				a.ValueLabel = Currency.GetCurrencyString(f.Total, currencyCode, showSymbol: false);
+				a.ValueLabel = Currency.GetCurrencyString(f.Total);
 				a.Color = Colour.GetChartColor(i, list.Count).SKColor;
 				entries.Add(a);
 
@@ -1768,7 +1770,7 @@ namespace ObviLin.Droid.Activities
 						15, 10, 0));
 				}
 				// Trailing spacer so the table does not end at the screen edge.
-				tb.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null, showDivider : false));
+				tb.AddView(ViewItem.GenerateItem(this.Context, "", "", 1, false, null));
 			}
 			return tb;
 		}

@@ -11,7 +11,6 @@ using Android.Graphics.Drawables;
 using Android.Animation;
 using Android.Graphics;
 using Android.Views.Animations;
-using System.Web.Services.Description;
 using Android.Database;
 using Bumptech.Glide.Load;
 using Bumptech.Glide.Request.Transition;

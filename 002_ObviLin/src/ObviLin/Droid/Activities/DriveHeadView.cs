@@ -96,7 +96,7 @@ namespace ObviLin.Droid.Activities
         ImageView arrowRight1;
         ImageView arrowRight2;
 
-        public DriveHeadView(Context context, bool isPersonal) : base(context)
+        public DriveHeadView(Context context, bool isPersonal = false) : base(context)
         {
             // An invisible 1 dp centre column. The two halves are anchored to its sides, which
             // splits the header evenly.
@@ -278,7 +278,7 @@ namespace ObviLin.Droid.Activities
         /// with light content, while the left half is greyed. A null color1 resets both halves to
         /// the idle look.
         /// </summary>
-        public void ChangeLabelColor(bool showingLeftView, Color? color1)
+        public void ChangeLabelColor(bool showingLeftView, Color? color1 = null)
         {
             var lt = new ColorStateList(new int[][] { new int[0] }, new int[]
             {

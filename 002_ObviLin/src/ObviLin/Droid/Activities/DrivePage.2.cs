@@ -33,6 +33,20 @@ namespace ObviLin.Droid.Activities
         {
             Populate();
         }
+        /// <summary>
+        /// Debug menu: records a short demo drive two hours ago and finds trips in it, as drive
+        /// detection does with real points.
+        /// </summary>
+        void CreateDemoTrips()
+        {
+            var locationController = new LocationController();
+            var start = DateTime.UtcNow.AddHours(-2);
+            for (var i = 0; i <= 10; i++)
+                locationController.AddLocation(start.AddMinutes(i), 0, -79.3832 + i * 0.004, 43.6532 + i * 0.002, 0, 12, 0, true, null, null, 5);
+            Session.LocManager.FindDriveTrip();
+            RefreshPage();
+        }
+
         void Populate()
         {
             HideNoData();

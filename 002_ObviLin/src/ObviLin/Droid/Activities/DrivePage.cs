@@ -21,24 +21,17 @@ using Java.IO;
 using Newtonsoft.Json;
 using static Android.Views.ViewGroup;
 using static AndroidX.RecyclerView.Widget.RecyclerView;
-using static ObviLin.Droid.Controls.CommonActivity;
+using static ObviLin.Droid.CommonActivity;
 using Android.Gms.Vision;
 using Android.Media;
 using AndroidX.Core.Content;
 using Android.Content.Res;
 using ObviLin.Droid.Common;
 using ObviLin.Droid.Controls;
-using ObviLin.Droid.Services;
-using nid1;
 using SharedCode;
 using SharedCode.Controller;
 using SharedCode.Entity;
-using SharedCode.Model;
-using SharedCode.R;
-using Attr = SharedCode.Attr;
-using Entity = SharedCode.Entity;
 using ObviLin.Droid.Common;
-using EP = ObviLin.Droid.Common;
 using Debug = System.Diagnostics.Debug;
 using Path = System.IO.Path;
 using File = System.IO.File;
@@ -81,7 +74,7 @@ namespace ObviLin.Droid.Activities
             toolbar.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
             toolbar.SetTitleTextColor((int)Android.Graphics.Color.White);
             toolbar.SetBackgroundColor(Colour.C_5CBDFF.AndroidColor);
-            toolbar.SetTitle(SharedCode.Resource.most_page_drive);
+            toolbar.SetTitle(Resource.String.most_page_drive);
             rootLayout.AddView(toolbar);
             ((AndroidX.AppCompat.App.AppCompatActivity)Activity).SetSupportActionBar(toolbar);
             HasOptionsMenu = true;
@@ -128,10 +121,10 @@ namespace ObviLin.Droid.Activities
 
             menuList = new MenuList(Context, toolbar.Id);
             rootLayout.AddView(menuList);
-            btnNewDrive = menuList.AddButton(Context, "btnNewDrive", Resource.Drawable.icoAdd, Lang.Text(SharedCode.Resource.Drive_NewManualDrive), false, false, false);
-            var btnPersonalTrip = menuList.AddButton(Context, "btnPersonalTrip", Resource.Drawable.icoTotal, Lang.Text(SharedCode.Resource.Drive_PersonalTrip), false, false, false);
+            btnNewDrive = menuList.AddButton(Context, "btnNewDrive", Resource.Drawable.icoAdd, Lang.Text(Resource.String.Drive_NewManualDrive), false, false, false);
+            var btnPersonalTrip = menuList.AddButton(Context, "btnPersonalTrip", Resource.Drawable.icoTotal, Lang.Text(Resource.String.Drive_PersonalTrip), false, false, false);
             menuList.AddSeparator(Context);
-            var btnDefaultCategory = menuList.AddButton(Context, "btnDefaultCategory", Resource.Drawable.icoCategory, Lang.Text(SharedCode.Resource.Drive_DefaultCat), false, false, false);
+            var btnDefaultCategory = menuList.AddButton(Context, "btnDefaultCategory", Resource.Drawable.icoCategory, Lang.Text(Resource.String.Drive_DefaultCat), false, false, false);
 
 
 
@@ -213,12 +206,12 @@ namespace ObviLin.Droid.Activities
                 if (permissionViewType == 1)
                 {
                     Popup.Alert2(
-                        Lang.Text(SharedCode.Resource.Dialog_ReqLocPermission),
-                        Popup.AlertAction(Lang.Text(SharedCode.Resource.Dialog_Common_Settings), () =>
+                        Lang.Text(Resource.String.Dialog_ReqLocPermission),
+                        Popup.AlertAction(Lang.Text(Resource.String.Dialog_Common_Settings), () =>
                         {
                             Tools.GoToSystemSettings();
                         }),
-                        Popup.AlertAction(Lang.Text(SharedCode.Resource.Generic_Cancel), () =>
+                        Popup.AlertAction(Lang.Text(Resource.String.Generic_Cancel), () =>
                         {
                         }, null, ActionStyle.Destructive),
                         "",
@@ -353,13 +346,13 @@ namespace ObviLin.Droid.Activities
         {
             if (!PTools.HasAlwaysPermission(Context))
             {
-                permissionView.SetText(SharedCode.Resource.Dialog_Common_Req_Loc_Action_Always);
+                permissionView.SetText(Resource.String.Dialog_Common_Req_Loc_Action_Always);
                 permissionView.Visibility = ViewStates.Visible;
                 permissionViewType = 1;
             }
             else if (!Session.UseGPSTracker)
             {
-                permissionView.SetText(SharedCode.Resource.Common_AddTripExplanationText);
+                permissionView.SetText(Resource.String.Common_AddTripExplanationText);
                 permissionView.Visibility = ViewStates.Visible;
                 permissionViewType = 2;
             }
@@ -484,7 +477,7 @@ namespace ObviLin.Droid.Activities
                     else
                     {
                         // On this path callback is never invoked.
-                        Popup.Alert(SharedCode.Resource.ApiError_CannotSaveNoAddress);
+                        Popup.Alert(Resource.String.ApiError_CannotSaveNoAddress);
                     }
                 }
                 else if (sideActionType == SideActionType.LeftPlus)
@@ -499,7 +492,7 @@ namespace ObviLin.Droid.Activities
                     }
                     else
                     {
-                        Popup.Alert(SharedCode.Resource.ApiError_CannotSaveNoAddress);
+                        Popup.Alert(Resource.String.ApiError_CannotSaveNoAddress);
                     }
                 }
                 // This runs for every action type, including when snapping failed, but not after

@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AndroidX.AppCompat.Widget;
 using Android.Views;
-using ObviLin.Droid.Resources;
-using ObviLin.Droid.Adapters;
 using SharedCode.Controller;
 
 namespace ObviLin.Droid.Activities;
@@ -45,11 +43,11 @@ internal class DrivePersonalPage : CommonActivityWithToolbar
         this.savedInstanceState = savedInstanceState;
         locationController = new LocationController();
 
-        SupportActionBar.SetTitle(Label.Personal);
+        SupportActionBar.SetTitle(Resource.String.Personal);
 
         var hintView = new TextView(this)
         {
-            Id = GenerateViewId(),
+            Id = View.GenerateViewId(),
         };
         hintView.SetBackgroundColor(Colour.C_FEDB72.AndroidColor);
         hintView.SetTextColor(Colour.C_2B2B2B.AndroidColor);
@@ -58,13 +56,13 @@ internal class DrivePersonalPage : CommonActivityWithToolbar
         var hintViewParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
         hintViewParams.AddRule(LayoutRules.Below, toolbar.Id);
         hintView.LayoutParameters = hintViewParams;
-        hintView.SetText(Label.DriveHint_Personal);
+        hintView.SetText(Resource.String.DriveHint_Personal);
 
         rootLayout.AddView(hintView);
 
         headView = new DriveHeadView(this, true)
         {
-            Id = GenerateViewId(),
+            Id = View.GenerateViewId(),
         };
 
         var headViewParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(40f));

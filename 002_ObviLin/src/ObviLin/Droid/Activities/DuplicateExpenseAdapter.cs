@@ -219,7 +219,7 @@ namespace ObviLin.Droid.Activities {
 
                 // The tracking ID is formatted in 3-3-3 digit groups with zero padding, for
                 // example 1234 becomes 000-001-234, and is placed after the report title.
-                vh.lblReportTitle.TextFormatted = Extension.TailAuthorName(expense.ReportTitle, string.Format("{0} {1:000-000-000}",
+                vh.lblReportTitle.TextFormatted = Common.Extension.TailAuthorName(expense.ReportTitle, string.Format("{0} {1:000-000-000}",
                     Lang.Text(Resource.String.m_705), expense.TrackingID), Colour.C_888888, 15);
                 vh.lblVendor.Text = expense.VendorTitle;
                 // Empty vendor or description lines are hidden so that the row height shrinks

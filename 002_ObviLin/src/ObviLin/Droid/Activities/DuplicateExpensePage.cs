@@ -10,7 +10,6 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using Newtonsoft.Json;
 using SharedCode;
-using SharedCode.Common;
 using SharedCode.Entity;
 using System;
 using System.Collections.Generic;

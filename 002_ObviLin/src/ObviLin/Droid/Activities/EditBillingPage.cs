@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using ObviLin.Droid.Controls;
-using ObviLin.Entity;
 using SharedCode;
 using SharedCode.Entity;
 
@@ -38,7 +37,7 @@ namespace ObviLin.Droid.Activities
 		{
 			base.OnCreate(savedInstanceState);
 
-			SetTitle(SharedCode.Language.Get("m_1720", "Billing Information"));
+			Title = Lang.Get("m_1720", "Billing Information");
 
 			billingController = new SharedCode.Controller.BillingController();
 
@@ -325,7 +324,7 @@ namespace ObviLin.Droid.Activities
 		{
 			base.OnCreateOptionsMenu(menu);
 			// Save starts disabled until EntityUpdated finds every field valid.
-			btnSave = menu.Add(0, View.GenerateViewId(), 0, SharedCode.Language.Get("m_82", "Save")).SetIcon(Resource.Drawable.outline_save_24);
+			btnSave = menu.Add(0, View.GenerateViewId(), 0, Lang.Get("m_82", "Save")).SetIcon(Resource.Drawable.outline_save_24);
 			btnSave.SetShowAsAction(ShowAsAction.Always);
 			btnSave?.SetEnabled(false);
 			btnSave?.Icon.SetAlpha(64);

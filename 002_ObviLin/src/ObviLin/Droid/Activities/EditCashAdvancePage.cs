@@ -264,14 +264,14 @@ namespace ObviLin.Droid.Activities
             layout.AddView(projectInput);
 
             descInput = new InputItemTextField(this, Resource.String.m_002, false, false, "",
-                 ValidateType.EmptyText, null, SetActiveItem, multiline: true, textChanged: () =>
+                 ValidateType.EmptyText, null, SetActiveItem, allowMultiLine: true, afterEditing: () =>
                  {
                      expense.Description = descInput.GetValue();
                  });
             layout.AddView(descInput);
 
             notesInput = new InputItemTextField(this, Resource.String.m_173, false, false, "",
-                 ValidateType.EmptyText, null, SetActiveItem, multiline: true, textChanged: () =>
+                 ValidateType.EmptyText, null, SetActiveItem, allowMultiLine: true, afterEditing: () =>
                  {
                      expense.Notes = notesInput.GetValue();
                  });
@@ -289,7 +289,7 @@ namespace ObviLin.Droid.Activities
 
             exchangeRateInput = new InputItemNumber(this, Resource.String.m_184, false, true, 0.0m, "", ValidateType.Number, null, SetActiveItem,
                 inputType: InputType.ExchangeRate,
-                valueChanged: (decimal value) =>
+                afterEditing: (decimal value) =>
                 {
                     expense.ExchangeRate = value;
                     CalculateForm();
@@ -299,7 +299,7 @@ namespace ObviLin.Droid.Activities
             receiptTotalInput = new InputItemCurrency(this, isCashAdvanceReturn ? Resource.String.m_349 : Resource.String.m_178, false, false,
                 0.0m, "", ValidateType.Number, null, SetActiveItem, false, true,
                 inputType: InputType.ReceiptTotal,
-                valueChanged: (decimal value) =>
+                afterEditing: (decimal value) =>
                 {
                     expense.ReceiptTotal = value;
                     expense.ReceiptTotalChanged = true;
@@ -310,7 +310,7 @@ namespace ObviLin.Droid.Activities
             totalInput = new InputItemCurrency(this, Resource.String.m_189, false, false,
                 0.0m, "", ValidateType.Number, null, SetActiveItem, false, true,
                 inputType: InputType.Total,
-                valueChanged: (decimal value) =>
+                afterEditing: (decimal value) =>
                 {
                     expense.Total = value;
                     expense.TotalChanged = true;
@@ -368,7 +368,7 @@ namespace ObviLin.Droid.Activities
                        Popup.AlertAction(2131820807, () =>
                        {
                            Finish();
-                       }), icon: 0, showCancel: true);
+                       }), title: 0, showCancel: true);
                 }
                 else
                 {
@@ -782,7 +782,7 @@ namespace ObviLin.Droid.Activities
                             Popup.Alert2(policyList.Count == 1 ? Lang.Text("m_279") : Lang.Text("m_278", policyList.Count.ToString()),
                             Popup.AlertAction(Resource.String.m_206, () => { SaveCashAdvance(true); }),
                             Popup.AlertAction(Resource.String.m_204),
-                            msgStr: Lang.Text("m_206"),
+                            title: Lang.Text("m_206"),
                             showCancel: false);
                         }
                         else
@@ -790,7 +790,7 @@ namespace ObviLin.Droid.Activities
                             Popup.Alert2(policyList.Count == 1 ? Lang.Text("m_281") : Lang.Text("m_280", policyList.Count.ToString()),
                             Popup.AlertAction(Resource.String.m_302, () => { SaveCashAdvance(true, submitExpenseCallback); }),
                             Popup.AlertAction(Resource.String.m_204),
-                            msgStr: Lang.Text("m_206"),
+                            title: Lang.Text("m_206"),
                             showCancel: false);
                         }
 
@@ -821,7 +821,7 @@ namespace ObviLin.Droid.Activities
                             }, null);
                     });
                 }),
-                icon: Resource.String.m_320, showCancel: false);
+                title: Resource.String.m_320, showCancel: false);
         }
 
         /// <summary>

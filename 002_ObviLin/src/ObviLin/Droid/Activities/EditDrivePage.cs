@@ -905,7 +905,7 @@ namespace ObviLin.Droid.Activities
         void SetDistanceLabel(double distanceInMeter, string routeUnits = null, bool approximately = false)
         {
             var distanceUnits = Lang.DistanceUnits(routeUnits);
-            lblDistance.Text = $"{(approximately ? "~" : "")}{Extension.Meter2LocaleDistance(distanceInMeter, routeUnits):0.#} {distanceUnits}";
+            lblDistance.Text = $"{(approximately ? "~" : "")}{SharedCode.Extension.Meter2LocaleDistance(distanceInMeter, routeUnits):0.#} {distanceUnits}";
 
             SetEnabledAndAlpha(btnSave, distanceInMeter > 0 && HasBothStartAndEnd());
         }

@@ -12,9 +12,7 @@ using SharedCode.Controller;
 using SharedCode.Entity;
 using Android.App;
 using Android.Content.PM;
-using ObviLin.Droid.ViewModel;
 using Newtonsoft.Json;
-using SharedCode.Api;
 
 namespace ObviLin.Droid.Activities
 {

@@ -121,7 +121,7 @@ namespace ObviLin.Droid.Activities
         {
             (reportFieldList, report) = await reportController.GetReportFields(reportId);
 
-            userController.GetAuthoringUser(WebService.ItemTypeEnum.None, 0, (userList) =>
+            userController.GetAuthoringUser(SharedCode.WebService.ItemTypeEnum.None, 0, (userList) =>
             {
                 userInput.SetDataList(userList.Select(s => new KeyValuePair<long, string>(s.ID, s.UserName)).ToList());
 

@@ -114,7 +114,7 @@ namespace ObviLin.Droid.Activities
                     Popup.Alert2(
                         empty,
                         Popup.AlertAction(Resource.String.m_242, delegate { SaveExpense(); }),//Save
-                        Popup.AlertAction(Resource.String.m_101, null) //Cancel
+                        Popup.AlertAction(Resource.String.m_101) //Cancel
                     );
                 }
                 else
@@ -1046,14 +1046,14 @@ namespace ObviLin.Droid.Activities
                         Popup.Alert2(policyList.Count != 1 ? Lang.Text("m_278", policyList.Count.ToString()) : Lang.Text("m_279"), //Expense Policy Violations Warning
                         Popup.AlertAction(Lang.Text("m_242"), ac_saveExpense ?? (ac_saveExpense = delegate { SaveExpense(true); })), //Expense Save
                         Popup.AlertAction(Lang.Text("m_240"), delegate { }, SharedCode.Colour.Red), //Go Back
-                        content: Lang.Text("m_206"), badges: false);
+                        title: Lang.Text("m_206"));
                     }
                     else
                     {
                         Popup.Alert2(policyList.Count != 1 ? Lang.Text("m_280", policyList.Count.ToString()) : Lang.Text("m_281"), //Expense Policy Violations Warning
                         Popup.AlertAction(Lang.Text("m_259"), ac_submitExpense ?? (ac_submitExpense = delegate { SaveExpense(true, submitExpenseCallback); })), //Expense Submit
                         Popup.AlertAction(Lang.Text("m_240"), delegate { }, SharedCode.Colour.Red), //Go Back
-                        content: Lang.Text("m_206"), badges: false);
+                        title: Lang.Text("m_206"));
                     }
                 }
             });

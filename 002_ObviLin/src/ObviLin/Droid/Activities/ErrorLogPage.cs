@@ -26,7 +26,6 @@ using Android.Content.PM;
 using AndroidX.ViewPager2.Adapter;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
-using RalrarexCore.Common;
 
 namespace ObviLin.Droid.Activities
 {

@@ -17,7 +17,7 @@ using SharedCode;
 using ObviLin.Droid.Controls;
 using Bumptech.Glide;
 using ObviLin.Droid.Common;
-using static ObviLin.Droid.Controls.CommonActivity;
+using static ObviLin.Droid.CommonActivity;
 using Android.Content;
 using Android.Content.Res;
 

@@ -15,7 +15,7 @@ namespace ObviLin.Droid.Activities
     /// intro views are built once.
     /// </summary>
     [Activity(Theme = "@style/AppTheme.IntroPlaid", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-    class IntroPlaidPage : Controls.CommonActivity
+    class IntroPlaidPage : CommonActivity
     {
         /// <summary>
         /// Sent back to the caller as KEY_P1 by Finish; true only when the user chose to go on to

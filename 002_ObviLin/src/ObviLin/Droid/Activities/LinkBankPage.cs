@@ -11,6 +11,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
+using static Android.Views.ViewGroup.LayoutParams;
 using ObviLin.Droid.Common;
 using ObviLin.Droid.Controls;
 using SharedCode;

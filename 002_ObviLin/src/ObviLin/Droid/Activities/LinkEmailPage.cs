@@ -5,17 +5,16 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
+using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using ObviLin.Droid.Common;
 using ObviLin.Droid.Controls;
-using ObviLin.Droid.Listeners;
 using Newtonsoft.Json;
 using SharedCode;
 using SharedCode.Controller;
-using SharedCode.DataAccess;
 using SharedCode.Entity;
 
 namespace ObviLin.Droid.Activities

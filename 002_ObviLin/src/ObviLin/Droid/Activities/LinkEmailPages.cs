@@ -9,7 +9,6 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using ObviLin.Droid.Common;
 using ObviLin.Droid.Controls;
-using ObviLin.Droid.Listeners;
 using SharedCode;
 using SharedCode.Controller;
 using SharedCode.Entity;

@@ -8,14 +8,11 @@ using Android.OS;
 using Android.Views;
 using ObviLin.Droid.Common;
 using ObviLin.Droid.Controls;
-using ObviLin.Droid.Controls.DragRow;
 using AndroidX.RecyclerView.Widget;
-using ObviLin.Droid.Controls.AsyncLoading;
 using Newtonsoft.Json;
 using SharedCode.Controller;
 using SharedCode.Entity;
 using Fragment = AndroidX.Fragment.App.Fragment;
-using FilterMenu = SharedCode.Controller.MyReportFilterMenu;
 using SharedCode;
 using SwipeRefreshLayout = AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout;
 

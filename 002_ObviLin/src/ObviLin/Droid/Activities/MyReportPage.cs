@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using SharedCode;
 using SharedCode.Controller;
 using SharedCode.Entity;
-using ObviLin.Droid.Model;
 using ObviLin.Droid.Controls;
 using Android.Views;
 using System.Collections.Generic;

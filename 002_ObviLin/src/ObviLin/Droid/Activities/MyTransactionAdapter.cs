@@ -644,7 +644,7 @@ namespace ObviLin.Droid.Activities
                     adapter.DoneLoading(vh.ID);
                     adapter.NotifyItemChanged(position);
                 }
-            }, doToggleTrashMode: false);
+            });
         }
     }
 }

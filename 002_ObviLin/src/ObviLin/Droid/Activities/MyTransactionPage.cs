@@ -45,8 +45,8 @@ namespace ObviLin.Droid.Activities
 
             // The report extra is optional, so selectedReport may be null. Everything that reads
             // it below uses null checks or ?. for that reason.
-            selectedReport = JsonConvert.DeserializeObject<ReportEntity>(Intent.GetStringExtra(Controls.CommonActivity.KEY_Report) ?? "");
-            isTrashMode = Intent.GetBooleanExtra(Controls.CommonActivity.KEY_IsTrashMode, false);
+            selectedReport = JsonConvert.DeserializeObject<ReportEntity>(Intent.GetStringExtra(CommonActivity.KEY_Report) ?? "");
+            isTrashMode = Intent.GetBooleanExtra(CommonActivity.KEY_IsTrashMode, false);
 
             walletController = new WalletController();
             transactionController = new TransactionController();
@@ -65,11 +65,11 @@ namespace ObviLin.Droid.Activities
                 if (selectedReport == null || selectedReport?.ID <= 0)
                 {
                     Android.Content.Intent i = new Android.Content.Intent(this, typeof(SelectAuthoringUserPage));
-                    i.PutExtra(Controls.CommonActivity.KEY_SelectedID, SharedCode.Session.ViewingTransactionsOfUserID);
+                    i.PutExtra(CommonActivity.KEY_SelectedID, SharedCode.Session.ViewingTransactionsOfUserID);
                     // The authoring list goes to the picker as one JSON string per user. It is
                     // null until Populate has loaded it, and then no list extra is added.
-                    i.PutStringArrayListExtra(Controls.CommonActivity.KEY_UserAuthoringList, userAuthoringList?.Select(s => JsonConvert.SerializeObject(s)).ToList());
-                    StartActivityForResult(i, Controls.CommonActivity.REQUEST_SelectAuthoringUserPage);
+                    i.PutStringArrayListExtra(CommonActivity.KEY_UserAuthoringList, userAuthoringList?.Select(s => JsonConvert.SerializeObject(s)).ToList());
+                    StartActivityForResult(i, CommonActivity.REQUEST_SelectAuthoringUserPage);
                     menuList.HideMenu();
                 }
             });
@@ -92,7 +92,7 @@ namespace ObviLin.Droid.Activities
                 lblTrashNotice.SetTextSize(Android.Util.ComplexUnitType.Sp, 14);
                 // The 60 is passed as the format argument of the localized text.
                 lblTrashNotice.Text = Lang.Text(Resource.String.text_will_be_deleted_at_end_of_days, 60);
-                lblTrashNotice.SetPadding(Controls.CommonActivity.Dp10, Controls.CommonActivity.Dp10, Controls.CommonActivity.Dp10, Controls.CommonActivity.Dp10);
+                lblTrashNotice.SetPadding(CommonActivity.Dp10, CommonActivity.Dp10, CommonActivity.Dp10, CommonActivity.Dp10);
                 vlp = new Android.Widget.RelativeLayout.LayoutParams(Android.Widget.RelativeLayout.LayoutParams.MatchParent, Android.Widget.RelativeLayout.LayoutParams.WrapContent);
                 vlp.AddRule(Android.Widget.LayoutRules.Below, lblViewingOf.Id);
                 lblTrashNotice.LayoutParameters = vlp;
@@ -204,7 +204,7 @@ namespace ObviLin.Droid.Activities
             btnLinkBank.ClickAction(() =>
             {
                 Intent i = new Intent(this, typeof(LinkBankPage));
-                StartActivityForResult(i, Controls.CommonActivity.REQUEST_LinkBankPage);
+                StartActivityForResult(i, CommonActivity.REQUEST_LinkBankPage);
                 menuList.HideMenu();
             });
             btnTrash.ClickAction(() =>
@@ -212,8 +212,8 @@ namespace ObviLin.Droid.Activities
                 // The trash is this same activity reopened with KEY_IsTrashMode. On return, this
                 // page refreshes only if that instance reports KEY_NeedUpdateParent.
                 Intent i = new Intent(this, typeof(MyTransactionPage));
-                i.PutExtra(Controls.CommonActivity.KEY_IsTrashMode, true);
-                StartActivityForResult(i, Controls.CommonActivity.REQUEST_MyTransactionPage);
+                i.PutExtra(CommonActivity.KEY_IsTrashMode, true);
+                StartActivityForResult(i, CommonActivity.REQUEST_MyTransactionPage);
                 menuList.HideMenu();
             });
             btnEmptyTrash.ClickAction(() =>
@@ -231,7 +231,7 @@ namespace ObviLin.Droid.Activities
             if (SharedCode.Session.ShowPlaidIntro && !SharedCode.Session.IntroPlaid)
             {
                 Intent i = new Intent(this, typeof(IntroPlaidPage));
-                StartActivityForResult(i, Controls.CommonActivity.REQUEST_IntroPlaidPage);
+                StartActivityForResult(i, CommonActivity.REQUEST_IntroPlaidPage);
             }
         }
 
@@ -258,51 +258,51 @@ namespace ObviLin.Droid.Activities
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            if (requestCode == Controls.CommonActivity.REQUEST_VerifyMatchPage
+            if (requestCode == CommonActivity.REQUEST_VerifyMatchPage
                  && resultCode == Result.Ok && data != null)
             {
-                List<long> ids = data.GetLongArrayExtra(Controls.CommonActivity.KEY_ID)?.ToList();
+                List<long> ids = data.GetLongArrayExtra(CommonActivity.KEY_ID)?.ToList();
                 // The page reloads only when the verify page returns at least one id and the first
                 // is positive.
                 if (ids?.Count > 0 && ids[0] > 0)
                     RefreshPage();
             }
-            else if(requestCode == Controls.CommonActivity.REQUEST_SelectAuthoringUserPage
+            else if(requestCode == CommonActivity.REQUEST_SelectAuthoringUserPage
                     && resultCode == Result.Ok && data != null)
             {
-                UserEntity user = JsonConvert.DeserializeObject<UserEntity>(data.GetStringExtra(Controls.CommonActivity.KEY_User) ?? "");
+                UserEntity user = JsonConvert.DeserializeObject<UserEntity>(data.GetStringExtra(CommonActivity.KEY_User) ?? "");
                 // Stored in the session, so later loads and AddToReport act for this user.
                 SharedCode.Session.ViewingTransactionsOfUserID = user.ID;
                 RefreshPage();
             }
-            else if (requestCode == Controls.CommonActivity.REQUEST_MyTransactionPage
+            else if (requestCode == CommonActivity.REQUEST_MyTransactionPage
                      && resultCode == Result.Ok && data != null)
             {
                 // The child trash page always returns Ok from Finish, so this flag alone decides
                 // whether to reload.
-                bool needUpdateParent = data.GetBooleanExtra(Controls.CommonActivity.KEY_NeedUpdateParent, false);
+                bool needUpdateParent = data.GetBooleanExtra(CommonActivity.KEY_NeedUpdateParent, false);
                 if (needUpdateParent)
                     RefreshPage();
             }
-            else if (requestCode == Controls.CommonActivity.REQUEST_LinkBankPage
+            else if (requestCode == CommonActivity.REQUEST_LinkBankPage
                      && resultCode == Result.Ok && data != null)
             {
-                bool needUpdateParent = data.GetBooleanExtra(Controls.CommonActivity.KEY_NeedUpdateParent, false);
+                bool needUpdateParent = data.GetBooleanExtra(CommonActivity.KEY_NeedUpdateParent, false);
                 if (needUpdateParent)
                     RefreshPage();
             }
             // כניסה לחיבור למערכת של פלד
-            else if (requestCode == Controls.CommonActivity.REQUEST_IntroPlaidPage
+            else if (requestCode == CommonActivity.REQUEST_IntroPlaidPage
                      && resultCode == Result.Ok && data != null)
             {
                 // KEY_P1 is true when the intro's button was pressed. The link page then opens at
                 // once with KEY_LinkNow set.
-                bool pressButton = data.GetBooleanExtra(Controls.CommonActivity.KEY_P1, false);
+                bool pressButton = data.GetBooleanExtra(CommonActivity.KEY_P1, false);
                 if (pressButton)
                 {
                     Intent i = new Intent(this, typeof(LinkBankPage));
-                    i.PutExtra(Controls.CommonActivity.KEY_LinkNow, true);
-                    StartActivityForResult(i, Controls.CommonActivity.REQUEST_LinkBankPage);
+                    i.PutExtra(CommonActivity.KEY_LinkNow, true);
+                    StartActivityForResult(i, CommonActivity.REQUEST_LinkBankPage);
                     menuList.HideMenu();
                 }
             }
@@ -314,7 +314,7 @@ namespace ObviLin.Droid.Activities
             // The result is always Ok, including on back navigation. The caller relies on the
             // KEY_NeedUpdateParent flag to know whether anything changed.
             Intent returnIntent = new Intent();
-            returnIntent.PutExtra(Controls.CommonActivity.KEY_NeedUpdateParent, needUpdateParent);
+            returnIntent.PutExtra(CommonActivity.KEY_NeedUpdateParent, needUpdateParent);
             SetResult(Result.Ok, returnIntent);
             base.Finish();
         }
@@ -457,7 +457,7 @@ namespace ObviLin.Droid.Activities
             if (transactionList?.Count > 0)
             {
                 // swipe to delete - remove only
-                SwipeToEditCallback swipeHandler = new MyTransactionSwipeCallback(adapter, this);
+                Controls.CommonSwipeCallback swipeHandler = new MyTransactionSwipeCallback(adapter, this);
                 AndroidX.RecyclerView.Widget.ItemTouchHelper swipeTouchHelper = new AndroidX.RecyclerView.Widget.ItemTouchHelper(swipeHandler);
                 swipeTouchHelper.AttachToRecyclerView(dataListView);
 
@@ -495,7 +495,7 @@ namespace ObviLin.Droid.Activities
         }
 
 
-        public void AddToReport(List<long> ids, Action cbb, Action<bool> cba, bool gotoExpense, bool waiting)
+        public void AddToReport(List<long> ids, Action cbb, Action<bool> cba, bool gotoExpense = false, bool waiting = true)
         {
             SelectReport(selectedReport?.ID, SharedCode.Session.ViewingTransactionsOfUserID, Lang.Text(Resource.String.text_select_report), r =>
             {
@@ -526,14 +526,14 @@ namespace ObviLin.Droid.Activities
                     if (list.Count == 1)
                     {
                         Android.Content.Intent i = new Android.Content.Intent(this, typeof(EditExpensePage));
-                        i.PutExtra(Controls.CommonActivity.KEY_Report, JsonConvert.SerializeObject(r));
-                        i.PutExtra(Controls.CommonActivity.KEY_Expense, JsonConvert.SerializeObject(list[0]));
+                        i.PutExtra(CommonActivity.KEY_Report, JsonConvert.SerializeObject(r));
+                        i.PutExtra(CommonActivity.KEY_Expense, JsonConvert.SerializeObject(list[0]));
                         StartActivity(i);
                     }
                     else if (list.Count > 1)
                     {
                         Android.Content.Intent i = new Android.Content.Intent(this, typeof(ReportDetailPage));
-                        i.PutExtra(Controls.CommonActivity.KEY_Report, JsonConvert.SerializeObject(r));
+                        i.PutExtra(CommonActivity.KEY_Report, JsonConvert.SerializeObject(r));
                         StartActivity(i);
                     }
                 }
@@ -583,12 +583,12 @@ namespace ObviLin.Droid.Activities
         public void ShowVerifyMatchPage(List<long> sourceIdList)
         {
             Android.Content.Intent i = new Android.Content.Intent(this, typeof(VerifyMatchPage));
-            i.PutExtra(Controls.CommonActivity.KEY_VerifyType, 2);
-            i.PutExtra(Controls.CommonActivity.KEY_SourceID, sourceIdList.ToArray());
+            i.PutExtra(CommonActivity.KEY_VerifyType, 2);
+            i.PutExtra(CommonActivity.KEY_SourceID, sourceIdList.ToArray());
             // The viewed user is passed so the verify page works on the same user's data as this
             // list.
-            i.PutExtra(Controls.CommonActivity.KEY_UserID, SharedCode.Session.ViewingTransactionsOfUserID);
-            StartActivityForResult(i, Controls.CommonActivity.REQUEST_VerifyMatchPage);
+            i.PutExtra(CommonActivity.KEY_UserID, SharedCode.Session.ViewingTransactionsOfUserID);
+            StartActivityForResult(i, CommonActivity.REQUEST_VerifyMatchPage);
         }
 
         public void RefreshPage()

@@ -439,7 +439,7 @@ namespace ObviLin.Droid.Activities
         public void ShowVerifyMatchPage(List<long> sourceIdList)
         {
             Intent intent = new Intent(this, typeof(VerifyMatchPage));
-            intent.PutExtra(CommonActivity.KEY_VerifyType, (int)EnumVerifyType.TravelBooking);
+            intent.PutExtra(CommonActivity.KEY_VerifyType, (int)SharedCode.WebService.PossibleMatchesItemTypeEnum.Travel);
             intent.PutExtra(CommonActivity.KEY_SourceID, sourceIdList.ToArray());
             intent.PutExtra(CommonActivity.KEY_UserID, Session.ViewingTravelBookingsOfUserID);
             this.StartActivityForResult(intent, CommonActivity.REQUEST_VerifyMatchPage);

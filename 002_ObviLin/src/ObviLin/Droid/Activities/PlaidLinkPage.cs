@@ -22,7 +22,7 @@ namespace ObviLin.Droid.Activities
     DataHosts = new string[] { "app.obvilin.com", "office.obvilin.com" },
     DataPathPatterns = new string[] { "/epwebservices/plaidlink.aspx*" },
     AutoVerify = true)]
-    class PlaidLinkPage : Controls.CommonActivity
+    class PlaidLinkPage : CommonActivity
     {
         public long PlaidID;
         string ReceivedRedirectUri;

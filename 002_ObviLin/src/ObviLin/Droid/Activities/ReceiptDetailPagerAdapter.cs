@@ -9,7 +9,6 @@ using AndroidX.RecyclerView.Widget;
 using AndroidX.ViewPager2.Widget;
 
 
-using ObviLin.Droid.Actions;
 using ObviLin.Droid.Controls;
 
 namespace ObviLin.Droid.Activities

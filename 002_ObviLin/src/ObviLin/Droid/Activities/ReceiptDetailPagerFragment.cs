@@ -22,11 +22,9 @@ using Path = System.IO.Path;
 using Xamarin.Essentials;
 using Android.Database;
 using ObviLin.Droid.Controls;
-using ObviLin.Droid.Actions;
 using Bumptech.Glide.Request.Target;
 using Bumptech.Glide.Load.Engine;
 using Bumptech.Glide.Request;
-using Com.Google.Android.Gms.Maps.Model;
 using Bumptech.Glide.Load;
 using Bumptech.Glide.Request.Transition;
 

@@ -981,7 +981,7 @@ namespace ObviLin.Droid.Activities
 
         }
 
-        public void ShowReceiptDetailPage(Entity.ReceiptEntity clickedReceipt)
+        public void ShowReceiptDetailPage(SharedCode.Entity.ReceiptEntity clickedReceipt)
         {
             Intent intent = new Intent(this, typeof(ReceiptDetailPage));
             intent.PutStringArrayListExtra(KEY_ReceiptList, receiptList?.Select(s => JsonConvert.SerializeObject(s)).ToList());

@@ -5,7 +5,6 @@ using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using ObviLin.Droid.Activities;
 using ObviLin.Droid.Controls;
-using ObviLin.Droid.Model;
 using SharedCode;
 using SharedCode.Entity;
 using System;

@@ -4,6 +4,7 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Content.PM;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -742,7 +743,7 @@ namespace ObviLin.Droid.Activities
                 }
                 // Resubmit wording is used when any selected row, or the parent of a selected
                 // split, is already submitted.
-                if (expenseState == ExpenseState.Submitted || (parentExpense != null && parentExpense.ExpenseState == ExpenseState.Submitted))
+                if (expenseState == (int)ExpenseState.Submitted || (parentExpense != null && parentExpense.ExpenseState == (int)ExpenseState.Submitted))
                 {
                     resubmit = true;
                 }
@@ -816,7 +817,7 @@ namespace ObviLin.Droid.Activities
             menuList.GetBtn("btnDelete").Hidden = expenseList?.Count > 0;
             // New expenses can be added only to a current report, unless the user has accounting
             // rights.
-            menuList.GetBtn("btnNewExpense").Hidden = (report?.ViewType != ViewType.Current) && !Session.IsAccounting;
+            menuList.GetBtn("btnNewExpense").Hidden = (report?.ViewType != (int)MyReportViewType.Current) && !Session.IsAccounting;
             btnAdd.SetVisible(!menuList.GetBtn("btnNewExpense").Hidden);
             menuList.GetBtn("btnEditReport").Hidden = report != null && report.UserReportComplete;
 
@@ -832,7 +833,7 @@ namespace ObviLin.Droid.Activities
                             // Despite the name, isAllDraft stays true only when no non-personal
                             // expense is still a draft. A single non-personal draft hides report
                             // submission.
-                            if (v.ExpenseState == ExpenseState.Draft && !v.PersonalExpense)
+                            if (v.ExpenseState == (int)ExpenseState.Draft && !v.PersonalExpense)
                             {
                                 isAllDraft = false;
                                 break;
@@ -883,7 +884,7 @@ namespace ObviLin.Droid.Activities
             }
             else if (Session.AllowCashAdvance)
             {
-                if (report?.ViewType == ViewType.Current || Session.IsAccounting)
+                if (report?.ViewType == (int)MyReportViewType.Current || Session.IsAccounting)
                 {
                     menuList.GetBtn("btnCashAdvance").Hidden = false;
                     menuList.GetBtn("btnCashAdvanceReturn").Hidden = false;
@@ -957,7 +958,7 @@ namespace ObviLin.Droid.Activities
         public void ShowVerifyMatchPage(List<long> sourceIdList)
         {
             var intent = new Intent(this, typeof(VerifyMatchPage));
-            intent.PutExtra(CommonActivity.KEY_VerifyType, (int)VerifyMatchType.ExpenseTab);
+            intent.PutExtra(CommonActivity.KEY_VerifyType, (int)SharedCode.WebService.PossibleMatchesItemTypeEnum.Expense);
             // The IDs are passed as a long array. The result returns IDs under the same key family
             // and is checked in OnActivityResult.
             intent.PutExtra(CommonActivity.KEY_SourceID, sourceIdList.ToArray());
@@ -1245,7 +1246,7 @@ namespace ObviLin.Droid.Activities
                     itemLayout.AddView(ViewItem.GenerateTitleItem(this, Lang.Text(Resource.String.R_2185)));
                     // A blank summary row is tappable only when the viewer is not the report's
                     // author.
-                    itemLayout.AddView(ViewItem.GenerateItem(this, "", r.Summary, allowBlankItemClick: r.AuthorUserID != Session.UserID));
+                    itemLayout.AddView(ViewItem.GenerateItem(this, "", r.Summary));
                 }
                 itemLayout.AddView(ViewItem.GenerateTitleItem(this, Lang.Text(Resource.String.R_2040)));
                 itemLayout.AddView(ViewItem.GenerateItem(this, Lang.Text(Resource.String.R_2056), Currency.GetCurrencyString(r.Total, r.CurrencyCode, true)));
@@ -1278,7 +1279,7 @@ namespace ObviLin.Droid.Activities
                 if (workflowList != null && workflowList.Count > 0)
                 {
                     itemLayout.AddView(ViewItem.GenerateTitleItem(this, Lang.Text(Resource.String.R_2009)));
-                    itemLayout.AddView(ViewItem.GenerateItem(this, Lang.Text(Resource.String.R_2015), Lang.Text(Resource.String.R_2010), allowBlackItemClick: true));
+                    itemLayout.AddView(ViewItem.GenerateItem(this, Lang.Text(Resource.String.R_2015), Lang.Text(Resource.String.R_2010)));
                     for (int i = 0; i < workflowList.Count; i++)
                     {
                         var row = workflowList[i];
@@ -1373,7 +1374,7 @@ namespace ObviLin.Droid.Activities
                         }
                         itemLayout.AddView(ViewItem.GenerateItem(this, string.IsNullOrEmpty(row.LabelReceiptTotal) ? Lang.Text(Resource.String.R_2038) : row.LabelReceiptTotal, Currency.GetCurrencyString(row.ReceiptTotal, row.CurrencyCode, true), 1, true));
                         itemLayout.AddView(ViewItem.GenerateItem(this, string.IsNullOrEmpty(row.LabelExchangeRate) ? Lang.Text(Resource.String.R_2107) : row.LabelExchangeRate, row.ExchangeRate.ToFixedWithOutTrailZeros(5), 1, true));
-                        itemLayout.AddView(ViewItem.GenerateItem(this, string.IsNullOrEmpty(row.LabelTotal) ? Lang.Text(Resource.String.R_2111) : row.LabelTotal, Currency.GetCurrencyString(row.Total, row.CurrencyCode, true), 1, true, allowBlackItemClick: true));
+                        itemLayout.AddView(ViewItem.GenerateItem(this, string.IsNullOrEmpty(row.LabelTotal) ? Lang.Text(Resource.String.R_2111) : row.LabelTotal, Currency.GetCurrencyString(row.Total, row.CurrencyCode, true), 1, true));
 
                         // Receipts come from the list fetched in PopulateTable. If that fetch has
                         // not returned, the rows show no receipts.
@@ -1495,14 +1496,14 @@ namespace ObviLin.Droid.Activities
                     itemLayout.AddView(tableLayout);
                     tableLayout.StretchAllColumns = true;
 
-                    tableLayout.AddView(ViewItem.GenerateItem3Col(this, Lang.Text(Resource.String.R_2054), Lang.Text(Resource.String.R_2123), Lang.Text(Resource.String.R_2006), true, 14, Colour.C_363636, Colour.C_FAFAFA, allowBlankItemClick: true));
+                    tableLayout.AddView(ViewItem.GenerateItem3Col(this, Lang.Text(Resource.String.R_2054), Lang.Text(Resource.String.R_2123), Lang.Text(Resource.String.R_2006), true, 14, Colour.C_363636, Colour.C_FAFAFA, clickable: true));
                     i = 0;
                     // Despite its name, this sums the user-currency totals. It is shown as the
                     // amount in the totals row, next to a fixed 100% label.
                     decimal totalPercent = 0;
                     foreach (var row in list)
                     {
-                        tableLayout.AddView(ViewItem.GenerateItem3Col(this, row.CategoryTitle, row.Percent.ToString("0.##") + "%", Currency.GetCurrencyString(row.Total_User, r.UserCurrency, true), false, 13, i % 2 == 0 ? Colour.C_FAFAFA : Colour.C_DDDDDD, null, backgroundColor2: Colour.GetChartColor(i, list.Count), allowBlankItemClick: true));
+                        tableLayout.AddView(ViewItem.GenerateItem3Col(this, row.CategoryTitle, row.Percent.ToString("0.##") + "%", Currency.GetCurrencyString(row.Total_User, r.UserCurrency, true), false, 13, i % 2 == 0 ? Colour.C_FAFAFA : Colour.C_DDDDDD, null, colorBlock: Colour.GetChartColor(i, list.Count), clickable: true));
                         totalPercent += row.Total_User;
                         i++;
                     }
@@ -1510,7 +1511,7 @@ namespace ObviLin.Droid.Activities
                     // shading continues the alternating pattern.
                     if(i > 0)
                     {
-                        tableLayout.AddView(ViewItem.GenerateItem3Col(this, Lang.Text(Resource.String.R_2034), "100%", Currency.GetCurrencyString(totalPercent, r.UserCurrency, true), true, 13, i % 2 == 0 ? Colour.C_FAFAFA : Colour.C_DDDDDD, null, backgroundColor2: Colour.C_FAFAFA, allowBlankItemClick: true));
+                        tableLayout.AddView(ViewItem.GenerateItem3Col(this, Lang.Text(Resource.String.R_2034), "100%", Currency.GetCurrencyString(totalPercent, r.UserCurrency, true), true, 13, i % 2 == 0 ? Colour.C_FAFAFA : Colour.C_DDDDDD, null, colorBlock: Colour.C_FAFAFA, clickable: true));
                     }
                 }
                 else

@@ -11,7 +11,6 @@ using ObviLin.Droid.Controls;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using Android.Text.Method;
 using Android.Content;
-using ObviLin.Droid.Fragments;
 using Newtonsoft.Json;
 using SharedCode.Entity;
 using SharedCode.Controller;

@@ -151,7 +151,7 @@ namespace ObviLin.Droid.Activities
             #region Change Language
             // Falls back to the "en" entry when no language is set. The indexer throws if the
             // stored ID is not a LanguageDic key.
-            var languageView = new SettingItemView(this.Context, Resource.Drawable.ic_globe, SharedCode.Resource.String.vm_016, SharedCode.Constant.LanguageDic[Session.LanguageID ?? "en"]?.LanguageName, null, () =>
+            var languageView = new SettingItemView(this.Context, Resource.Drawable.ic_globe, Resource.String.vm_016, SharedCode.Constant.LanguageDic[Session.LanguageID ?? "en"]?.LanguageName, null, () =>
             {
                 var intent = new Intent(this.Context, typeof(SelectLanguagePage));
                 StartActivityForResult(intent, SELECT_LANGUAGE_REQUEST);
@@ -255,7 +255,7 @@ namespace ObviLin.Droid.Activities
                     // undone immediately when tracking stayed off.
                     ShowGPSOptions();
                 },
-                true, false, desc: Resource.String.m_1193);
+                true, false, descId: Resource.String.m_1193);
             contentItemContainer.AddView(driveDetection);
             #endregion
 

@@ -12,7 +12,7 @@ using SharedCode.Entity;
 namespace ObviLin.Droid.Activities
 {
     [Activity(Theme = "@style/AppTheme", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, ScreenOrientation = ScreenOrientation.Portrait)]
-    class SsoPage : Controls.CommonActivity
+    class SsoPage : CommonActivity
     {
         WebView webView;
         string query;

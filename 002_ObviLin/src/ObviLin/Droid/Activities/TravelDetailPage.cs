@@ -10,8 +10,6 @@ using AndroidX.AppCompat.App;
 using ObviLin.Droid.Controls;
 using Newtonsoft.Json;
 using SharedCode.Controller;
-using RalrarexCore.Common;
-using RenderScripts;
 using Xamarin.Essentials;
 using Android.Graphics.Drawables;
 

@@ -13,6 +13,7 @@ using ObviLin.Droid.Controls;
 using Newtonsoft.Json;
 using SharedCode;
 using SharedCode.Entity;
+using WebService = SharedCode.WebService;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -550,7 +551,7 @@ namespace ObviLin.Droid.Activities
                 }
                 else
                 {
-                    return value.Value.ToFixed();
+                    return value.Value.ToFixed(2);
                 }
             }
             else

@@ -147,7 +147,7 @@ namespace ObviLin.Droid.Activities
         {
             if (!mapReceipt.ContainsKey(reportId))
             {
-                var list = await reportController.GetReportAttachments(reportId);
+                var list = await reportController.GetReportAttachments(reportId, null);
                 // The key is checked again after the await because another load sharing this map
                 // may have filled it meanwhile, and Dictionary.Add throws on a duplicate key.
                 if (!mapReceipt.ContainsKey(reportId))
@@ -199,7 +199,7 @@ namespace ObviLin.Droid.Activities
         private void ShowExpense(Context context, ExpenseEntity e, LinearLayout stack, List<WorkflowEntity> approvers)
         {
             // The Hold state replaces the server status text with a localized hold label.
-            string expenseStatus = e.ExpenseState == ExpenseState.Hold ? Lang.Text(Resource.String.receipt_capture_hold) : e.Status;
+            string expenseStatus = e.ExpenseState == (int)ExpenseState.Hold ? Lang.Text(Resource.String.receipt_capture_hold) : e.Status;
             stack.AddView(ViewItem.GenerateTopItem(context, e.VendorTitle, expenseStatus, e));
             stack.AddView(ViewItem.GenerateTitleItem(context, null, Resource.String.general_expense_details));
             stack.AddView2(ViewItem.GenerateItem(context, e.Category.LabelDateIncurred, Lang.Date(e.DateIncurred), e.Category.LabelDateIncurredState, false));
@@ -286,7 +286,7 @@ namespace ObviLin.Droid.Activities
                 e.NeedsAttention = parent.NeedsAttention;
                 e.Status = parent.Status;
             }
-            string expenseStatus = e.ExpenseState == ExpenseState.Hold ? Lang.Text(Resource.String.receipt_capture_hold) : e.Status;
+            string expenseStatus = e.ExpenseState == (int)ExpenseState.Hold ? Lang.Text(Resource.String.receipt_capture_hold) : e.Status;
             stack.AddView(ViewItem.GenerateTopItem(context, $"{e.VendorTitle} - {Lang.Text(Resource.String.general_split)}", expenseStatus, e));
             stack.AddView(ViewItem.GenerateTitleItem(context, null, Resource.String.general_expense_details));
             stack.AddView2(ViewItem.GenerateItem(context, e.Category.LabelDateIncurred, Lang.Date(e.DateIncurred), e.Category.LabelDateIncurredState, false));
@@ -352,7 +352,7 @@ namespace ObviLin.Droid.Activities
             // 50.
             string title = e.Total < 0 ? Lang.Text(Resource.String.title_issue) : Lang.Text(Resource.String.general_cash_advance);
             string expenseStatus = e.Status;
-            if (e.ExpenseState == ExpenseState.Hold)
+            if (e.ExpenseState == (int)ExpenseState.Hold)
             {
                 // On hold, the status text also depends on the sign, so issues and advances get
                 // different hold labels.

@@ -97,6 +97,12 @@ namespace ObviLin.Droid.Controls
 		}
 
 
+		public void ShowNoData()
+		{
+			ShowNoData(Resource.String.msg_no_data_found);
+		}
+
+
 		/// <summary>
 		/// Replaces any earlier custom view, so only one custom notice is ever attached.
 		/// </summary>

@@ -25,6 +25,14 @@ namespace ObviLin.Droid.Controls
     }
 
     /// <summary>
+    /// Whether a trip's route has been snapped to roads; stored in TripEntity.APICalled.
+    /// </summary>
+    public enum APIStatus
+    {
+        NotYetCall,
+    }
+
+    /// <summary>
     /// Selects which check a field's validation applies.
     /// </summary>
     public enum ValidateType
@@ -37,5 +45,6 @@ namespace ObviLin.Droid.Controls
         GLCode,
         Number,
         Taxes,
+        Text = EmptyText,
     }
 }

@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Content.Res;
 using SharedCode;
-using static SharedCode.Language;
 using static SharedCode.Tools;
 
 namespace ObviLin.Droid.Controls

@@ -86,7 +86,7 @@ namespace ObviLin.Droid.Controls
 			this.AddView(spinner);
 
 			imgView = new ImageView(context);
-            imgView.SetImageResource(ResourcesId.ic_chevron_right);
+            imgView.SetImageResource(Resource.Drawable.ic_chevron_right);
             var chevronImgLp = new RelativeLayout.LayoutParams(
                 ViewGroup.LayoutParams.WrapContent,
                 ViewGroup.LayoutParams.WrapContent);

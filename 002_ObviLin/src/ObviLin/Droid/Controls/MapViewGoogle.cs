@@ -11,13 +11,6 @@ using System.Linq;
 
 namespace ObviLin.Droid.Controls
 {
-    enum MapPointType
-    {
-        Start,
-        End,
-        Waypoint,
-    }
-
     class MapViewGoogle : MapView, IOnMapReadyCallback, GoogleMap.IOnMapLoadedCallback
     {
         /// <summary>

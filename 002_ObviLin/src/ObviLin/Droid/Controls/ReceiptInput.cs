@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using Android.App;
 using Android.Content;
 using Android.Graphics;

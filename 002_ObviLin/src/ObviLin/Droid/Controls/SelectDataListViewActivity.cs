@@ -94,7 +94,7 @@ namespace ObviLin.Droid.Controls
 		{
 			if (item.ItemId == Android.Resource.Id.Home)
 			{
-				SetResult(Result.Canceled, null);
+				SetResult(Android.App.Result.Canceled, null);
 				Finish();
 				return true;
 			}
