@@ -51,13 +51,15 @@ namespace Android.Gms.Common.Apis
 
 namespace Android.Gms.Location
 {
-    // The last known location is whatever a host sets.
+    // The last known location is whatever a host sets; a host gives new fixes to the registered callbacks.
     public class FusedLocationProviderClient : Java.Lang.Object
     {
         public static global::Android.Locations.Location LastLocation { get; set; }
 
-        public Android.Gms.Tasks.Task RequestLocationUpdates(LocationRequest request, LocationCallback callback, global::Android.OS.Looper looper) { return null; }
-        public Android.Gms.Tasks.Task RemoveLocationUpdates(LocationCallback callback) { return null; }
+        public static readonly System.Collections.Generic.List<LocationCallback> Callbacks = new System.Collections.Generic.List<LocationCallback>();
+
+        public Android.Gms.Tasks.Task RequestLocationUpdates(LocationRequest request, LocationCallback callback, global::Android.OS.Looper looper) { Callbacks.Add(callback); return null; }
+        public Android.Gms.Tasks.Task RemoveLocationUpdates(LocationCallback callback) { Callbacks.Remove(callback); return null; }
         public System.Threading.Tasks.Task<global::Android.Locations.Location> GetLastLocationAsync()
         {
             return System.Threading.Tasks.Task.FromResult(LastLocation);
@@ -537,12 +539,16 @@ namespace Android.Gms.Vision
 
     public abstract class Detector : Java.Lang.Object
     {
+        // The detector that last got a processor: a host gives it what the camera sees.
+        public static Detector Current { get; private set; }
+
         public virtual bool IsOperational { get { return true; } }
         public IProcessor Processor { get; private set; }
 
         public void SetProcessor(IProcessor processor)
         {
             Processor = processor;
+            Current = this;
         }
 
         public interface IProcessor
