@@ -9,7 +9,7 @@ namespace ObviLin.Server
     /// Every operation takes the session token. Registrations (UserDevices) are seen and changed
     /// within the token user's company.
     /// </summary>
-    public class AdminService
+    public partial class AdminService
     {
         private readonly Store store;
 

@@ -8,7 +8,7 @@ namespace ObviLin.Server
     /// <summary>
     /// Every operation takes the session token first.
     /// </summary>
-    public class MainService
+    public partial class MainService
     {
         private readonly Store store;
 

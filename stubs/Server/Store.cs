@@ -25,18 +25,33 @@ namespace ObviLin.Server
 
         public Store()
         {
-            using (var stream = typeof(Store).Assembly.GetManifestResourceStream("seed.json"))
+            // seed.json first, then each seed.<area>.json: a table named again gains the
+            // columns it lacks and the rows given there.
+            var assembly = typeof(Store).Assembly;
+            foreach (var name in assembly.GetManifestResourceNames().Where(n => n.StartsWith("seed") && n.EndsWith(".json")).OrderBy(n => n.Length))
+            using (var stream = assembly.GetManifestResourceStream(name))
             using (var doc = JsonDocument.Parse(stream))
             {
                 foreach (var t in doc.RootElement.EnumerateObject().Where(p => p.Value.ValueKind == JsonValueKind.Object))
                 {
-                    var table = NewTable(t.Name, t.Value.GetProperty("columns").EnumerateArray().Select(c => c.GetString()).ToArray());
+                    var part = NewTable(t.Name, t.Value.GetProperty("columns").EnumerateArray().Select(c => c.GetString()).ToArray());
+                    var table = Data.Tables[t.Name];
+                    if (table == null)
+                        Data.Tables.Add(table = part.Clone());
+                    foreach (DataColumn c in part.Columns)
+                        if (!table.Columns.Contains(c.ColumnName))
+                            table.Columns.Add(c.ColumnName, c.DataType);
                     foreach (var row in t.Value.GetProperty("rows").EnumerateArray())
                     {
-                        var values = row.EnumerateArray().Select((v, i) => FromJson(v, table.Columns[i].DataType)).ToArray();
-                        table.Rows.Add(values);
+                        var r = table.NewRow();
+                        int i = 0;
+                        foreach (var v in row.EnumerateArray())
+                        {
+                            r[part.Columns[i].ColumnName] = FromJson(v, part.Columns[i].DataType);
+                            i++;
+                        }
+                        table.Rows.Add(r);
                     }
-                    Data.Tables.Add(table);
                 }
             }
             Data.AcceptChanges();
