@@ -155,15 +155,22 @@ namespace AndroidX.AppCompat.App
             Title = context.GetString(resId);
         }
 
+        /// <summary>As on Android, the custom view goes into the toolbar, shown while DisplayShowCustomEnabled.</summary>
         public void SetCustomView(View view, LayoutParams layoutParams)
         {
             view.LayoutParameters = layoutParams;
+            if (CustomView != null)
+                Toolbar?.RemoveView(CustomView);
             CustomView = view;
+            view.Visibility = DisplayShowCustomEnabled ? ViewStates.Visible : ViewStates.Gone;
+            Toolbar?.AddView(view);
         }
 
         public void SetDisplayShowCustomEnabled(bool showCustom)
         {
             DisplayShowCustomEnabled = showCustom;
+            if (CustomView != null)
+                CustomView.Visibility = showCustom ? ViewStates.Visible : ViewStates.Gone;
         }
 
         public void SetDisplayShowTitleEnabled(bool showTitle)
@@ -851,6 +858,8 @@ namespace AndroidX.Fragment.App
                 return;
             }
             Dialog = OnCreateDialog(null);
+            if (Dialog != null)
+                Dialog.Dismissed = () => manager?.Remove(this);
             View = OnCreateView(null, null, null);
             if (View != null)
             {
@@ -1249,9 +1258,15 @@ namespace AndroidX.RecyclerView.Widget
             recyclerView?.AddItemDecoration(this);
         }
 
+        /// <summary>
+        /// A finger drags the row a third of the screen wide that way (the callback draws it as it
+        /// moves) and lets go.
+        /// </summary>
         public void Swipe(RecyclerView.ViewHolder holder, int direction)
         {
             TouchCallback.OnSelectedChanged(holder, ActionStateSwipe);
+            float dX = new global::Android.Util.DisplayMetrics().WidthPixels / 3f * (direction == Left ? -1 : 1);
+            TouchCallback.OnChildDraw(new global::Android.Graphics.Canvas(), RecyclerView, holder, dX, 0, ActionStateSwipe, true);
             TouchCallback.OnSwiped(holder, direction);
             TouchCallback.OnSelectedChanged(null, ActionStateIdle);
         }

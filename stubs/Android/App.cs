@@ -89,6 +89,46 @@ namespace Android.App
 
         public static readonly List<Intent> Services = new List<Intent>();
 
+        // The started services, one instance per class as Android keeps them.
+        static readonly Dictionary<Type, Service> running = new Dictionary<Type, Service>();
+        static int startId;
+
+        /// <summary>Starts a service as Android does, on the UI thread: made and created once, then OnStartCommand for each start.</summary>
+        public static void RunService(Intent intent)
+        {
+            var type = intent.ComponentType;
+            if (type == null || !typeof(Service).IsAssignableFrom(type))
+                return;
+            Post(() =>
+            {
+                if (!running.TryGetValue(type, out var service))
+                {
+                    service = (Service)Activator.CreateInstance(type, true);
+                    service.AttachBase(Application.Context);
+                    running[type] = service;
+                    service.OnCreate();
+                }
+                service.OnStartCommand(intent, 0, ++startId);
+            });
+        }
+
+        /// <summary>Stops the running service of that class (StopService, StopSelf): OnDestroy on the UI thread.</summary>
+        public static bool StopService(Type type)
+        {
+            if (type == null || !running.Remove(type, out var service))
+                return false;
+            Post(() => service.OnDestroy());
+            return true;
+        }
+
+        /// <summary>The app's process ends: every running service is destroyed.</summary>
+        public static void StopServices()
+        {
+            foreach (var service in new List<Service>(running.Values))
+                service.OnDestroy();
+            running.Clear();
+        }
+
         public static readonly List<Intent> Broadcasts = new List<Intent>();
 
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -431,10 +471,16 @@ namespace Android.App
             onShowListener?.OnShow(this);
         }
 
+        /// <summary>Told when a showing dialog goes away (its DialogFragment then removes itself).</summary>
+        internal Action Dismissed;
+
         public virtual void Dismiss()
         {
+            bool wasShowing = IsShowing;
             IsShowing = false;
             ActivityHost.Dialogs.Remove(this);
+            if (wasShowing)
+                Dismissed?.Invoke();
         }
 
         public virtual void Cancel()
@@ -613,7 +659,8 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) { return StartCommandResult.Sticky; }
         public void StartForeground(int id, Notification notification) { }
-        public void StopSelf() { }
+        public void StopSelf() { ActivityHost.StopService(GetType()); }
+        internal void AttachBase(Context context) { AttachBaseContext(context); }
     }
     public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
     [System.Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
@@ -688,6 +735,68 @@ namespace Android.App.Job
         }
 
         public int JobId { get; }
+    }
+
+    /// <summary>A job to run: its id and the JobService class that runs it.</summary>
+    public sealed class JobInfo : Java.Lang.Object
+    {
+        JobInfo(int id, ComponentName service)
+        {
+            Id = id;
+            Service = service;
+        }
+
+        public int Id { get; }
+        public ComponentName Service { get; }
+
+        public sealed class Builder : Java.Lang.Object
+        {
+            readonly int id;
+            readonly ComponentName service;
+
+            public Builder(int jobId, ComponentName jobService)
+            {
+                id = jobId;
+                service = jobService;
+            }
+
+            public JobInfo Build()
+            {
+                return new JobInfo(id, service);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs a scheduled job at once (its conditions taken as met), on the UI thread: a new job
+    /// service gets OnStartJob, and is destroyed when that returns false (the work is done). A job
+    /// scheduled again while its work goes on is stopped first.
+    /// </summary>
+    public sealed class JobScheduler : Java.Lang.Object
+    {
+        public const int ResultSuccess = 1;
+        static readonly Dictionary<int, (JobService service, JobParameters parameters)> working = new Dictionary<int, (JobService, JobParameters)>();
+
+        public int Schedule(JobInfo job)
+        {
+            ActivityHost.Post(() =>
+            {
+                if (working.Remove(job.Id, out var old))
+                {
+                    old.service.OnStopJob(old.parameters);
+                    old.service.OnDestroy();
+                }
+                var service = (JobService)Activator.CreateInstance(job.Service.Type, true);
+                service.AttachBase(Application.Context);
+                service.OnCreate();
+                var parameters = new JobParameters(job.Id);
+                if (service.OnStartJob(parameters))
+                    working[job.Id] = (service, parameters);
+                else
+                    service.OnDestroy();
+            });
+            return ResultSuccess;
+        }
     }
 
     public abstract class JobService : Service

@@ -12,6 +12,7 @@ namespace Android.Content
     {
         public const string InputMethodService = "input_method";
         public const string NotificationService = "notification";
+        public const string JobSchedulerService = "jobscheduler";
         public ContentResolver ContentResolver => new ContentResolver();
 
         /// <summary>The app's package name (from its FileProvider authority).</summary>
@@ -55,6 +56,14 @@ namespace Android.Content
             {
                 return new Android.Views.InputMethods.InputMethodManager();
             }
+            if (name == NotificationService)
+            {
+                return new Android.App.NotificationManager();
+            }
+            if (name == JobSchedulerService)
+            {
+                return new Android.App.Job.JobScheduler();
+            }
             return null;
         }
 
@@ -71,6 +80,7 @@ namespace Android.Content
         public virtual ComponentName StartService(Intent service)
         {
             Android.App.ActivityHost.Services.Add(service);
+            Android.App.ActivityHost.RunService(service);
             return null;
         }
 
@@ -81,7 +91,8 @@ namespace Android.Content
 
         public virtual bool StopService(Intent name)
         {
-            return Android.App.ActivityHost.Services.RemoveAll(i => i.ComponentType == name.ComponentType) > 0;
+            Android.App.ActivityHost.Services.RemoveAll(i => i.ComponentType == name.ComponentType);
+            return Android.App.ActivityHost.StopService(name.ComponentType);
         }
     }
 
@@ -139,6 +150,16 @@ namespace Android.Content
             PackageName = pkg;
             ClassName = cls;
         }
+
+        public ComponentName(Context context, Java.Lang.Class cls)
+        {
+            PackageName = context.PackageName;
+            ClassName = cls.Name;
+            Type = cls.Type;
+        }
+
+        /// <summary>The class named (for a component given by Java.Lang.Class).</summary>
+        public System.Type Type { get; }
 
         public string PackageName { get; }
 

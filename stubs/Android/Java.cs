@@ -6,6 +6,24 @@ using System.Text;
 
 namespace Java.Lang
 {
+    /// <summary>The Java class of a .NET type (Class.FromType).</summary>
+    public sealed class Class : Object
+    {
+        Class(System.Type type)
+        {
+            Type = type;
+        }
+
+        public System.Type Type { get; }
+
+        public string Name => Type.FullName;
+
+        public static Class FromType(System.Type type)
+        {
+            return new Class(type);
+        }
+    }
+
     public interface ICharSequence
     {
         string ToString();

@@ -196,8 +196,12 @@ namespace Android.Locations
 
     public sealed class Geocoder : Java.Lang.Object
     {
-        /// <summary>Answers GetFromLocation(latitude, longitude, maxResults); the device sets it. None by default.</summary>
-        public static Func<double, double, int, IList<Address>> Lookup { get; set; } = (lat, lng, max) => new List<Address>();
+        /// <summary>Answers GetFromLocation(latitude, longitude, maxResults): by default the address of the nearest place the phone knows (Google.Places.PlaceList).</summary>
+        public static Func<double, double, int, IList<Address>> Lookup { get; set; } = (lat, lng, max) =>
+        {
+            var p = Google.Places.PlaceList.Nearest(lat, lng);
+            return new List<Address> { new Address(null) { Thoroughfare = p.Thoroughfare, SubLocality = p.SubLocality, Locality = p.Locality, Latitude = p.Latitude, Longitude = p.Longitude } };
+        };
 
         public Geocoder(Android.Content.Context context)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Google Places SDK (Google.Places): declarations and plain state; the client answers with no places.
+// Stand-in for the Google Places SDK (Google.Places): declarations and plain state; the client answers from a small list of places (PlaceList), filtered by what is typed.
 using System.Collections.Generic;
 using Android.Content;
 using Android.Gms.Maps.Model;
@@ -220,20 +220,91 @@ namespace Google.Places
         }
     }
 
-    // Finds nothing: predictions come back empty and a place fetch fails.
+    /// <summary>
+    /// The places the phone knows: what autocomplete finds and what the Geocoder names.
+    /// </summary>
+    static class PlaceList
+    {
+        public sealed class Entry
+        {
+            public string Id, Name, Address, Thoroughfare, SubLocality, Locality;
+            public double Latitude, Longitude;
+        }
+
+        static Entry P(string id, string name, string address, string thoroughfare, string subLocality, string locality, double lat, double lng)
+        {
+            return new Entry { Id = id, Name = name, Address = address, Thoroughfare = thoroughfare, SubLocality = subLocality, Locality = locality, Latitude = lat, Longitude = lng };
+        }
+
+        public static readonly List<Entry> All = new List<Entry>
+        {
+            P("place-union-station", "Union Station", "65 Front St W, Toronto, ON", "Front Street West", "Downtown", "Toronto", 43.6453, -79.3806),
+            P("place-city-hall", "Toronto City Hall", "100 Queen St W, Toronto, ON", "Queen Street West", "Downtown", "Toronto", 43.6534, -79.3841),
+            P("place-st-lawrence", "St. Lawrence Market", "93 Front St E, Toronto, ON", "Front Street East", "Old Toronto", "Toronto", 43.6487, -79.3716),
+            P("place-distillery", "Distillery District", "55 Mill St, Toronto, ON", "Mill Street", "Old Toronto", "Toronto", 43.6503, -79.3596),
+            P("place-queens-park", "Queen's Park", "111 Wellesley St W, Toronto, ON", "Wellesley Street West", "Downtown", "Toronto", 43.6625, -79.3920),
+            P("place-casa-loma", "Casa Loma", "1 Austin Terrace, Toronto, ON", "Austin Terrace", "Midtown", "Toronto", 43.6780, -79.4094),
+            P("place-high-park", "High Park", "1873 Bloor St W, Toronto, ON", "Bloor Street West", "High Park", "Toronto", 43.6465, -79.4637),
+            P("place-scarborough", "Scarborough Town Centre", "300 Borough Dr, Toronto, ON", "Borough Drive", "Scarborough", "Toronto", 43.7757, -79.2578),
+            P("place-pearson", "Toronto Pearson Airport", "6301 Silver Dart Dr, Mississauga, ON", "Silver Dart Drive", null, "Mississauga", 43.6777, -79.6248),
+            P("place-oakville", "Oakville GO Station", "214 Cross Ave, Oakville, ON", "Cross Avenue", null, "Oakville", 43.4553, -79.6822),
+            P("place-hamilton", "Hamilton City Hall", "71 Main St W, Hamilton, ON", "Main Street West", "Downtown", "Hamilton", 43.2557, -79.8711),
+        };
+
+        /// <summary>The places whose name or address holds the text (ignoring case), at most five.</summary>
+        public static List<Entry> Find(string text)
+        {
+            text = (text ?? "").Trim();
+            var found = new List<Entry>();
+            foreach (var p in All)
+            {
+                if (text.Length > 0 && found.Count < 5 && (p.Name.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) >= 0 || p.Address.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) >= 0))
+                    found.Add(p);
+            }
+            return found;
+        }
+
+        /// <summary>The place nearest to the point.</summary>
+        public static Entry Nearest(double lat, double lng)
+        {
+            Entry best = null;
+            double bestDistance = double.MaxValue;
+            foreach (var p in All)
+            {
+                double dLat = p.Latitude - lat, dLng = (p.Longitude - lng) * System.Math.Cos(lat * System.Math.PI / 180);
+                double d = dLat * dLat + dLng * dLng;
+                if (d < bestDistance)
+                {
+                    best = p;
+                    bestDistance = d;
+                }
+            }
+            return best;
+        }
+    }
+
+    // Predictions are the listed places matching the query (sent URL-encoded); a fetch gives the
+    // listed place with that id, or fails.
     class PlacesClient : Java.Lang.Object, IPlacesClient
     {
         public Task FindAutocompletePredictions(FindAutocompletePredictionsRequest request)
         {
+            var predictions = new List<AutocompletePrediction>();
+            foreach (var p in PlaceList.Find(System.Net.WebUtility.UrlDecode(request.Query)))
+                predictions.Add(new AutocompletePrediction(p.Id, p.Name, p.Address));
             var source = new TaskCompletionSource();
-            source.SetResult(new FindAutocompletePredictionsResponse(new List<AutocompletePrediction>()));
+            source.SetResult(new FindAutocompletePredictionsResponse(predictions));
             return source.Task;
         }
 
         public Task FetchPlace(FetchPlaceRequest request)
         {
             var source = new TaskCompletionSource();
-            source.SetException(new Java.Lang.Exception("Place not found: " + request.PlaceId));
+            var p = PlaceList.All.Find(e => e.Id == request.PlaceId);
+            if (p == null)
+                source.SetException(new Java.Lang.Exception("Place not found: " + request.PlaceId));
+            else
+                source.SetResult(new FetchPlaceResponse(new Place(p.Id, p.Name, p.Address, new LatLng(p.Latitude, p.Longitude))));
             return source.Task;
         }
     }

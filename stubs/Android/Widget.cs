@@ -811,7 +811,8 @@ namespace Android.Widget
         /// </summary>
         public virtual void SetSelection(int position)
         {
-            if (position == selected)
+            // Without items, Android's next layout resets the selection and tells no one.
+            if (position == selected || adapter == null || adapter.Count == 0)
                 return;
             selected = position;
             RemoveAllViews();

@@ -52,6 +52,9 @@ namespace ObviLin.Device
 
         public ExternalRequest External;
 
+        /// <summary>How many activity starts the app has asked for.</summary>
+        public int Starts;
+
         public Host(UiThread ui, Assembly app)
         {
             this.ui = ui;
@@ -63,7 +66,11 @@ namespace ObviLin.Device
         public void InstallHooks()
         {
             ActivityHost.Post = action => ui.Enqueue(action);
-            ActivityHost.Start = (from, intent, requestCode) => ui.Enqueue(() => StartActivity(from, intent, requestCode));
+            ActivityHost.Start = (from, intent, requestCode) =>
+            {
+                Starts++;
+                ui.Enqueue(() => StartActivity(from, intent, requestCode));
+            };
             ActivityHost.Finished = activity => ui.Enqueue(() => FinishActivity(activity));
             ActivityHost.RequestPermissions = (activity, permissions, requestCode) => ui.Enqueue(() =>
                 activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()));
@@ -272,6 +279,14 @@ namespace ObviLin.Device
             }
             r.Resumed = true;
             ActivityHost.DispatchResume(r.Activity);
+            // Android makes the options menu right after the resume, before later work on the queue.
+            ActivityHost.Post(() =>
+            {
+                if (Find(r.Activity) != null)
+                {
+                    OptionsMenu(r);
+                }
+            });
         }
 
         void Pause(Record r)
@@ -319,6 +334,7 @@ namespace ObviLin.Device
             }
             ActivityHost.Dialogs.Clear();
             Android.Widget.Toast.LastShown = null;
+            ActivityHost.StopServices();
             Android.Gms.Location.FusedLocationProviderClient.Callbacks.Clear();
         }
 
@@ -368,6 +384,7 @@ namespace ObviLin.Device
             if (Folder != null)
             {
                 AssetManager.Root = Path.Combine(Path.GetDirectoryName(Folder), "Assets");
+                LoadMetaData(Path.Combine(Path.GetDirectoryName(Folder), "Properties", "AndroidManifest.xml"));
             }
             var texts = new Dictionary<int, string>();
             var byName = new Dictionary<string, string>();
@@ -420,6 +437,20 @@ namespace ObviLin.Device
         }
 
         static Type stringType;
+
+        // The manifest's <application> meta-data, which PackageManager.GetApplicationInfo hands out.
+        static void LoadMetaData(string manifest)
+        {
+            if (!File.Exists(manifest))
+            {
+                return;
+            }
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            foreach (var e in XDocument.Load(manifest).Root.Descendants("application").Elements("meta-data"))
+            {
+                PackageManager.MetaData.PutString((string)e.Attribute(android + "name"), (string)e.Attribute(android + "value"));
+            }
+        }
 
         /// <summary>A manifest label: "@string/name" is that string's text.</summary>
         public static string Label(string label)

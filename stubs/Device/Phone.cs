@@ -257,12 +257,14 @@ namespace ObviLin.Device
             return null;
         }
 
-        /// <summary>Taps the visible view with that text, content description or hint; the click goes to the nearest clickable view.</summary>
+        /// <summary>Taps the visible view with that text, content description or hint; the click goes to the nearest clickable view (for a field label, to its field).</summary>
         public void Tap(string text)
         {
             Do(() =>
             {
-                var entry = Match(Touchable(), text);
+                // A view that takes the tap wins over a title with the same text.
+                var entries = Touchable();
+                var entry = Match(entries, text, e => e.Tap != null || ScreenWalk.Clickable(e.View) != null) ?? Match(entries, text);
                 if (entry == null)
                 {
                     throw new DeviceException("nothing on screen reads \"" + text + "\"");
@@ -272,7 +274,7 @@ namespace ObviLin.Device
                     entry.Tap();
                     return;
                 }
-                var target = ScreenWalk.Clickable(entry.View);
+                var target = ScreenWalk.Clickable(entry.View) ?? FieldAfter(entry.View);
                 if (target == null)
                 {
                     throw new DeviceException("\"" + text + "\" is not clickable");
@@ -283,10 +285,40 @@ namespace ObviLin.Device
                 }
                 if (target is EditText)
                 {
+                    // On Android a tap on a field without focus only focuses it: when that
+                    // already opens another screen, no click follows.
+                    int starts = host.Starts;
                     Focus(target);
+                    if (host.Starts != starts)
+                    {
+                        return;
+                    }
                 }
                 target.PerformClick();
             });
+        }
+
+        /// <summary>For a label that is not clickable: the visible clickable view after it in the same parent (its field, even when empty).</summary>
+        static View FieldAfter(View label)
+        {
+            if (label?.Parent is not ViewGroup parent)
+            {
+                return null;
+            }
+            bool after = false;
+            for (int i = 0; i < parent.ChildCount; i++)
+            {
+                var child = parent.GetChildAt(i);
+                if (child == label)
+                {
+                    after = true;
+                }
+                else if (after && child.Visibility == ViewStates.Visible && child.Clickable)
+                {
+                    return child;
+                }
+            }
+            return null;
         }
 
         /// <summary>Long-presses the visible view with that text (the nearest long-clickable view).</summary>
@@ -331,7 +363,7 @@ namespace ObviLin.Device
                 var input = Match(entries, hintOrLabel, e => e.Set != null);
                 if (input == null)
                 {
-                    var label = Match(entries, hintOrLabel, e => e.Set == null && e.View is TextView);
+                    var label = Match(entries, hintOrLabel, e => e.Set == null && (e.View is TextView || e.Line?.StartsWith("dialog: ") == true));
                     if (label != null)
                     {
                         int i = entries.IndexOf(label);
@@ -479,19 +511,29 @@ namespace ObviLin.Device
             });
         }
 
-        /// <summary>The device's location: the last known one, and a fix for every location listener.</summary>
+        /// <summary>
+        /// The device's location: the last known one, and a fix for every location listener. Its
+        /// speed is the way from the previous fix over the time since (at least a second); the
+        /// first fix has none.
+        /// </summary>
         public void Gps(double lat, double lng)
         {
             Do(() =>
             {
+                var last = Android.Gms.Location.FusedLocationProviderClient.LastLocation;
+                var time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 var location = new Android.Locations.Location("gps")
                 {
                     Latitude = lat,
                     Longitude = lng,
-                    Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                    Time = time,
                     Accuracy = 5,
-                    HasSpeed = true
+                    HasSpeed = last != null
                 };
+                if (last != null)
+                {
+                    location.Speed = (float)(Meters(last.Latitude, last.Longitude, lat, lng) / Math.Max(1, (time - last.Time) / 1000.0));
+                }
                 Android.Gms.Location.FusedLocationProviderClient.LastLocation = location;
                 foreach (var callback in Android.Gms.Location.FusedLocationProviderClient.Callbacks.ToArray())
                 {
@@ -500,6 +542,14 @@ namespace ObviLin.Device
                     callback.OnLocationResult(result);
                 }
             });
+        }
+
+        // The great-circle distance between two points, in metres.
+        static double Meters(double lat1, double lng1, double lat2, double lng2)
+        {
+            double r = Math.PI / 180, dLat = (lat2 - lat1) * r, dLng = (lng2 - lng1) * r;
+            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(lat1 * r) * Math.Cos(lat2 * r) * Math.Sin(dLng / 2) * Math.Sin(dLng / 2);
+            return 6371000 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
 
         /// <summary>The barcode the camera sees: handed to the running detector's processor, as the camera thread does.</summary>

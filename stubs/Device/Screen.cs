@@ -108,6 +108,11 @@ namespace ObviLin.Device
                     {
                         Add(Flat(text.Text) + Disabled(text), text, text.Text, text.ContentDescription);
                     }
+                    else if (!string.IsNullOrWhiteSpace(text.Hint))
+                    {
+                        // An empty text view shows its hint, as on Android.
+                        Add("(" + Flat(text.Hint) + ")" + Disabled(text), text, text.Hint, text.ContentDescription);
+                    }
                     return;
                 case Spinner spinner:
                     Spinner(spinner);
@@ -128,7 +133,7 @@ namespace ObviLin.Device
                     var name = image.ContentDescription ?? AppResources.Name(image.ImageResource);
                     if (image.Clickable || image.ContentDescription != null || Clickable(image) != null && !HasText(Clickable(image)))
                     {
-                        Add("[image" + (name == null ? "" : " " + name) + "]" + Disabled(image), image, image.ContentDescription, AppResources.Name(image.ImageResource));
+                        Add("[image" + (name == null ? "" : " " + name) + "]" + Disabled(image), image, image.ContentDescription, AppResources.Name(image.ImageResource) ?? "[image]");
                     }
                     return;
             }
@@ -316,7 +321,7 @@ namespace ObviLin.Device
         /// <summary>A dialog: its title, its content, and the buttons of a platform alert.</summary>
         public void Dialog(Android.App.Dialog dialog)
         {
-            Add("dialog: " + Flat(dialog.Title), null);
+            Add("dialog: " + Flat(dialog.Title), null, dialog.Title);
             if (dialog is Android.App.DatePickerDialog date)
             {
                 Add("date: " + new DateTime(date.Year, date.Month + 1, date.DayOfMonth).ToString("yyyy-MM-dd"), null, "date").Set = s =>

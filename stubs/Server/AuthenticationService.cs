@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace ObviLin.Server
 {
-    public class AuthenticationService
+    public partial class AuthenticationService
     {
         public const int MaxFailedLogins = 5;
         public const string UnknownEmail = "No account was found for this e-mail address.";
@@ -43,6 +43,8 @@ namespace ObviLin.Server
                 var company = store.CompanyOf(user);
                 table.Rows.Add(company["CompanyStatus"], company["AuthenticationMethod"], company["AllowPasswordFallback"], company["AuthenticationURL"],
                     user["ID"].ToString(), user["EmailAddress"], string.IsNullOrEmpty(Language) ? user["LanguageID"] : Language);
+                if (company["AuthenticationMethod"] as string == "SAML")
+                    return Store.Reply(table, SamlParameters(company));
             }
             return Store.Reply(table);
         }

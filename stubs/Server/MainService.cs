@@ -113,20 +113,23 @@ namespace ObviLin.Server
         }
 
         /// <summary>
-        /// One row per report, with its expenses counted and summed from Expenses.
+        /// One row per report, with its expenses counted and summed from Expenses, and what the
+        /// viewer (by default the author) may do with it (MainReports.cs).
         /// </summary>
-        private DataTable ReportTable(System.Collections.Generic.IEnumerable<DataRow> reports, int viewType)
+        private DataTable ReportTable(System.Collections.Generic.IEnumerable<DataRow> reports, int viewType, DataRow viewer = null)
         {
             var table = Store.NewTable("Reports", "ID:Int64", "ReportID:Int64", "ReportTitle", "ExpenseCount:Int32", "ItemCount:Int32", "UserTotal:Decimal", "CountryLetterCode",
-                "AuthorUserID:Int64", "UserFirstName", "UserLastName", "SubmittedBy", "DaysPending:Int32", "TrackingID:Int64", "IsDeclined:Boolean", "IsApproved:Boolean", "ViewType:Int32");
+                "AuthorUserID:Int64", "UserFirstName", "UserLastName", "SubmittedBy", "DaysPending:Int32", "TrackingID:Int64", "IsDeclined:Boolean", "IsApproved:Boolean", "ViewType:Int32",
+                "Summary", "UserReportComplete:Boolean", "CanAuthor:Boolean", "IsAccounting:Boolean", "NeedsAttention:Int32", "RequiresEdit:Boolean");
             foreach (var r in reports.OrderBy(r => r.Field<long>("ID")))
             {
                 var author = store.UserByID(r.Field<long>("AuthorUserID"));
-                var expenses = store["Expenses"].AsEnumerable().Where(e => e.Field<long>("ReportID") == r.Field<long>("ID")).ToList();
+                var expenses = store["Expenses"].AsEnumerable().Where(e => e.Field<long>("ReportID") == r.Field<long>("ID") && !IsSplit(e)).ToList();
                 var currency = store.CurrencyByID(author.Field<long>("DefaultCurrencyID"));
                 int daysPending = r.IsNull("SubmittedDate") ? 0 : (int)(DateTime.UtcNow - r.Field<DateTime>("SubmittedDate")).TotalDays;
                 table.Rows.Add(r["ID"], r["ID"], r["ReportTitle"], expenses.Count, expenses.Count, expenses.Sum(e => e.Field<decimal>("Total")), currency["CountryLetterCode"],
-                    author["ID"], author["FirstName"], author["LastName"], Store.UserName(author), daysPending, r["TrackingID"], r["IsDeclined"], r.Field<int>("Status") == 2, viewType);
+                    author["ID"], author["FirstName"], author["LastName"], Store.UserName(author), daysPending, r["TrackingID"], r["IsDeclined"], r.Field<int>("Status") == 2, viewType,
+                    r.Table.Columns.Contains("Summary") ? r["Summary"] : DBNull.Value, r.Field<int>("Status") > 0, MayAuthorFor(viewer ?? author, author.Field<long>("ID")), IsAccounting(viewer ?? author), 0, false);
             }
             return table;
         }

@@ -7,7 +7,7 @@ namespace ObviLin.Server
     /// <summary>
     /// Called before the user's own server is known, so no operation takes a token.
     /// </summary>
-    public class MasterService
+    public partial class MasterService
     {
         private readonly Store store;
 

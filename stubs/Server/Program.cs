@@ -56,6 +56,11 @@ namespace ObviLin.Server
                 return Results.Text(row.Field<string>("Notice") + (string.IsNullOrEmpty(link) ? "" : "\n" + link), "text/plain; charset=utf-8");
             }).RequireHost(StatusHost);
 
+            app.MapPost("/app/public/login_SAML.aspx", (HttpContext context) => MasterService.ReceiveSamlResponse(context, store));
+
+            app.MapPost(WalletFileEndpoints.UploadPath, (HttpRequest request) => WalletFileEndpoints.Upload(request, store));
+            app.MapGet(WalletFileEndpoints.FilePath, (HttpRequest request) => WalletFileEndpoints.Download(request, store));
+
             app.MapGet("/backgrounds/{name}", (string name) =>
             {
                 var stream = typeof(StandInServer).Assembly.GetManifestResourceStream("backgrounds/" + name);

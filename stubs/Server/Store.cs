@@ -83,6 +83,8 @@ namespace ObviLin.Server
                 return v.GetString();
             if (type == typeof(bool))
                 return v.GetBoolean();
+            if (type == typeof(byte[]))
+                return Convert.FromBase64String(v.GetString());
             return Convert.ChangeType(v.GetRawText(), type, CultureInfo.InvariantCulture);
         }
 

@@ -457,11 +457,11 @@ namespace SharedCode
             switch (type)
             {
                 case DistanceUnitType.Kilometer:
-                    str = fullName ? Text("m_528") : Text("m_498");
+                    str = fullName ? Text("m_528") : Text("drv_UnitKm");
                     break;
 
                 case DistanceUnitType.Mile:
-                    str = fullName ? Text("m_529") : Text("m_499");
+                    str = fullName ? Text("m_529") : Text("drv_UnitMi");
                     break;
 
                 default:
@@ -472,7 +472,7 @@ namespace SharedCode
                     }
                     else
                     {
-                        str = Session.DistanceUnit == 2 ? Text("m_499") : Text("m_498");
+                        str = Session.DistanceUnit == 2 ? Text("drv_UnitMi") : Text("drv_UnitKm");
                     }
                     break;
             }

@@ -16,10 +16,11 @@ namespace SharedCode.Controller
         private readonly object findLock = new object();
 
         /// <summary>
-        /// Builds trips from the unused points. A pause of more than Constant.TimerDelay seconds
-        /// ends a trip; the points after the last pause wait until that pause has passed. Runs
-        /// that move less than 80 m, and points less accurate than Constant.AccuracyThreshold, are
-        /// marked used and dropped.
+        /// Builds trips from the unused points. A stop (a point of type 1, where the phone stood
+        /// still after driving) ends a trip and is its last point; so does a pause of more than
+        /// Constant.TimerDelay seconds. Points after the last stop or pause wait until that pause
+        /// has passed. Runs that move less than 80 m, and points less accurate than
+        /// Constant.AccuracyThreshold, are marked used and dropped.
         /// </summary>
         public void FindDriveTrip()
         {
@@ -32,9 +33,9 @@ namespace SharedCode.Controller
                 var start = 0;
                 for (var i = 1; i <= points.Count; i++)
                 {
-                    var ended = i == points.Count
+                    var ended = points[i - 1].Type == 1 || (i == points.Count
                         ? (DateTime.UtcNow - points[i - 1].SystemTime).TotalSeconds > Constant.TimerDelay
-                        : (points[i].Timestamp - points[i - 1].Timestamp).TotalSeconds > Constant.TimerDelay;
+                        : (points[i].Timestamp - points[i - 1].Timestamp).TotalSeconds > Constant.TimerDelay);
                     if (!ended)
                         continue;
                     var run = points.GetRange(start, i - start);
@@ -70,6 +71,10 @@ namespace SharedCode.Controller
                         trip.StartLocationName = locationController.GetLocationNameByCoords(null, trip.StartLatitude, trip.StartLongitude);
                         trip.EndLocationName = locationController.GetLocationNameByCoords(null, trip.EndLatitude, trip.EndLongitude);
                     }
+                    // Until the trip is routed (APICalled 0), the maps draw the recorded points
+                    // dotted.
+                    if (string.IsNullOrEmpty(trip.SnappedPoints))
+                        trip.SnappedPoints = string.Join(";", run.Select(s => s.Latitude.ToString(Lang.NFI) + "," + s.Longitude.ToString(Lang.NFI)));
                     locationController.AddTrip(trip);
                     run.ForEach(f => locationController.UpdateLocation(f.ID, trip.ID));
                 }
@@ -78,11 +83,12 @@ namespace SharedCode.Controller
 
         /// <summary>
         /// Routes the trip along roads through its recorded points (or its start and end for a
-        /// manual trip) once, and stores the route and distance. True when the trip has a route.
+        /// manual trip) once (APICalled counts the calls), and stores the route and distance.
+        /// True when the trip has a route.
         /// </summary>
         public async Task<bool> SnapToRoad(TripEntity trip, Loading loading = null)
         {
-            if (!string.IsNullOrEmpty(trip.SnappedPoints))
+            if (trip.APICalled > 0 && !string.IsNullOrEmpty(trip.SnappedPoints))
                 return true;
             try
             {

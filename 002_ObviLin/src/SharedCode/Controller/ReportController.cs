@@ -420,13 +420,21 @@ namespace SharedCode.Controller
                 {
                     if (!string.IsNullOrEmpty(reportIds))
                     {
-                        loading?.Show();
-                        foreach (var rpId in reportIds.Split(",", StringSplitOptions.None))
+                        try
                         {
-                            var d = await mainService.emApproveDecline_Report(long.Parse(rpId), false, str);
+                            loading?.Show();
+                            foreach (var rpId in reportIds.Split(",", StringSplitOptions.None))
+                            {
+                                var d = await mainService.emApproveDecline_Report(long.Parse(rpId), false, str);
+                            }
+                            completed?.Invoke();
+                            loading?.Hide();
                         }
-						completed?.Invoke();
-						loading?.Hide();
+                        catch (Exception e)
+                        {
+                            loading?.Hide();
+                            Popup.Error(e);
+                        }
                     }
                 }, Lang.Text("m_085"), ActionStyle.Default, () =>
                 {

@@ -94,6 +94,11 @@ namespace ObviLin.Droid.Activities
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
+            // A report approved or declined on its detail page leaves this list.
+            if (requestCode == CommonActivity.REQUEST_ReportDetailPage && resultCode == Result.Ok)
+            {
+                Populate();
+            }
             base.OnActivityResult(requestCode, resultCode, data);
         }
 

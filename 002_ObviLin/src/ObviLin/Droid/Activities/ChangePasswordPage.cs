@@ -23,6 +23,7 @@ namespace ObviLin.Droid.Activities
         bool mandatory;
         InputItemTextField txtCurrent, txtNew, txtConfirm;
         InputItemPasswordStrength strength;
+        PasswordEntity policy;
         IMenuItem btnSave;
         UserController userController;
 
@@ -45,6 +46,7 @@ namespace ObviLin.Droid.Activities
 
             userController.GetPasswordPolicy(policy =>
             {
+                this.policy = policy;
                 // The meter sizes its target marker from the bar width, so it waits for layout.
                 strength.Post(() =>
                 {
@@ -77,6 +79,15 @@ namespace ObviLin.Droid.Activities
                 return;
             }
 
+            // A password that breaks a rule of the policy is refused here with the rules it breaks,
+            // as the meter shows them.
+            var broken = BrokenRules(txtNew.GetValue());
+            if (broken.Count > 0)
+            {
+                Popup.Alert(string.Join("\n", broken));
+                return;
+            }
+
             // On success the controller confirms and returns to the sign-in; a refused reuse
             // clears the new password for another try.
             userController.SetPassword(txtCurrent.GetValue(), txtNew.GetValue(), () =>
@@ -84,6 +95,30 @@ namespace ObviLin.Droid.Activities
                 txtNew.SetValue("");
                 txtConfirm.SetValue("");
             }, GetLoading());
+        }
+
+        System.Collections.Generic.List<string> BrokenRules(string password)
+        {
+            var broken = new System.Collections.Generic.List<string>();
+            if (policy == null)
+                return broken;
+            if (policy.PasswordUseSystemDefault)
+            {
+                if (PasswordStrength.GetEntropy(password) < (double)policy.PasswordMinimumStrength)
+                    broken.Add(Lang.Text(Resource.String.password_policy_strength));
+                return broken;
+            }
+            if (password.Length < policy.PasswordMinimumLength)
+                broken.Add(Lang.Text("m_152", policy.PasswordMinimumLength));
+            if (policy.PasswordRequireLower && !PasswordStrength.ContainsLowerCaseChars(password))
+                broken.Add(Lang.Text(Resource.String.m_155));
+            if (policy.PasswordRequireUpper && !PasswordStrength.ContainsUpperCaseChars(password))
+                broken.Add(Lang.Text(Resource.String.m_158));
+            if (policy.PasswordRequireNumeric && !PasswordStrength.ContainsNumbers(password))
+                broken.Add(Lang.Text(Resource.String.m_156));
+            if (policy.PasswordRequireSpecial && !PasswordStrength.ContainsSpecialCharacter(password))
+                broken.Add(Lang.Text(Resource.String.m_157));
+            return broken;
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)

@@ -294,6 +294,7 @@ namespace ObviLin.Droid.Activities
                 // and may ask for permission.
                 Session.VisitedDrivePage = true;
                 Session.UseGPSTracker = true;
+                Common.LocationJobService.Schedule(Context);
                 rootLayout.RemoveView(mask);
 
                 // Background tracking needs the always-allow location permission, so it is

@@ -201,9 +201,9 @@ namespace ObviLin.Droid.Activities
 					txtExpiry.txt.Text = exp;
 					txtExpiry.txt.SetSelection(exp.Length);
                 }
-				else if(exp.IndexOf("/") == -1 && exp.Length == 2)
+				else if(exp.IndexOf("/") == -1 && exp.Length >= 2)
                 {
-					exp += "/";
+					exp = exp.Insert(2, "/");
 					txtExpiry.txt.Text = exp;
 					txtExpiry.txt.SetSelection(exp.Length);
 				}

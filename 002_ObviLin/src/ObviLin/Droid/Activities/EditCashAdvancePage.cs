@@ -229,7 +229,7 @@ namespace ObviLin.Droid.Activities
             }
 
             // other info
-            dateIncurredInput = new InputItemDatePicker(this, SupportFragmentManager, Resource.String.m_171, false, false, ValidateType.Date, null,
+            dateIncurredInput = new InputItemDatePicker(this, SupportFragmentManager, Resource.String.m_159, false, false, ValidateType.Date, null,
                     null,
                     (DateTime datetime) =>
                     {
@@ -254,7 +254,7 @@ namespace ObviLin.Droid.Activities
             dateIncurredInput.SetValue(expense.DateIncurred, true);
             layout.AddView(dateIncurredInput);
 
-            projectInput = new InputItemSelect(this, Resource.String.m_174, false, false, "", ValidateType.Select, null, null,
+            projectInput = new InputItemSelect(this, Resource.String.m_187, false, false, "", ValidateType.Select, null, null,
                 () =>
                 {
                     Intent projectPageIntent = new Intent(this, typeof(SelectProjectPage));
@@ -307,7 +307,7 @@ namespace ObviLin.Droid.Activities
                 });
             layout.AddView(receiptTotalInput);
 
-            totalInput = new InputItemCurrency(this, Resource.String.m_189, false, false,
+            totalInput = new InputItemCurrency(this, Resource.String.m_246, false, false,
                 0.0m, "", ValidateType.Number, null, SetActiveItem, false, true,
                 inputType: InputType.Total,
                 afterEditing: (decimal value) =>

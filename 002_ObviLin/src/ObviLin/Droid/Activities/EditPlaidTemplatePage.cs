@@ -388,6 +388,10 @@ namespace ObviLin.Droid.Activities
 
         void Save()
         {
+            // The title field has no change handler that writes the template, so its text is
+            // taken here.
+            Input2Template("templateTitleInput");
+
             // Auto-expense needs confirmation. The popup offers only DONE, so dismissing it leaves
             // the template unsaved.
             if (template.AutoExpense)

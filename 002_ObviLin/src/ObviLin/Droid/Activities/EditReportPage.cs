@@ -178,13 +178,11 @@ namespace ObviLin.Droid.Activities
             loading.Show();
             try
             {
-                // Field i is read from layout child i + 1, which assumes the author spinner sits
-                // first and the custom fields follow in reportFieldList order, directly after it.
+                // The custom fields follow the report name in reportFieldList order (the author
+                // spinner comes before the name only when creating).
                 for (int i = 0; i < reportFieldList.Count; i++)
                 {
-                    // When editing, the author spinner is never added, so child i + 1 lands one
-                    // position later than in create mode.
-                    var child = layout.GetChildAt(i + 1);
+                    var child = layout.GetChildAt(layout.IndexOfChild(txtReportName) + 1 + i);
                     if (child is InputItemTextField)
                     {
                         reportFieldList[i].ValueText = (child as InputItemTextField).GetValue();

@@ -86,7 +86,7 @@ namespace ObviLin.Droid.Activities
                 expense.ReceiptList = receiptList;
             }
 
-            SupportActionBar.Title = expense.ID == 0 ? Lang.Text("m_172") : Lang.Text("m_105");
+            SupportActionBar.Title = expense.ID == 0 ? Lang.Text("m_257") : Lang.Text("m_105");
             SupportActionBar.Subtitle = report.ReportTitle2;
 
             menuList = new MenuList(this, toolbar.Id);
@@ -195,7 +195,7 @@ namespace ObviLin.Droid.Activities
             });
             layout.AddView(billableSourceInput);
 
-            glCodeInput = new InputItemSwitchWithSelect(this, Resource.String.m_075, false, true, "", false, ValidateType.GLCode, null, delegate
+            glCodeInput = new InputItemSwitchWithSelect(this, Resource.String.m_132, false, true, "", false, ValidateType.GLCode, null, delegate
             {
                 var intent = new Intent(this, typeof(SelectGLSegmentPage));
                 intent.PutExtra(KEY_Expense, JsonConvert.SerializeObject(expense));
@@ -296,7 +296,7 @@ namespace ObviLin.Droid.Activities
                 }, InputType.ChangeByPercent);
             layout.AddView(changeByPrecentInput);
             
-            expenseRemainingInput = new InputItemLabel(this, Resource.String.m_147, false, false, "", ValidateType.EmptyText);
+            expenseRemainingInput = new InputItemLabel(this, Resource.String.form_expense_remaining, false, false, "", ValidateType.EmptyText);
             layout.AddView(expenseRemainingInput);
 
             layout.AddView(ViewItem.GenerateItem(this, "", "", 1));
@@ -1008,7 +1008,7 @@ namespace ObviLin.Droid.Activities
 
             if (expense.ExpenseRemaining < 0)
             {
-                Popup.Alert(Lang.Text("m_452"));//"Expense amount is more than the total amount left in the Report."
+                Popup.Alert(Lang.Text("split_over_remaining"));//"Expense amount is more than the total amount left in the Report."
                 return;
             }
 

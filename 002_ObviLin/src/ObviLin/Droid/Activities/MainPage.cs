@@ -129,6 +129,10 @@ namespace ObviLin.Droid.Activities
             expenseManagerPage = new ExpenseManagerPage();
             bottomNav.SelectedItemId = btnExpenseManagerdId;
 
+            // Drive detection records in the background while it is on (the service stops
+            // itself when it is off).
+            Common.LocationJobService.Schedule(this);
+
             // The other pages are built off the UI thread. If one of them is chosen before this
             // task has assigned it, the handler below receives a null page.
             Task.Run(() =>

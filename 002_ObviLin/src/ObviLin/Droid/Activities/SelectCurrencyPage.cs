@@ -112,14 +112,13 @@ namespace ObviLin.Droid.Activities
                 // previous result.
                 dataListNoTouched = list;
                 NotifyDataSetChanged();
-            });
 
-            // Only ShowNoData is called, never HideNoData, so the outcome depends on whether
-            // GetCurrencies calls back before this check.
-            if (dataList.Count == 0)
-            {
-                this.page.ShowNoData();
-            }
+                // Checked once the list has arrived.
+                if (dataList.Count == 0)
+                {
+                    this.page.ShowNoData();
+                }
+            });
         }
 
         public override void FilterPopulateTable(string find)

@@ -234,6 +234,10 @@ namespace ObviLin.Droid.Activities
             lbl1.SetTextColor(Colour.C_2B2B2B.AndroidColor);
             vMain.AddView(lbl1);
 
+            // The switch is named after the row for accessibility, so it can be found by its title.
+            if (swh != null)
+                swh.ContentDescription = lbl1.Text;
+
             if (!string.IsNullOrEmpty(subTitle))
             {
                 lbl2 = new TextView(context);

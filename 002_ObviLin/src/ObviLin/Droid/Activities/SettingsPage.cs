@@ -435,6 +435,7 @@ namespace ObviLin.Droid.Activities
             if (pl.Count == 0)
             {
                 Session.UseGPSTracker = true;
+                Common.LocationJobService.Schedule(Context);
                 callback(true);
             }
             else

@@ -66,5 +66,16 @@ namespace ObviLin.Droid.Common
 		{
 			base.OnDestroy();
 		}
+
+		/// <summary>
+		/// Asks the job scheduler to run this job, which starts the location service. Scheduling
+		/// it again replaces the job, so callers need not check whether it already runs.
+		/// </summary>
+		public static void Schedule(Context context)
+		{
+			var scheduler = (JobScheduler)context.GetSystemService(Context.JobSchedulerService);
+			var job = new JobInfo.Builder(PTools.NOTIFICATION_ID, new ComponentName(context, Java.Lang.Class.FromType(typeof(LocationJobService)))).Build();
+			scheduler.Schedule(job);
+		}
 	}
 }

@@ -13,7 +13,8 @@ namespace ObviLin.Droid.Common
 	/// <summary>
 	/// Foreground service started by LocationJobService: while drive detection is on, it stores
 	/// the GPS points of moving stretches in LocationStore. LocationManager.FindDriveTrip later
-	/// turns them into trips; a gap of more than Constant.TimerDelay between points ends a trip.
+	/// turns them into trips; a stop, or a gap of more than Constant.TimerDelay seconds between
+	/// points, ends a trip.
 	/// </summary>
 	[Service]
 	public class LocationService : Service
@@ -83,8 +84,10 @@ namespace ObviLin.Droid.Common
 		}
 
 		/// <summary>
-		/// Keeps a point when the phone moves at driving speed, or, without a speed reading, when
-		/// it is farther than 80 m from the last kept point.
+		/// Keeps a point (type 0) when the phone moves at driving speed, or, without a speed
+		/// reading, when it is farther than 80 m from the last kept point. The first point where
+		/// it stands still after driving is kept as a stop (type 1, with its arrival time): the
+		/// drive ends there, and the trips are looked for at once.
 		/// </summary>
 		void Record(Android.Locations.Location location)
 		{
@@ -93,21 +96,22 @@ namespace ObviLin.Droid.Common
 				if (location.Accuracy > Constant.AccuracyThreshold)
 					return;
 
-				if (location.HasSpeed)
-				{
-					if (location.Speed < MinDriveSpeed)
-						return;
-				}
-				else
-				{
-					var last = locationController.GetLastLocation();
-					if (last != null && locationController.IsVeryClose(last.Latitude, last.Longitude, location.Latitude, location.Longitude))
-						return;
-				}
-
+				var last = locationController.GetLastLocation();
+				var moving = location.HasSpeed
+					? location.Speed >= MinDriveSpeed
+					: last == null || !locationController.IsVeryClose(last.Latitude, last.Longitude, location.Latitude, location.Longitude);
 				var timestamp = DateTimeOffset.FromUnixTimeMilliseconds(location.Time).LocalDateTime;
-				locationController.AddLocation(timestamp, location.Altitude, location.Longitude, location.Latitude, location.Bearing, location.Speed,
-					0, true, null, null, location.Accuracy);
+				if (moving)
+				{
+					locationController.AddLocation(timestamp, location.Altitude, location.Longitude, location.Latitude, location.Bearing, location.Speed,
+						0, true, null, null, location.Accuracy);
+				}
+				else if (last != null && last.Type == 0 && string.IsNullOrEmpty(last.TripID))
+				{
+					locationController.AddLocation(timestamp, location.Altitude, location.Longitude, location.Latitude, location.Bearing, 0,
+						1, true, timestamp, null, location.Accuracy);
+					Session.LocManager.FindDriveTrip();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -126,6 +130,12 @@ namespace ObviLin.Droid.Common
 
 			public override void OnLocationResult(LocationResult result)
 			{
+				// Drive detection turned off in the settings ends the service.
+				if (!Session.UseGPSTracker)
+				{
+					service.StopSelf();
+					return;
+				}
 				foreach (var location in result.Locations)
 					service.Record(location);
 			}

@@ -180,7 +180,7 @@ namespace ObviLin.Droid.Controls
             if (!valueExists && defaultSelect)
             {
                 // For 3 items, Count - 1 is 2, and the adapter's hidden hint sits at index 3.
-                spinner.SetSelection(dataList?.Count > 0 ? dataList?.Count - 1 ?? 0 : 0);
+                spinner.SetSelection(dataList?.Count ?? 0);
             }
         }
 

@@ -59,7 +59,7 @@ namespace ObviLin.Droid.Controls
 				Hide();
 				return;
 			}
-			label.Text = Lang.Text(Resource.String.verify_match_count, count);
+			label.Text = count == 1 ? Lang.Text(Resource.String.verify_match_count_one) : Lang.Text(Resource.String.verify_match_count, count);
 			if (animate && Visibility != ViewStates.Visible)
 			{
 				Alpha = 0f;

@@ -554,6 +554,8 @@ namespace ObviLin.Droid
 			public const int drvTutGot = 0x7f110065;
 			public const int drv_EmptyPersonalTrip = 0x7f110059;
 			public const int drv_SnapToRoadNoData = 0x7f11005a;
+			public const int drv_UnitKm = 0x7f110980;
+			public const int drv_UnitMi = 0x7f110981;
 			public const int duplicate_expense = 0x7f110066;
 			public const int duplicate_expense_found = 0x7f110067;
 			public const int eanabledforalluserbtndialog = 0x7f110068;
@@ -1053,6 +1055,7 @@ namespace ObviLin.Droid
 			public const int split = 0x7f1102ae;
 			public const int split_amount = 0x7f1102af;
 			public const int split_item_for_split_into = 0x7f1102b0;
+			public const int split_over_remaining = 0x7f1108c0;
 			public const int strDriveFooter = 0x7f1102b1;
 			public const int strJoin = 0x7f1102e2;
 			public const int strJoinAlertMsg = 0x7f1102e3;
@@ -1146,6 +1149,7 @@ namespace ObviLin.Droid
 			public const int vendor__personal = 0x7f11030b;
 			public const int verify_match = 0x7f11030c;
 			public const int verify_match_count = 0x7f11030d;
+			public const int verify_match_count_one = 0x7f110921;
 			public const int version_device = 0x7f110310;
 			public const int version_device_id = 0x7f110311;
 			public const int version_server = 0x7f110312;

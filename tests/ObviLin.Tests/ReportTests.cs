@@ -1,0 +1,182 @@
+using System.Data;
+using System.Linq;
+using ObviLin.Device;
+using ObviLin.Server;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace ObviLin.Tests
+{
+    /// <summary>
+    /// My reports, report detail and submission, approval (J16, J17, J18): Jo Reyes authors,
+    /// Max Olsen approves (seed.reports.json).
+    /// </summary>
+    [Collection("app")]
+    public class ReportTests
+    {
+        const string Jo = "jo.reyes@maplefield.example";
+        const string Max = "max.olsen@maplefield.example";
+        // The Submitted button of My Reports shows string m_174, whose text reads "Cancel" (its other uses).
+        const string SubmittedTab = "Cancel";
+        readonly AppFixture app;
+        readonly ITestOutputHelper output;
+
+        public ReportTests(AppFixture app, ITestOutputHelper output)
+        {
+            this.app = app;
+            this.output = output;
+        }
+
+        DataRow Report(long id) => app.Table("Reports").Select("ID = " + id)[0];
+
+        DataRow Expense(long id) => app.Table("Expenses").Select("ID = " + id)[0];
+
+        string Screen(Phone phone)
+        {
+            var screen = phone.Screen();
+            output.WriteLine(screen);
+            return screen;
+        }
+
+        [Fact]
+        public void CreateAReportAndSubmitOne()
+        {
+            using var phone = app.SignedIn(Jo, "Reyes2024");
+            phone.Tap("My Reports");
+            phone.Tap("New Report");
+            phone.Type("Name", "Toronto sales trip");
+            phone.Type("Client", "Northwind");
+            phone.Menu("Save");
+
+            var screen = Screen(phone);
+            Assert.StartsWith("== MyReportPage", screen);
+            Assert.Contains("Toronto sales trip Jo Reyes", screen);
+            var created = app.Table("Reports").Select("ReportTitle = 'Toronto sales trip'").Single();
+            Assert.Equal(7001L, created["AuthorUserID"]);
+            Assert.Equal(0, created["Status"]);
+            Assert.Equal("Northwind", app.Table("ReportFieldValues").Select("ReportID = " + created["ID"] + " AND FieldID = 7001").Single()["ValueText"]);
+
+            phone.Tap("Ottawa workshop");
+            phone.Tap("tab 2");
+            Assert.Contains("Report total\n  $107.50 CAD", Screen(phone));
+            phone.Tap("Submit report");
+            phone.Tap("Submit");
+
+            screen = Screen(phone);
+            Assert.StartsWith("== MyReportPage", screen);
+            Assert.DoesNotContain("Ottawa workshop", screen);
+            phone.Tap(SubmittedTab);
+            Assert.Contains("Ottawa workshop Jo Reyes", Screen(phone));
+            Assert.Equal(1, Report(7001)["Status"]);
+            Assert.Equal(5, Expense(7002)["ExpenseState"]);
+        }
+
+        [Fact]
+        public void ApproveAReport_MovesItToTheApprovedHistory()
+        {
+            using var phone = app.SignedIn(Max, "Olsen2024");
+            phone.Tap("Approve Reports");
+            Assert.Contains("Quebec City offsite", Screen(phone));
+            phone.Tap("Quebec City offsite");
+            phone.Tap("Approve report");
+            phone.Tap("Approve");
+
+            var screen = Screen(phone);
+            Assert.StartsWith("== ApproveReportPage", screen);
+            Assert.DoesNotContain("Quebec City offsite", screen);
+            Assert.Equal(2, Report(7002)["Status"]);
+            Assert.Equal(3, Expense(7003)["ExpenseState"]);
+            phone.Tap("Approved reports");
+            screen = Screen(phone);
+            Assert.StartsWith("== ApprovedReportPage", screen);
+            Assert.Contains("Quebec City offsite", screen);
+        }
+
+        [Fact]
+        public void DeclineAnExpense_NeedsAReasonAndKeepsTheReportWaiting()
+        {
+            using var phone = app.SignedIn(Max, "Olsen2024");
+            phone.Tap("Approve Reports");
+            phone.Tap("Halifax visit");
+            // In approve mode a right swipe (ItemTouchHelper.Right) declines the expense.
+            phone.Swipe("Porter Airlines", false);
+            phone.Tap("Decline");
+            Assert.Contains("Please give a reason for declining.", Screen(phone));
+            Assert.Equal(5, Expense(7004)["ExpenseState"]);
+
+            phone.Tap("OK");
+            phone.Swipe("Porter Airlines", false);
+            phone.Type("Reason", "No boarding pass");
+            phone.Tap("Decline");
+
+            Assert.StartsWith("== ReportDetailPage: Halifax visit", Screen(phone));
+            Assert.Equal(2, Expense(7004)["ExpenseState"]);
+            Assert.Equal("No boarding pass", Expense(7004)["DeclineComment"]);
+            Assert.Equal(1, Report(7003)["Status"]);
+        }
+    
+
+        // The rules, on a store of their own (no phone): the service as the app calls it.
+        static (MainService service, Store store) Service() { var store = new Store(); return (new MainService(store), store); }
+
+        static string Token(Store store, string email) => store.NewToken(store.UserByEmail(email));
+
+        [Fact]
+        public void Submit_NeedsExpensesAndAnApprover()
+        {
+            var (service, store) = Service();
+            long empty = (long)service.emAddChange_Report_Mobile(Token(store, Jo), 0, 7001, "Empty", "", false, "null").Tables[0].Rows[0][0];
+
+            Assert.Equal("A report without expenses cannot be submitted.", Assert.Throws<SoapFault>(() => service.emClose_Report(Token(store, Jo), empty)).Message);
+            // Anna has no approver; her report 6 holds an expense.
+            Assert.Equal("No approver is set for Anna Berg.", Assert.Throws<SoapFault>(() => service.emClose_Report(Token(store, "anna.berg@maplefield.example"), 6)).Message);
+            Assert.Throws<SoapFault>(() => service.emDelete_Reports(Token(store, Jo), "7001"));
+            service.emDelete_Reports(Token(store, Jo), empty.ToString());
+            Assert.Empty(store["Reports"].Select("ID = " + empty));
+        }
+
+        [Fact]
+        public void DecliningAReport_NeedsAReasonAndSendsItBackToTheAuthor()
+        {
+            var (service, store) = Service();
+            // Only the report's approver decides.
+            Assert.Throws<SoapFault>(() => service.emApproveDecline_Report(Token(store, "anna.berg@maplefield.example"), 7003, true, null));
+            Assert.Throws<SoapFault>(() => service.emApproveDecline_Report(Token(store, Max), 7003, false, " "));
+
+            service.emApproveDecline_Report(Token(store, Max), 7003, false, "Receipts missing");
+
+            var current = service.emGet_Reports_Self(Token(store, Jo), 0).Tables["Reports"].Select("ID = 7003").Single();
+            Assert.True((bool)current["IsDeclined"]);
+            Assert.Empty(service.emGet_Reports_Approving(Token(store, Max)).Tables["Reports"].Select("ID = 7003"));
+            Assert.Equal(2, store["Expenses"].Select("ID = 7004")[0]["ExpenseState"]);
+
+            service.emClose_Report(Token(store, Jo), 7003);
+            Assert.Single(service.emGet_Reports_Approving(Token(store, Max)).Tables["Reports"].Select("ID = 7003"));
+        }
+
+        [Fact]
+        public void ExpenseDecisions_NeedTheLatestChangeAndSettleTheReportWhenNoneWaits()
+        {
+            var (service, store) = Service();
+            Assert.Throws<SoapFault>(() => service.emApproveDecline_Expenses(Token(store, Max), "7004", "0", true, null));
+
+            var first = service.emApproveDecline_Expenses(Token(store, Max), "7004", "1", true, null);
+            Assert.Equal(1, first.Tables["Report"].Rows[0]["NeedsAttention"]);
+            Assert.Equal(1, store["Reports"].Select("ID = 7003")[0]["Status"]);
+
+            var last = service.emApproveDecline_Expenses(Token(store, Max), "7005", "1", false, "Personal meal");
+            Assert.Equal(0, last.Tables["Report"].Rows[0]["NeedsAttention"]);
+            var report = store["Reports"].Select("ID = 7003")[0];
+            Assert.Equal(0, report["Status"]);
+            Assert.True((bool)report["IsDeclined"]);
+
+            // Jo submits the report again: the declined expense waits, the approved one stays.
+            service.emClose_Report(Token(store, Jo), 7003);
+            Assert.Equal(1, report["Status"]);
+            Assert.Equal(1, store["Expenses"].Select("ID = 7004")[0]["ExpenseState"]);
+            service.emApproveDecline_Expenses(Token(store, Max), "7005", "3", true, null);
+            Assert.Equal(2, report["Status"]);
+            Assert.Equal(3, store["Expenses"].Select("ID = 7004")[0]["ExpenseState"]);
+        }
+    }
+}

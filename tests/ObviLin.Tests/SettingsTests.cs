@@ -1,0 +1,122 @@
+using System;
+using System.Data;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using ObviLin.Device;
+using ObviLin.Server;
+using Xunit;
+
+namespace ObviLin.Tests
+{
+    /// <summary>
+    /// J28 Settings and J30 diagnostics; then the rules they rest on.
+    /// </summary>
+    [Collection("app")]
+    public class SettingsTests
+    {
+        readonly AppFixture app;
+
+        public SettingsTests(AppFixture app) => this.app = app;
+
+        static string SkipIntro(Phone phone)
+        {
+            if (phone.Screen().StartsWith("== IntroKnowledgeCenterPage"))
+                phone.Tap("Got it");
+            return phone.Screen();
+        }
+
+        [Fact]
+        public void ReceiptQualityAndLanguage_AreKeptAcrossARestart()
+        {
+            const string nora = "nora.field@maplefield.example";
+            using (var phone = app.SignedIn(nora, "Field2024"))
+            {
+                phone.Tap("Settings");
+                // The row's title string is shared with another screen, so it is found by its status.
+                phone.Tap("Status: Medium");
+                phone.Tap("High");
+                Assert.Contains("Status: High", phone.Screen());
+
+                phone.Tap("Language");
+                phone.Tap("Français");
+                // The app went back to sign-in and signed in again in the new language.
+                Assert.Contains("Welcome, Nora Field", SkipIntro(phone));
+                var user = app.Table("Users").Select("EmailAddress = '" + nora + "'")[0];
+                Assert.Equal("fr", user["LanguageID"]);
+                Assert.Contains(app.Table("UserDevices").Select("UserID = " + user["ID"]), d => (string)d["LanguageID"] == "fr");
+            }
+
+            using var restarted = new Phone();
+            restarted.Start();
+            SkipIntro(restarted);
+            restarted.Tap("Settings");
+            var screen = restarted.Screen();
+            Assert.Contains("Status: High", screen);
+            Assert.Contains("Language\n  Français", screen);
+        }
+
+        [Fact]
+        public void ErrorLog_ListsAStoredErrorAndSendLogUploadsTheDatabase()
+        {
+            const string message = "This impersonation code is not valid or has already been used.";
+            using var phone = app.SignedIn("devtester@obvilin.example", "Tester2024");
+
+            // A refused impersonation code is an error the app keeps in its database.
+            phone.Tap("Settings");
+            phone.Tap("Switch User");
+            phone.Menu("Move");
+            phone.Scan("IMP-13005-USED");
+            phone.Tap("Act on behalf of");
+            Assert.Contains(message, phone.Screen());
+            phone.Tap("OK");
+            phone.Back();
+            phone.Back();
+
+            phone.Tap("Send error log");
+            Assert.StartsWith("== ErrorLogPage", phone.Screen());
+            phone.Tap(message);
+            Assert.StartsWith("== ErrorLogDetailPage", phone.Screen());
+            Assert.Contains("Error Message\n  System.Exception : " + message, phone.Screen());
+            phone.Back();
+            phone.Back();
+
+            phone.Tap("Send diagnostic data");
+            phone.Tap("Send");
+            var user = app.Table("Users").Select("EmailAddress = 'devtester@obvilin.example'")[0];
+            var upload = app.Table("DiagnosticUploads").Select("UserID = " + user["ID"]).Single();
+            using var zip = new ZipArchive(new MemoryStream((byte[])upload["Data"]));
+            var db = zip.Entries.Single(e => e.Name == "expense.db");
+            using var content = new MemoryStream();
+            db.Open().CopyTo(content);
+            Assert.Contains(message, Encoding.UTF8.GetString(content.ToArray()));
+        }
+
+        [Fact]
+        public void PersonalDataExport_IsWrittenFromTheServersRecord()
+        {
+            using var phone = app.SignedIn("nora.field@maplefield.example", "Field2024");
+            phone.Tap("Settings");
+            phone.Tap("Unsubmitted");
+
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PersonalInformation.txt");
+            var text = File.ReadAllText(file);
+            Assert.StartsWith("Personal data of Nora Field", text);
+            Assert.Contains("E-mail address: nora.field@maplefield.example", text);
+            Assert.Contains("Devices:\n  Google Pixel 7", text.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void DiagnosticUpload_RefusesWhatIsNotBase64()
+        {
+            var store = new Store();
+            var main = new MainService(store);
+            string token = store.NewToken(store.UserByEmail("devtester@obvilin.example"));
+
+            Assert.False(main.logUploadDiagnosticData(token, "uuid-1", "not base64!"));
+            Assert.True(main.logUploadDiagnosticData(token, "uuid-1", Convert.ToBase64String(new byte[] { 80, 75, 5, 6 })));
+            Assert.Single(store["DiagnosticUploads"].Rows.Cast<DataRow>());
+        }
+    }
+}

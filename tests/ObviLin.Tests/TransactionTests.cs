@@ -1,0 +1,147 @@
+using System.Data;
+using System.Linq;
+using ObviLin.Server;
+using Xunit;
+
+namespace ObviLin.Tests
+{
+    [Collection("app")]
+    public class TransactionTests
+    {
+        const string Dana = "dana.cole@maplefield.example";
+        const string Rosa = "rosa.lind@larkspur.example";
+        readonly AppFixture app;
+
+        public TransactionTests(AppFixture app) => this.app = app;
+
+        DataRow Row(string table, long id) => app.Table(table).Select("ID = " + id)[0];
+
+        [Fact]
+        public void MarkPersonal_MovesTheTransactionToTheTrash_AndRestoreBringsItBack()
+        {
+            using var phone = app.SignedIn(Dana, "Cole2024");
+            phone.Tap("My Transactions");
+            phone.Menu("Menu");
+            phone.Tap("Select");
+            phone.Tap("SHELL CANADA");
+            phone.Tap("Personal expense");
+
+            Assert.DoesNotContain("SHELL CANADA", phone.Screen());
+            Assert.Equal(1, Row("Transactions", 10001)["TransactionType"]);
+
+            phone.Menu("Menu");
+            phone.Tap("Trash");
+            Assert.StartsWith("== MyTransactionPage: Trash", phone.Screen());
+            Assert.Contains("Personal | Total: $64.10 CAD", phone.Screen());
+            phone.Menu("Menu");
+            phone.Tap("Select");
+            phone.Tap("Total: $64.10 CAD");
+            phone.Tap("Restore");
+            phone.Back();
+
+            Assert.Contains("SHELL CANADA | Total: $64.10 CAD", phone.Screen());
+            Assert.Equal(0, Row("Transactions", 10001)["TransactionType"]);
+        }
+
+        [Fact]
+        public void SwipeToReport_CreatesTheExpenseFromTheTransaction()
+        {
+            using var phone = app.SignedIn(Dana, "Cole2024");
+            phone.Tap("My Transactions");
+            phone.Swipe("FAIRMONT HOTEL MACDONALD", false);
+            phone.Tap("Edmonton site visit");
+
+            Assert.Contains("Added to report", phone.Screen());
+            Assert.DoesNotContain("FAIRMONT", phone.Screen());
+            long expenseID = (long)Row("Transactions", 10003)["ExpenseID"];
+            var expense = Row("Expenses", expenseID);
+            Assert.Equal(10001L, expense["ReportID"]);
+            Assert.Equal("FAIRMONT HOTEL MACDONALD", expense["VendorTitle"]);
+            Assert.Equal(412.00m, expense["Total"]);
+        }
+
+        [Fact]
+        public void LinkBank_ThroughTheIntro_ThenEditItsTemplateAndRemoveIt()
+        {
+            using var phone = app.SignedIn(Rosa, "Lind2024");
+            phone.Tap("My Transactions");
+            phone.Tap("Enable for all users");
+            Assert.Contains("Bank linking costs CAD 2.00", phone.Screen());
+            phone.Tap("Enable for all users");
+            phone.Tap("Go to My Transactions");
+            Assert.StartsWith("== PlaidLinkPage", phone.Screen());
+            phone.Open("obvilin://plaidlinkexitandrefresh");
+
+            Assert.Contains("Harbour Savings Bank | Business Visa ****4821", phone.Screen());
+            Assert.True((bool)Row("Companies", 10000)["PlaidEnabled"]);
+
+            phone.Tap("Harbour Savings Bank");
+            phone.Type("Template name", "Fleet fuel card");
+            phone.Menu("Done");
+            Assert.StartsWith("== LinkBankPage", phone.Screen());
+            var link = app.Table("Plaid").Select("UserID = 10002").Single();
+            Assert.Equal("Fleet fuel card", link["TemplateName"]);
+            phone.Tap("Harbour Savings Bank");
+            Assert.Contains("Fleet fuel card", phone.Screen());
+            phone.Back();
+
+            phone.Swipe("Harbour Savings Bank", true);
+            phone.Tap("Delete");
+            Assert.DoesNotContain("Harbour Savings Bank", phone.Screen());
+            Assert.Empty(app.Table("Plaid").Select("UserID = 10002"));
+        }
+
+        // The rules below run on a store of their own, so they change nothing the app tests see.
+
+        [Fact]
+        public void SetTransactionType_RefusesAnotherCompanysTransaction()
+        {
+            var store = new Store();
+            var admin = new AdminService(store);
+            string rosa = store.NewToken(store.UserByEmail(Rosa));
+
+            Assert.False(admin.trSetTransactionType(rosa, "10005,10001", 1));
+            Assert.Equal(0, store["Transactions"].Select("ID = 10005")[0]["TransactionType"]);
+            Assert.True(admin.trSetTransactionType(rosa, "10005,10006", 4));
+            Assert.Equal(new long[] { 10005, 10006 }, new MainService(store).trGetTransactionsPersonal(rosa, 10002).Tables["Transactions"].AsEnumerable().Select(t => t.Field<long>("ID")).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void EmptyTrash_DeletesOnlyThatUsersTrash()
+        {
+            var store = new Store();
+            var main = new MainService(store);
+            string dana = store.NewToken(store.UserByEmail(Dana));
+            int before = store["Transactions"].Rows.Count;
+
+            Assert.True(main.trDeleteTransactionsPersonal(dana, 10001));
+            Assert.Equal(before - 1, store["Transactions"].Rows.Count);
+            Assert.Empty(store["Transactions"].Select("ID = 10004"));
+            Assert.Single(store["Transactions"].Select("ID = 5"));
+            Assert.Equal(3, main.trGetTransactionsByUser(dana, 10001).Tables["Transactions"].Rows.Count);
+        }
+
+        [Fact]
+        public void PlaidLinks_NeedTheCompanyToEnablePlaid_AndTemplatesTakeOnlyItsPaymentTypes()
+        {
+            var store = new Store();
+            var main = new MainService(store);
+            string rosa = store.NewToken(store.UserByEmail(Rosa));
+
+            Assert.Throws<SoapFault>(() => main.trGetPlaidLinkURL(rosa, 0, true));
+            Assert.Throws<SoapFault>(() => new AdminService(store).smChange_Company_PlaidEnabled(store.NewToken(store.UserByEmail("ivan.petrov@larkspur.example")), true));
+            Assert.True(new AdminService(store).smChange_Company_PlaidEnabled(rosa, true));
+            main.trGetPlaidLinkURL(rosa, 0, true);
+            long plaidID = store["Plaid"].Rows[0].Field<long>("ID");
+
+            Assert.Throws<SoapFault>(() => main.trUpdatePlaidTemplate2(rosa, plaidID, "Card", true, false, 0, 0, 5001, false, true, false, 1, false));
+            Assert.Throws<SoapFault>(() => main.trUpdatePlaidTemplate2(rosa, plaidID, "Card", true, false, 0, 0, 10001, false, true, true, 32, false));
+            Assert.True(main.trUpdatePlaidTemplate2(rosa, plaidID, "Card", true, false, 0, 0, 10001, false, true, true, 15, false));
+            var template = main.trGetPlaidTemplate(rosa, plaidID).Tables[0].Rows[0];
+            Assert.Equal(10001L, template["NoSettlementID"]);
+            Assert.Equal(15, template["AutoExpensePostingDay"]);
+            Assert.Equal(new[] { "Company card, not claimed", "Company card, repaid by the employee" },
+                new AdminService(store).trGet_PaymentTypes(rosa, 1).Tables[0].AsEnumerable().Select(p => p.Field<string>("PaymentTypeTitle")));
+        }
+    }
+}
