@@ -368,6 +368,10 @@ namespace AndroidX.AppCompat.Widget
     public class Toolbar : ViewGroup
     {
         IMenu menu;
+        readonly Dictionary<int, View> itemButtons = new Dictionary<int, View>();
+
+        // The activity's options menu while this toolbar is its support action bar (the host sets it).
+        public IMenu ActionBarMenu { get; set; }
 
         public Toolbar(Context context) : base(context)
         {
@@ -400,6 +404,21 @@ namespace AndroidX.AppCompat.Widget
         public void SetNavigationIcon(int resId)
         {
             NavigationIcon = resId;
+        }
+
+        // As on Android, where the toolbar's ActionMenuView gives each menu item's button the item's id.
+        public override View FindViewById(int id)
+        {
+            var found = base.FindViewById(id);
+            if (found == null && (menu?.FindItem(id) ?? ActionBarMenu?.FindItem(id)) != null)
+            {
+                if (!itemButtons.TryGetValue(id, out found))
+                {
+                    found = new View(Context) { Id = id };
+                    itemButtons[id] = found;
+                }
+            }
+            return found;
         }
 
         // For a host: a tap on a toolbar menu item.
@@ -1252,8 +1271,16 @@ namespace AndroidX.RecyclerView.Widget
         public Callback TouchCallback { get; }
         public RecyclerView RecyclerView { get; private set; }
 
+        /// <summary>As on Android, attaching to another list (or to null) first detaches the helper from its list.</summary>
         public void AttachToRecyclerView(RecyclerView recyclerView)
         {
+            if (RecyclerView == recyclerView)
+                return;
+            for (int i = (RecyclerView?.ItemDecorationCount ?? 0) - 1; i >= 0; i--)
+            {
+                if (RecyclerView.GetItemDecorationAt(i) == this)
+                    RecyclerView.RemoveItemDecorationAt(i);
+            }
             RecyclerView = recyclerView;
             recyclerView?.AddItemDecoration(this);
         }

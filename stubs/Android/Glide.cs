@@ -1,4 +1,4 @@
-// Stand-in for the Glide image loader (Bumptech.Glide.*): a request keeps what it loads and where; a bitmap is put straight into the view.
+// Stand-in for the Glide image loader (Bumptech.Glide.*): a request keeps what it loads and where; a bitmap or a local file is put straight into the view.
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
@@ -67,6 +67,8 @@ namespace Bumptech.Glide
             Target = view;
             if (view != null && Model is Bitmap bitmap)
                 view.SetImageBitmap(bitmap);
+            else if (view != null && Model is string path && System.IO.File.Exists(path))
+                view.SetImageBitmap(BitmapFactory.DecodeFile(path));
         }
     }
 }

@@ -114,11 +114,13 @@ namespace Android.Webkit
 
         public void StopLoading() { IsLoading = false; }
 
-        /// <summary>The user follows a link on the page: the client may take it over, else the page loads.</summary>
-        public void OpenLink(string url)
+        /// <summary>The user follows a link on the page: the client may take it over, else the page loads (true).</summary>
+        public bool OpenLink(string url)
         {
-            if (!WebViewClient.ShouldOverrideUrlLoading(this, new WebResourceRequest(url, "GET")))
-                LoadUrl(url);
+            if (WebViewClient.ShouldOverrideUrlLoading(this, new WebResourceRequest(url, "GET")))
+                return false;
+            LoadUrl(url);
+            return true;
         }
 
         void Load(string url, string method, byte[] postData)

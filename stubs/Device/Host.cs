@@ -357,6 +357,10 @@ namespace ObviLin.Device
                 r.Menu = menu;
                 r.MenuKey = key;
             }
+            if (r.Activity is AndroidX.AppCompat.App.AppCompatActivity compat && compat.SupportActionBar.Toolbar != null)
+            {
+                compat.SupportActionBar.Toolbar.ActionBarMenu = r.Menu;
+            }
             return r.Menu;
         }
 

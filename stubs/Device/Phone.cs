@@ -298,7 +298,11 @@ namespace ObviLin.Device
             });
         }
 
-        /// <summary>For a label that is not clickable: the visible clickable view after it in the same parent (its field, even when empty).</summary>
+        /// <summary>
+        /// For a label that is not clickable: the visible clickable view after it in the same parent
+        /// (its field, even when empty). A switch under the label gives way to a field beside it
+        /// before the next label (a picker shown while the switch is on).
+        /// </summary>
         static View FieldAfter(View label)
         {
             if (label?.Parent is not ViewGroup parent)
@@ -306,6 +310,7 @@ namespace ObviLin.Device
                 return null;
             }
             bool after = false;
+            View toggle = null;
             for (int i = 0; i < parent.ChildCount; i++)
             {
                 var child = parent.GetChildAt(i);
@@ -315,10 +320,18 @@ namespace ObviLin.Device
                 }
                 else if (after && child.Visibility == ViewStates.Visible && child.Clickable)
                 {
-                    return child;
+                    if (child is not CompoundButton)
+                    {
+                        return child;
+                    }
+                    toggle ??= child;
+                }
+                else if (toggle != null && child.Visibility == ViewStates.Visible && child is TextView next && !string.IsNullOrWhiteSpace(next.Text))
+                {
+                    break;
                 }
             }
-            return null;
+            return toggle;
         }
 
         /// <summary>Long-presses the visible view with that text (the nearest long-clickable view).</summary>
@@ -391,6 +404,11 @@ namespace ObviLin.Device
                 if (top == null)
                 {
                     throw new DeviceException("the app is not on screen");
+                }
+                if (ActivityHost.Dialogs.Any(d => d.IsShowing))
+                {
+                    // A dialog is modal: the toolbar under it takes no touch.
+                    throw new DeviceException("a dialog is on top (tap one of its buttons or go back)");
                 }
                 var items = MenuItems(top);
                 var item = items.FirstOrDefault(m => string.Equals(m.Title, title, StringComparison.OrdinalIgnoreCase))
@@ -489,7 +507,12 @@ namespace ObviLin.Device
             });
         }
 
-        /// <summary>Follows a link in the WebView on screen; without one, opens the URL as a deep link into the app.</summary>
+        /// <summary>
+        /// Follows a link in the WebView on screen; without one, opens the URL as a deep link into the
+        /// app. A link the page loads is asked of the stand-in web server (127.0.0.1), with the page on
+        /// screen as Referer; a redirect it answers is followed too (a stand-in identity provider's
+        /// sign-in answers so).
+        /// </summary>
         public void Open(string url)
         {
             Do(() =>
@@ -497,7 +520,9 @@ namespace ObviLin.Device
                 var web = host.Top == null ? null : ActivityWalk(host.Top).Entries.Select(e => e.View).OfType<Android.Webkit.WebView>().FirstOrDefault();
                 if (web != null)
                 {
-                    web.OpenLink(url);
+                    string page = web.Url;
+                    if (web.OpenLink(url) && (url = Redirect(url, page)) != null)
+                        web.OpenLink(url);
                     return;
                 }
                 var uri = Android.Net.Uri.Parse(url);
@@ -509,6 +534,27 @@ namespace ObviLin.Device
                 var intent = new Intent(Intent.ActionView, uri) { ComponentType = target };
                 host.StartActivity(Application.Context, intent, -1);
             });
+        }
+
+        /// <summary>Where the stand-in web server redirects an https link to, or null.</summary>
+        static string Redirect(string url, string referer)
+        {
+            var uri = new Uri(url);
+            if (uri.Scheme != "https")
+                return null;
+            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "https://127.0.0.1" + uri.PathAndQuery);
+            if (referer != null)
+                request.Headers.Referrer = new Uri(referer);
+            try
+            {
+                using var response = http.Send(request);
+                return response.Headers.Location == null ? null : new Uri(uri, response.Headers.Location).ToString();
+            }
+            catch (System.Net.Http.HttpRequestException)
+            {
+                return null;
+            }
         }
 
         /// <summary>

@@ -25,9 +25,11 @@ namespace ObviLin.Device
     {
         public readonly List<Entry> Entries = new List<Entry>();
 
+        // A text of several lines is printed on one line, its non-empty lines joined with " / ".
         static string Flat(string s)
         {
-            return (s ?? "").Replace("\r\n", "\n").Replace('\n', '/').Trim();
+            var lines = (s ?? "").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0);
+            return string.Join(" / ", lines);
         }
 
         Entry Add(string line, View view, params string[] keys)
@@ -145,9 +147,34 @@ namespace ObviLin.Device
             {
                 for (int i = 0; i < group.ChildCount; i++)
                 {
-                    Walk(group.GetChildAt(i));
+                    if (!PastEdge(group, group.GetChildAt(i)))
+                    {
+                        Walk(group.GetChildAt(i));
+                    }
                 }
             }
+        }
+
+        // A view laid out after the end of a sibling that fills the width (a side menu slid out) lies past the screen's edge.
+        static bool PastEdge(ViewGroup parent, View v)
+        {
+            if (parent is not RelativeLayout || v.LayoutParameters is not RelativeLayout.LayoutParams p)
+            {
+                return false;
+            }
+            foreach (var rule in new[] { LayoutRules.EndOf, LayoutRules.RightOf })
+            {
+                int id = p.GetRule(rule);
+                for (int i = 0; id > 0 && i < parent.ChildCount; i++)
+                {
+                    var sibling = parent.GetChildAt(i);
+                    if (sibling.Id == id && sibling.LayoutParameters?.Width == ViewGroup.LayoutParams.MatchParent)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         static bool HasText(View v)

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using System.Xml.Linq;
+using Microsoft.AspNetCore.Http;
 
 namespace ObviLin.Server
 {
@@ -93,6 +94,52 @@ namespace ObviLin.Server
         {
             using (var hmac = new HMACSHA256(signingKey))
                 return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes("SAMLRequest=" + AuthRequestEncoded + "&RelayState=" + RelayState + "&SigAlg=" + SignatureAlgorithm)));
+        }
+
+        /// <summary>
+        /// GET /saml/signin?login=NameID: the sign-in at a seeded SAML provider, followed from its page
+        /// (the Referer: its redirect endpoint with SAMLRequest and RelayState). For a user of the
+        /// provider's company it posts the response to the request's return page (kept as
+        /// login_SAML.aspx keeps it) and redirects there.
+        /// </summary>
+        public static IResult SamlProviderSignIn(HttpContext context, Store store)
+        {
+            var page = context.Request.GetTypedHeaders().Referer;
+            var query = HttpUtility.ParseQueryString(page?.Query ?? "");
+            string login = context.Request.Query["login"], relayState = query["RelayState"];
+            XElement request;
+            try
+            {
+                var bytes = Convert.FromBase64String(query["SAMLRequest"] ?? "");
+                try
+                {
+                    using var inflate = new DeflateStream(new MemoryStream(bytes), CompressionMode.Decompress);
+                    request = XElement.Load(inflate);
+                }
+                catch (Exception)
+                {
+                    request = XElement.Parse(Encoding.UTF8.GetString(bytes));
+                }
+            }
+            catch (Exception)
+            {
+                return Results.BadRequest("No SAMLRequest on the page this came from.");
+            }
+
+            string endpoint = page.GetLeftPart(UriPartial.Path);
+            DataRow user;
+            lock (store)
+                user = store["Users"].AsEnumerable().FirstOrDefault(u => !string.IsNullOrEmpty(login) && u.Field<string>("SsoSubject") == login
+                    && store.CompanyOf(u).Field<string>("SamlRedirectEndpoint") == endpoint);
+            if (user == null || string.IsNullOrEmpty(relayState))
+                return Results.BadRequest("The identity provider does not know " + login + ".");
+
+            var response = new XElement(samlp + "Response", new XAttribute("InResponseTo", (string)request.Attribute("ID")),
+                new XElement(saml + "Issuer", store.CompanyOf(user)["IdentityProvider"]),
+                new XElement(samlp + "Status", new XElement(samlp + "StatusCode", new XAttribute("Value", "urn:oasis:names:tc:SAML:2.0:status:Success"))),
+                new XElement(saml + "Assertion", new XElement(saml + "Subject", new XElement(saml + "NameID", login))));
+            MasterService.KeepSamlResponse(store, relayState, Convert.ToBase64String(Encoding.UTF8.GetBytes(response.ToString())));
+            return Results.Redirect((string)request.Attribute("AssertionConsumerServiceURL"));
         }
 
         /// <summary>

@@ -211,13 +211,14 @@ namespace ObviLin.Server
             var user = store.UserByToken(Token);
             var r = VisibleReport(user, ReportID);
             var author = store.UserByID(r.Field<long>("AuthorUserID"));
-            var expenses = ReportExpenses(ReportID).ToList();
+            var expenses = CountedExpenses(ReportID).ToList();
             decimal total = expenses.Sum(e => e.Field<decimal>("Total"));
+            decimal advance = ReportExpenses(ReportID).Where(e => Val(e, "IsCashAdvance", false)).Sum(e => e.Field<decimal>("Total"));
             string currency = (string)store.CurrencyByID(author.Field<long>("DefaultCurrencyID"))["CountryLetterCode"];
 
             var details = Store.NewTable("ReportDetails", "ID:Int64", "ReportTitle", "Summary", "FirstName", "LastName", "Total:Decimal", "UserCashAdvance:Decimal", "CompanyPaidDirect:Decimal",
                 "PaidByEmployee:Decimal", "Settlement:Decimal", "CurrencyCode", "UserCurrency");
-            details.Rows.Add(r["ID"], r["ReportTitle"], r["Summary"], author["FirstName"], author["LastName"], total, 0m, 0m, total, total, currency, currency);
+            details.Rows.Add(r["ID"], r["ReportTitle"], r["Summary"], author["FirstName"], author["LastName"], total, advance, 0m, total, total - advance, currency, currency);
 
             var approvers = Store.NewTable("Approvers", "UserID:Int64", "FirstName", "LastName", "ApprovalCount:Int64", "DateTime:DateTime", "IsAccounting:Boolean");
             var approver = store.UserByID(r.Field<long>("ApproverUserID"));
@@ -252,7 +253,7 @@ namespace ObviLin.Server
             head.TableName = "Report";
             head.Columns.Add("UserCurrency");
             head.Rows[0]["UserCurrency"] = head.Rows[0]["CountryLetterCode"];
-            return Store.Reply(head, CategoryTable(ReportExpenses(ReportID).ToList()));
+            return Store.Reply(head, CategoryTable(CountedExpenses(ReportID).ToList()));
         }
 
         /// <summary>
@@ -413,6 +414,12 @@ namespace ObviLin.Server
         IEnumerable<DataRow> ReportExpenses(long reportID)
         {
             return store["Expenses"].AsEnumerable().Where(e => e.Field<long>("ReportID") == reportID).OrderBy(e => e.Field<long>("ID"));
+        }
+
+        /// <summary>What the summary and graph count: each expense once (a split parent, not again through its splits), no cash advances (signed apart).</summary>
+        IEnumerable<DataRow> CountedExpenses(long reportID)
+        {
+            return ReportExpenses(reportID).Where(e => !IsSplit(e) && !Val(e, "IsCashAdvance", false));
         }
 
         DataRow ExpenseByID(long id)

@@ -19,6 +19,13 @@ namespace ObviLin.Server
             string relayState = form["RelayState"], response = form["SAMLResponse"];
             if (string.IsNullOrEmpty(relayState) || string.IsNullOrEmpty(response))
                 return Results.BadRequest("SAMLResponse and RelayState are required.");
+            KeepSamlResponse(store, relayState, response);
+            return Results.Content("<html><body>Signed in. You can return to the app.</body></html>", "text/html");
+        }
+
+        /// <summary>Keeps a SAMLResponse under its RelayState, in place of an earlier one.</summary>
+        public static void KeepSamlResponse(Store store, string relayState, string response)
+        {
             lock (store)
             {
                 var responses = store["SamlResponses"];
@@ -26,7 +33,6 @@ namespace ObviLin.Server
                     responses.Rows.Remove(old);
                 responses.Rows.Add(relayState, response, DateTime.UtcNow);
             }
-            return Results.Content("<html><body>Signed in. You can return to the app.</body></html>", "text/html");
         }
 
         /// <summary>

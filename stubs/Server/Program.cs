@@ -57,6 +57,7 @@ namespace ObviLin.Server
             }).RequireHost(StatusHost);
 
             app.MapPost("/app/public/login_SAML.aspx", (HttpContext context) => MasterService.ReceiveSamlResponse(context, store));
+            app.MapGet("/saml/signin", (HttpContext context) => AuthenticationService.SamlProviderSignIn(context, store));
 
             app.MapPost(WalletFileEndpoints.UploadPath, (HttpRequest request) => WalletFileEndpoints.Upload(request, store));
             app.MapGet(WalletFileEndpoints.FilePath, (HttpRequest request) => WalletFileEndpoints.Download(request, store));

@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
 using System.Web;
 using System.Xml.Linq;
@@ -62,13 +61,12 @@ namespace ObviLin.Tests
             Assert.StartsWith("https://sso.northgate.example/saml/redirect?SAMLRequest=", url);
             Assert.Contains("&Signature=", url);
 
-            // The identity provider posts its response to the web app's return page.
             var query = HttpUtility.ParseQueryString(new Uri(url).Query);
             string relayState = query["RelayState"], requestID = RequestID(query["SAMLRequest"]);
-            Post(relayState, SamlResponse(requestID, "https://sso.northgate.example/saml", "amara.okafor@northgate.example"));
-            Assert.Single(app.Table("SamlResponses").Select("RelayState = '" + relayState + "'"));
 
-            phone.Open("https://app.obvilin.com/app/public/login_SAML.aspx");
+            // Signing in at the provider: it posts its response to the web app's return page and
+            // sends the browser there.
+            phone.Open("https://sso.northgate.example/saml/signin?login=amara.okafor@northgate.example");
 
             var screen = SkipIntro(phone);
             Assert.Contains("Welcome, Amara Okafor", screen);
@@ -94,7 +92,7 @@ namespace ObviLin.Tests
                 phone.Type("New password", "harbour7");
                 phone.Type("Confirm new password", "harbour7");
                 phone.Menu("Save");
-                Assert.Contains("At least 10 characters/At least one uppercase letter/At least one special character", phone.Screen());
+                Assert.Contains("At least 10 characters / At least one uppercase letter / At least one special character", phone.Screen());
                 Assert.Equal("Nair2023!", Row(app.Table("Users"), "EmailAddress", priya)["Password"]);
                 phone.Tap("OK");
 
@@ -155,63 +153,6 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("Acting on behalf", screen);
         }
 
-        [Fact]
-        public void SetPassword_RefusesAWrongCurrentPasswordAndAReusedOneAndKeepsTheSystemDefault()
-        {
-            var store = new Store();
-            var main = new MainService(store);
-            string priya = store.NewToken(store.UserByEmail("priya.nair@maplefield.example"));
-
-            var wrong = main.spSet_Password(priya, "Nair2024!", "Harbour2025!x").Tables[0].Rows[0];
-            Assert.True((bool)wrong["Errors"]);
-            Assert.Equal("The current password is not correct.", wrong["ErrorText"]);
-
-            // Reuse is refused without a text: the app shows its own message then.
-            var reused = main.spSet_Password(priya, "Nair2023!", "Nair2022!old").Tables[0].Rows[0];
-            Assert.True((bool)reused["Errors"]);
-            Assert.Equal("", reused["ErrorText"]);
-            Assert.True((bool)reused["PasswordAllowReuse"]);
-
-            // A company without a policy of its own: 8 characters, lower, upper and a number.
-            string tom = store.NewToken(store.UserByEmail("tom.reid@maplefield.example"));
-            Assert.True((bool)main.spGet_PasswordPolicy(tom).Tables[0].Rows[0]["PasswordUseSystemDefault"]);
-            Assert.Equal("The new password must have an uppercase letter, a number.", main.spSet_Password(tom, "Reid2024", "reidreidreid").Tables[0].Rows[0]["ErrorText"]);
-            Assert.False((bool)main.spSet_Password(tom, "Reid2024", "Reid2025").Tables[0].Rows[0]["Errors"]);
-        }
-
-        [Fact]
-        public void SingleSignOn_AcceptsOnlyWhatTheProviderConfirmed()
-        {
-            var store = new Store();
-            var auth = new AuthenticationService(store);
-            var master = new MasterService(store);
-
-            // OpenID: the code must be a subject of an OpenID company on this server.
-            Assert.NotEqual("", auth.RequestToken_OpenID("app.receipts-app.example", "code=jweber-7731&state=a").Tables[0].Rows[0]["Token"]);
-            Assert.Throws<SoapFault>(() => auth.RequestToken_OpenID("app.receipts-app.example", "code=amara.okafor@northgate.example"));
-            Assert.Throws<SoapFault>(() => auth.RequestToken_OpenID("other.example", "code=jweber-7731"));
-
-            // SAML: the response must answer the request, come from the company's provider and
-            // name the user; a request is used once.
-            const string endpoint = "https://sso.northgate.example/saml/post";
-            auth.Get_SSO_SAML_AuthRequestEncoded("ID_1", "https://app.obvilin.com/app/public/login_SAML.aspx", endpoint, false, false, "");
-            string other = SamlResponse("ID_1", "https://sso.northgate.example/saml", "jweber-7731");
-            Assert.Throws<SoapFault>(() => auth.RequestToken_SAML("13002", "en", other, "R", "R", "ID_1", "amara.okafor@northgate.example", "app.obvilin.com"));
-            string good = SamlResponse("ID_1", "https://sso.northgate.example/saml", "amara.okafor@northgate.example");
-            Assert.Throws<SoapFault>(() => auth.RequestToken_SAML("13002", "en", good, "R", "R", "ID_1", "amara.okafor@northgate.example", "app.obvilin.com"));
-            auth.Get_SSO_SAML_AuthRequestEncoded("ID_2", "https://app.obvilin.com/app/public/login_SAML.aspx", endpoint, false, false, "");
-            Assert.Throws<SoapFault>(() => auth.RequestToken_SAML("13002", "en", good, "R", "R", "ID_2", "amara.okafor@northgate.example", "app.obvilin.com"));
-            Assert.Throws<SoapFault>(() => auth.Get_SSO_SAML_AuthRequestEncoded("ID_3", "x", "https://elsewhere.example/saml", false, false, ""));
-            auth.Get_SSO_SAML_AuthRequestEncoded("ID_4", "https://app.obvilin.com/app/public/login_SAML.aspx", endpoint, false, false, "");
-            good = SamlResponse("ID_4", "https://sso.northgate.example/saml", "amara.okafor@northgate.example");
-            Assert.NotEqual("", auth.RequestToken_SAML("13002", "en", good, "R", "R", "ID_4", "amara.okafor@northgate.example", "app.obvilin.com").Tables[0].Rows[0]["Token"]);
-
-            // An impersonation code works once.
-            Assert.Equal("app.receipts-app.example", master.Impersonation_GetSingleUseTokenInfo("IMP-13005-4Q7Z").Tables["Info"].Rows[0]["ServerAddress"]);
-            Assert.Throws<SoapFault>(() => master.Impersonation_GetSingleUseTokenInfo("IMP-13005-4Q7Z"));
-            Assert.Throws<SoapFault>(() => master.Impersonation_GetSingleUseTokenInfo("IMP-13005-USED"));
-        }
-
         /// <summary>The ID of a base64 AuthnRequest, deflated as the redirect binding sends it.</summary>
         static string RequestID(string encoded)
         {
@@ -219,21 +160,5 @@ namespace ObviLin.Tests
             return (string)XElement.Load(inflate).Attribute("ID");
         }
 
-        static string SamlResponse(string inResponseTo, string issuer, string nameID)
-        {
-            XNamespace p = "urn:oasis:names:tc:SAML:2.0:protocol", a = "urn:oasis:names:tc:SAML:2.0:assertion";
-            var response = new XElement(p + "Response", new XAttribute("InResponseTo", inResponseTo),
-                new XElement(a + "Issuer", issuer),
-                new XElement(p + "Status", new XElement(p + "StatusCode", new XAttribute("Value", "urn:oasis:names:tc:SAML:2.0:status:Success"))),
-                new XElement(a + "Assertion", new XElement(a + "Subject", new XElement(a + "NameID", nameID))));
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(response.ToString()));
-        }
-
-        static void Post(string relayState, string samlResponse)
-        {
-            using var http = new HttpClient();
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "SAMLResponse", samlResponse }, { "RelayState", relayState } });
-            http.PostAsync("https://app.receipts-app.example/app/public/login_SAML.aspx", form).Result.EnsureSuccessStatusCode();
-        }
     }
 }

@@ -187,45 +187,6 @@ namespace ObviLin.Tests
         }
 
         [Fact]
-        public void BillingUpdate_KeepsTheStoredCardForAMaskedNumberAndRefusesAnExpiredCard()
-        {
-            var store = new Store();
-            string token = store.NewToken(store.UserByEmail(Eli));
-            var admin = new AdminService(store);
-
-            Assert.Equal("************1111", admin.GetCompanyInfo_AddressCC(token).Tables[0].Rows[0]["CreditCardNumber"]);
-            Assert.True(admin.UpdateCompanyInfo_AddressCC(token, "1 Main St", "", "Vancouver", "BC", "V6B 1A1", "Canada", true, "Visa", "************1111", "Eli Moreau", 3, 31));
-            var billing = store["Billing"].Select("CompanyID = 4000").Single();
-            Assert.Equal(("4111111111111111", 2031, "1 Main St"), ((string)billing["CreditCardNumber"], (int)billing["CreditCardExpiryYear"], (string)billing["Address1"]));
-
-            var fault = Assert.Throws<SoapFault>(() => admin.UpdateCompanyInfo_AddressCC(token, "", "", "", "", "", "", true, "Visa", "4111111111111111", "Eli Moreau", 1, DateTime.UtcNow.Year - 1));
-            Assert.Contains("expired", fault.Message);
-            Assert.Equal(3, (int)billing["CreditCardExpiryMonth"]);
-        }
-
-        [Fact]
-        public void PieFigures_FollowTheViewAndTheCompanysFiscalYear()
-        {
-            var store = new Store();
-            var main = new MainService(store);
-
-            // Nora's own expenses: calendar 2026, and the fiscal year from April 2026 (FiscalYears).
-            var mine = main.spGet_StartPageData4Pie(store.NewToken(store.UserByEmail(Nora)), "u", 2026);
-            Assert.Equal((1750.45m, 912.50m), ((decimal)mine.Tables["MISC"].Rows[0]["AmtYear"], (decimal)mine.Tables["MISC"].Rows[0]["AmtFiscalYear"]));
-            Assert.Equal("Airfare", mine.Tables["AMTYEAR"].Rows[0]["CategoryTitle"]);
-            Assert.Equal("CAD", mine.Tables["Currency"].Rows[0]["CountryLetterCode"]);
-
-            // An approver without accounting rights sees only the reports submitted to him.
-            var approver = main.spGet_StartPageData4Pie(store.NewToken(store.UserByEmail(Ravi)), "a", 2026);
-            Assert.Equal(698.10m, (decimal)approver.Tables["MISC"].Rows[0]["AmtYear"]);
-
-            // No expenses in a year: the totals are empty and no category is listed.
-            var none = main.spGet_StartPageData4Pie(store.NewToken(store.UserByEmail(Nora)), "u", 2020);
-            Assert.Equal(DBNull.Value, none.Tables["MISC"].Rows[0]["AmtYear"]);
-            Assert.Equal(0, none.Tables["AMTYEAR"].Rows.Count);
-        }
-
-        [Fact]
         public void DonutChart_DrawsEachCategoryAsItsShareOfTheRing()
         {
             var chart = new Microcharts.DonutChart

@@ -92,7 +92,7 @@ namespace ObviLin.Tests
             phone.Menu("Menu");
             phone.Tap("Save");
 
-            Assert.Contains("Please complete the following://Category//Save anyway?", phone.Screen());
+            Assert.Contains("Please complete the following: / Category / Save anyway?", phone.Screen());
             phone.Tap("Cancel");
             Assert.Equal(before, Expenses("AuthorID = 5001").Length);
         }

@@ -43,6 +43,7 @@ namespace ObviLin.Tests
         {
             using var phone = app.SignedIn(Jo, "Reyes2024");
             phone.Tap("My Reports");
+            phone.Menu("Receipt Quality");
             phone.Tap("New Report");
             phone.Type("Name", "Toronto sales trip");
             phone.Type("Client", "Northwind");
@@ -59,12 +60,14 @@ namespace ObviLin.Tests
             phone.Tap("Ottawa workshop");
             phone.Tap("tab 2");
             Assert.Contains("Report total\n  $107.50 CAD", Screen(phone));
+            phone.Menu("Menu");
             phone.Tap("Submit report");
             phone.Tap("Submit");
 
             screen = Screen(phone);
             Assert.StartsWith("== MyReportPage", screen);
             Assert.DoesNotContain("Ottawa workshop", screen);
+            phone.Menu("Receipt Quality");
             phone.Tap(SubmittedTab);
             Assert.Contains("Ottawa workshop Jo Reyes", Screen(phone));
             Assert.Equal(1, Report(7001)["Status"]);
@@ -78,6 +81,7 @@ namespace ObviLin.Tests
             phone.Tap("Approve Reports");
             Assert.Contains("Quebec City offsite", Screen(phone));
             phone.Tap("Quebec City offsite");
+            phone.Menu("Menu");
             phone.Tap("Approve report");
             phone.Tap("Approve");
 
@@ -86,6 +90,7 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("Quebec City offsite", screen);
             Assert.Equal(2, Report(7002)["Status"]);
             Assert.Equal(3, Expense(7003)["ExpenseState"]);
+            phone.Menu("More");
             phone.Tap("Approved reports");
             screen = Screen(phone);
             Assert.StartsWith("== ApprovedReportPage", screen);

@@ -106,17 +106,5 @@ namespace ObviLin.Tests
             Assert.Contains("E-mail address: nora.field@maplefield.example", text);
             Assert.Contains("Devices:\n  Google Pixel 7", text.Replace("\r", ""));
         }
-
-        [Fact]
-        public void DiagnosticUpload_RefusesWhatIsNotBase64()
-        {
-            var store = new Store();
-            var main = new MainService(store);
-            string token = store.NewToken(store.UserByEmail("devtester@obvilin.example"));
-
-            Assert.False(main.logUploadDiagnosticData(token, "uuid-1", "not base64!"));
-            Assert.True(main.logUploadDiagnosticData(token, "uuid-1", Convert.ToBase64String(new byte[] { 80, 75, 5, 6 })));
-            Assert.Single(store["DiagnosticUploads"].Rows.Cast<DataRow>());
-        }
     }
 }

@@ -33,6 +33,7 @@ namespace ObviLin.Tests
             using var phone = app.SignedIn(Casey, "Morgan2024");
             phone.Tap("My Reports");
             phone.Tap("Toronto conference");
+            phone.Menu("Menu");
             phone.Tap("Select");
             phone.Tap("Canoe Restaurant");
             phone.Tap("Split");
@@ -40,12 +41,18 @@ namespace ObviLin.Tests
             phone.Tap("Meals");
             phone.Type("Total", "60.00");
             Assert.Contains("Expense remaining\n  $40.00", phone.Screen());
+            // The label turns the switch on, then reaches the picker beside it.
+            phone.Tap("Billable source");
+            phone.Tap("Billable source");
+            phone.Tap("Northwind Foods");
+            Assert.Contains("Billable source\n  (on) \n  Northwind Foods\n  GL Code\n  (off)", phone.Screen());
             phone.Menu("Save");
 
             // The second split, from the expense's own page; more than is left is refused.
             phone.Back();
             phone.Tap("Toronto conference");
             phone.Tap("Canoe Restaurant");
+            phone.Menu("Menu");
             phone.Tap("Split expense");
             phone.Tap("Category");
             phone.Tap("Hotel");
@@ -63,11 +70,12 @@ namespace ObviLin.Tests
             var splits = Expenses("ParentID = 6001");
             Assert.Equal(new[] { 60.00m, 40.00m }, splits.Select(s => s.Field<decimal>("Total")));
             Assert.Equal(new[] { 3L, 2L }, splits.Select(s => s.Field<long>("CategoryID")));
+            Assert.Equal(new[] { 6001L, 0L }, splits.Select(s => s.Field<long>("BillableSourceID")));
             Assert.All(splits, s => Assert.Equal(6001L, s["ReportID"]));
             Assert.Equal(100.00m, Expenses("ID = 6001")[0]["Total"]);
             var screen = phone.Screen();
             Assert.Contains("Meals | March 4, 2025 | Canoe Restaurant | Amount: $100.00 CAD | Unsubmitted\n"
-                + "  - [ ]  | Split | Meals | Split for Maplefield Consulting | Split amount: $60.00 CAD\n"
+                + "  - [ ]  | Split | Meals | Split for Northwind Foods | Split amount: $60.00 CAD\n"
                 + "  - [ ]  | Split | Hotel | Split for Maplefield Consulting | Split amount: $40.00 CAD\n", screen);
         }
 
@@ -77,6 +85,7 @@ namespace ObviLin.Tests
             using var phone = app.SignedIn(Casey, "Morgan2024");
             phone.Tap("My Reports");
             phone.Tap("Ottawa training");
+            phone.Menu("Menu");
             phone.Tap("Select");
             phone.Tap("Split for Northwind Foods");
             phone.Tap("Split for Prairie Grain Co-op");
@@ -102,9 +111,11 @@ namespace ObviLin.Tests
             using var phone = app.SignedIn(Casey, "Morgan2024");
             phone.Tap("My Reports");
             phone.Tap("Montreal trade show");
+            phone.Menu("Menu");
             phone.Tap("Cash Advance");
             phone.Type("Amount issued", "500.00");
             phone.Menu("Save");
+            phone.Menu("Menu");
             phone.Tap("Cash Advance Return");
             Assert.Contains("Cash advance remaining\n  $500.00", phone.Screen());
             phone.Type("Amount returned", "120.00");
@@ -195,6 +206,24 @@ namespace ObviLin.Tests
             long returnID = store["Expenses"].Select("ReportID = 6003 AND Total < 0")[0].Field<long>("ID");
             Assert.Equal(-120m, service.emGet_CashAdvance(token, returnID, 0).Tables["CashAdvance"].Rows[0]["Total"]);
             Assert.Throws<SoapFault>(() => service.emGet_CashAdvance(token, 6001, 0));
+        }
+
+        /// <summary>The summary and graph count the split hotel once; cash advances add up apart, signed.</summary>
+        [Fact]
+        public void Summary_CountsASplitExpenseOnce_AndTheCashAdvancesWithTheirSigns()
+        {
+            var (service, store, token) = Service();
+            foreach (var total in new[] { 400m, -100m })
+                service.emAddChange_ExpenseItem3(token, 0, true, 0, 0, total, true, "", 1, "", "", 0, 1, total, 0, 0, 0, 0, 6002, 0, 0, 6001,
+                    System.DateTime.Today, 0, "", null, 0, false, false, false, 0, false, "", "", "");
+
+            var summary = service.emGet_ReportView_Summary(token, 6002);
+            var details = summary.Tables["ReportDetails"].Rows[0];
+            Assert.Equal(350m, details["Total"]);
+            Assert.Equal(300m, details["UserCashAdvance"]);
+            Assert.Equal(50m, details["Settlement"]);
+            Assert.Equal(new[] { 300m, 50m }, summary.Tables["Categories"].AsEnumerable().Select(c => c.Field<decimal>("Total")));
+            Assert.Equal(350m, service.emGet_ReportView_Graph(token, 6002).Tables["Categories"].AsEnumerable().Sum(c => c.Field<decimal>("Total")));
         }
     }
 }

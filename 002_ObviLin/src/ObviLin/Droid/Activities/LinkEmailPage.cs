@@ -37,6 +37,8 @@ namespace ObviLin.Droid.Activities
 
         TextView lblHelp;
 
+        ItemTouchHelper listener;
+
         public LinkEmailPage() : base(false)
         {
         }
@@ -212,7 +214,9 @@ namespace ObviLin.Droid.Activities
 
                 // A new ItemTouchHelper is attached on every reload that finds rows.
                 var swipelistener = new LinkEmailSwipeCallback(adapter, this);
-                var listener = new ItemTouchHelper(swipelistener);
+                // The helper of the previous load is detached: it holds the old adapter.
+                listener?.AttachToRecyclerView(null);
+                listener = new ItemTouchHelper(swipelistener);
                 listener.AttachToRecyclerView(dataListView);
             }
             RefreshMenuList();

@@ -24,6 +24,7 @@ namespace ObviLin.Droid.Activities
         Controls.MenuList menuList;
         IMenuItem btnMenu;
         MyTransactionAdapter adapter;
+        AndroidX.RecyclerView.Widget.ItemTouchHelper swipeTouchHelper;
         List<TransactionEntity> transactionList;
         List<VerifyDataEntity> verifyData;
         List<UserEntity> userAuthoringList;
@@ -458,7 +459,9 @@ namespace ObviLin.Droid.Activities
             {
                 // swipe to delete - remove only
                 Controls.CommonSwipeCallback swipeHandler = new MyTransactionSwipeCallback(adapter, this);
-                AndroidX.RecyclerView.Widget.ItemTouchHelper swipeTouchHelper = new AndroidX.RecyclerView.Widget.ItemTouchHelper(swipeHandler);
+                // The helper of the previous load is detached: it holds the old adapter.
+                swipeTouchHelper?.AttachToRecyclerView(null);
+                swipeTouchHelper = new AndroidX.RecyclerView.Widget.ItemTouchHelper(swipeHandler);
                 swipeTouchHelper.AttachToRecyclerView(dataListView);
 
                 if (!isTrashMode)

@@ -1,0 +1,79 @@
+using System;
+using System.Data;
+using SharedCode;
+using SharedCode.Entity;
+using Xunit;
+
+namespace ObviLin.Tests
+{
+    /// <summary>
+    /// The app's own rules that the jobs rest on: rows of the web services' DataSets become
+    /// entities, amounts are rounded and shown by currency, e-mail addresses are checked before
+    /// sign-in, and trip distances are measured.
+    /// </summary>
+    public class RuleTests
+    {
+        [Fact]
+        public void Rows_BecomeEntitiesByColumnName()
+        {
+            var t = new DataTable();
+            t.Columns.Add("ID", typeof(int));
+            t.Columns.Add("ParentID", typeof(long));
+            t.Columns.Add("VendorTitle", typeof(string));
+            t.Columns.Add("DateIncurred", typeof(string));
+            t.Columns.Add("NotAProperty", typeof(string));
+            t.Rows.Add(7, 3L, "Acme", "2026-03-10", "x");
+            t.Rows.Add(8, DBNull.Value, DBNull.Value, "2026-03-11", "y");
+
+            var list = t.CreateListFromTable<ExpenseEntity>();
+
+            Assert.Equal(7L, list[0].ID);
+            Assert.Equal(3L, list[0].ParentID);
+            Assert.Equal("Acme", list[0].VendorTitle);
+            Assert.Equal(new DateTime(2026, 3, 10), list[0].DateIncurred);
+            // DBNull leaves the property as it was.
+            Assert.Null(list[1].ParentID);
+            Assert.Null(list[1].VendorTitle);
+            // A list of ids takes each row's first column.
+            Assert.Equal(new long[] { 3 }, Ids(3L).CreateListFromTable<long>());
+        }
+
+        static DataTable Ids(long id)
+        {
+            var t = new DataTable();
+            t.Columns.Add("ID", typeof(long));
+            t.Rows.Add(id);
+            return t;
+        }
+
+        [Fact]
+        public void Amounts_RoundAwayFromZeroAndShowInTheCurrencysCulture()
+        {
+            Assert.Equal(2.35m, Currency.Round(2.345m, 2));
+            Assert.Equal(-2.35m, Currency.Round(-2.345m, 2));
+            Assert.Equal(3m, Currency.Round(2.5m, 0));
+
+            Assert.Equal("$1,234.50", Currency.GetCurrencyString(1234.5m, "USD"));
+            Assert.Equal("$1,234.50 USD", Currency.GetCurrencyString(1234.5m, "USD", showCurrencyCode: true));
+            Assert.Equal("$1.125", Currency.GetCurrencyString(1.125m, "USD", keepPrecision: true));
+            Assert.Equal("1.234,50 €", Currency.GetCurrencyString(1234.5m, "EUR").Replace('\u00a0', ' '));
+        }
+
+        [Fact]
+        public void EmailAddresses_AreCheckedAsTyped()
+        {
+            Assert.True(Tools.IsValidEmail("sam.taylor@maplefield.example"));
+            Assert.False(Tools.IsValidEmail("Sam <sam.taylor@maplefield.example>"));
+            Assert.False(Tools.IsValidEmail("sam.taylor"));
+            Assert.False(Tools.IsValidEmail(""));
+        }
+
+        [Fact]
+        public void Distance_IsMeasuredOnTheEarthsSurface()
+        {
+            // A degree of latitude on the 6378137 m sphere.
+            Assert.Equal(111319.5, Tools.HaversineInMeter(0, 0, 1, 0), 1);
+            Assert.Equal(0, Tools.HaversineInMeter(43.65, -79.38, 43.65, -79.38));
+        }
+    }
+}
