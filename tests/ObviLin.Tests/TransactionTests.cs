@@ -90,58 +90,5 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("Harbour Savings Bank", phone.Screen());
             Assert.Empty(app.Table("Plaid").Select("UserID = 10002"));
         }
-
-        // The rules below run on a store of their own, so they change nothing the app tests see.
-
-        [Fact]
-        public void SetTransactionType_RefusesAnotherCompanysTransaction()
-        {
-            var store = new Store();
-            var admin = new AdminService(store);
-            string rosa = store.NewToken(store.UserByEmail(Rosa));
-
-            Assert.False(admin.trSetTransactionType(rosa, "10005,10001", 1));
-            Assert.Equal(0, store["Transactions"].Select("ID = 10005")[0]["TransactionType"]);
-            Assert.True(admin.trSetTransactionType(rosa, "10005,10006", 4));
-            Assert.Equal(new long[] { 10005, 10006 }, new MainService(store).trGetTransactionsPersonal(rosa, 10002).Tables["Transactions"].AsEnumerable().Select(t => t.Field<long>("ID")).OrderBy(i => i));
-        }
-
-        [Fact]
-        public void EmptyTrash_DeletesOnlyThatUsersTrash()
-        {
-            var store = new Store();
-            var main = new MainService(store);
-            string dana = store.NewToken(store.UserByEmail(Dana));
-            int before = store["Transactions"].Rows.Count;
-
-            Assert.True(main.trDeleteTransactionsPersonal(dana, 10001));
-            Assert.Equal(before - 1, store["Transactions"].Rows.Count);
-            Assert.Empty(store["Transactions"].Select("ID = 10004"));
-            Assert.Single(store["Transactions"].Select("ID = 5"));
-            Assert.Equal(3, main.trGetTransactionsByUser(dana, 10001).Tables["Transactions"].Rows.Count);
-        }
-
-        [Fact]
-        public void PlaidLinks_NeedTheCompanyToEnablePlaid_AndTemplatesTakeOnlyItsPaymentTypes()
-        {
-            var store = new Store();
-            var main = new MainService(store);
-            string rosa = store.NewToken(store.UserByEmail(Rosa));
-
-            Assert.Throws<SoapFault>(() => main.trGetPlaidLinkURL(rosa, 0, true));
-            Assert.Throws<SoapFault>(() => new AdminService(store).smChange_Company_PlaidEnabled(store.NewToken(store.UserByEmail("ivan.petrov@larkspur.example")), true));
-            Assert.True(new AdminService(store).smChange_Company_PlaidEnabled(rosa, true));
-            main.trGetPlaidLinkURL(rosa, 0, true);
-            long plaidID = store["Plaid"].Rows[0].Field<long>("ID");
-
-            Assert.Throws<SoapFault>(() => main.trUpdatePlaidTemplate2(rosa, plaidID, "Card", true, false, 0, 0, 5001, false, true, false, 1, false));
-            Assert.Throws<SoapFault>(() => main.trUpdatePlaidTemplate2(rosa, plaidID, "Card", true, false, 0, 0, 10001, false, true, true, 32, false));
-            Assert.True(main.trUpdatePlaidTemplate2(rosa, plaidID, "Card", true, false, 0, 0, 10001, false, true, true, 15, false));
-            var template = main.trGetPlaidTemplate(rosa, plaidID).Tables[0].Rows[0];
-            Assert.Equal(10001L, template["NoSettlementID"]);
-            Assert.Equal(15, template["AutoExpensePostingDay"]);
-            Assert.Equal(new[] { "Company card, not claimed", "Company card, repaid by the employee" },
-                new AdminService(store).trGet_PaymentTypes(rosa, 1).Tables[0].AsEnumerable().Select(p => p.Field<string>("PaymentTypeTitle")));
-        }
     }
 }

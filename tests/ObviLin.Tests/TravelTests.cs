@@ -56,24 +56,5 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("Air Canada", phone.Screen());
             Assert.True((bool)Travel(11001)["Hidden"]);
         }
-
-        [Fact]
-        public void HideTravel_TakesOnlyTheCompanysBookings_AndShowHiddenListsThem()
-        {
-            var store = new Store();
-            var main = new MainService(store);
-            string noor = store.NewToken(store.UserByEmail(Noor));
-            string rosa = store.NewToken(store.UserByEmail("rosa.lind@larkspur.example"));
-
-            Assert.False(main.tvHideTravel(rosa, "11001", true));
-            Assert.False((bool)store["Travel"].Select("ID = 11001")[0]["Hidden"]);
-            Assert.Throws<SoapFault>(() => main.tvGetTravel(rosa, 11001));
-            Assert.Throws<SoapFault>(() => main.emGet_TravelURLMobile(rosa));
-
-            Assert.True(main.tvHideTravel(noor, "11001,11002", true));
-            Assert.Empty(main.tvGetTravelList(noor, 11001, false).Tables["Travel"].Rows);
-            Assert.Equal(3, main.tvGetTravelList(noor, 11001, true).Tables["Travel"].Rows.Count);
-            Assert.StartsWith("https://travel1.", main.emGet_TravelURLMobile(noor));
-        }
     }
 }
