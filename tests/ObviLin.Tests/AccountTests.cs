@@ -136,7 +136,7 @@ namespace ObviLin.Tests
             using var phone = app.SignedIn("support.desk@obvilin.example", "Desk2024");
             phone.Tap("Settings");
             phone.Tap("Switch User");
-            phone.Menu("Move");
+            phone.Menu("Act on behalf of");
             phone.Scan("IMP-13005-4Q7Z");
             phone.Tap("Act on behalf of");
 

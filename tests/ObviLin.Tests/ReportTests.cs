@@ -16,8 +16,6 @@ namespace ObviLin.Tests
     {
         const string Jo = "jo.reyes@maplefield.example";
         const string Max = "max.olsen@maplefield.example";
-        // The Submitted button of My Reports shows string m_174, whose text reads "Cancel" (its other uses).
-        const string SubmittedTab = "Cancel";
         readonly AppFixture app;
         readonly ITestOutputHelper output;
 
@@ -43,7 +41,7 @@ namespace ObviLin.Tests
         {
             using var phone = app.SignedIn(Jo, "Reyes2024");
             phone.Tap("My Reports");
-            phone.Menu("Receipt Quality");
+            phone.Menu("Menu");
             phone.Tap("New Report");
             phone.Type("Name", "Toronto sales trip");
             phone.Type("Client", "Northwind");
@@ -67,8 +65,8 @@ namespace ObviLin.Tests
             screen = Screen(phone);
             Assert.StartsWith("== MyReportPage", screen);
             Assert.DoesNotContain("Ottawa workshop", screen);
-            phone.Menu("Receipt Quality");
-            phone.Tap(SubmittedTab);
+            phone.Menu("Menu");
+            phone.Tap("Submitted");
             Assert.Contains("Ottawa workshop Jo Reyes", Screen(phone));
             Assert.Equal(1, Report(7001)["Status"]);
             Assert.Equal(5, Expense(7002)["ExpenseState"]);

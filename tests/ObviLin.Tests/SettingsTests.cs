@@ -34,8 +34,7 @@ namespace ObviLin.Tests
             using (var phone = app.SignedIn(nora, "Field2024"))
             {
                 phone.Tap("Settings");
-                // The row's title string is shared with another screen, so it is found by its status.
-                phone.Tap("Status: Medium");
+                phone.Tap("Receipt Quality");
                 phone.Tap("High");
                 Assert.Contains("Status: High", phone.Screen());
 
@@ -66,7 +65,7 @@ namespace ObviLin.Tests
             // A refused impersonation code is an error the app keeps in its database.
             phone.Tap("Settings");
             phone.Tap("Switch User");
-            phone.Menu("Move");
+            phone.Menu("Act on behalf of");
             phone.Scan("IMP-13005-USED");
             phone.Tap("Act on behalf of");
             Assert.Contains(message, phone.Screen());
@@ -98,7 +97,7 @@ namespace ObviLin.Tests
         {
             using var phone = app.SignedIn("nora.field@maplefield.example", "Field2024");
             phone.Tap("Settings");
-            phone.Tap("Unsubmitted");
+            phone.Tap("My personal information");
 
             var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PersonalInformation.txt");
             var text = File.ReadAllText(file);

@@ -1664,7 +1664,7 @@ using System.Threading.Tasks;
                 catch (Exception e)
                 {
                     loading?.Hide();
-                    Popup.Alert(Lang.Text("m_643"));
+                    Popup.Alert(Lang.Text("m_147"));
                     DbController.AddError(e);
                 }
 

@@ -195,7 +195,7 @@ namespace SharedCode.Controller
             }
 			else
             {
-				Popup.Action(Lang.Text("m_509"), new PopupAction[]
+				Popup.Action(Lang.Text("delete_trip"), new PopupAction[]
 				{
 					Popup.AlertAction(Lang.Text("m_089"), () =>
 					{

@@ -476,7 +476,7 @@ namespace SharedCode.Controller
                     }
                     else if (entity.Errors && string.IsNullOrEmpty(entity.ErrorText) && entity.PasswordAllowReuse)
                     {
-                        Popup.Alert(Lang.Text("m_191"));
+                        Popup.Alert(Lang.Text("password_policy_no_reuse"));
                         callback?.Invoke();
                     }
                 }

@@ -713,7 +713,7 @@ namespace SharedCode.Controller
 		{
 			try {
 
-				Popup.CheckboxDialog(Lang.Text("m_204"), new PopupAction[] {
+				Popup.CheckboxDialog(Lang.Text("m_778"), new PopupAction[] {
 									Popup.AlertAction(
 										Lang.Text("m_315") + (string.IsNullOrEmpty(r.Vendor) ? "" : " (" + r.Vendor + ")"),
 										0L,		// Vendor

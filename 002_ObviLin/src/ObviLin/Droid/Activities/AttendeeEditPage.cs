@@ -67,7 +67,7 @@ namespace ObviLin.Droid.Activities {
         public override bool OnCreateOptionsMenu(IMenu menu) {
             base.OnCreateOptionsMenu(menu);
 
-            btnSaveInBar = menu.Add(0, View.GenerateViewId(), 1, Resource.String.m_003).SetIcon(Resource.Drawable.ic_tick_black_24dp);
+            btnSaveInBar = menu.Add(0, View.GenerateViewId(), 1, Resource.String.m_242).SetIcon(Resource.Drawable.ic_tick_black_24dp);
             btnSaveInBar.SetShowAsAction(ShowAsAction.Always);
             // Disabled until LoadItem has built the form and validation passes.
             SetEnabledAndAlpha(btnSaveInBar, false);
@@ -83,7 +83,7 @@ namespace ObviLin.Droid.Activities {
                 // page closes straight away.
                 if(IsChanged()) {
                     Popup.Alert2(Resource.String.m_103,
-                        Popup.AlertAction(Resource.String.m_003, SaveItem),
+                        Popup.AlertAction(Resource.String.m_242, SaveItem),
                         Popup.AlertAction(Resource.String.m_097, () => { Finish(); }, ActionStyle.Cancel),
                         0,
                         false);

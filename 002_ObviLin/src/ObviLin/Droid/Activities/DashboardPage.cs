@@ -1765,7 +1765,7 @@ namespace ObviLin.Droid.Activities
 				{
 					tb.AddView(ViewItem.GenerateLine(this.Context));
 					tb.AddView(ViewItem.GenerateItem3Col(this.Context,
-						Lang.Text("m_388", new object[] { }), "100%", Currency.GetCurrencyString(total, currencyCode),
+						Lang.Text("m_298", new object[] { }), "100%", Currency.GetCurrencyString(total, currencyCode),
 						false, 15, SharedCode.Colour.C_FAFAFA, Colour.FromHex("#285eb8"),
 						15, 10, 0));
 				}

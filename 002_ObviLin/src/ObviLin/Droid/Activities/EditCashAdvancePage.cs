@@ -263,7 +263,7 @@ namespace ObviLin.Droid.Activities
                 });
             layout.AddView(projectInput);
 
-            descInput = new InputItemTextField(this, Resource.String.m_002, false, false, "",
+            descInput = new InputItemTextField(this, Resource.String.m_093, false, false, "",
                  ValidateType.EmptyText, null, SetActiveItem, allowMultiLine: true, afterEditing: () =>
                  {
                      expense.Description = descInput.GetValue();

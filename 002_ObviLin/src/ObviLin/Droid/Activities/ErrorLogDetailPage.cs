@@ -24,7 +24,7 @@ namespace ObviLin.Droid.Activities
         {
             base.OnCreate(savedInstanceState);
 
-            this.SetTitle(Resource.String.m_187);
+            this.SetTitle(Resource.String.m_112);
 
             // The fields below are read without a null check, so the ID has to match a stored
             // error.

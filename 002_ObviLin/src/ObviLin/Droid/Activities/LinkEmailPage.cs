@@ -47,7 +47,7 @@ namespace ObviLin.Droid.Activities
         {
             base.OnCreate(savedInstanceState);
 
-            SetTitle(Resource.String.m_162);
+            SetTitle(Resource.String.m_396);
 
             walletController = new WalletController();
 

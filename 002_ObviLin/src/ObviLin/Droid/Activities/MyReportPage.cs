@@ -59,12 +59,12 @@ namespace ObviLin.Droid.Activities {
                 // delete, copy and submit only when the selection allows them.
                 btnNewRpt = menuList.AddButton(this, "btnNewRpt", Resource.Drawable.ic_file_document, Lang.Text(Resource.String.m_180));
                 MenuButton btnTransaction = menuList.AddButton(this, "btnTransaction", Resource.Drawable.ic_transaction, Lang.Text(Resource.String.m_218));
-                MenuButton btnDelete = menuList.AddButton(this, "btnDelete", Resource.Drawable.ic_delete_circle, Lang.Text(Resource.String.m_114), true);
+                MenuButton btnDelete = menuList.AddButton(this, "btnDelete", Resource.Drawable.ic_delete_circle, Lang.Text(Resource.String.m_089), true);
                 MenuButton btnCopyReport = menuList.AddButton(this, "btnCopyReport", Resource.Drawable.ic_copy, Lang.Text(Resource.String.m_252), true);
                 MenuButton btnSubmitReport = menuList.AddButton(this, "btnSubmitReport", Resource.Drawable.ic_arrow_right_bold_circle, Lang.Text(Resource.String.m_172), true);
                 menuList.AddSeparator(this);
                 btnCurrent = menuList.AddButton(this, "btnCurrent", Resource.Drawable.ic_clock_outline, Lang.Text(Resource.String.m_92), false, true);
-                btnSubmitted = menuList.AddButton(this, "btnSubmitted", Resource.Drawable.ic_check_outline, Lang.Text(Resource.String.m_174));
+                btnSubmitted = menuList.AddButton(this, "btnSubmitted", Resource.Drawable.ic_check_outline, Lang.Text(Resource.String.m_262));
                 btnApproved = menuList.AddButton(this, "btnApproved", Resource.Drawable.ic_chk_multi, Lang.Text(Resource.String.m_131));
                 menuList.AddSeparator(this);
                 // The lambdas read the adapter field at click time, so they always act on
@@ -153,11 +153,11 @@ namespace ObviLin.Droid.Activities {
         public override bool OnCreateOptionsMenu (IMenu menu) {
             base.OnCreateOptionsMenu(menu);
 
-            btnAdd = menu.Add(0, View.GenerateViewId(), 0, Resource.String.m_147);
+            btnAdd = menu.Add(0, View.GenerateViewId(), 0, Resource.String.m_290);
             btnAdd.SetIcon(Resource.Drawable.ic_add);
             btnAdd.SetShowAsAction(ShowAsAction.Always);
 
-            btnMenu = menu.Add(0, View.GenerateViewId(), 1, Resource.String.m_216);
+            btnMenu = menu.Add(0, View.GenerateViewId(), 1, Resource.String.R_2172);
             btnMenu.SetIcon(Resource.Drawable.ic_information);
             btnMenu.SetShowAsAction(ShowAsAction.Always);
 
@@ -214,7 +214,7 @@ namespace ObviLin.Droid.Activities {
 			dataListView.SetAdapter(adapter);
 
 			if (dataList.Count == 0) {
-                ShowNoData(Resource.String.m_194);
+                ShowNoData(Resource.String.msg_no_data_report);
             } else {
 				// A new ItemTouchHelper is attached on each non-empty load; earlier ones stay
 				// attached to the same RecyclerView.

@@ -75,7 +75,7 @@ namespace ObviLin.Droid.Activities
             menuList.AddSeparator(this);
             var btnDelete = menuList.AddButton(this, "btnDelete", Resource.Drawable.remove, Lang.Text(Resource.String.m_713), true);
             var btnReportError = menuList.AddButton(this, "btnReportError", Resource.Drawable.megaphone, Lang.Text(Resource.String.m_730), true);
-            var btnRename = menuList.AddButton(this, "btnRename", Resource.Drawable.rename, Lang.Text(Resource.String.m_718), true);
+            var btnRename = menuList.AddButton(this, "btnRename", Resource.Drawable.rename, Lang.Text(Resource.String.m_402), true);
             var btnTrashRestore = menuList.AddButton(this, "btnTrashRestore", Resource.Drawable.undo, Lang.Text(Resource.String.m_732), true);
             var btnReceiptTransfer = menuList.AddButton(this, "btnReceiptTransfer", Resource.Drawable.transfer, Lang.Text(Resource.String.m_805), true);
             var btnRotate = menuList.AddButton(this, "btnRotate", Resource.Drawable.rotate, Lang.Text(Resource.String.m_736), true);

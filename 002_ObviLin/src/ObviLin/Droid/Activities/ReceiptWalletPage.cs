@@ -19,7 +19,7 @@ using SharedCode;
 namespace ObviLin.Droid.Activities
 {
     [Activity(
-        Label = "@string/m_497",
+        Label = "@string/m_410",
         Theme = "@style/AppTheme",
         ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation,
         ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait
@@ -181,7 +181,7 @@ namespace ObviLin.Droid.Activities
             var menuBtnRename = menuList.AddButton(this, "btnRename", Resource.Drawable.icon_rename, SharedCode.Lang.Text(Resource.String.m_402));
             var menuBtnReportError = menuList.AddButton(this, "btnReportError", Resource.Drawable.icon_code_report, SharedCode.Lang.Text(Resource.String.m_778));
             var menuBtnTrashRestore = menuList.AddButton(this, "btnTrashRestore", Resource.Drawable.icon_restore_from_trash, SharedCode.Lang.Text(Resource.String.m_779));
-            var menuBtnReceiptTransfer = menuList.AddButton(this, "btnReceiptTransfer", Resource.Drawable.icon_receiptwallet, SharedCode.Lang.Text(Resource.String.m_509));
+            var menuBtnReceiptTransfer = menuList.AddButton(this, "btnReceiptTransfer", Resource.Drawable.icon_receiptwallet, SharedCode.Lang.Text(Resource.String.m_805));
             menuList.AddSeparator(this);
             var menuBtnLinkEmail = menuList.AddButton(this, "btnLinkEmail", Resource.Drawable.icon_submission_link, SharedCode.Lang.Text(Resource.String.m_396));
             var menuBtnTrash = menuList.AddButton(this, "btnTrash", Resource.Drawable.icon_trash2, SharedCode.Lang.Text(Resource.String.m_508));              
@@ -194,9 +194,9 @@ namespace ObviLin.Droid.Activities
             var menuBtnSortByUploadDate = menuList.AddButton(this, "btnSortByUploadDate", 0, SharedCode.Lang.Text(Resource.String.m_515), false);
             var menuBtnSortByUploadDateUp = menuList.AddButton(this, "btnSortByUploadDateUp", Resource.Drawable.icon_arrow_up, SharedCode.Lang.Text(Resource.String.m_515), true, true);
             var menuBtnSortByUploadDateDown = menuList.AddButton(this, "btnSortByUploadDateDown", Resource.Drawable.icon_arrow_down, SharedCode.Lang.Text(Resource.String.m_515), true, true);
-            var menuBtnSortByDateIncurred = menuList.AddButton(this, "btnSortByDateIncurred", 0, SharedCode.Lang.Text(Resource.String.m_376), false);
-            var menuBtnSortByDateIncurredUp = menuList.AddButton(this, "btnSortByDateIncurredUp", Resource.Drawable.icon_arrow_up, SharedCode.Lang.Text(Resource.String.m_376), true, true);
-            var menuBtnSortByDateIncurredDown = menuList.AddButton(this, "btnSortByDateIncurredDown", Resource.Drawable.icon_arrow_down, SharedCode.Lang.Text(Resource.String.m_376), true, true);
+            var menuBtnSortByDateIncurred = menuList.AddButton(this, "btnSortByDateIncurred", 0, SharedCode.Lang.Text(Resource.String.m_159), false);
+            var menuBtnSortByDateIncurredUp = menuList.AddButton(this, "btnSortByDateIncurredUp", Resource.Drawable.icon_arrow_up, SharedCode.Lang.Text(Resource.String.m_159), true, true);
+            var menuBtnSortByDateIncurredDown = menuList.AddButton(this, "btnSortByDateIncurredDown", Resource.Drawable.icon_arrow_down, SharedCode.Lang.Text(Resource.String.m_159), true, true);
             var menuBtnSortByVendor = menuList.AddButton(this, "btnSortByVendor", 0, SharedCode.Lang.Text(Resource.String.m_509), false);
             var menuBtnSortByVendorUp = menuList.AddButton(this, "btnSortByVendorUp", Resource.Drawable.icon_arrow_up, SharedCode.Lang.Text(Resource.String.m_509), true, true);
             var menuBtnSortByVendorDown = menuList.AddButton(this, "btnSortByVendorDown", Resource.Drawable.icon_arrow_down, SharedCode.Lang.Text(Resource.String.m_509), true, true);
@@ -632,7 +632,7 @@ namespace ObviLin.Droid.Activities
                 }
                 else
                 {
-                    SupportActionBar.Title = SharedCode.Lang.Text(Resource.String.m_496);
+                    SupportActionBar.Title = SharedCode.Lang.Text(Resource.String.m_247);
                 }
             }
             else
@@ -1055,7 +1055,7 @@ namespace ObviLin.Droid.Activities
             // A report is chosen first, and nothing happens unless a positive report ID comes
             // back. One new expense opens its edit page with the receipts tagged by report.
             // Several open the report, and the list refreshes in either case.
-            SelectReport(0, Session.ViewingWalletOfUserID, SharedCode.Lang.Text(Resource.String.m_305), (reportId) =>
+            SelectReport(0, Session.ViewingWalletOfUserID, SharedCode.Lang.Text(Resource.String.m_746), (reportId) =>
             {
                 if (reportId > 0)
                 {

@@ -80,7 +80,7 @@ namespace ObviLin.Droid.Activities {
                         // Swipe Left to delete
                         Drawable deleteIcon = recyclerView.Context.GetDrawable(Resource.Drawable.ic_gesture_swipe_left);
                         ColorDrawable deleteColor = new ColorDrawable(SharedCode.Colour.Red.AndroidColor);
-                        string deleteStr = Lang.Text(Resource.String.m_114);
+                        string deleteStr = Lang.Text(Resource.String.m_089);
 
                         Drawable submitIcon = recyclerView.Context.GetDrawable(Resource.Drawable.ic_gesture_swipe_right);
                         ColorDrawable submitColor = new ColorDrawable(SharedCode.Colour.C_5CBDFF.AndroidColor);
@@ -91,7 +91,7 @@ namespace ObviLin.Droid.Activities {
                     } else if (canDelete) {
                         Drawable deleteIcon = recyclerView.Context.GetDrawable(Resource.Drawable.ic_gesture_swipe_left);
                         ColorDrawable deleteColor = new ColorDrawable(SharedCode.Colour.Red.AndroidColor);
-                        string deleteStr = Lang.Text(Resource.String.m_114);
+                        string deleteStr = Lang.Text(Resource.String.m_089);
 
                         base.OnChildDraw(c, recyclerView, viewHolder, dX, dY, actionState, isCurrentlyActive);
                         OnChildDraw(c, dX, viewHolder.ItemView, deleteColor, deleteIcon, deleteStr);

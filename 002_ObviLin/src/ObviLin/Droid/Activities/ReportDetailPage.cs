@@ -23,7 +23,7 @@ namespace ObviLin.Droid.Activities
     /// Rotation and screen-size changes are handled in place, so the activity and its loaded data
     /// are not recreated. The screen is also locked to portrait.
     /// </summary>
-    [Activity(Label = "@string/m_497", Theme = "@style/AppTheme", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    [Activity(Label = "@string/string_1988", Theme = "@style/AppTheme", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     class ReportDetailPage : RecyclerViewActivity
     {
         private ReportController reportController = null;

@@ -62,7 +62,7 @@ namespace ObviLin.Droid.Activities
             // OnOptionsItemSelected.
             if (Session.AllowPrivateProjects || expense.PrivateProjectPermission)
             {
-                btnAdd = menu.Add(0, View.GenerateViewId(), 0, Resource.String.m_155)
+                btnAdd = menu.Add(0, View.GenerateViewId(), 0, Resource.String.m_337)
                     .SetIcon(Resource.Drawable.ic_action_add);
                 btnAdd.SetShowAsAction(ShowAsAction.IfRoom);
             }

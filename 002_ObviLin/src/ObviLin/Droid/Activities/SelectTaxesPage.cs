@@ -11,7 +11,7 @@ using System.Collections.Generic;
 
 namespace ObviLin.Droid.Activities
 {
-    [Activity(Label = "@string/m_268", Theme = "@style/AppTheme", ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation, ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    [Activity(Label = "@string/m_207", Theme = "@style/AppTheme", ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation, ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     class SelectTaxesPage : CommonLinearLayoutActivity
     {
         private ExpenseEntity expense;
@@ -30,7 +30,7 @@ namespace ObviLin.Droid.Activities
             taxRegionList = Intent.GetStringArrayListExtra(KEY_TaxRegionList)?.Select(s => JsonConvert.DeserializeObject<TaxRegionEntity>(s)).ToList();
             switchLockedOverride = Intent.GetBooleanExtra(KEY_SwitchLockedOverride, false);
 
-            Title = $"{Lang.Text(Resource.String.m_268)} {Lang.Text(Resource.String.m_281)}";
+            Title = $"{Lang.Text(Resource.String.m_247)} {Lang.Text(Resource.String.m_207)}";
 
             foreach (TaxEntity item in taxList)
             {

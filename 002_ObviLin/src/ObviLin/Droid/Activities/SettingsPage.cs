@@ -125,7 +125,7 @@ namespace ObviLin.Droid.Activities
 
             #region Receipt Quality
             var receiptQualityDesc = Lang.Text(Resource.String.s_033) + ": " + Lang.Text(Session.CameraSetting.Name);
-            receiptQualityView = new SettingItemView(this.Context, Resource.Drawable.ic_camera_quality, Resource.String.m_329, receiptQualityDesc, null, () =>
+            receiptQualityView = new SettingItemView(this.Context, Resource.Drawable.ic_camera_quality, Resource.String.m_216, receiptQualityDesc, null, () =>
             {
                 var intent = new Intent(this.Context, typeof(SelectReceiptQualityPage));
                 StartActivityForResult(intent, SELECT_RECEIPTQUALITY_REQUEST);
@@ -172,7 +172,7 @@ namespace ObviLin.Droid.Activities
             #region GDPR
             if (Session.GDPREnabled)
             {
-                var gdprView = new SettingItemView(this.Context, Resource.Drawable.ic_gdpr, Resource.String.m_1049, null, null, async () =>
+                var gdprView = new SettingItemView(this.Context, Resource.Drawable.ic_gdpr, Resource.String.personal_information, null, null, async () =>
                 {
                     try
                     {

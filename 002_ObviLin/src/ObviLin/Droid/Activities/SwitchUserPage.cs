@@ -109,7 +109,7 @@ namespace ObviLin.Droid.Activities
                 || Session.UserEmail.EndsWith("@obvilindemo.example")
                 || Session.ImpersonateMode)
             {
-                var item0 = menu.Add(0, btnImpersonateId, 0, Resource.String.m_306);
+                var item0 = menu.Add(0, btnImpersonateId, 0, Resource.String.lbl_impersonate);
                 item0.SetIcon(Resource.Drawable.user);
                 item0.Icon.SetTint(Color.White);
                 item0.SetShowAsAction(ShowAsAction.IfRoom | ShowAsAction.CollapseActionView);

@@ -121,7 +121,7 @@ namespace ObviLin.Droid.Activities
             // trip name
             if (!string.IsNullOrEmpty(travel.TripName))
             {
-                var l = GenerateLabel(Lang.Text("m_565") + " : ", PreferredSubheadline, textAlignment: TextAlignment.ViewStart);
+                var l = GenerateLabel(Lang.Text("m_563") + " : ", PreferredSubheadline, textAlignment: TextAlignment.ViewStart);
                 stack.AddView(GenerateLabel2(l, GenerateLabel(travel.TripName, PreferredSubheadline, textAlignment: TextAlignment.ViewStart)));
             }
             // ticket number

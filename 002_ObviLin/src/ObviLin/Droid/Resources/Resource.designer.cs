@@ -1030,6 +1030,7 @@ namespace ObviLin.Droid
 			public const int password_policy_strength = 0x7f1100f2;
 			public const int password_strength_info = 0x7f110119;
 			public const int password_strength_info_text = 0x7f1101bd;
+			public const int personal_information = 0x7f110982;
 			public const int plaid_autoexpense_warning = 0x7f110256;
 			public const int plaidenablednoticedialogtitle = 0x7f110257;
 			public const int plaidenabledtransactionpageenabled = 0x7f110258;
