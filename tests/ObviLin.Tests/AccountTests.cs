@@ -51,6 +51,20 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void OpenIdSignIn_WithAnUnconfirmedCode_ShowsTheErrorAndContinueAgain()
+        {
+            using var phone = app.NewPhone();
+            phone.Type("Email", "jonas.weber@harbourline.example");
+            phone.Tap("Next");
+            phone.Open("https://app.obvilin.com/app/public/login_openid.aspx?code=jweber-0000&state=s1");
+            Assert.Contains("The identity provider did not confirm this sign-in.", phone.Screen());
+            phone.Tap("OK");
+
+            phone.Tap("Continue");
+            Assert.StartsWith("== SsoPage", phone.Screen());
+        }
+
+        [Fact]
         public void SamlSignIn_TakesTheProvidersResponseThroughTheMaster()
         {
             using var phone = app.NewPhone();

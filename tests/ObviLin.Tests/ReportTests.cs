@@ -75,6 +75,34 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void AReportSwipedAwayAfterAReload_IsDeleted_AndOneTapOfSelectFollowsADelete()
+        {
+            using var phone = app.SignedIn(Jo, "Reyes2024");
+            phone.Tap("My Reports");
+            foreach (var title in new[] { "Banff offsite", "Jasper retreat" })
+            {
+                phone.Menu("Receipt Quality");
+                phone.Tap("New Report");
+                phone.Type("Name", title);
+                phone.Menu("Save");
+            }
+            phone.Swipe("Banff offsite", true);
+            phone.Tap("Delete");
+            Assert.DoesNotContain("Banff offsite", Screen(phone));
+            Assert.Empty(app.Table("Reports").Select("ReportTitle = 'Banff offsite'"));
+
+            // The Delete button of the menu shows string m_114, whose text reads "Expense".
+            phone.Menu("Receipt Quality");
+            phone.Tap("Select");
+            phone.Tap("Jasper retreat");
+            phone.Tap("Expense");
+            phone.Tap("Delete");
+            phone.Menu("Receipt Quality");
+            phone.Tap("Select");
+            Assert.Contains("Select all", Screen(phone));
+        }
+
+        [Fact]
         public void ApproveAReport_MovesItToTheApprovedHistory()
         {
             using var phone = app.SignedIn(Max, "Olsen2024");

@@ -94,6 +94,23 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void ClearingTheImageCache_EmptiesIt()
+        {
+            using var phone = app.SignedIn("nora.field@maplefield.example", "Field2024");
+            // A receipt image the app cached today.
+            File.WriteAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "imgcache_9001_Thumbnail_1.jpg"), new byte[2048]);
+            phone.Tap("Settings");
+            phone.Tap("Image cache");
+            phone.Tap("Clear");
+            phone.Wait(500);
+
+            phone.Tap("Dashboard");
+            phone.Tap("Settings");
+            phone.Wait(500);
+            Assert.Contains("Image cache\n  Size: 0 B", phone.Screen());
+        }
+
+        [Fact]
         public void PersonalDataExport_IsWrittenFromTheServersRecord()
         {
             using var phone = app.SignedIn("nora.field@maplefield.example", "Field2024");

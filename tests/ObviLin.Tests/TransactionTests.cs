@@ -26,6 +26,7 @@ namespace ObviLin.Tests
             phone.Tap("SHELL CANADA");
             phone.Tap("Personal expense");
 
+            Assert.StartsWith("== MyTransactionPage: My Transactions", phone.Screen());
             Assert.DoesNotContain("SHELL CANADA", phone.Screen());
             Assert.Equal(1, Row("Transactions", 10001)["TransactionType"]);
 
@@ -41,6 +42,14 @@ namespace ObviLin.Tests
 
             Assert.Contains("SHELL CANADA | Total: $64.10 CAD", phone.Screen());
             Assert.Equal(0, Row("Transactions", 10001)["TransactionType"]);
+
+            // Restore by tapping the row in the trash.
+            phone.Menu("Menu");
+            phone.Tap("Trash");
+            phone.Tap("Total: $11.99 CAD");
+            phone.Tap("Restore");
+            phone.Back();
+            Assert.Contains("SPOTIFY | Total: $11.99 CAD", phone.Screen());
         }
 
         [Fact]

@@ -820,6 +820,7 @@ namespace ObviLin.Droid
         {
             // The e-mail cannot be edited on the SSO and password steps. Back returns to the first
             // step, where it can be edited again.
+            ShowLoginForm();
             txtEmail.Enabled = false;
             txtPassword.Visibility = ViewStates.Gone;
             btnForgotPassword.Visibility = ViewStates.Gone;

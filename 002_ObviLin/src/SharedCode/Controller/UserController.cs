@@ -127,6 +127,7 @@ namespace SharedCode.Controller
             {
                 DbController.AddError(ex, Session.WebServer);
                 errorCallback("", ex.Message);
+                return;
             }
             errorCallback("", "");
         }
@@ -190,6 +191,7 @@ namespace SharedCode.Controller
             {
                 DbController.AddError(ex, Session.WebServer);
                 errorCallback("", ex.Message);
+                return;
             }
             errorCallback("", "");
         }

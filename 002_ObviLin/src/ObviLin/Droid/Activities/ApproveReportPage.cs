@@ -34,6 +34,7 @@ namespace ObviLin.Droid.Activities
         private MenuList menuList;
         private IMenuItem btnMenu;
         private ApproveReportAdapter adapter;
+        private ItemTouchHelper itemTouchHelper;
 
         public ApproveReportPage() : base(false)
         {
@@ -148,9 +149,10 @@ namespace ObviLin.Droid.Activities
             // ItemCount also treats a null list as 0.
             if (list?.Count > 0)
             {
-                // The swipe helper is attached only when there is data. Each call to Populate,
-                // including from RefreshPage, attaches another helper to the same RecyclerView.
-                ItemTouchHelper itemTouchHelper = new ItemTouchHelper(new ApproveReportSwipeCallback(adapter, this));
+                // The swipe helper is attached only when there is data. The helper of the previous
+                // load is detached: it holds the old adapter.
+                itemTouchHelper?.AttachToRecyclerView(null);
+                itemTouchHelper = new ItemTouchHelper(new ApproveReportSwipeCallback(adapter, this));
                 itemTouchHelper.AttachToRecyclerView(dataListView);
             }
             else

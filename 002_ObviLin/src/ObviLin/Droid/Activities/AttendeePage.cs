@@ -34,6 +34,8 @@ internal class AttendeePage : RecyclerViewActivity
 
 	private AttendeeAdapter adapter;
 
+	private ItemTouchHelper itemTouchHelper;
+
 	public AttendeePage()
 		: base()
 	{
@@ -173,8 +175,10 @@ internal class AttendeePage : RecyclerViewActivity
 		dataListView.SetAdapter(adapter);
 		if (dataList?.Count > 0)
 		{
-			// Each call with rows attaches another ItemTouchHelper to the same RecyclerView.
-			new ItemTouchHelper(new AttendeeSwipeCallback(adapter, this)).AttachToRecyclerView(dataListView);
+			// The helper of the previous load is detached: it holds the old adapter.
+			itemTouchHelper?.AttachToRecyclerView(null);
+			itemTouchHelper = new ItemTouchHelper(new AttendeeSwipeCallback(adapter, this));
+			itemTouchHelper.AttachToRecyclerView(dataListView);
 			HideNoData();
 		}
 		else

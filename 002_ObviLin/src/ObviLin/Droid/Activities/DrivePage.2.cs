@@ -68,9 +68,9 @@ namespace ObviLin.Droid.Activities
             {
                 headView.Visibility = ViewStates.Visible;
 
-                // A new ItemTouchHelper is attached on each populate that has data, so repeated
-                // refreshes attach more helpers to the same RecyclerView.
-                var helper = new ItemTouchHelper(new DriveSwipeCallback(adapter, this));
+                // The helper of the previous load is detached: it holds the old adapter.
+                helper?.AttachToRecyclerView(null);
+                helper = new ItemTouchHelper(new DriveSwipeCallback(adapter, this));
                 helper.AttachToRecyclerView(dataListView);
 
                 // The video intro is shown only when there is at least one trip and it has not

@@ -52,6 +52,7 @@ namespace ObviLin.Droid.Activities
         LocationController locationController;
 
         DriveAdapter adapter;
+        ItemTouchHelper helper;
         RecyclerView dataListView;
         Bundle savedInstanceState;
         AndroidX.AppCompat.Widget.Toolbar toolbar;

@@ -35,6 +35,7 @@ namespace ObviLin.Droid.Activities
 
         private List<LinkBankEntity> dataList;
         private LinkBankAdapter adapter;
+        private ItemTouchHelper itemTouchHelper;
 
         LinearLayout noDataView;
         /// <summary>
@@ -198,8 +199,9 @@ namespace ObviLin.Droid.Activities
             {
                 noDataView.Visibility = ViewStates.Gone;
 
-                // A new ItemTouchHelper is attached on each refresh that has rows.
-                ItemTouchHelper itemTouchHelper = new ItemTouchHelper(new LinkBankSwipeCallback(adapter, this));
+                // The helper of the previous load is detached: it holds the old adapter.
+                itemTouchHelper?.AttachToRecyclerView(null);
+                itemTouchHelper = new ItemTouchHelper(new LinkBankSwipeCallback(adapter, this));
                 itemTouchHelper.AttachToRecyclerView(dataListView);
             }
             RefreshMenuList();

@@ -36,6 +36,7 @@ namespace ObviLin.Droid.Activities {
 
         List<ReportEntity> dataList;
         MyReportAdapter adapter;
+        ItemTouchHelper swipeCallbackHelper;
 
         public MyReportPage () : base(false) {
         }
@@ -216,9 +217,9 @@ namespace ObviLin.Droid.Activities {
 			if (dataList.Count == 0) {
                 ShowNoData(Resource.String.m_194);
             } else {
-				// A new ItemTouchHelper is attached on each non-empty load; earlier ones stay
-				// attached to the same RecyclerView.
-				ItemTouchHelper swipeCallbackHelper = new ItemTouchHelper(new MyReportSwipeCallback(adapter, this));
+				// The helper of the previous load is detached: it holds the old adapter.
+				swipeCallbackHelper?.AttachToRecyclerView(null);
+				swipeCallbackHelper = new ItemTouchHelper(new MyReportSwipeCallback(adapter, this));
                 swipeCallbackHelper.AttachToRecyclerView(dataListView);
             }
             RefreshMenuList();

@@ -292,6 +292,7 @@ namespace ObviLin.Droid.Activities
 					Popup.AlertAction(Resource.String.undelete, tran.ID,(transactionId) => {
 						page.SetTransactionType(transactionId.ToString(), TransactionType.None, (b) =>
 							{
+								if (b) page.needUpdateParent = true;
 								RemoveRow(b, position);
 							}, true);
 					})

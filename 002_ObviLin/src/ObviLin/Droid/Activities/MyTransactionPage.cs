@@ -599,11 +599,13 @@ namespace ObviLin.Droid.Activities
             // The menu and verify label are hidden first. Populate shows the label again only if
             // matches come back.
             menuList.HideMenu();
+            menuList.HideCheckBox();
+            adapter.HideCheckBox();
             lblVerifyMatch?.Hide();
 
             Populate();
-            // RefreshTitle runs before the async Populate finishes, so it still sees the old
-            // adapter.
+            // RefreshTitle runs before the async Populate finishes, so it sees the old adapter,
+            // whose check boxes are hidden above.
             RefreshTitle();
         }
         #endregion

@@ -259,6 +259,7 @@ namespace ObviLin.Droid.Activities
 			Finish();
 		}
         MyTravelAdapter adapter;
+        ItemTouchHelper itemTouchHelper;
         public override void RefreshMenuList()
         {
             if (adapter == null) return;
@@ -314,9 +315,9 @@ namespace ObviLin.Droid.Activities
             dataListView.SetAdapter(adapter);
             if ((travelList?.Count ?? 0) > 0)
             {
-                // A new ItemTouchHelper is attached on every non-empty Populate, so reloading the
-                // page adds another swipe helper to the same RecyclerView.
-                ItemTouchHelper itemTouchHelper = new ItemTouchHelper(new MyTravelSwipeCallback(adapter, this));
+                // The helper of the previous load is detached: it holds the old adapter.
+                itemTouchHelper?.AttachToRecyclerView(null);
+                itemTouchHelper = new ItemTouchHelper(new MyTravelSwipeCallback(adapter, this));
                 itemTouchHelper.AttachToRecyclerView(dataListView);
 
                 // Matches are checked only when the list has rows. The result arrives through

@@ -44,6 +44,7 @@ namespace ObviLin.Droid.Activities
         IMenuItem btnAdd, btnMenu;
         MenuButton btnAddReceipt;
         ReceiptWalletDetailAdapter detailAdapter;
+        ItemTouchHelper itemTouchHelper;
         ReceiptWalletIconAdapter iconAdapter;
         ViewingOfLabel lblViewingOf;
         VerifyMatchLabel lblVerifyMatch;
@@ -857,9 +858,9 @@ namespace ObviLin.Droid.Activities
                 if (receiptList?.Count > 0)
                 {
                     // The swipe helper is attached only in the detail view and only when there are
-                    // rows. Each rebuild with rows attaches another helper to the same
-                    // RecyclerView.
-                    ItemTouchHelper itemTouchHelper = new ItemTouchHelper(new ReceiptWalletSwipeCallback(detailAdapter, this));
+                    // rows. The helper of the previous load is detached: it holds the old adapter.
+                    itemTouchHelper?.AttachToRecyclerView(null);
+                    itemTouchHelper = new ItemTouchHelper(new ReceiptWalletSwipeCallback(detailAdapter, this));
                     itemTouchHelper.AttachToRecyclerView(dataListView);
 
                     if (isTrashMode == false && isAddToExpense == false)

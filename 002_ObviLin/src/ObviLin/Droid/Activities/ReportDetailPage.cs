@@ -41,6 +41,7 @@ namespace ObviLin.Droid.Activities
         List<ExpenseEntity> expenseList = null;
         List<ReceiptEntity> receiptList = null;
         ReportDetailAdapter adapter = null;
+        AR.Widget.ItemTouchHelper itemTouchHelper = null;
         public ReportEntity report = null;
         private ScrollView summaryView = null;
         private ScrollView detailView = null;
@@ -599,7 +600,9 @@ namespace ObviLin.Droid.Activities
             {
                 // Swipe handling is attached only when there are rows.
                 var mCallback = new ReportDetailSwipeCallback(adapter, this);
-                var itemTouchHelper = new AR.Widget.ItemTouchHelper(mCallback);
+                // The helper of the previous load is detached: it holds the old adapter.
+                itemTouchHelper?.AttachToRecyclerView(null);
+                itemTouchHelper = new AR.Widget.ItemTouchHelper(mCallback);
                 itemTouchHelper.AttachToRecyclerView(dataListView);
 
                 // The flag is cleared before the asynchronous attachment fetch. Edit and view

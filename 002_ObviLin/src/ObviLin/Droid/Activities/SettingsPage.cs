@@ -138,9 +138,9 @@ namespace ObviLin.Droid.Activities
             {
                 SharedCode.Popup.Alert2(Resource.String.m_988, Popup.AlertAction(Lang.Text(Resource.String.m_722), () =>
                 {
-                    SharedCode.Image.CleanUpCache();
+                    SharedCode.Image.CleanUpCache(true);
                     // The subtitle is set to zero directly instead of being recalculated, because
-                    // CleanUpCache is assumed to have emptied the cache.
+                    // CleanUpCache(true) empties the cache.
                     imageCacheView.SetSubTitle(Lang.Text(Resource.String.m_944) + ": " + Lang.FileSize(0));
                 }, null, ActionStyle.Destructive), Popup.AlertAction(Lang.Text(Resource.String.m_694), null, null, ActionStyle.Cancel), Resource.String.m_875);
             }, null, true, false);

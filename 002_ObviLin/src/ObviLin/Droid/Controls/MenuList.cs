@@ -205,6 +205,7 @@ namespace ObviLin.Droid.Controls
         /// </summary>
         public void HideCheckBox()
         {
+            selectMode = false;
             btnSelect.Unselect();
             btnSelectAll.Visibility = ViewStates.Gone;
             btnUnselectAll.Visibility = ViewStates.Gone;
