@@ -98,6 +98,25 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void NewVendorWithoutAName_ShowsTheServicesMessageAndThePickerGoesOn()
+        {
+            using var phone = app.SignedIn(Jordan, "Lee2024");
+            phone.Tap("My Reports");
+            phone.Tap("Winnipeg workshop");
+            phone.Menu("New expense");
+            phone.Tap("Select a category");
+            phone.Tap("Hotel");
+            phone.Tap("Vendor");
+            phone.Menu("Add");
+            phone.Tap("Add");
+
+            Assert.Contains("Please enter a vendor name.\n  [OK]", phone.Screen());
+            phone.Tap("OK");
+            phone.Tap("Royal York Hotel");
+            Assert.Contains("Vendor\n  Royal York Hotel\n", phone.Screen());
+        }
+
+        [Fact]
         public void Attendee_AddedThenPicked_IsSavedWithTheExpense()
         {
             using var phone = app.SignedIn(Jordan, "Lee2024");

@@ -91,7 +91,8 @@ namespace ObviLin.Tests
 
             Assert.StartsWith("== EditDrivePage", phone.Screen());
             var expense = app.Table("Expenses").AsEnumerable().Single(e => e.Field<long>("AuthorID") == DrewID && e.Field<long>("CategoryID") == MileageCategory && e.Field<string>("Description").Contains("Casa Loma"));
-            Assert.Equal(3.7m, Math.Round(expense.Field<decimal>("Units"), 1));
+            // Mileage is a per-km category: its units are kilometres though the phone shows miles.
+            Assert.Equal(5.95m, Math.Round(expense.Field<decimal>("Units"), 2));
             var route = app.Table("Files").AsEnumerable().Single(f => f.Field<long>("ExpenseID") == expense.Field<long>("ID"));
             Assert.Equal("routeinfo.route", route["Filename"]);
             Assert.Contains("route_coordinates=43.6453,-79.3806;", System.Text.Encoding.ASCII.GetString(route.Field<byte[]>("Content")));

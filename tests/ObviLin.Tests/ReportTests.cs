@@ -119,5 +119,19 @@ namespace ObviLin.Tests
             Assert.Equal("No boarding pass", Expense(7004)["DeclineComment"]);
             Assert.Equal(1, Report(7003)["Status"]);
         }
+
+        [Fact]
+        public void ReadOnlyExpense_ListsItsAttendees()
+        {
+            app.Table("ExpenseAttendees").Rows.Add(7005L, 5101L);
+            using var phone = app.SignedIn(Max, "Olsen2024");
+            phone.Tap("Approve Reports");
+            phone.Tap("Halifax visit");
+            phone.Tap("The Bicycle Thief");
+
+            var screen = Screen(phone);
+            Assert.StartsWith("== ViewExpensePage", screen);
+            Assert.Contains("Attendees\n  Maria Lopez\n", screen);
+        }
     }
 }

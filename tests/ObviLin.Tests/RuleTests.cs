@@ -75,5 +75,13 @@ namespace ObviLin.Tests
             Assert.Equal(111319.5, Tools.HaversineInMeter(0, 0, 1, 0), 1);
             Assert.Equal(0, Tools.HaversineInMeter(43.65, -79.38, 43.65, -79.38));
         }
+
+        [Fact]
+        public void Distance_InAGivenUnit_IgnoresTheUnitTheSettingsShow()
+        {
+            // The phone's locale (US) shows miles; a per-km category still counts kilometres.
+            Assert.Equal(5.952, 5952.0.Meter2LocaleDistance("km"), 3);
+            Assert.Equal(3.698, 5952.0.Meter2LocaleDistance("mi"), 3);
+        }
     }
 }

@@ -112,6 +112,33 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void ReceiptPage_ReportAnErrorOnTheVendorKeepsTheDate_AndCreateExpenseKeepsTheReceipt()
+        {
+            var files = app.Table("Files");
+            var row = files.NewRow();
+            row.ItemArray = FileRow(8002).ItemArray;
+            row["ID"] = files.AsEnumerable().Max(r => r.Field<long>("ID")) + 1;
+            row["Filename"] = "Team breakfast";
+            files.Rows.Add(row);
+            using var phone = WalletOfWalt();
+            phone.Tap("Team breakfast");
+
+            phone.Menu("Menu");
+            phone.Tap("Report an error");
+            phone.Tap("Vendor (Elgin Street Diner)");
+            phone.Tap("OK");
+            Assert.DoesNotContain("Elgin Street Diner", phone.Screen());
+            Assert.Contains("April 8, 2025", phone.Screen());
+            Assert.True(row.IsNull("Vendor"));
+            Assert.False(row.IsNull("DateIncurred"));
+
+            phone.Menu("Menu");
+            phone.Tap("Create expense");
+            phone.Tap("Ottawa workshop");
+            Assert.Contains("Receipts\n  [image]\n", phone.Screen());
+        }
+
+        [Fact]
         public void LinkEmail_AddsOnlyAValidAddressAndASwipeRemovesIt()
         {
             using var phone = WalletOfWalt();

@@ -37,9 +37,9 @@ namespace SharedCode {
 		public static DateTime ShortDate(this DateTime d) => new(d.Year, d.Month, d.Day);
 
 		public static double Meter2LocaleDistance(this double d, string units = "") {
-			// Converts metres to kilometres, or to miles when the session unit is 2 or units is
-			// "mi".
-			if (Session.DistanceUnit == 2 || (!string.IsNullOrEmpty(units) && units == "mi")) return d / 1000 / 1.609344;
+			// Converts metres to kilometres, or to miles when units is "mi", or when no units are
+			// given and the session unit is 2.
+			if (units == "mi" || (string.IsNullOrEmpty(units) && Session.DistanceUnit == 2)) return d / 1000 / 1.609344;
 			return d / 1000;
 		}
 

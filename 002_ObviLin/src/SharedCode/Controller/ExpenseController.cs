@@ -382,11 +382,20 @@ using System.Threading.Tasks;
                 {
                     Popup.TextField2(Lang.Text("m_163") + " " + vendorLabel, "", async (s) =>
                     {
-                        loading?.Show();
-                        var result = await mainService.emAdd_Private_Vendor_FromEditor(categoryId, s, authorId, AddToPrivate: true);
+                        try
+                        {
+                            loading?.Show();
+                            var result = await mainService.emAdd_Private_Vendor_FromEditor(categoryId, s, authorId, AddToPrivate: true);
 
-                        loading?.Hide();
-                        completed?.Invoke(result, s);
+                            loading?.Hide();
+                            completed?.Invoke(result, s);
+                        }
+                        catch (Exception e)
+                        {
+                            loading?.Hide();
+                            Popup.Error(e);
+                            failed?.Invoke();
+                        }
                     }, Lang.Text("m_405"), ActionStyle.Default, () =>
                     {
                         loading?.Hide();
@@ -407,11 +416,20 @@ using System.Threading.Tasks;
                 {
                     Popup.TextField2(projectLabel, "", async (s) =>
                     {
-                        loading?.Show();
-                        var result = await mainService.emAdd_Private_Project_FromEditor(s, authorId, AddToPrivate: true);
+                        try
+                        {
+                            loading?.Show();
+                            var result = await mainService.emAdd_Private_Project_FromEditor(s, authorId, AddToPrivate: true);
 
-                        loading?.Hide();
-                        completed?.Invoke(result, s);
+                            loading?.Hide();
+                            completed?.Invoke(result, s);
+                        }
+                        catch (Exception e)
+                        {
+                            loading?.Hide();
+                            Popup.Error(e);
+                            failed?.Invoke();
+                        }
                     }, Lang.Text("m_405"), ActionStyle.Default, () =>
                     {
                         loading?.Hide();
@@ -432,15 +450,24 @@ using System.Threading.Tasks;
                 {
                     Popup.TextField2(Lang.Text("m_056"), "", async (s) =>
                     {
-                        loading?.Show();
-                        var result = await mainService.emAdd_Private_BillableSource_FromEditor(s, authorId, AddToPrivate: true);
+                        try
+                        {
+                            loading?.Show();
+                            var result = await mainService.emAdd_Private_BillableSource_FromEditor(s, authorId, AddToPrivate: true);
 
-                        loading?.Hide();
-                        var item = new BillableSourceEntity();
-                        item.ID = result;
-                        item.BillableSourceTitle = s;
+                            loading?.Hide();
+                            var item = new BillableSourceEntity();
+                            item.ID = result;
+                            item.BillableSourceTitle = s;
 
-                        completed?.Invoke(item);
+                            completed?.Invoke(item);
+                        }
+                        catch (Exception e)
+                        {
+                            loading?.Hide();
+                            Popup.Error(e);
+                            failed?.Invoke();
+                        }
                     }, Lang.Text("m_405"), ActionStyle.Default, () =>
                     {
                         loading?.Hide();

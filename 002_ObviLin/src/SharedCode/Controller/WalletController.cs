@@ -138,18 +138,21 @@ namespace SharedCode.Controller
 								failed?.Invoke();
 							 }),
 							 Popup.AlertAction(Lang.Text("m_089"), async () => {
-								loading?.Show();
+								try {
+									loading?.Show();
 
-								// This runs inside an async lambda, so an exception thrown here is
-								// not caught by the surrounding try, which only covers showing the
-								// dialog.
-								DataSet ds = await mainService.emFile_Delete_Wallet(Session.UserID, fileIds);
+									DataSet ds = await mainService.emFile_Delete_Wallet(Session.UserID, fileIds);
 
-								var idList = Tools.CreateListFromTable<long>(ds.Tables["Files"]);
+									var idList = Tools.CreateListFromTable<long>(ds.Tables["Files"]);
 
-								loading?.Hide();
+									loading?.Hide();
 
-								completed?.Invoke(idList);
+									completed?.Invoke(idList);
+								} catch (Exception x) {
+									loading?.Hide();
+									Popup.Error(x);
+									failed?.Invoke();
+								}
 
 							 }, Colour.Red),
 							 Lang.Text("m_359"),    //Message = Are you sure you want to delete this receipt?
@@ -171,15 +174,21 @@ namespace SharedCode.Controller
 
 				Popup.Alert2(Lang.Text("m_355"),                //Title = Confirm?
 							 Popup.AlertAction(Lang.Text("m_238"), async () => {
-								loading?.Show();
+								try {
+									loading?.Show();
 
-								DataSet ds = await mainService.emFile_UnDelete_Wallet(Session.UserID, fileIds);
+									DataSet ds = await mainService.emFile_UnDelete_Wallet(Session.UserID, fileIds);
 
-								var idList = Tools.CreateListFromTable<long>(ds.Tables["Files"]);
+									var idList = Tools.CreateListFromTable<long>(ds.Tables["Files"]);
 			
-								loading?.Hide();
+									loading?.Hide();
 
-								completed?.Invoke(idList);
+									completed?.Invoke(idList);
+								} catch (Exception x) {
+									loading?.Hide();
+									Popup.Error(x);
+									failed?.Invoke();
+								}
 							 }), 
 							 Popup.AlertAction(Lang.Text("m_061"), () => {		// Cancel Action
 								loading?.Hide();
@@ -345,15 +354,21 @@ namespace SharedCode.Controller
 				Popup.TextField2(Lang.Text("m_228"),        // Rename File
 								"", 
 								async s => {
-									loading?.Show();
+									try {
+										loading?.Show();
 
-									// Edit type 0 is the rename. The returned success flag is not
-									// checked before completed is invoked with the new name.
-									bool b = await mainService.emFile_Edit_Wallet(Session.UserID, fileId, 0, s, "");
+										// Edit type 0 is the rename. The returned success flag is not
+										// checked before completed is invoked with the new name.
+										bool b = await mainService.emFile_Edit_Wallet(Session.UserID, fileId, 0, s, "");
 			
-									loading?.Hide();
+										loading?.Hide();
 
-									completed?.Invoke(s);
+										completed?.Invoke(s);
+									} catch (Exception x) {
+										loading?.Hide();
+										Popup.Error(x);
+										failed?.Invoke();
+									}
 								}, 
 								Lang.Text("m_242"),
 								ActionStyle.Default,
@@ -437,14 +452,20 @@ namespace SharedCode.Controller
 	
 				Popup.Alert2(msg,
 							 Popup.AlertAction(Lang.Text("m_306"), async () => {		//Move
-								loading?.Show();
-								// The user ID is sent as a string here, unlike the other service
-								// calls.
-								var b = await mainService.emFile_MoveToWallet(Session.UserID.ToString(), fileIds, user.ID);
+								try {
+									loading?.Show();
+									// The user ID is sent as a string here, unlike the other service
+									// calls.
+									var b = await mainService.emFile_MoveToWallet(Session.UserID.ToString(), fileIds, user.ID);
 				
-								loading?.Hide();
+									loading?.Hide();
 
-								completed?.Invoke(b);
+									completed?.Invoke(b);
+								} catch (Exception x) {
+									loading?.Hide();
+									Popup.Error(x);
+									failed?.Invoke();
+								}
 
 							 }),
 							 Popup.AlertAction(Lang.Text("m_061"), () => {		// Cancel Action
@@ -494,14 +515,20 @@ namespace SharedCode.Controller
 								failed?.Invoke();
 							 }),
 							 Popup.AlertAction(Lang.Text("m_089"), async () => {
-								loading?.Show();
+								try {
+									loading?.Show();
 
-								DataSet ds;
-								ds = await mainService.emGet_WalletEmailAddress_Delete(emailAddressId);
+									DataSet ds;
+									ds = await mainService.emGet_WalletEmailAddress_Delete(emailAddressId);
 			
-								loading?.Hide();
+									loading?.Hide();
 
-								completed?.Invoke();
+									completed?.Invoke();
+								} catch (Exception x) {
+									loading?.Hide();
+									Popup.Error(x);
+									failed?.Invoke();
+								}
 							 }, Colour.Red),
 							 Lang.Text("m_089"),
 							 false
@@ -559,15 +586,21 @@ namespace SharedCode.Controller
 
 					Popup.TextField2(Lang.Text("m_433"), "",    // Add secondary email address
 									async (string s) => {
-										loading?.Show();
+										try {
+											loading?.Show();
 
-										DataSet ds;
-										ds = await mainService.emGet_WalletEmailAddress_Add(Session.UserID, s);
+											DataSet ds;
+											ds = await mainService.emGet_WalletEmailAddress_Add(Session.ViewingWalletOfUserID, s);
 			
-										loading?.Hide();
+											loading?.Hide();
 
-										completed?.Invoke();
-										Popup.Alert(Lang.Text("m_003", s));
+											completed?.Invoke();
+											Popup.Alert(Lang.Text("m_003", s));
+										} catch (Exception x) {
+											loading?.Hide();
+											Popup.Error(x);
+											failed?.Invoke();
+										}
 									}, 
 									Lang.Text("m_405"),
 									ActionStyle.Default,
@@ -737,15 +770,15 @@ namespace SharedCode.Controller
 										bool success = await mainService.emFile_Reread_Wallet(
 															Session.UserID, 
 															r.ID, 
-															list.Contains(0),		// do vendor
 															list.Contains(1),		// do date
+															list.Contains(0),		// do vendor
 															list.Contains(2)		// do total
                                         );
 			
 										loading?.Hide();
 
 										if (success)
-											completed?.Invoke(r.ID, list.Contains(0), list.Contains(1), list.Contains(2));
+											completed?.Invoke(r.ID, list.Contains(1), list.Contains(0), list.Contains(2));
 										else
 											failed?.Invoke();
 									}, null

@@ -261,6 +261,7 @@ namespace ObviLin.Droid.Activities
                 {
                     trip = locationController.GetTripByID(tripId);
                     btnRequestRoute.Visibility = ViewStates.Gone;
+                    distanceInMeter = trip.Distance;
                     SetDistanceLabel(distanceInMeter);
                     mapView.Clear();
                     mapView.ShowRoute(trip.ID, savedInstanceState, inputView.Height + Dp20);

@@ -167,10 +167,11 @@ namespace ObviLin.Droid.Activities
                             menuList.HideMenu();
                             needUpdateParent = true;
                             RemoveImage(idx);
-                            expense.ReceiptList = new List<ReceiptEntity>() { receipt };
+                            receipt.ReportID = report.ID;
                             var i = new Intent(this, typeof(EditExpensePage));
                             i.PutExtra(KEY_Report, JsonConvert.SerializeObject(report));
                             i.PutExtra(KEY_Expense, JsonConvert.SerializeObject(expense));
+                            i.PutStringArrayListExtra(KEY_ReceiptList, new List<string>() { JsonConvert.SerializeObject(receipt) });
                             StartActivityForResult(i, REQUEST_EditExpensePage);
                         }, () => { 
                         }, new Loading(this));

@@ -103,6 +103,7 @@ namespace ObviLin.Droid.Activities
                         controller.LoadExpenseForView(e.ID, async (e, approverList, policyList, currentDuplicateExpense, duplicateExpenseList) =>
                         {
                             SharedCode.Tools.UpdateItemFromItem(e, this.e, true);
+                            this.e.AttendeeList = e.AttendeeList;
                             // Receipts are awaited before ShowExpense because ShowExpense reads
                             // mapReceipt to list the attachments of this expense.
                             bool result = await LoadReceipts(this.e.ReportID);
