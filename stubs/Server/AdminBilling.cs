@@ -34,7 +34,8 @@ namespace ObviLin.Server
         /// <summary>
         /// Stores the billing record of the token user's company. A masked number (as handed out)
         /// keeps the stored number and type; a two-digit year is taken as 20YY. A fault names the
-        /// first card field that is missing or not valid.
+        /// first card field that is missing or not valid. A valid card ends the company's
+        /// credit-card reminder.
         /// </summary>
         public bool UpdateCompanyInfo_AddressCC(string Token, string Address1, string Address2, string City, string Province, string PostalCode, string Country, bool BillCreditCard,
             string CreditCardType, string CreditCardNumber, string CreditCardName, int CreditCardExpiryMonth, int CreditCardExpiryYear)
@@ -74,6 +75,7 @@ namespace ObviLin.Server
             b["CreditCardName"] = CreditCardName.Trim();
             b["CreditCardExpiryMonth"] = CreditCardExpiryMonth;
             b["CreditCardExpiryYear"] = CreditCardExpiryYear;
+            store.CompanyOf(user)["CreditCardReminder"] = false;
             return true;
         }
 

@@ -488,11 +488,11 @@ namespace ObviLin.Server
             return Store.Reply(table, folder);
         }
 
-        private static DataTable FileTable(string name, IEnumerable<DataRow> files)
+        private DataTable FileTable(string name, IEnumerable<DataRow> files)
         {
-            var table = Store.NewTable(name, "ID:Int64", "PID:Int64", "ExpenseID:Int64", "UserID:Int64", "Filename", "mime");
+            var table = Store.NewTable(name, "ID:Int64", "PID:Int64", "ExpenseID:Int64", "UserID:Int64", "Filename", "mime", "URL_Scale1", "URL_Scale2");
             foreach (var f in files)
-                table.Rows.Add(f["ID"], f["ID"], f["ExpenseID"], f["UserID"], f["Filename"], f["mime"]);
+                table.Rows.Add(f["ID"], f["ID"], f["ExpenseID"], f["UserID"], f["Filename"], f["mime"], FileURL(store.UserByID(f.Field<long>("UserID")), f, 1), FileURL(store.UserByID(f.Field<long>("UserID")), f, 2));
             return table;
         }
 

@@ -3,26 +3,20 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Microsoft.AspNetCore.Http;
 
 namespace ObviLin.Server
 {
     /// <summary>
     /// Transactions: a card or bank line of a user; open while ExpenseID is 0, in the trash while
     /// TransactionType is 1 (personal) or 4 (deleted). Plaid: the bank accounts a user linked, each
-    /// with its template. PlaidAuthoring: whom a user lets link banks on their behalf.
+    /// with its template. PlaidAuthoring: whom a user lets link banks on their behalf. BankAccounts:
+    /// the accounts each user holds at the banks the link page offers.
     /// </summary>
     public partial class MainService
     {
         /// <summary>Transaction types that put a transaction in the trash.</summary>
         private static readonly int[] TrashTypes = { 1, 4 };
-
-        /// <summary>What the stand-in's link page links, in turn: institution and account.</summary>
-        private static readonly string[][] SampleBankAccounts =
-        {
-            new[] { "ins_10001", "Harbour Savings Bank", "Business Visa ****4821" },
-            new[] { "ins_10002", "Prairie Credit Union", "Corporate Mastercard ****0377" },
-            new[] { "ins_10003", "Lakeshore Trust", "Business Chequing ****5590" },
-        };
 
         #region Transactions
         /// <summary>
@@ -105,41 +99,17 @@ namespace ObviLin.Server
         }
 
         /// <summary>
-        /// The URL of the stand-in's link page. It has no bank to pick from: handing it out links
-        /// the next sample account for PlaidID 0, or logs the user in to the bank again for an
-        /// existing link; either exit URL of the page then returns to the app.
+        /// The URL of the stand-in's link page (PlaidLinkEndpoint) for a new link (PlaidID 0) or to
+        /// log in to the bank of an existing one again; nothing changes until the page completes.
         /// </summary>
         public string trGetPlaidLinkURL(string Token, long PlaidID, bool IsWebView)
         {
             var user = store.UserByToken(Token);
             if (!PlaidAllowed(user))
                 throw new SoapFault("Bank linking is not enabled for your company.");
-            var links = store["Plaid"];
-            DataRow link;
             if (PlaidID != 0)
-            {
-                link = OwnPlaid(user, PlaidID);
-            }
-            else
-            {
-                int linked = links.AsEnumerable().Count(p => p.Field<long>("UserID") == user.Field<long>("ID"));
-                var account = SampleBankAccounts[linked % SampleBankAccounts.Length];
-                link = links.NewRow();
-                link["ID"] = Store.NextID(links);
-                link["UserID"] = user["ID"];
-                link["InstitutionID"] = account[0];
-                link["InstitutionName"] = account[1];
-                link["AccountName"] = account[2];
-                link["TemplateName"] = account[1];
-                foreach (var column in new[] { "AllowHiddenTransactions", "PersonalCard", "MarkExpensePersonal", "AdminSeesAllTransactions", "AutoExpense", "AccountOwnerFilter" })
-                    link[column] = false;
-                foreach (var column in new[] { "ReimburseCompanyID", "ReimburseEmployeeID", "NoSettlementID" })
-                    link[column] = 0L;
-                link["AutoExpensePostingDay"] = 1;
-                links.Rows.Add(link);
-            }
-            link["LastLogDate"] = DateTime.UtcNow;
-            return "https://" + store.CompanyOf(user)["AppAddress"] + "/plaid/link?plaid=" + link["ID"] + "&webview=" + (IsWebView ? "1" : "0");
+                OwnPlaid(user, PlaidID);
+            return "https://" + store.CompanyOf(user)["AppAddress"] + PlaidLinkEndpoint.Path + "?PlaidID=" + PlaidID + "&webview=" + (IsWebView ? "1" : "0") + "&Token=" + Token;
         }
 
         /// <summary>
@@ -241,5 +211,64 @@ namespace ObviLin.Server
             return company["PlaidEnabled"] as bool? == true && !company.Field<bool>("HidePlaid");
         }
         #endregion
+    }
+
+    /// <summary>
+    /// The stand-in's link page, in place of the bank's: it lists the accounts the user holds
+    /// (BankAccounts), or the account of the existing link, and an exit to the app. Following an
+    /// account (Account=ID) completes the flow: the account is linked, or the existing link logged
+    /// in again, and the page returns to the app with obvilin://plaidlinkexitandrefresh.
+    /// </summary>
+    public static class PlaidLinkEndpoint
+    {
+        public const string Path = "/plaid/link";
+
+        public static IResult Page(HttpRequest request, Store store)
+        {
+            var q = request.Query;
+            lock (store)
+            {
+                DataRow user;
+                try
+                {
+                    user = store.UserByToken(q["Token"]);
+                }
+                catch (SoapFault e)
+                {
+                    return Results.Text(e.Message);
+                }
+                long.TryParse(q["PlaidID"], out long plaidID);
+                var links = store["Plaid"];
+                var link = links.AsEnumerable().FirstOrDefault(p => p.Field<long>("ID") == plaidID && p.Field<long>("UserID") == user.Field<long>("ID"));
+                if (plaidID != 0 && link == null)
+                    return Results.Text($"Bank link {plaidID} was not found.");
+                var accounts = store["BankAccounts"].AsEnumerable().Where(a => a.Field<long>("UserID") == user.Field<long>("ID")
+                    && (link == null || a.Field<string>("InstitutionID") == link.Field<string>("InstitutionID") && a.Field<string>("AccountName") == link.Field<string>("AccountName"))).ToList();
+                if (!long.TryParse(q["Account"], out long accountID))
+                    return Results.Content("<html><body>" + string.Concat(accounts.Select(a => $"<p><a href=\"{Path}{request.QueryString}&Account={a["ID"]}\">{a["InstitutionName"]}: {a["AccountName"]}</a></p>"))
+                        + "<p><a href=\"obvilin://plaidlinkexit\">Exit</a></p></body></html>", "text/html");
+                var account = accounts.FirstOrDefault(a => a.Field<long>("ID") == accountID);
+                if (account == null)
+                    return Results.Text($"Account {accountID} was not found.");
+                if (link == null)
+                {
+                    link = links.NewRow();
+                    link["ID"] = Store.NextID(links);
+                    link["UserID"] = user["ID"];
+                    link["InstitutionID"] = account["InstitutionID"];
+                    link["InstitutionName"] = account["InstitutionName"];
+                    link["AccountName"] = account["AccountName"];
+                    link["TemplateName"] = account["InstitutionName"];
+                    foreach (var column in new[] { "AllowHiddenTransactions", "PersonalCard", "MarkExpensePersonal", "AdminSeesAllTransactions", "AutoExpense", "AccountOwnerFilter" })
+                        link[column] = false;
+                    foreach (var column in new[] { "ReimburseCompanyID", "ReimburseEmployeeID", "NoSettlementID" })
+                        link[column] = 0L;
+                    link["AutoExpensePostingDay"] = 1;
+                    links.Rows.Add(link);
+                }
+                link["LastLogDate"] = DateTime.UtcNow;
+                return Results.Redirect("obvilin://plaidlinkexitandrefresh");
+            }
+        }
     }
 }

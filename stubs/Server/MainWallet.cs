@@ -33,7 +33,7 @@ namespace ObviLin.Server
             foreach (var f in files.OrderBy(f => f.Field<long>("ID")))
             {
                 table.Rows.Add(f["ID"], 1L, f["Filename"], f["mime"], Column(f, "Vendor"), Column(f, "DateIncurred"), Column(f, "Total"), Column(f, "Tax1"), Column(f, "Tax2"),
-                    Column(f, "ImageHeight") ?? 0L, Column(f, "ImageWidth") ?? 0L, Column(f, "Rotation") ?? 0L, Column(f, "MetadataProcessed") ?? false, Column(f, "MetadataProcessed"), Column(f, "MetadataRequested"),
+                    Column(f, "ImageHeight") ?? 0L, Column(f, "ImageWidth") ?? 0L, Column(f, "Rotation") ?? 0L, !f.IsNull("Content"), Column(f, "MetadataProcessed"), Column(f, "MetadataRequested"),
                     Column(f, "MetadataRereadProcessed"), Column(f, "MetadataRereadRequested"), f["FlaggedForDeletion"], FileURL(user, f, 1), FileURL(user, f, 2));
             }
             var folder = Store.NewTable("FolderInfo", "Foldername", "ReceiptReaderETA:Int32");
@@ -48,7 +48,7 @@ namespace ObviLin.Server
         public DataSet emFile_Delete_Wallet(string Token, long UserID, string FileIDs)
         {
             var user = store.UserByToken(Token);
-            var moved = WalletFiles(user, FileIDs).Where(f => f.IsNull("FlaggedForDeletion")).ToList();
+            var moved = WalletFiles(user, UserID, FileIDs).Where(f => f.IsNull("FlaggedForDeletion")).ToList();
             moved.ForEach(f => f["FlaggedForDeletion"] = DateTime.UtcNow);
             return IDReply(moved);
         }
@@ -59,7 +59,7 @@ namespace ObviLin.Server
         public DataSet emFile_UnDelete_Wallet(string Token, long UserID, string FileIDs)
         {
             var user = store.UserByToken(Token);
-            var restored = WalletFiles(user, FileIDs).Where(f => !f.IsNull("FlaggedForDeletion")).ToList();
+            var restored = WalletFiles(user, UserID, FileIDs).Where(f => !f.IsNull("FlaggedForDeletion")).ToList();
             restored.ForEach(f => f["FlaggedForDeletion"] = DBNull.Value);
             return IDReply(restored);
         }
@@ -71,7 +71,7 @@ namespace ObviLin.Server
         public bool emFile_Edit_Wallet(string Token, long UserID, long FileID, int Rotation, string NewFileName, string FilePassword)
         {
             var user = store.UserByToken(Token);
-            var file = WalletFiles(user, FileID.ToString()).FirstOrDefault() ?? throw new SoapFault($"File {FileID} was not found.");
+            var file = WalletFiles(user, UserID, FileID.ToString()).FirstOrDefault() ?? throw new SoapFault($"File {FileID} was not found.");
             return EditFile(file, Rotation, NewFileName);
         }
 
@@ -94,20 +94,20 @@ namespace ObviLin.Server
         public bool emFile_MoveToWallet(string Token, string UserID, string FileIDs, long NewUserID)
         {
             var user = store.UserByToken(Token);
-            var target = SameCompanyUser(user, NewUserID);
-            var files = WalletFiles(user, FileIDs).ToList();
+            var target = MayAuthorFor(user, NewUserID) ? store.UserByID(NewUserID) : throw new SoapFault($"You may not act for user {NewUserID}.");
+            var files = WalletFiles(user, long.Parse(UserID, CultureInfo.InvariantCulture), FileIDs).ToList();
             files.ForEach(f => f["UserID"] = target["ID"]);
             return files.Count > 0;
         }
 
         /// <summary>
-        /// Sends the receipt back to the reader: the fields marked wrong are cleared and the reread
-        /// is pending until the reader has looked again.
+        /// Sends the receipt back to the reader (ReceiptReader.cs): the fields marked wrong are cleared
+        /// and the reader looks again.
         /// </summary>
         public bool emFile_Reread_Wallet(string Token, long UserID, long FileID, bool IncorrectDateIncurred, bool IncorrectVendor, bool IncorrectTotal)
         {
             var user = store.UserByToken(Token);
-            var file = WalletFiles(user, FileID.ToString()).FirstOrDefault();
+            var file = WalletFiles(user, UserID, FileID.ToString()).FirstOrDefault();
             if (file == null || Column(file, "MetadataRereadProcessed") != null)
                 return false;
             if (IncorrectDateIncurred)
@@ -116,8 +116,8 @@ namespace ObviLin.Server
                 file["Vendor"] = DBNull.Value;
             if (IncorrectTotal)
                 file["Total"] = DBNull.Value;
-            file["MetadataRereadProcessed"] = false;
             file["MetadataRereadRequested"] = DateTime.UtcNow;
+            ReceiptReader.Reread(file);
             return true;
         }
 
@@ -163,13 +163,17 @@ namespace ObviLin.Server
         }
 
         /// <summary>
-        /// The receipts of the CSV still in a wallet of the token user's company (in the trash or not).
+        /// The receipts of the CSV still in a wallet (in the trash or not) of the given user or of one
+        /// the given user may act for (the app sends the signed-in user, also in a wallet viewed for
+        /// another); a fault when the token user may not act for the given user.
         /// </summary>
-        private IEnumerable<DataRow> WalletFiles(DataRow user, string fileIDs)
+        private IEnumerable<DataRow> WalletFiles(DataRow user, long userID, string fileIDs)
         {
+            if (!MayAuthorFor(user, userID))
+                throw new SoapFault($"You may not act for user {userID}.");
             var ids = (fileIDs ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => long.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToList();
             return store["Files"].AsEnumerable().Where(f => ids.Contains(f.Field<long>("ID")) && f.Field<long>("ExpenseID") == 0
-                && store.UserByID(f.Field<long>("UserID"))?.Field<long>("CompanyID") == user.Field<long>("CompanyID")).ToList();
+                && MayAuthorFor(store.UserByID(userID), f.Field<long>("UserID"))).ToList();
         }
 
         private static DataSet IDReply(IEnumerable<DataRow> files)
@@ -365,6 +369,7 @@ namespace ObviLin.Server
                 file["Content"] = bytes;
                 file["Uploaded"] = DateTime.UtcNow;
                 files.Rows.Add(file);
+                ReceiptReader.Read(store, file);
                 return Results.Text(q["ReturnFileID"] == "1" ? "OKFileID=" + id : "OK");
             }
         }

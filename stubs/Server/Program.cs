@@ -61,6 +61,7 @@ namespace ObviLin.Server
 
             app.MapPost(WalletFileEndpoints.UploadPath, (HttpRequest request) => WalletFileEndpoints.Upload(request, store));
             app.MapGet(WalletFileEndpoints.FilePath, (HttpRequest request) => WalletFileEndpoints.Download(request, store));
+            app.MapGet(PlaidLinkEndpoint.Path, (HttpRequest request) => PlaidLinkEndpoint.Page(request, store));
 
             app.MapGet("/backgrounds/{name}", (string name) =>
             {

@@ -149,13 +149,14 @@ namespace ObviLin.Tests
         }
 
         [Fact]
-        public void Billing_ReminderOpensBillingAndAFullSaveIsShownWhenReopened()
+        public void Billing_ReminderOpensBillingAndAValidCardEndsIt()
         {
             using (var phone = app.SignedIn(Eli, "Moreau2024"))
             {
                 Assert.Contains("Please make sure the company credit card on file is up to date.", phone.Screen());
                 phone.Tap("Update now");
                 Assert.Contains("input \"\": Eli Moreau", phone.Screen());
+                Assert.Contains("input \"\": ************1111", phone.Screen());
 
                 // A required field left empty: the page keeps Save disabled.
                 phone.Type("Name on Card", "");
@@ -177,13 +178,7 @@ namespace ObviLin.Tests
             Assert.Equal("88 Granville Street", billing["Address1"]);
 
             using (var phone = app.SignedIn(Eli, "Moreau2024"))
-            {
-                phone.Tap("Update now");
-                var screen = phone.Screen();
-                Assert.Contains("input \"\": Eli J. Moreau", screen);
-                Assert.Contains("input \"\": ************4444", screen);
-                Assert.Contains("input \"MM/YY\": 09/29", screen);
-            }
+                Assert.DoesNotContain("Update now", phone.Screen());
         }
 
         [Fact]

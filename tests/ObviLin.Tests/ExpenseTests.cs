@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using ObviLin.Server;
 using Xunit;
@@ -79,6 +80,25 @@ namespace ObviLin.Tests
             Assert.Contains("US Dollar - USD", screen);
             Assert.Contains("$200.00\n  USD", screen);
             Assert.Contains(amount + "\n  CAD", screen);
+        }
+
+        [Fact]
+        public void PhotoTakenOnASavedExpense_IsItsImageWhenReopened()
+        {
+            using var phone = app.SignedIn(Jordan, "Lee2024");
+            phone.Tap("My Reports");
+            phone.Tap("Calgary client visit");
+            phone.Tap("The Keg Steakhouse");
+            phone.Tap("camera");
+            phone.Tap("Take photo");
+            phone.Pick(WalletTests.Picture);
+            phone.Wait(1500);
+            phone.Menu("Save");
+            phone.Tap("The Keg Steakhouse");
+
+            var file = app.Table("Files").Select("ExpenseID = 5002").Single();
+            string image = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), $"imgcache_{file["ID"]}_Thumbnail_{file["ID"]}.jpg");
+            Assert.Equal((byte[])file["Content"], File.ReadAllBytes(image));
         }
 
         [Fact]

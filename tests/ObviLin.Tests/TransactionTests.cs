@@ -1,5 +1,8 @@
+using System;
 using System.Data;
 using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using ObviLin.Server;
 using Xunit;
 
@@ -69,8 +72,16 @@ namespace ObviLin.Tests
             Assert.Contains("Bank linking costs CAD 2.00", phone.Screen());
             phone.Tap("Enable for all users");
             phone.Tap("Go to My Transactions");
-            Assert.StartsWith("== PlaidLinkPage", phone.Screen());
-            phone.Open("obvilin://plaidlinkexitandrefresh");
+            phone.Open("obvilin://plaidlinkexit");
+            Assert.Contains("No bank linked yet.", phone.Screen());
+            Assert.Empty(app.Table("Plaid").Select("UserID = 10002"));
+
+            // The link page is not shown by the device: the test follows its first account.
+            phone.Tap("Link a bank or card");
+            string page = Regex.Match(phone.Screen(), "web: (\\S+)").Groups[1].Value;
+            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var account = Regex.Match(http.GetStringAsync(page).Result, "href=\"([^\"]+)\"").Groups[1].Value;
+            phone.Open(http.GetAsync(new Uri(new Uri(page), account)).Result.Headers.Location.ToString());
 
             Assert.Contains("Harbour Savings Bank | Business Visa ****4821", phone.Screen());
             Assert.True((bool)Row("Companies", 10000)["PlaidEnabled"]);

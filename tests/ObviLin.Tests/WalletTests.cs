@@ -18,7 +18,7 @@ namespace ObviLin.Tests
         public WalletTests(AppFixture app) => this.app = app;
 
         // The photo the camera or gallery hands over: receipt.jpg beside this file.
-        static string Picture => Path.Combine(Path.GetDirectoryName(Source()), "receipt.jpg");
+        internal static string Picture => Path.Combine(Path.GetDirectoryName(Source()), "receipt.jpg");
 
         static string Source([CallerFilePath] string path = "") => path;
 
@@ -61,6 +61,7 @@ namespace ObviLin.Tests
 
             phone.Tap("Receipt Wallet");
             Assert.Contains((string)file["Filename"], phone.Screen());
+            Assert.DoesNotContain("Processing", phone.Screen());
             using var http = new HttpClient();
             var served = http.GetByteArrayAsync($"https://app.receipts-app.example/epwebservices/file.aspx?FileID={file["ID"]}&Scale=1").Result;
             Assert.Equal(sent, served);
@@ -92,6 +93,22 @@ namespace ObviLin.Tests
 
             phone.Back();
             Assert.Contains("Parking garage", phone.Screen());
+        }
+
+        [Fact]
+        public void ReportAnError_ClearsTheMarkedFieldAndTheReaderLooksAgain()
+        {
+            using var phone = WalletOfWalt();
+            SelectAnd(phone, "Impark", "Report an error");
+            phone.Tap("Total (18.50)");
+            phone.Tap("OK");
+            Assert.Contains("Repairing", phone.Screen());
+
+            phone.Back();
+            phone.Tap("Receipt Wallet");
+            Assert.DoesNotContain("Repairing", phone.Screen());
+            Assert.DoesNotContain("Total: 18.50", phone.Screen());
+            Assert.True(FileRow(8001).IsNull("Total"));
         }
 
         [Fact]
