@@ -10,13 +10,19 @@ namespace ObviLin.Server
     {
         #region Dashboard
         /// <summary>
-        /// "Misc": the submitted reports waiting for the user's approval.
+        /// "Misc": the submitted reports waiting for the user's approval, totals in the user's
+        /// currency (the page adds them up).
         /// </summary>
         public DataSet spGet_ReportsToApprove(string Token)
         {
             var user = store.UserByToken(Token);
             var table = ReportTable(store["Reports"].AsEnumerable().Where(r => r.Field<int>("Status") == 1 && r.Field<long>("ApproverUserID") == user.Field<long>("ID")), 1);
             table.TableName = "Misc";
+            foreach (DataRow r in table.Rows)
+            {
+                r["UserTotal"] = ReportExpenses(r.Field<long>("ID")).Where(e => !IsSplit(e)).Sum(e => InUserCurrency(user, e));
+                r["CountryLetterCode"] = store.CurrencyByID(user.Field<long>("DefaultCurrencyID"))["CountryLetterCode"];
+            }
             return Store.Reply(table);
         }
 
@@ -41,7 +47,7 @@ namespace ObviLin.Server
         /// expenses of submitted or approved reports, the whole company's for a user with
         /// accounting rights, else those the user approves; "u": the user's own expenses.
         /// "MISC" the two totals (DBNull when nothing), "AMTYEAR"/"AMTFISCALYEAR" one row per
-        /// category, largest first, "Currency" the user's currency.
+        /// category, largest first, all in "Currency", the user's currency (InUserCurrency).
         /// </summary>
         public DataSet spGet_StartPageData4Pie(string Token, string viewFlag, int periodYear)
         {
@@ -52,10 +58,10 @@ namespace ObviLin.Server
             var fiscal = expenses.Where(e => e.Field<DateTime>("DateIncurred") >= fiscalStart && e.Field<DateTime>("DateIncurred") < fiscalStart.AddYears(1)).ToList();
 
             var misc = Store.NewTable("MISC", "AmtYear:Decimal", "AmtFiscalYear:Decimal");
-            misc.Rows.Add(year.Count == 0 ? DBNull.Value : year.Sum(e => e.Field<decimal>("Total")), fiscal.Count == 0 ? DBNull.Value : fiscal.Sum(e => e.Field<decimal>("Total")));
+            misc.Rows.Add(year.Count == 0 ? DBNull.Value : year.Sum(e => InUserCurrency(user, e)), fiscal.Count == 0 ? DBNull.Value : fiscal.Sum(e => InUserCurrency(user, e)));
             var currency = Store.NewTable("Currency", "CountryLetterCode");
             currency.Rows.Add(store.CurrencyByID(user.Field<long>("DefaultCurrencyID"))["CountryLetterCode"]);
-            return Store.Reply(misc, CategoryTotals("AMTYEAR", "AmtYear", year), CategoryTotals("AMTFISCALYEAR", "AmtFiscalYear", fiscal), currency);
+            return Store.Reply(misc, CategoryTotals("AMTYEAR", "AmtYear", user, year), CategoryTotals("AMTFISCALYEAR", "AmtFiscalYear", user, fiscal), currency);
         }
 
         /// <summary>
@@ -85,7 +91,7 @@ namespace ObviLin.Server
             var result = Store.NewTable("Result", "DateIncurred:DateTime", "MonthlyValue:Decimal");
             foreach (var month in OwnExpenses(user).Where(e => e.Field<DateTime>("DateIncurred").Year >= thisYear - 1 && e.Field<DateTime>("DateIncurred").Year <= thisYear)
                 .GroupBy(e => new DateTime(e.Field<DateTime>("DateIncurred").Year, e.Field<DateTime>("DateIncurred").Month, 1)).OrderBy(g => g.Key))
-                result.Rows.Add(month.Key, month.Sum(e => e.Field<decimal>("Total")));
+                result.Rows.Add(month.Key, month.Sum(e => InUserCurrency(user, e)));
             var currency = Store.NewTable("Currency", "CountryLetterCode");
             currency.Rows.Add(store.CurrencyByID(user.Field<long>("DefaultCurrencyID"))["CountryLetterCode"]);
             return Store.Reply(result, currency);
@@ -150,11 +156,21 @@ namespace ObviLin.Server
             return row == null ? 1 : row.Field<int>("FirstMonth");
         }
 
-        private DataTable CategoryTotals(string name, string column, List<DataRow> expenses)
+        /// <summary>
+        /// An expense's Total (held in its author's currency) in the user's currency, at the rate
+        /// of its date (erGet_Exchange_Rate).
+        /// </summary>
+        private decimal InUserCurrency(DataRow user, DataRow e)
+        {
+            long from = store.UserByID(e.Field<long>("AuthorID")).Field<long>("DefaultCurrencyID");
+            return Math.Round(e.Field<decimal>("Total") * ExchangeRate(e.Field<DateTime>("DateIncurred"), from, user.Field<long>("DefaultCurrencyID")), 2);
+        }
+
+        private DataTable CategoryTotals(string name, string column, DataRow user, List<DataRow> expenses)
         {
             var table = Store.NewTable(name, "CategoryTitle", column + ":Decimal");
             var categories = store["Categories"].AsEnumerable().ToDictionary(c => c.Field<long>("ID"), c => c.Field<string>("CategoryTitle"));
-            foreach (var c in expenses.GroupBy(e => e.Field<long>("CategoryID")).Select(g => (Title: categories.GetValueOrDefault(g.Key, ""), Total: g.Sum(e => e.Field<decimal>("Total"))))
+            foreach (var c in expenses.GroupBy(e => e.Field<long>("CategoryID")).Select(g => (Title: categories.GetValueOrDefault(g.Key, ""), Total: g.Sum(e => InUserCurrency(user, e))))
                 .Where(c => c.Total != 0).OrderByDescending(c => c.Total).ThenBy(c => c.Title))
                 table.Rows.Add(c.Title, c.Total);
             return table;

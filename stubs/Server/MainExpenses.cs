@@ -57,10 +57,25 @@ namespace ObviLin.Server
             return status == 0 ? StateUnsubmitted : status == 1 ? StateSubmitted : StateFinalApproved;
         }
 
+        /// <summary>
+        /// Who may change (edit, delete, submit) an expense: one who may author for its author,
+        /// while it is open (unsubmitted or declined) in a current report.
+        /// </summary>
         private bool CanEdit(DataRow user, DataRow e)
         {
             var report = ByID(store["Reports"], e.Field<long>("ReportID"));
-            return e.Field<long>("AuthorID") == user.Field<long>("ID") && ExpenseState(e) == StateUnsubmitted && Val(report, "Status", 0) == 0;
+            int state = ExpenseState(e);
+            return MayAuthorFor(user, e.Field<long>("AuthorID")) && (state == StateUnsubmitted || state == Declined) && Val(report, "Status", 0) == 0;
+        }
+
+        /// <summary>
+        /// The approver of a report waiting for them acts on (selects, approves, declines) its
+        /// expenses still waiting; the rows send CanEdit for either rule, CanDelete for CanEdit.
+        /// </summary>
+        private bool Approves(DataRow user, DataRow e)
+        {
+            var report = ByID(store["Reports"], e.Field<long>("ReportID"));
+            return Val(report, "Status", 0) == 1 && Val(report, "ApproverUserID", 0L) == user.Field<long>("ID") && ExpenseState(e) == StateSubmitted;
         }
 
         /// <summary>
@@ -116,7 +131,7 @@ namespace ObviLin.Server
             var paymentType = ByID(store["PaymentTypes"], Val(e, "PaymentTypeID", 0L));
             var region = ByID(store["Regions"], Val(e, "RegionID", 0L));
             int state = ExpenseState(e);
-            bool canEdit = CanEdit(user, e);
+            bool open = state == StateUnsubmitted || state == Declined, canEdit = CanEdit(user, e);
             bool own = e.Field<long>("AuthorID") == user.Field<long>("ID");
             long comments = store["Comments"].AsEnumerable().Count(c => c.Field<long>("ItemID") == id && !c.Field<bool>("IsReport"));
             decimal total = e.Field<decimal>("Total");
@@ -130,10 +145,10 @@ namespace ObviLin.Server
                 e["CurrencyID"], userCurrency["ID"], currency["CurrencyTitle"], currency["CountryLetterCode"], currency["CountryLetterCode"], currency["CurrencyTitle"],
                 userCurrency["CountryLetterCode"], userCurrency["CurrencyTitle"], userCurrency["CountryLetterCode"], userCurrency["CountryLetterCode"],
                 Val(e, "ExchangeRate", 1m), Val(e, "Units", 0m), Val(e, "CostPerUnit", 0m), Val(e, "ReceiptTotal", total), total, total, e["AuthorID"],
-                Val(e, "PersonalExpense", false), Val(e, "DataChangedID", 1L), Val(e, "IsCashAdvance", false), canEdit, canEdit, state == StateUnsubmitted, state == StateUnsubmitted, own,
+                Val(e, "PersonalExpense", false), Val(e, "DataChangedID", 1L), Val(e, "IsCashAdvance", false), canEdit || Approves(user, e), canEdit, open, open, own,
                 Duplicates(e).Any(), comments, comments > 0, Val(category, "UnitsMile", false), Val(category, "ShowRouteTool", false), Val(category, "TaxCalculations", 0),
                 permissions.Contains(",Private Vendors,"), permissions.Contains(",Private Project Numbers,"),
-                store["Files"].AsEnumerable().Any(f => f.Field<long>("ExpenseID") == id), state == StateUnsubmitted ? "Unsubmitted" : state == StateSubmitted ? "Submitted" : "Approved");
+                store["Files"].AsEnumerable().Any(f => f.Field<long>("ExpenseID") == id), States[state]);
         }
 
         private DataTable ExpensesOf(DataRow user, long reportID, string name = "Expenses")
@@ -248,9 +263,17 @@ namespace ObviLin.Server
             return table;
         }
 
-        private static DataTable PolicyTable()
+        /// <summary>
+        /// "Policies": a row when the expense's total goes past its category's PolicyLimit.
+        /// </summary>
+        private DataTable PolicyTable(DataRow e)
         {
-            return Store.NewTable("Policies", "ID:Int64", "OutOfPolicyMessage");
+            var table = Store.NewTable("Policies", "ID:Int64", "OutOfPolicyMessage");
+            var category = ByID(store["Categories"], e.Field<long>("CategoryID"));
+            decimal limit = Val(category, "PolicyLimit", 0m);
+            if (limit > 0 && e.Field<decimal>("Total") > limit)
+                table.Rows.Add(category["ID"], $"{category["CategoryTitle"]} is limited to {limit.ToString("N2", CultureInfo.InvariantCulture)} per expense.");
+            return table;
         }
 
         /// <summary>
@@ -269,12 +292,12 @@ namespace ObviLin.Server
             var glView = glCodes.Copy();
             glView.TableName = "GLCodesView";
             return Store.Reply(main, ExpenseTaxTable("Taxes", e, false), taxRegions, regions, glView, glCodes, DefaultsTable("Defaults", e.Field<long>("CategoryID")),
-                PolicyTable(), ExpenseAttendeeTable(e));
+                PolicyTable(e), ExpenseAttendeeTable(e));
         }
 
         /// <summary>
         /// The expense read-only: "Main", its GL codes, checked taxes, category defaults,
-        /// policies and attendees.
+        /// policies, attendees and approvers.
         /// </summary>
         public DataSet emView_Expense(string Token, long ExpenseID)
         {
@@ -282,13 +305,17 @@ namespace ObviLin.Server
             var e = ViewableExpense(user, ExpenseID);
             var main = ExpenseTable("Main");
             AddExpenseRow(main, user, e);
-            return Store.Reply(main, GLCodeTable("GLCodes", e), ExpenseTaxTable("Taxes", e, true), DefaultsTable("Defaults", e.Field<long>("CategoryID")), PolicyTable(), ExpenseAttendeeTable(e));
+            return Store.Reply(main, GLCodeTable("GLCodes", e), ExpenseTaxTable("Taxes", e, true), DefaultsTable("Defaults", e.Field<long>("CategoryID")), PolicyTable(e), ExpenseAttendeeTable(e),
+                ApproverTable(e));
         }
 
         /// <summary>
-        /// Adds (ExpenseID 0) or changes an expense. Totals, ParentID and IsCashAdvance are stored
-        /// as sent. A possible duplicate stops the save (ID 0) unless IgnoreDuplicates; then
-        /// "DuplicateExpenses" lists them. "Expenses": the saved expense.
+        /// Adds (ExpenseID 0) or changes an expense, saved by AuthorID (the app sends its signed-in
+        /// user), who must be allowed to author for the report's author. Totals, ParentID and
+        /// IsCashAdvance are stored as sent; a split may not take its family past the parent's
+        /// total. A possible duplicate or a total past the category's limit stops the save (ID 0)
+        /// unless IgnoreDuplicates / IgnorePolicies; then "DuplicateExpenses" / "Policies" list
+        /// them. Submit submits it too. "Expenses": the saved expense.
         /// </summary>
         public DataSet emAddChange_ExpenseItem3(string Token, long ExpenseID, bool IsCashAdvance, long VendorID, long CategoryID, decimal Total, bool ReceiptIncluded,
             string ReceiptIncludedReason, long CurrencyID, string GLCodeList, string AttendeeList, long PaymentTypeID, decimal ExchangeRate, decimal ReceiptTotal, decimal Units,
@@ -303,6 +330,8 @@ namespace ObviLin.Server
                 throw new SoapFault("Please select a report.");
             if (report.Field<int>("Status") != 0)
                 throw new SoapFault("The report has been submitted; its expenses can no longer be changed.");
+            if (!MayAuthorFor(SameCompanyUser(user, AuthorID), report.Field<long>("AuthorUserID")))
+                throw new SoapFault("You may not add or change expenses of this report.");
             if (CategoryID <= 0 && !IsCashAdvance)
                 throw new SoapFault("Please select a category.");
             if (CategoryID > 0 && ByID(store["Categories"], CategoryID) == null)
@@ -334,24 +363,33 @@ namespace ObviLin.Server
                 ["Description"] = Description ?? "", ["Total"] = Total, ["ReceiptTotal"] = ReceiptTotal, ["ExchangeRate"] = ExchangeRate, ["Units"] = Units,
                 ["CostPerUnit"] = CostPerUnit, ["PaymentTypeID"] = PaymentTypeID, ["ProjectNumberID"] = ProjectNumberID, ["Notes"] = (object)Notes ?? DBNull.Value,
                 ["RegionID"] = RegionID, ["PersonalExpense"] = PersonalExpense, ["ReceiptIncluded"] = ReceiptIncluded,
-                ["ReceiptIncludedReason"] = (object)ReceiptIncludedReason ?? DBNull.Value, ["ExpenseState"] = StateUnsubmitted,
+                ["ReceiptIncludedReason"] = (object)ReceiptIncludedReason ?? DBNull.Value, ["ExpenseState"] = Submit ? StateSubmitted : StateUnsubmitted,
+                ["SubmittedDate"] = Submit ? DateTime.UtcNow : DBNull.Value,
                 ["ParentID"] = ParentID > 0 ? ParentID : DBNull.Value, ["IsCashAdvance"] = IsCashAdvance, ["BillableSourceID"] = BillableSourceID,
                 ["DataChangedID"] = Val(e, "DataChangedID", 0L) + 1,
             };
-            if (VendorID > 0 && vendor == null)
+            if (vendor == null && (VendorID > 0 || VendorID == Val(e, "VendorID", 0L)))
                 values["VendorTitle"] = Val(e, "VendorTitle", "");
 
-            // The duplicate check runs on the values sent, before anything is stored.
+            // Splits add up to at most their parent's total (MainSplit.cs).
+            decimal splits = SplitsOf(ParentID > 0 ? ParentID : e.Field<long>("ID")).Where(s => s != e).Sum(s => s.Field<decimal>("Total")) + (ParentID > 0 ? Total : 0m);
+            if (splits > 0 && splits > (ParentID > 0 ? Val(ByID(expenses, ParentID), "Total", 0m) : Total))
+                throw new SoapFault("The splits would add up to more than the expense's total.");
+
+            // The duplicate and policy checks run on the values sent, before anything is stored.
             var probe = expenses.Clone().NewRow();
             probe.ItemArray = e.ItemArray;
             foreach (var v in values)
                 probe[v.Key] = v.Value;
-            var duplicates = Duplicates(probe).ToList();
-            if (duplicates.Count > 0 && !IgnoreDuplicates)
+            var duplicates = IgnoreDuplicates ? new List<DataRow>() : Duplicates(probe).ToList();
+            var policies = PolicyTable(probe);
+            if (IgnorePolicies)
+                policies.Clear();
+            if (duplicates.Count > 0 || policies.Rows.Count > 0)
             {
                 var id = Store.NewTable("ExpenseID", "ID:Int64");
                 id.Rows.Add(0L);
-                return Store.Reply(id, PolicyTable(), DuplicateTable("DuplicateExpenses", user, duplicates), ExpensesOf(user, ReportID));
+                return Store.Reply(id, policies, DuplicateTable("DuplicateExpenses", user, duplicates), ExpensesOf(user, ReportID));
             }
 
             foreach (var v in values)
@@ -405,7 +443,7 @@ namespace ObviLin.Server
             // "Expenses": the saved expense alone; callers post comments to row 0 and submit the list.
             var saved = ExpenseTable("Expenses");
             AddExpenseRow(saved, user, e);
-            return Store.Reply(result, PolicyTable(), saved);
+            return Store.Reply(result, policies, saved);
         }
 
         /// <summary>
@@ -420,16 +458,13 @@ namespace ObviLin.Server
             var rows = ids.Select(id => ByID(store["Expenses"], id)).ToList();
             for (int i = 0; i < ids.Count; i++)
             {
-                if (rows[i] == null || rows[i].Field<long>("AuthorID") != user.Field<long>("ID") || ExpenseState(rows[i]) != StateUnsubmitted)
+                if (rows[i] == null || !CanEdit(user, rows[i]))
                     throw new SoapFault($"Expense {ids[i]} cannot be submitted.");
                 if (i < changes.Count && changes[i] > 0 && changes[i] != Val(rows[i], "DataChangedID", 1L))
                     throw new SoapFault("An expense was changed in the meantime. Please reload the report.");
             }
             foreach (var e in rows)
-            {
-                e["ExpenseState"] = StateSubmitted;
-                e["DataChangedID"] = Val(e, "DataChangedID", 1L) + 1;
-            }
+                SetState(e, StateSubmitted, null);
             long reportID = rows.Count > 0 ? rows[0].Field<long>("ReportID") : 0;
             return Store.Reply(ExpensesOf(user, reportID), OneReport(reportID, "Report"));
         }
@@ -541,16 +576,23 @@ namespace ObviLin.Server
 
         #region Comments
         /// <summary>
-        /// "Comments" on a report or an expense, oldest first; "Info": locked once the report is
-        /// approved.
+        /// "Comments" on a report or an expense, oldest first, new (1) those by others not sent to
+        /// the user before (CommentsSent); "Info": locked once the report is approved.
         /// </summary>
         public DataSet emGet_Comments(string Token, long ID, bool IsReport)
         {
             var user = store.UserByToken(Token);
             var report = CommentedReport(user, ID, IsReport);
+            var sent = store["CommentsSent"];
             var table = Store.NewTable("Comments", "UserID:Int64", "UserName", "DateTime:DateTime", "Comment", "IsNewComment:Int32");
             foreach (var c in store["Comments"].AsEnumerable().Where(c => c.Field<long>("ItemID") == ID && c.Field<bool>("IsReport") == IsReport).OrderBy(c => c.Field<DateTime>("DateTime")))
-                table.Rows.Add(c["UserID"], Store.UserName(store.UserByID(c.Field<long>("UserID"))), c["DateTime"], c["Comment"], 0);
+            {
+                bool isNew = c.Field<long>("UserID") != user.Field<long>("ID")
+                    && !sent.AsEnumerable().Any(s => s.Field<long>("CommentID") == c.Field<long>("ID") && s.Field<long>("UserID") == user.Field<long>("ID"));
+                if (isNew)
+                    sent.Rows.Add(c["ID"], user["ID"]);
+                table.Rows.Add(c["UserID"], Store.UserName(store.UserByID(c.Field<long>("UserID"))), c["DateTime"], c["Comment"], isNew ? 1 : 0);
+            }
             var info = Store.NewTable("Info", "CommentsLocked:Boolean");
             info.Rows.Add(report.Field<int>("Status") == 2);
             return Store.Reply(table, info);
@@ -564,9 +606,14 @@ namespace ObviLin.Server
                 throw new SoapFault("Please enter a comment.");
             if (report.Field<int>("Status") == 2)
                 throw new SoapFault("Comments are closed for this report.");
-            var comments = store["Comments"];
-            comments.Rows.Add(Store.NextID(comments), ID, IsReport, user["ID"], DateTime.UtcNow, Comment.Trim());
+            AddComment(user, ID, IsReport, Comment);
             return true;
+        }
+
+        private void AddComment(DataRow user, long id, bool isReport, string comment)
+        {
+            var comments = store["Comments"];
+            comments.Rows.Add(Store.NextID(comments), id, isReport, user["ID"], DateTime.UtcNow, comment.Trim());
         }
 
         private DataRow CommentedReport(DataRow user, long id, bool isReport)
@@ -733,8 +780,7 @@ namespace ObviLin.Server
         }
 
         /// <summary>
-        /// The rate of the latest date on or before RateDate ("yyyy-MM-dd"), else of the reverse
-        /// pair inverted; 1 between a currency and itself.
+        /// The rate on RateDate ("yyyy-MM-dd"), see ExchangeRate.
         /// </summary>
         public string erGet_Exchange_Rate(string Token, string RateDate, long FromCurrencyID, long ToCurrencyID)
         {
@@ -743,17 +789,26 @@ namespace ObviLin.Server
                 throw new SoapFault($"RateDate: \"{RateDate}\" is not a date.", true);
             if (store.CurrencyByID(FromCurrencyID) == null || store.CurrencyByID(ToCurrencyID) == null)
                 throw new SoapFault("Unknown currency.");
-            if (FromCurrencyID == ToCurrencyID)
-                return "1";
+            return ExchangeRate(date, FromCurrencyID, ToCurrencyID).ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The rate of the latest date on or before the date, else of the reverse pair inverted;
+        /// 1 between a currency and itself.
+        /// </summary>
+        private decimal ExchangeRate(DateTime date, long fromCurrencyID, long toCurrencyID)
+        {
+            if (fromCurrencyID == toCurrencyID)
+                return 1;
             decimal? Rate(long from, long to) => store["ExchangeRates"].AsEnumerable()
                 .Where(r => r.Field<long>("FromCurrencyID") == from && r.Field<long>("ToCurrencyID") == to && r.Field<DateTime>("RateDate") <= date)
                 .OrderByDescending(r => r.Field<DateTime>("RateDate")).Select(r => (decimal?)r.Field<decimal>("Rate")).FirstOrDefault();
-            var rate = Rate(FromCurrencyID, ToCurrencyID);
-            if (rate == null && Rate(ToCurrencyID, FromCurrencyID) is decimal reverse && reverse != 0)
+            var rate = Rate(fromCurrencyID, toCurrencyID);
+            if (rate == null && Rate(toCurrencyID, fromCurrencyID) is decimal reverse && reverse != 0)
                 rate = Math.Round(1 / reverse, 6);
             if (rate == null)
                 throw new SoapFault("No exchange rate is known for these currencies on " + date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ".");
-            return rate.Value.ToString(CultureInfo.InvariantCulture);
+            return rate.Value;
         }
 
         private static DataTable TaxTable(string name)

@@ -17,6 +17,8 @@ namespace ObviLin.Server
     public partial class MainService
     {
         const int Unsubmitted = 0, Approved = 1, Declined = 2, FinalApproved = 3, Submitted = 5;
+        // The Status text of each ExpenseState.
+        static readonly string[] States = { "Unsubmitted", "Approved", "Declined", "Final approved", "Edit required", "Submitted", "On hold" };
 
         #region Reports
         /// <summary>
@@ -165,7 +167,8 @@ namespace ObviLin.Server
 
         /// <summary>
         /// The approver approves (Status 2, every expense final-approved) or declines (back to
-        /// the author's current list, expenses declined; a reason is required) a submitted report.
+        /// the author's current list, expenses declined; a reason is required, kept as a comment
+        /// on the report) a submitted report.
         /// </summary>
         public DataSet emApproveDecline_Report(string Token, long ReportID, bool Approve, string DeclineComment)
         {
@@ -179,6 +182,8 @@ namespace ObviLin.Server
                 else if (State(e) == Submitted)
                     SetState(e, Declined, DeclineComment);
             Settle(r, !Approve, DeclineComment);
+            if (!Approve)
+                AddComment(user, ReportID, true, DeclineComment);
             return Store.Reply(ReportTable(new[] { r }, 1, user));
         }
 
@@ -292,9 +297,9 @@ namespace ObviLin.Server
         }
 
         /// <summary>
-        /// The approver approves or declines (a reason is required) submitted expenses of a
-        /// report; when none is left waiting the report is approved, or goes back to the author
-        /// if any was declined. "Report" row0 NeedsAttention: the expenses still waiting.
+        /// The approver approves or declines (a reason is required, kept as a comment on each
+        /// expense) submitted expenses of a report; when none is left waiting the report is
+        /// approved, or goes back to the author if any was declined. "Report" row0.
         /// </summary>
         public DataSet emApproveDecline_Expenses(string Token, string ExpenseIDs, string ExpenseChangeIDs, bool Approve, string DeclineComment)
         {
@@ -307,7 +312,11 @@ namespace ObviLin.Server
                 if (e.Field<long>("ReportID") != r.Field<long>("ID") || State(e) != Submitted)
                     throw new SoapFault($"The expense {e["ID"]} is not waiting for your approval.");
             foreach (var e in list)
+            {
                 SetState(e, Approve ? Approved : Declined, Approve ? null : DeclineComment);
+                if (!Approve)
+                    AddComment(user, e.Field<long>("ID"), false, DeclineComment);
+            }
 
             var expenses = ReportExpenses(r.Field<long>("ID")).ToList();
             int waiting = expenses.Count(e => State(e) == Submitted);
@@ -318,7 +327,7 @@ namespace ObviLin.Server
                     expenses.ForEach(e => SetState(e, FinalApproved, null));
                 Settle(r, declined, declined ? DeclineComment : null);
             }
-            return Store.Reply(ReportExpenseTable(user, r, list), ReportRow(user, r, waiting));
+            return Store.Reply(ReportExpenseTable(user, r, list), ReportRow(user, r));
         }
         #endregion
 
@@ -463,6 +472,8 @@ namespace ObviLin.Server
             e["ExpenseState"] = state;
             e["DeclineComment"] = (object)comment ?? DBNull.Value;
             e["DataChangedID"] = ChangeID(e) + 1;
+            if (state == Submitted)
+                e["SubmittedDate"] = DateTime.UtcNow;
         }
 
         DataRow CopyExpense(DataRow e, long reportID)
@@ -474,7 +485,7 @@ namespace ObviLin.Server
             copy["ReportID"] = reportID;
             copy["ExpenseState"] = Unsubmitted;
             copy["DataChangedID"] = 0L;
-            copy["DeclineComment"] = DBNull.Value;
+            copy["DeclineComment"] = copy["SubmittedDate"] = DBNull.Value;
             if (expenses.Columns.Contains("ParentID"))
                 copy["ParentID"] = DBNull.Value;
             expenses.Rows.Add(copy);
@@ -482,20 +493,19 @@ namespace ObviLin.Server
         }
 
         /// <summary>
-        /// "Report" row0 with NeedsAttention as given.
+        /// "Report" row0 as the user sees it.
         /// </summary>
-        DataTable ReportRow(DataRow user, DataRow r, int needsAttention)
+        DataTable ReportRow(DataRow user, DataRow r)
         {
             var table = ReportTable(new[] { r }, r.Field<int>("Status"), user);
             table.TableName = "Report";
-            table.Rows[0]["NeedsAttention"] = needsAttention;
             return table;
         }
 
         /// <summary>
-        /// "Expenses": one row per expense with its category, currency, state and what the user
-        /// may do with it: the author edits and deletes open expenses of a current report, the
-        /// approver edits (and selects) those waiting for them.
+        /// "Expenses": one row per expense with its own amounts, category, currency, state and
+        /// what the user may do with it (CanEdit, Approves in MainExpenses.cs). ParentID: a
+        /// split's parent, a split parent's own ID, none for a plain expense.
         /// </summary>
         DataTable ReportExpenseTable(DataRow user, DataRow report, IEnumerable<DataRow> expenses)
         {
@@ -504,21 +514,34 @@ namespace ObviLin.Server
                 "Total:Decimal", "UserTotal:Decimal", "ExpenseState:Byte", "Status", "DataChangedID:Int64", "IsUnsubmitted:Boolean", "CanEdit:Boolean", "CanDelete:Boolean",
                 "CanApprove:Boolean", "CanAuthorFor:Boolean", "IsCashAdvance:Boolean", "PersonalExpense:Boolean", "Notes");
             bool mayAuthor = MayAuthorFor(user, report.Field<long>("AuthorUserID"));
-            bool approving = report.Field<int>("Status") == 1 && report.Field<long>("ApproverUserID") == user.Field<long>("ID");
-            string[] states = { "Unsubmitted", "Approved", "Declined", "Final approved", "Edit required", "Submitted", "On hold" };
             foreach (var e in expenses)
             {
                 int state = State(e);
-                bool open = state == Unsubmitted || state == Declined;
+                bool canEdit = CanEdit(user, e), approves = Approves(user, e);
                 var category = store["Categories"].AsEnumerable().FirstOrDefault(c => c.Field<long>("ID") == e.Field<long>("CategoryID"));
                 var currency = store.CurrencyByID(e.Field<long>("CurrencyID"));
-                long parent = e.Table.Columns.Contains("ParentID") && !e.IsNull("ParentID") && e.Field<long>("ParentID") > 0 ? e.Field<long>("ParentID") : e.Field<long>("ID");
+                object parent = IsSplit(e) ? e["ParentID"] : SplitsOf(e.Field<long>("ID")).Any() ? e["ID"] : DBNull.Value;
                 decimal total = e.Field<decimal>("Total");
                 table.Rows.Add(e["ID"], parent, e["ReportID"], e["AuthorID"], e["CategoryID"], category?["CategoryTitle"], e["VendorTitle"], e["Description"],
-                    e["DateIncurred"], e["CurrencyID"], currency?["CountryLetterCode"], currency?["CountryLetterCode"], 1m, total, total, 1m,
-                    total, total, (byte)state, states[state], ChangeID(e), open, (mayAuthor && open && report.Field<int>("Status") == 0) || (approving && state == Submitted),
-                    mayAuthor && open && report.Field<int>("Status") == 0, approving && state == Submitted, mayAuthor, false, false, e.Table.Columns.Contains("DeclineComment") ? e["DeclineComment"] : DBNull.Value);
+                    e["DateIncurred"], e["CurrencyID"], currency?["CountryLetterCode"], currency?["CountryLetterCode"], Val(e, "Units", 0m), Val(e, "CostPerUnit", 0m), Val(e, "ReceiptTotal", total),
+                    Val(e, "ExchangeRate", 1m), total, total, (byte)state, States[state], ChangeID(e), state == Unsubmitted || state == Declined, canEdit || approves,
+                    canEdit, approves, mayAuthor, Val(e, "IsCashAdvance", false), Val(e, "PersonalExpense", false), Val<string>(e, "Notes"));
             }
+            return table;
+        }
+
+        /// <summary>
+        /// "Approvers" of an expense: the report's approver, dated when they approved the report,
+        /// else when the expense (or its report) was submitted to them; none before then.
+        /// </summary>
+        DataTable ApproverTable(DataRow e)
+        {
+            var r = ByID(store["Reports"], e.Field<long>("ReportID"));
+            var table = Store.NewTable("Approvers", "ID:Int64", "UserID:Int64", "FirstName", "LastName", "IsAccounting:Boolean", "ApprovalCount:Int64", "DateTime:DateTime");
+            var approver = store.UserByID(Val(r, "ApproverUserID", 0L));
+            var date = Val<object>(r, "ApprovedDate") ?? Val<object>(e, "SubmittedDate") ?? Val<object>(r, "SubmittedDate");
+            if (approver != null && date != null)
+                table.Rows.Add(approver["ID"], approver["ID"], approver["FirstName"], approver["LastName"], IsAccounting(approver), Val(r, "Status", 0) == 2 ? 1L : 0L, date);
             return table;
         }
 

@@ -114,7 +114,8 @@ namespace ObviLin.Server
 
         /// <summary>
         /// One row per report, with its expenses counted and summed from Expenses, and what the
-        /// viewer (by default the author) may do with it (MainReports.cs).
+        /// viewer (by default the author) may do with it (MainReports.cs); NeedsAttention 1 while
+        /// the viewer has expenses in it to act on (CanEdit, Approves in MainExpenses.cs).
         /// </summary>
         private DataTable ReportTable(System.Collections.Generic.IEnumerable<DataRow> reports, int viewType, DataRow viewer = null)
         {
@@ -129,7 +130,8 @@ namespace ObviLin.Server
                 int daysPending = r.IsNull("SubmittedDate") ? 0 : (int)(DateTime.UtcNow - r.Field<DateTime>("SubmittedDate")).TotalDays;
                 table.Rows.Add(r["ID"], r["ID"], r["ReportTitle"], expenses.Count, expenses.Count, expenses.Sum(e => e.Field<decimal>("Total")), currency["CountryLetterCode"],
                     author["ID"], author["FirstName"], author["LastName"], Store.UserName(author), daysPending, r["TrackingID"], r["IsDeclined"], r.Field<int>("Status") == 2, viewType,
-                    r.Table.Columns.Contains("Summary") ? r["Summary"] : DBNull.Value, r.Field<int>("Status") > 0, MayAuthorFor(viewer ?? author, author.Field<long>("ID")), IsAccounting(viewer ?? author), 0, false);
+                    r.Table.Columns.Contains("Summary") ? r["Summary"] : DBNull.Value, r.Field<int>("Status") > 0, MayAuthorFor(viewer ?? author, author.Field<long>("ID")), IsAccounting(viewer ?? author),
+                    expenses.Any(e => CanEdit(viewer ?? author, e) || Approves(viewer ?? author, e)) ? 1 : 0, false);
             }
             return table;
         }

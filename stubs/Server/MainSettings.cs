@@ -32,7 +32,7 @@ namespace ObviLin.Server
             var p = Policy(company);
             var table = Store.NewTable("Policy", "PasswordUseSystemDefault:Boolean", "PasswordMinimumLength:Int32", "PasswordMinimumStrength:Decimal", "PasswordRequireLower:Boolean",
                 "PasswordRequireUpper:Boolean", "PasswordRequireNumeric:Boolean", "PasswordRequireSpecial:Boolean", "PasswordAllowReuse:Boolean", "PasswordMaximumAge:Int32");
-            table.Rows.Add(p.SystemDefault, p.MinimumLength, 0m, p.Lower, p.Upper, p.Numeric, p.Special, p.AllowReuse, company["PasswordMaximumAge"]);
+            table.Rows.Add(p.SystemDefault, p.MinimumLength, Val(company, "PasswordMinimumStrength", 0m), p.Lower, p.Upper, p.Numeric, p.Special, p.AllowReuse, company["PasswordMaximumAge"]);
             return Store.Reply(table);
         }
 

@@ -116,7 +116,7 @@ namespace ObviLin.Server
 
             long categoryID = split.Field<long>("CategoryID");
             var defaults = categoryID > 0 ? DefaultsTable("Defaults", categoryID) : Store.NewTable("Defaults", "CategoryTitle");
-            return Store.Reply(main, ExpenseTaxTable("Taxes", split, false), GLCodeTable("GLCodesEdit", split), defaults, PolicyTable());
+            return Store.Reply(main, ExpenseTaxTable("Taxes", split, false), GLCodeTable("GLCodesEdit", split), defaults, PolicyTable(split));
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace ObviLin.Server
         /// <summary>
         /// A cash advance to edit (ExpenseID) or a new one of the report (no amount yet, in the
         /// author's currency): "CashAdvance" with CashAdvanceRemaining, the report's advances
-        /// less its returns; "Approvers", the report's approver.
+        /// less its returns; "Approvers" (MainReports.cs).
         /// </summary>
         public DataSet emGet_CashAdvance(string Token, long ExpenseID, long ReportID)
         {
@@ -263,12 +263,7 @@ namespace ObviLin.Server
             table.Rows[0]["HasAttachments"] = ExpenseID > 0 && (bool)table.Rows[0]["HasAttachments"];
             table.Rows[0]["CashAdvanceRemaining"] = store["Expenses"].AsEnumerable()
                 .Where(c => c.Field<long>("ReportID") == ReportID && Val(c, "IsCashAdvance", false)).Sum(c => c.Field<decimal>("Total"));
-
-            var approvers = Store.NewTable("Approvers", "ID:Int64", "UserID:Int64", "FirstName", "LastName", "IsAccounting:Boolean", "ApprovalCount:Int64");
-            var approver = store.UserByID(Val(ByID(store["Reports"], ReportID), "ApproverUserID", 0L));
-            if (approver != null)
-                approvers.Rows.Add(approver["ID"], approver["ID"], approver["FirstName"], approver["LastName"], IsAccounting(approver), 0L);
-            return Store.Reply(table, approvers);
+            return Store.Reply(table, ApproverTable(e));
         }
     }
 }

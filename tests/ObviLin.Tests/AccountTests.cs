@@ -108,6 +108,21 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("expired", again.Screen());
         }
 
+        /// <summary>Maplefield Consulting keeps the system rules with a minimum strength of 50 bits (seed.json).</summary>
+        [Fact]
+        public void ChangePassword_RefusesOneWeakerThanTheCompanysMinimumStrength()
+        {
+            using var phone = app.SignedIn("nora.field@maplefield.example", "Field2024");
+            phone.Tap("Settings");
+            phone.Tap("Change password");
+            phone.Type("Current password", "Field2024");
+            phone.Type("New password", "Abcdef12");
+            phone.Type("Confirm new password", "Abcdef12");
+            phone.Menu("Save");
+            Assert.Contains("dialog: \n  Strong enough password", phone.Screen());
+            Assert.Equal("Field2024", Row(app.Table("Users"), "EmailAddress", "nora.field@maplefield.example")["Password"]);
+        }
+
         [Fact]
         public void SwitchUser_AddsASecondAccountAndSwitchesBack()
         {

@@ -41,6 +41,9 @@ namespace ObviLin.Tests
 
         long UserID(string email) => (long)app.Table("Users").Select("EmailAddress = '" + email + "'")[0]["ID"];
 
+        /// <summary>An expense's total in Canadian dollars: Owen Hart's US dollars at this year's rate (seed.dashboard.json).</summary>
+        decimal Cad(DataRow e) => (long)e["AuthorID"] == UserID("owen.hart@maplefield.example") ? Math.Round((decimal)e["Total"] * 1.38m, 2) : (decimal)e["Total"];
+
         [Fact]
         public void Dashboard_ApproverSeesTheCompanysCategoryTotalsAndTheReportsWaiting()
         {
@@ -55,12 +58,12 @@ namespace ObviLin.Tests
                 .GroupBy(e => (long)e["CategoryID"]).ToList();
             var screen = phone.Screen();
             Assert.Contains("Submitted Amount YTD", screen);
-            Assert.Contains("Calendar Year\n  " + Money(categories.Sum(g => g.Sum(e => (decimal)e["Total"]))) + "\n", screen);
+            Assert.Contains("Calendar Year\n  " + Money(categories.Sum(g => g.Sum(Cad))) + "\n", screen);
             foreach (var g in categories)
             {
                 string title = (string)app.Table("Categories").Select("ID = " + g.Key)[0]["CategoryTitle"];
                 Assert.Contains("  " + title + "\n", screen);
-                Assert.Contains("  " + Money(g.Sum(e => (decimal)e["Total"])) + "\n", screen);
+                Assert.Contains("  " + Money(g.Sum(Cad)) + "\n", screen);
             }
 
             phone.Tap("icon_submittedamt");

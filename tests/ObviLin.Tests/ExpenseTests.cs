@@ -79,6 +79,14 @@ namespace ObviLin.Tests
             Assert.Contains("US Dollar - USD", screen);
             Assert.Contains("$200.00\n  USD", screen);
             Assert.Contains(amount + "\n  CAD", screen);
+
+            // The detail tab shows each expense's own amounts; a plain expense is not a split.
+            phone.Back();
+            phone.Tap("ic_detail");
+            screen = phone.Screen();
+            Assert.Contains("  Royal York Hotel\n", screen);
+            Assert.Contains("Receipt total\n  $200.00 USD\n  Exchange rate\n  " + rate + "\n", screen);
+            Assert.DoesNotContain("- Split", screen);
         }
 
         [Fact]
@@ -145,6 +153,28 @@ namespace ObviLin.Tests
             Assert.Contains("| Receipt is in the wallet.", phone.Screen());
             var stored = app.Table("Comments").Select("ItemID = 5002 AND IsReport = false AND UserID = 5001");
             Assert.Contains(stored, c => (string)c["Comment"] == "Receipt is in the wallet.");
+        }
+
+        /// <summary>Client entertainment is limited to 150.00 an expense (seed.expenses.json).</summary>
+        [Fact]
+        public void ExpenseOverItsCategorysLimit_IsSavedOnlyOnceConfirmed()
+        {
+            using var phone = app.SignedIn(Jordan, "Lee2024");
+            phone.Tap("My Reports");
+            phone.Tap("Winnipeg workshop");
+            phone.Menu("New expense");
+            phone.Tap("Select a category");
+            phone.Tap("Client entertainment");
+            phone.Tap("Vendor");
+            phone.Tap("The Keg Steakhouse");
+            phone.Type("Total", "180.00");
+            phone.Menu("Save");
+
+            Assert.Contains("Client entertainment is limited to 150.00 per expense.", phone.Screen());
+            Assert.Contains("dialog: Policy warning", phone.Screen());
+            Assert.Empty(Expenses("CategoryID = 5001 AND Total = 180.00"));
+            phone.Tap("Save");
+            Assert.Single(Expenses("ReportID = 5002 AND CategoryID = 5001 AND Total = 180.00"));
         }
 
         /// <summary>A second expense like one stored (day, vendor, total) is held back until the user saves anyway.</summary>

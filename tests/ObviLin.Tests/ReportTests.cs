@@ -81,6 +81,12 @@ namespace ObviLin.Tests
             phone.Tap("Approve Reports");
             Assert.Contains("Quebec City offsite", Screen(phone));
             phone.Tap("Quebec City offsite");
+            // The expense read-only: its approver since it was sent, and a translation of its text.
+            phone.Tap("Chateau Frontenac");
+            Assert.Contains("Approvers\n  Max Olsen\n  April 3, 2025", Screen(phone));
+            phone.Tap("globe");
+            Assert.Contains("Une nuit au château / [French] Une nuit au château", Screen(phone));
+            phone.Back();
             phone.Menu("Menu");
             phone.Tap("Approve report");
             phone.Tap("Approve");
@@ -98,26 +104,44 @@ namespace ObviLin.Tests
         }
 
         [Fact]
-        public void DeclineAnExpense_NeedsAReasonAndKeepsTheReportWaiting()
+        public void DeclineExpenses_NeedsAReasonAndSendsThemBackToTheAuthorWithIt()
         {
-            using var phone = app.SignedIn(Max, "Olsen2024");
-            phone.Tap("Approve Reports");
-            phone.Tap("Halifax visit");
-            // In approve mode a right swipe (ItemTouchHelper.Right) declines the expense.
-            phone.Swipe("Porter Airlines", false);
-            phone.Tap("Decline");
-            Assert.Contains("Please give a reason for declining.", Screen(phone));
-            Assert.Equal(5, Expense(7004)["ExpenseState"]);
+            using (var phone = app.SignedIn(Max, "Olsen2024"))
+            {
+                phone.Tap("Approve Reports");
+                phone.Tap("Halifax visit");
+                // In approve mode a right swipe (ItemTouchHelper.Right) declines the expense.
+                phone.Swipe("Porter Airlines", false);
+                phone.Tap("Decline");
+                Assert.Contains("Please give a reason for declining.", Screen(phone));
+                Assert.Equal(5, Expense(7004)["ExpenseState"]);
 
-            phone.Tap("OK");
-            phone.Swipe("Porter Airlines", false);
-            phone.Type("Reason", "No boarding pass");
-            phone.Tap("Decline");
+                phone.Tap("OK");
+                phone.Menu("Menu");
+                phone.Tap("Select");
+                phone.Tap("Porter Airlines");
+                phone.Tap("The Bicycle Thief");
+                phone.Tap("Decline expense");
+                phone.Type("Reason", "No boarding pass");
+                phone.Tap("Decline");
+                Assert.StartsWith("== ApproveReportPage", Screen(phone));
+            }
+            Assert.Equal(0, Report(7003)["Status"]);
 
-            Assert.StartsWith("== ReportDetailPage: Halifax visit", Screen(phone));
-            Assert.Equal(2, Expense(7004)["ExpenseState"]);
-            Assert.Equal("No boarding pass", Expense(7004)["DeclineComment"]);
-            Assert.Equal(1, Report(7003)["Status"]);
+            using var jo = app.SignedIn(Jo, "Reyes2024");
+            jo.Tap("My Reports");
+            jo.Tap("Halifax visit");
+            Assert.Contains("The Bicycle Thief | Amount: $48.20 CAD | Declined", Screen(jo));
+            jo.Tap("Porter Airlines");
+            jo.Menu("Menu");
+            jo.Tap("Comments");
+            Assert.Contains("Max Olsen", Screen(jo));
+            Assert.Contains("| No boarding pass", Screen(jo));
+            jo.Back();
+            jo.Type("Description", "Flight to Halifax and back");
+            jo.Menu("Save");
+            Assert.Equal("Flight to Halifax and back", Expense(7004)["Description"]);
+            Assert.Equal("Porter Airlines", Expense(7004)["VendorTitle"]);
         }
     }
 }

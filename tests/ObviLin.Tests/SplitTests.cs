@@ -132,6 +132,18 @@ namespace ObviLin.Tests
             Assert.Contains("Report total\n  $0.00 CAD\n  Cash advance\n  $380.00 CAD", phone.Screen());
             Assert.Contains("Due to company\n  $380.00 CAD", phone.Screen());
 
+            // The company lets single items be submitted; the advance's approver shows since when.
+            phone.Tap("ic_list");
+            phone.Menu("Menu");
+            phone.Tap("Select");
+            phone.Tap("Cash advance");
+            phone.Tap("Submit Cash Advance");
+            phone.Tap("Submit");
+            phone.Tap("Cash advance");
+            Assert.Contains("Submitted", phone.Screen());
+            Assert.Contains("Approvers\n  Anna Berg\n  " + System.DateTime.Today.ToString("MMMM d, yyyy"), phone.Screen());
+            phone.Back();
+
             // Reopened, the return shows its amount without the sign.
             phone.Tap("Cash advance return");
             Assert.Contains("Amount returned\n  input \"\": $120.00", phone.Screen());
