@@ -79,7 +79,7 @@ namespace ObviLin.Tests
             phone.Tap("My Reports");
             foreach (var title in new[] { "Banff offsite", "Jasper retreat" })
             {
-                phone.Menu("Receipt Quality");
+                phone.Menu("Menu");
                 phone.Tap("New Report");
                 phone.Type("Name", title);
                 phone.Menu("Save");
@@ -89,13 +89,12 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("Banff offsite", Screen(phone));
             Assert.Empty(app.Table("Reports").Select("ReportTitle = 'Banff offsite'"));
 
-            // The Delete button of the menu shows string m_114, whose text reads "Expense".
-            phone.Menu("Receipt Quality");
+            phone.Menu("Menu");
             phone.Tap("Select");
             phone.Tap("Jasper retreat");
-            phone.Tap("Expense");
             phone.Tap("Delete");
-            phone.Menu("Receipt Quality");
+            phone.Tap("Delete");
+            phone.Menu("Menu");
             phone.Tap("Select");
             Assert.Contains("Select all", Screen(phone));
         }
