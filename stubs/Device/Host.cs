@@ -279,14 +279,8 @@ namespace ObviLin.Device
             }
             r.Resumed = true;
             ActivityHost.DispatchResume(r.Activity);
-            // Android makes the options menu right after the resume, before later work on the queue.
-            ActivityHost.Post(() =>
-            {
-                if (Find(r.Activity) != null)
-                {
-                    OptionsMenu(r);
-                }
-            });
+            // Android makes the options menu as the activity resumes, before any work waiting on the queue.
+            OptionsMenu(r);
         }
 
         void Pause(Record r)

@@ -65,7 +65,9 @@ namespace SharedCode.WebService
                     string action = wsNameSpace.EndsWith("/") ? wsNameSpace + methodName : wsNameSpace + "/" + methodName;
                     content.Headers.ContentType.Parameters.Add(new NameValueHeaderValue("action", "\"" + action + "\""));
 
-                    using (var response = await client.PostAsync(url, content, cts.Token).ConfigureAwait(false))
+                    // The reply is always handled later, never inside the caller's current work (the
+                    // phone's HTTP handler answers on another thread, however fast the server is).
+                    using (var response = await client.PostAsync(url, content, cts.Token).ConfigureAwait(ConfigureAwaitOptions.ForceYielding))
                     {
                         responseMessage = await response.Content.ReadAsStringAsync(cts.Token).ConfigureAwait(false);
                         XDocument doc = null;
