@@ -24,7 +24,7 @@ namespace ObviLin.Device
 
     /// <summary>
     /// The phone with the app installed. Each command runs on the UI thread and then waits until
-    /// the app is idle (posted work and server calls done). Commands that cannot be carried out
+    /// the app is idle (posted work, server calls and the async handlers awaiting them done). Commands that cannot be carried out
     /// throw DeviceException; Run turns that into an "error:" line.
     /// </summary>
     public sealed class Phone : IDisposable
@@ -257,7 +257,12 @@ namespace ObviLin.Device
             return null;
         }
 
-        /// <summary>Taps the visible view with that text, content description or hint; the click goes to the nearest clickable view (for a field label, to its field).</summary>
+        /// <summary>
+        /// Taps the visible view with that text, content description or hint; the click goes to the
+        /// topmost clickable view at that spot: an overlay laid over it, else the view or its nearest
+        /// clickable parent (for a field label, its field; for a row's label, the switch without text
+        /// beside it). A tap on something not clickable reaches nothing, and an error says so.
+        /// </summary>
         public void Tap(string text)
         {
             Do(() =>
@@ -274,7 +279,8 @@ namespace ObviLin.Device
                     entry.Tap();
                     return;
                 }
-                var target = ScreenWalk.Clickable(entry.View) ?? FieldAfter(entry.View);
+                var spot = ScreenWalk.Clickable(entry.View) != null ? entry.View : FieldAfter(entry.View) ?? SwitchBeside(entry.View);
+                var target = spot == null ? null : ScreenWalk.Over(spot) ?? ScreenWalk.Clickable(spot);
                 if (target == null)
                 {
                     throw new DeviceException("\"" + text + "\" is not clickable");
@@ -299,13 +305,13 @@ namespace ObviLin.Device
         }
 
         /// <summary>
-        /// For a label that is not clickable: the visible clickable view after it in the same parent
-        /// (its field, even when empty). A switch under the label gives way to a field beside it
-        /// before the next label (a picker shown while the switch is on).
+        /// For a label that is not clickable: the visible clickable field after it in the same parent
+        /// (its field, even when empty), never another row of a list. A switch under the label gives
+        /// way to a field beside it before the next label (a picker shown while the switch is on).
         /// </summary>
         static View FieldAfter(View label)
         {
-            if (label?.Parent is not ViewGroup parent)
+            if (label?.Parent is not ViewGroup parent || parent is RecyclerView)
             {
                 return null;
             }
@@ -320,6 +326,11 @@ namespace ObviLin.Device
                 }
                 else if (after && child.Visibility == ViewStates.Visible && child.Clickable)
                 {
+                    if (child is not TextView && child is not Spinner)
+                    {
+                        // A clickable row or panel, not the label's field.
+                        break;
+                    }
                     if (child is not CompoundButton)
                     {
                         return child;
@@ -332,6 +343,28 @@ namespace ObviLin.Device
                 }
             }
             return toggle;
+        }
+
+        /// <summary>
+        /// For a label that is not clickable: a switch without text of its own beside it, in the
+        /// label's row (the label, its parent or their parent, never past a list).
+        /// </summary>
+        static View SwitchBeside(View label)
+        {
+            for (int up = 0; label != null && label is not RecyclerView && up < 3; up++, label = label.Parent as View)
+            {
+                if (label is ViewGroup group)
+                {
+                    for (int i = 0; i < group.ChildCount; i++)
+                    {
+                        if (group.GetChildAt(i) is CompoundButton toggle && toggle.Visibility == ViewStates.Visible && string.IsNullOrEmpty(toggle.Text))
+                        {
+                            return toggle;
+                        }
+                    }
+                }
+            }
+            return null;
         }
 
         /// <summary>Long-presses the visible view with that text (the nearest long-clickable view).</summary>
@@ -367,31 +400,52 @@ namespace ObviLin.Device
             view.RequestFocus();
         }
 
+        // The field with that hint, or the field just after a label with that text.
+        Entry Field(string hintOrLabel)
+        {
+            var entries = Touchable();
+            var input = Match(entries, hintOrLabel, e => e.Set != null);
+            if (input == null)
+            {
+                var label = Match(entries, hintOrLabel, e => e.Set == null && (e.View is TextView || e.Line?.StartsWith("dialog: ") == true));
+                if (label != null)
+                {
+                    int i = entries.IndexOf(label);
+                    input = entries.Skip(i + 1).Take(4).FirstOrDefault(e => e.Set != null);
+                }
+            }
+            if (input == null)
+            {
+                throw new DeviceException("no field for \"" + hintOrLabel + "\"");
+            }
+            return input;
+        }
+
         /// <summary>Types into the field with that hint, or the field just after a label with that text.</summary>
         public void Type(string hintOrLabel, string text)
         {
             Do(() =>
             {
-                var entries = Touchable();
-                var input = Match(entries, hintOrLabel, e => e.Set != null);
-                if (input == null)
-                {
-                    var label = Match(entries, hintOrLabel, e => e.Set == null && (e.View is TextView || e.Line?.StartsWith("dialog: ") == true));
-                    if (label != null)
-                    {
-                        int i = entries.IndexOf(label);
-                        input = entries.Skip(i + 1).Take(4).FirstOrDefault(e => e.Set != null);
-                    }
-                }
-                if (input == null)
-                {
-                    throw new DeviceException("no field for \"" + hintOrLabel + "\"");
-                }
+                var input = Field(hintOrLabel);
                 if (input.View != null)
                 {
                     Focus(input.View);
                 }
                 input.Set(text);
+            });
+        }
+
+        /// <summary>The keyboard's action key (Done, Search, Go ...) in that field: its own action, else Done.</summary>
+        public void Done(string hintOrLabel)
+        {
+            Do(() =>
+            {
+                if (Field(hintOrLabel).View is not EditText field)
+                {
+                    throw new DeviceException("\"" + hintOrLabel + "\" is not a text field");
+                }
+                Focus(field);
+                field.OnEditorAction(field.ImeOptions >= Android.Views.InputMethods.ImeAction.Go ? field.ImeOptions : Android.Views.InputMethods.ImeAction.Done);
             });
         }
 
@@ -621,7 +675,7 @@ namespace ObviLin.Device
         }
 
         /// <summary>
-        /// Runs one command line (tap, long, type, menu, back, swipe, pick, open, gps, scan, wait)
+        /// Runs one command line (tap, long, type, done, menu, back, swipe, pick, open, gps, scan, wait)
         /// and gives the screen after it, with an "error:" line first if it failed; null for quit.
         /// </summary>
         public string Run(string commandLine)
@@ -661,6 +715,9 @@ namespace ObviLin.Device
                         {
                             Type(rest.Substring(0, eq).Trim(), rest.Substring(eq + 3));
                         }
+                        break;
+                    case "done":
+                        Done(rest);
                         break;
                     case "menu":
                         Menu(rest);

@@ -59,6 +59,34 @@ namespace ObviLin.Device
             return null;
         }
 
+        /// <summary>
+        /// A clickable view laid over v (or over a parent of v) by a later child of the same parent,
+        /// which takes a tap at v's spot as a transparent overlay does; null if none.
+        /// </summary>
+        public static View Over(View v)
+        {
+            for (var c = v; c?.Parent is ViewGroup parent; c = parent)
+            {
+                for (int i = parent.ChildCount - 1; i >= 0 && parent.GetChildAt(i) != c; i--)
+                {
+                    var over = parent.GetChildAt(i);
+                    if (over.Visibility == ViewStates.Visible && over.Clickable && Covers(over, c))
+                    {
+                        return over;
+                    }
+                }
+            }
+            return null;
+        }
+
+        // Aligned to the view's top and bottom, and to its start and end or across the parent.
+        static bool Covers(View over, View v)
+        {
+            return v.Id > 0 && over.LayoutParameters is RelativeLayout.LayoutParams p
+                && p.GetRule(LayoutRules.AlignTop) == v.Id && p.GetRule(LayoutRules.AlignBottom) == v.Id
+                && (p.Width == ViewGroup.LayoutParams.MatchParent || p.GetRule(LayoutRules.AlignStart) == v.Id && p.GetRule(LayoutRules.AlignEnd) == v.Id);
+        }
+
         static string Disabled(View v)
         {
             var c = Clickable(v);
@@ -274,6 +302,17 @@ namespace ObviLin.Device
             if (!string.IsNullOrEmpty(toolbar.Title) || names.Count > 0)
             {
                 Add("toolbar: " + Flat(toolbar.Title) + (names.Count > 0 ? " | menu: " + string.Join(" | ", names) : ""), toolbar, toolbar.Title);
+            }
+            // A menu item's action view (a search box) shows in the bar, the options menu's too.
+            foreach (var menu in new[] { toolbar.Menu, toolbar.ActionBarMenu })
+            {
+                for (int i = 0; i < (menu?.Size() ?? 0); i++)
+                {
+                    if (menu.GetItem(i).IsVisible)
+                    {
+                        Walk(menu.GetItem(i).ActionView);
+                    }
+                }
             }
         }
 

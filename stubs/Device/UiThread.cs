@@ -17,6 +17,7 @@ namespace ObviLin.Device
         readonly Queue<Action> queue = new Queue<Action>();
         readonly Thread thread;
         bool running;
+        int operations;
         long lastActivity = Environment.TickCount64;
 
         /// <summary>An exception the app did not catch on the UI thread (Android would crash).</summary>
@@ -53,6 +54,20 @@ namespace ObviLin.Device
                 lastActivity = Environment.TickCount64;
                 Monitor.PulseAll(gate);
             }
+        }
+
+        // An async void method started on this thread (a click handler, a page's load) counts
+        // until it ends, that is until the replies it awaits have been handled here.
+        public override void OperationStarted()
+        {
+            Interlocked.Increment(ref operations);
+            Touch();
+        }
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref operations);
+            Touch();
         }
 
         /// <summary>Marks that something happened off the queue (a server call started or ended).</summary>
@@ -137,7 +152,8 @@ namespace ObviLin.Device
 
         /// <summary>
         /// Waits until the app is idle: the queue empty and not running, no server call in flight,
-        /// no work waiting in the thread pool, and nothing of that for quietMs. False on timeout.
+        /// no async void method of the app still going, no work waiting in the thread pool, and
+        /// nothing of that for quietMs. False on timeout.
         /// </summary>
         public bool WaitIdle(int timeoutMs, int quietMs = 120)
         {
@@ -146,7 +162,7 @@ namespace ObviLin.Device
             {
                 lock (gate)
                 {
-                    bool busy = running || queue.Count > 0 || HttpWatch.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0;
+                    bool busy = running || queue.Count > 0 || HttpWatch.InFlight > 0 || Volatile.Read(ref operations) > 0 || ThreadPool.PendingWorkItemCount > 0;
                     if (busy)
                     {
                         lastActivity = Environment.TickCount64;

@@ -126,6 +126,42 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void Taxes_TurnedOnInTheTaxPicker_AreSavedWithTheExpense()
+        {
+            using var phone = app.SignedIn(Jordan, "Lee2024");
+            phone.Tap("My Reports");
+            phone.Tap("Calgary client visit");
+            phone.Tap("The Keg Steakhouse");
+            phone.Type("Region", "Ontario");
+            phone.Type("Receipt total", "118.00");
+            phone.Tap("Taxes");
+            phone.Tap("HST");
+            phone.Back();
+            Assert.Contains("Taxes\n  input \"\": $18.00", phone.Screen());
+            phone.Menu("Save");
+
+            var taxes = app.Table("ExpenseTaxes").Select("ExpenseID = 5002", "TaxID").Select(t => t.Field<decimal>("Value"));
+            Assert.Equal(new[] { 5.00m, 13.00m }, taxes);
+        }
+
+        [Fact]
+        public void AttendeeSearch_ListsOnlyTheMatches()
+        {
+            using var phone = app.SignedIn(Jordan, "Lee2024");
+            phone.Tap("My Reports");
+            phone.Tap("Calgary client visit");
+            phone.Tap("The Keg Steakhouse");
+            phone.Tap("Attendees");
+            phone.Menu("Add");
+            phone.Type("Search", "becker");
+            phone.Wait(800);
+
+            var screen = phone.Screen();
+            Assert.Contains("- Tom Becker | Prairie Foods", screen);
+            Assert.DoesNotContain("Priya Shah", screen);
+        }
+
+        [Fact]
         public void Comment_AddedToAnExpense_ShowsNextTime()
         {
             using var phone = app.SignedIn(Jordan, "Lee2024");

@@ -113,6 +113,21 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void RecordedTrip_EndRenamedWithTheDoneKey_KeepsItsNewName()
+        {
+            using var phone = Driver();
+            DriveToCityHall(phone);
+            phone.Tap("Drive");
+            phone.Tap("Front Street West");
+            phone.Type("End address", "Home office");
+            phone.Done("End address");
+            phone.Back();
+
+            Assert.Contains("Front Street West (Downtown) | Home office", phone.Screen());
+            Assert.Equal(1, Trips("EndLocationName = 'Home office'"));
+        }
+
+        [Fact]
         public void TwoTrips_Joined_BecomeOne()
         {
             using var phone = Driver();

@@ -61,7 +61,7 @@ namespace ObviLin.Tests
         }
 
         [Fact]
-        public void LinkBank_ThroughTheIntro_ThenEditItsTemplateAndRemoveIt()
+        public void LinkBank_ThroughTheIntro_ThenEditItsTemplateRemoveIt_AndAuthorizeAUser()
         {
             using var phone = app.SignedIn(Rosa, "Lind2024");
             phone.Tap("My Transactions");
@@ -89,6 +89,12 @@ namespace ObviLin.Tests
             phone.Tap("Delete");
             Assert.DoesNotContain("Harbour Savings Bank", phone.Screen());
             Assert.Empty(app.Table("Plaid").Select("UserID = 10002"));
+
+            phone.Menu("Menu");
+            phone.Tap("Authorizing users");
+            phone.Tap("Ivan Petrov");
+            Assert.Contains("- (on)  | Ivan Petrov", phone.Screen());
+            Assert.True((bool)Row("PlaidAuthoring", 10001)["AllowPlaid"]);
         }
     }
 }
