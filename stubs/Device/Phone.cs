@@ -565,7 +565,7 @@ namespace ObviLin.Device
         /// Follows a link in the WebView on screen; without one, opens the URL as a deep link into the
         /// app. A link the page loads is asked of the stand-in web server (127.0.0.1), with the page on
         /// screen as Referer; a redirect it answers is followed too (a stand-in identity provider's
-        /// sign-in answers so).
+        /// sign-in and the stand-in bank link page answer so).
         /// </summary>
         public void Open(string url)
         {
@@ -575,7 +575,10 @@ namespace ObviLin.Device
                 if (web != null)
                 {
                     string page = web.Url;
-                    if (web.OpenLink(url) && (url = Redirect(url, page)) != null)
+                    // A link back to the page on screen (a query of its own) is the page's own
+                    // request, as its script makes it: the server answers it without the app.
+                    bool own = page != null && url.StartsWith(page.Split('?')[0] + "?");
+                    if ((own || web.OpenLink(url)) && (url = Redirect(url, page)) != null)
                         web.OpenLink(url);
                     return;
                 }

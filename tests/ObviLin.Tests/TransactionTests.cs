@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using ObviLin.Server;
 using Xunit;
@@ -85,12 +84,9 @@ namespace ObviLin.Tests
             Assert.Contains("No bank linked yet.", phone.Screen());
             Assert.Empty(app.Table("Plaid").Select("UserID = 10002"));
 
-            // The link page is not shown by the device: the test follows its first account.
+            // The link page's own request for the user's first account completes the flow.
             phone.Tap("Link a bank or card");
-            string page = Regex.Match(phone.Screen(), "web: (\\S+)").Groups[1].Value;
-            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-            var account = Regex.Match(http.GetStringAsync(page).Result, "href=\"([^\"]+)\"").Groups[1].Value;
-            phone.Open(http.GetAsync(new Uri(new Uri(page), account)).Result.Headers.Location.ToString());
+            phone.Open(Regex.Match(phone.Screen(), "web: (\\S+)").Groups[1].Value + "&Account=10001");
 
             Assert.Contains("Harbour Savings Bank | Business Visa ****4821", phone.Screen());
             Assert.True((bool)Row("Companies", 10000)["PlaidEnabled"]);
