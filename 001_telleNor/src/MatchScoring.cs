@@ -332,7 +332,7 @@ namespace telleNor
                                 if (ExchangeRateTestOffset < MinimumExchangeRateTestOffset)
                                 {
                                     MinimumExchangeRateTestOffset = ExchangeRateTestOffset;
-                                    GuessedCurrencyCode = Conversions.ToString(rExchangeRow["FromCurrencyCode"]);
+                                    GuessedCurrencyCode = Conversions.ToString(rExchangeRow["ToCurrencyCode"]);
                                     ExchangeRate = Conversions.ToDecimal(rExchangeRow["ExchangeRate"]);
                                     int DecimalPrecision = Conversions.ToInteger(rExchangeRow["DecimalPrecision"]);
                                 }

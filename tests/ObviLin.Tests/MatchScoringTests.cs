@@ -92,7 +92,7 @@ namespace ObviLin.Tests
 
             // The second record has no currency: the closest rate from the first one's currency is guessed.
             var guessed = Score(DBNull.Value, DBNull.Value, 100m, "CAD", DBNull.Value, DBNull.Value, 125m, DBNull.Value, rates);
-            Assert.Equal("CAD", guessed.guess);
+            Assert.Equal("USD", guessed.guess);
             Assert.Equal(1m, guessed.total);
 
             // No rate within 0.2 of the implied one: no guess, no score.
@@ -173,7 +173,7 @@ namespace ObviLin.Tests
             MatchScoring.UpdateMatchScores(receipt, ds);
 
             Assert.Equal(1m, (decimal)transaction["MatchScore"]);
-            Assert.Equal("CAD", transaction["GuessedCurrencyCode"]);
+            Assert.Equal("USD", transaction["GuessedCurrencyCode"]);
         }
 
         [Fact]
