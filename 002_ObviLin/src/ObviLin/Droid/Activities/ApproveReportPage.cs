@@ -398,6 +398,12 @@ namespace ObviLin.Droid.Activities
                     }
                 }
             }
+            // The list may be SelectedIDs itself, so a copy is walked while the IDs are removed.
+            foreach (long reportId in list.ToList())
+            {
+                SelectedIDs.Remove(reportId);
+            }
+            RefreshMenuList();
         }
 
         public void ReloadItem(long id)
