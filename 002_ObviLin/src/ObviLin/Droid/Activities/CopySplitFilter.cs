@@ -11,6 +11,7 @@ namespace ObviLin.Droid.Activities
     internal class CopySplitFilter : Filter
     {
         private CopySplitAdapter adapter;
+        private volatile Action pendingSwap;
 
         public CopySplitFilter(CopySplitAdapter adapter)
         {
@@ -18,8 +19,8 @@ namespace ObviLin.Droid.Activities
         }
 
         /// <summary>
-        /// Replaces adapter.dataList directly instead of passing items through FilterResults; an
-        /// empty or null constraint restores the full list.
+        /// Keeps the list for PublishResults to swap in instead of passing items through
+        /// FilterResults; an empty or null constraint restores the full list.
         /// </summary>
         protected override FilterResults PerformFiltering(ICharSequence constraint)
         {
@@ -28,11 +29,11 @@ namespace ObviLin.Droid.Activities
             string find = constraint?.ToString()?.ToLower();
             if (string.IsNullOrEmpty(find))
             {
-                this.adapter.dataList = this.adapter.dataListNoTouched;
+                this.pendingSwap = () => this.adapter.dataList = this.adapter.dataListNoTouched;
             }
             else
             {
-                this.adapter.dataList =
+                var filtered =
                     this.adapter.dataListNoTouched.Where(w =>
                         (!string.IsNullOrEmpty(w.CategoryTitle) && w.CategoryTitle.ToLower().Contains(find))
                         ||
@@ -40,15 +41,17 @@ namespace ObviLin.Droid.Activities
                         ||
                         (Lang.Date(w.DateIncurred).ToLower().Contains(find))
                     ).ToList();
+                this.pendingSwap = () => this.adapter.dataList = filtered;
             }
-            // Empty results are returned on purpose, because PublishResults only needs to tell the
-            // adapter to redraw from the already swapped list.
+            // Empty results are returned on purpose, because PublishResults swaps the list on the
+            // UI thread and then tells the adapter to redraw.
             FilterResults results = new FilterResults();
             return results;
         }
 
         protected override void PublishResults(ICharSequence constraint, FilterResults results)
         {
+            this.pendingSwap?.Invoke();
             this.adapter.NotifyDataSetChanged();
         }
     }
