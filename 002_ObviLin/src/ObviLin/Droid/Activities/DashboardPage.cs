@@ -184,9 +184,8 @@ namespace ObviLin.Droid.Activities
 		/// <summary>
 		/// Hides every page that exists, then shows or lazily builds the one for this position in
 		/// the current view. Positions outside 0–3 leave every page hidden. Pages built from an
-		/// asynchronous callback (A0, U0, U3) are added to rootLayout as visible when the callback
-		/// runs. If the user switches tabs before the data arrives, that page can appear on top of
-		/// the page now selected.
+		/// asynchronous callback (A0, U0, U3) are added to rootLayout when the callback runs, and
+		/// are shown only if their tab is still the selected one.
 		/// </summary>
 		private void SwitchSegment(int position)
 		{
@@ -240,7 +239,7 @@ namespace ObviLin.Droid.Activities
 		/// <summary>
 		/// Reports awaiting the user's approval. The page is created inside the load callback, so
 		/// a0 stays null until data arrives. Each visit to this tab before the data arrives starts
-		/// another load, and each completed load adds its own ScrollView.
+		/// another load, but only the first completed load adds a ScrollView.
 		/// </summary>
 		private void ShowA0()
 		{
@@ -248,11 +247,13 @@ namespace ObviLin.Droid.Activities
 			{
 				// Passes null where the other loaders pass an empty failure handler.
 				dashboardController.LoadReportsToApproveData((List<ReportEntity> list) => {
+					if (a0 != null) return;
 					a0 = new ScrollView(this.Context);
 					RelativeLayout.LayoutParams scrollLayout = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
 					scrollLayout.AddRule(LayoutRules.Below, tab.Id);
 					scrollLayout.AddRule(LayoutRules.AlignParentBottom);
 					a0.LayoutParameters = scrollLayout;
+					a0.Visibility = currentDashboardView == "a" && tab.SelectedTabPosition == 0 ? ViewStates.Visible : ViewStates.Gone;
 					rootLayout.AddView(a0);
 					//--TableLayout-------------------------------
 					int t = Tools.ConvertDpToPixel(10);
@@ -359,8 +360,8 @@ namespace ObviLin.Droid.Activities
 		/// Pie chart page with two radio groups. Segment 0 chooses between the current-year request
 		/// (first button) and the previous-year request (second button), and segment 1 chooses
 		/// calendar-year or fiscal-year data. Built synchronously, so a1 is set before any data
-		/// loads. On later visits it calls LoadA1Chart() without a layout, which only re-points the
-		/// chart and visibilities at cached data.
+		/// loads. On later visits it calls LoadA1Chart() with the page layout, which re-points the
+		/// chart and visibilities at cached data, or loads and attaches any missing pair.
 		/// </summary>
 		private void ShowA1()
 		{
@@ -546,9 +547,9 @@ namespace ObviLin.Droid.Activities
 
 				// CheckedChange fires for both the button being checked and the one being
 				// unchecked, so one tap runs LoadA1Chart twice. On a tap before the first load
-				// completes, both runs see null charts and start requests, and each completed
-				// request adds its own stack tables. The handlers pass the layout, so a load
-				// started from a tap can attach new stack tables.
+				// completes, both runs see null charts and start requests, and only the first
+				// completed request for each year adds stack tables. The handlers pass the
+				// layout, so a load started from a tap can attach new stack tables.
 				a1s0b0.CheckedChange += (s, e) => { LoadA1Chart(layout); };
 				a1s0b1.CheckedChange += (s, e) => { LoadA1Chart(layout); };
 				a1s1b0.CheckedChange += (s, e) => { LoadA1Chart(layout); };
@@ -558,10 +559,9 @@ namespace ObviLin.Droid.Activities
 			}
 			else
 			{
-				// No layout is passed here. If a chart pair is still missing at this point, its
-				// stack tables are created but never attached, and the cached branch later reveals
-				// tables that are not on screen.
-				LoadA1Chart();
+				// Passes the existing page layout, so a chart pair that is still missing gets its
+				// stack tables attached when it loads.
+				LoadA1Chart((LinearLayout)a1.GetChildAt(0));
 			}
 
 			a1.Visibility = ViewStates.Visible;
@@ -843,11 +843,13 @@ namespace ObviLin.Droid.Activities
 			if (u0 == null)
 			{
 				dashboardController.LoadMyPendingReportsData((List<ReportEntity> list) => {
+					if (u0 != null) return;
 					u0 = new ScrollView(this.Context);
 					RelativeLayout.LayoutParams scrollLayout = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
 					scrollLayout.AddRule(LayoutRules.Below, tab.Id);
 					scrollLayout.AddRule(LayoutRules.AlignParentBottom);
 					u0.LayoutParameters = scrollLayout;
+					u0.Visibility = currentDashboardView == "u" && tab.SelectedTabPosition == 0 ? ViewStates.Visible : ViewStates.Gone;
 					rootLayout.AddView(u0);
 					//--TableLayout-------------------------------
 					int t = Tools.ConvertDpToPixel(10);
@@ -1125,7 +1127,7 @@ namespace ObviLin.Droid.Activities
 			}
 			else
 			{
-				LoadU1Chart();
+				LoadU1Chart((LinearLayout)u1.GetChildAt(0));
 			}
 
 			u1.Visibility = ViewStates.Visible;
@@ -1374,11 +1376,13 @@ namespace ObviLin.Droid.Activities
 			if (u3 == null)
 			{
                 dashboardController.GetDocuments((List<DocumentEntity> docList, List<FileEntity> fileList) => {
+                    if (u3 != null) return;
                     u3 = new ScrollView(this.Context);
                     RelativeLayout.LayoutParams scrollLayout = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, RelativeLayout.LayoutParams.WrapContent);
                     scrollLayout.AddRule(LayoutRules.Below, tab.Id);
                     scrollLayout.AddRule(LayoutRules.AlignParentBottom);
                     u3.LayoutParameters = scrollLayout;
+                    u3.Visibility = tab.SelectedTabPosition == 3 ? ViewStates.Visible : ViewStates.Gone;
                     rootLayout.AddView(u3);
                     //--TableLayout-------------------------------
                     int t = Tools.ConvertDpToPixel(10);
@@ -1472,6 +1476,7 @@ namespace ObviLin.Droid.Activities
                     dashboardController.LoadPieChartData(currentDashboardView, currentYear,
                         (amtYearList, amtFiscalYearList, amtYearTotal, amtFiscalYearTotal, currencyCode) =>
                         {
+                            if (a1c00 != null && a1c01 != null) return;
                             a1c00 = GeneratePieChart(amtYearList, currencyCode);
                             a1c01 = GeneratePieChart(amtFiscalYearList, currencyCode);
                             // The segment-1 choice is read when the data arrives, not when the
@@ -1533,6 +1538,7 @@ namespace ObviLin.Droid.Activities
                     dashboardController.LoadPieChartData(currentDashboardView, previousYear,
                         (amtYearList, amtFiscalYearList, amtYearTotal, amtFiscalYearTotal, currencyCode) =>
                         {
+                            if (a1c10 != null && a1c11 != null) return;
                             a1c10 = GeneratePieChart(amtYearList, currencyCode);
                             a1c11 = GeneratePieChart(amtFiscalYearList, currencyCode);
                             a1c.Chart = a1s1b0.Checked ? a1c10 : a1c11;
@@ -1595,6 +1601,7 @@ namespace ObviLin.Droid.Activities
                     dashboardController.LoadPieChartData(currentDashboardView, currentYear,
                         (amtYearList, amtFiscalYearList, amtYearTotal, amtFiscalYearTotal, currencyCode) =>
                         {
+                            if (u1c00 != null && u1c01 != null) return;
                             u1c00 = GeneratePieChart(amtYearList, currencyCode);
                             u1c01 = GeneratePieChart(amtFiscalYearList, currencyCode);
                             u1c.Chart = u1s1b0.Checked ? u1c00 : u1c01;
@@ -1646,6 +1653,7 @@ namespace ObviLin.Droid.Activities
                     dashboardController.LoadPieChartData(currentDashboardView, previousYear,
                         (amtYearList, amtFiscalYearList, amtYearTotal, amtFiscalYearTotal, currencyCode) =>
                         {
+                            if (u1c10 != null && u1c11 != null) return;
                             u1c10 = GeneratePieChart(amtYearList, currencyCode);
                             u1c11 = GeneratePieChart(amtFiscalYearList, currencyCode);
                             u1c.Chart = u1s1b0.Checked ? u1c10 : u1c11;
