@@ -155,9 +155,9 @@ namespace ObviLin.Droid.Activities
                             x1 = e.GetX(p1);
                             y1 = e.GetY(p1);
                             d1 = (float)Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0));
-                            // Scaling is relative to the previous step, and d0 is not reset, so
+                            // Scaling is relative to the scale at PointerDown, and d0 is not reset, so
                             // the ratio is taken against the distance at PointerDown.
-                            scale *= (d1 / d0);
+                            scale = zoomScale * (d1 / d0);
                             ScaleX = scale;
                             ScaleY = scale;
                         }
