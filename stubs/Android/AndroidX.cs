@@ -1187,6 +1187,11 @@ namespace AndroidX.RecyclerView.Widget
             {
                 Changed();
             }
+
+            public void NotifyItemRangeRemoved(int positionStart, int itemCount)
+            {
+                Changed();
+            }
         }
 
         public abstract class ViewHolder : Java.Lang.Object

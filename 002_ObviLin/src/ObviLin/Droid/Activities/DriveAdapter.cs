@@ -417,12 +417,15 @@ namespace ObviLin.Droid.Activities
         }
 
         /// <summary>
-        /// Only the list entry is removed; the footer row is not adjusted by this call.
+        /// The list entry is removed; the footer row is removed with it when no trips remain.
         /// </summary>
         public void DeleteRow(int position)
         {
             dataList.RemoveAt(position);
-            NotifyItemRemoved(position);
+            if (dataList.Count == 0)
+                NotifyItemRangeRemoved(position, 2);
+            else
+                NotifyItemRemoved(position);
         }
 
         public void DeleteItem(List<string> list)
@@ -464,11 +467,15 @@ namespace ObviLin.Droid.Activities
             // Indices are removed from the end of the collected list so that earlier removals do
             // not shift the positions still waiting to be removed. Each removal is reported to the
             // RecyclerView at the index it had at that moment.
+            delete = delete.Distinct().OrderBy(x => x).ToList();
             for (int i = delete.Count - 1; i >= 0; i--)
             {
                 dataList.RemoveAt(delete[i]);
                 NotifyItemRemoved(delete[i]);
             }
+            // With no trips left the footer row, now at index 0, goes too.
+            if (dataList.Count == 0 && delete.Count > 0)
+                NotifyItemRemoved(0);
         }
 
         /// <summary>
