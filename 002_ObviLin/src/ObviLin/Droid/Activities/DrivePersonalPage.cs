@@ -203,7 +203,7 @@ internal class DrivePersonalPage : CommonActivityWithToolbar
             else if (sideActionType == SideActionType.Left)
             {
                 // The trip has to be snapped to roads before it can be moved to business trips; if
-                // snapping fails, only an alert is shown.
+                // snapping fails, an alert is shown and the swipe is reported as not done.
                 var result = await Session.LocManager.SnapToRoad(trip, new Loading(this));
                 if (result)
                 {
@@ -232,6 +232,7 @@ internal class DrivePersonalPage : CommonActivityWithToolbar
                 else
                 {
                     Popup.Alert(Resource.String.drv_SnapToRoadNoData);
+                    callback?.Invoke(false);
                 }
             }
             else if (sideActionType == SideActionType.LeftPlus)
@@ -243,10 +244,12 @@ internal class DrivePersonalPage : CommonActivityWithToolbar
                     // The trip is passed to the expense page as JSON text in the intent extra.
                     intent.PutExtra(KEY_Trip, Newtonsoft.Json.JsonConvert.SerializeObject(trip));
                     StartActivityForResult(intent, REQUEST_EditExpensePage);
+                    callback?.Invoke(false);
                 }
                 else
                 {
                     Popup.Alert(Resource.String.drv_SnapToRoadNoData);
+                    callback?.Invoke(false);
                 }
             }
         }
