@@ -363,7 +363,7 @@ namespace ObviLin.Droid.Activities
             var holder = viewHolder as DriveHolder;
             for (int i = 0; i < adapter.dataList.Count; i++)
             {
-                if (holder.ID == adapter.dataList[i].ID)
+                if (holder == null ? selectedTrip.ID == adapter.dataList[i].ID : holder.ID == adapter.dataList[i].ID)
                 {
                     adapter.NotifyItemChanged(i);
                     break;
