@@ -26,6 +26,7 @@ using SharedCode.Controller;
 using SharedCode.Entity;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -370,7 +371,7 @@ namespace ObviLin.Droid.Activities
                             AddInputField(MapPointType.Waypoint);
                             namesList.Add(string.IsNullOrEmpty(names[i]) ? Lang.Text(Resource.String.no_name) : names[i]);
                             var coord = coords[i].Split(",");
-                            coordList.Add(new LatLng(double.Parse(coord[0]), double.Parse(coord[1])));
+                            coordList.Add(new LatLng(double.Parse(coord[0], CultureInfo.InvariantCulture), double.Parse(coord[1], CultureInfo.InvariantCulture)));
                         }
                     }
 
@@ -949,7 +950,7 @@ namespace ObviLin.Droid.Activities
                 // point written as "lat,lon". The loader in OnCreate splits them in the same
                 // order.
                 trip.WaypointName = string.Join("|", waypointsList.Select(s => s.name));
-                trip.WaypointCoordinate = string.Join("|", waypointsList.Select(s => $"{s.lat},{s.lon}"));
+                trip.WaypointCoordinate = string.Join("|", waypointsList.Select(s => FormattableString.Invariant($"{s.lat},{s.lon}")));
             }
 
             trip.Distance = distanceInMeter;
