@@ -283,14 +283,14 @@ namespace Google.Places
         }
     }
 
-    // Predictions are the listed places matching the query (sent URL-encoded); a fetch gives the
-    // listed place with that id, or fails.
+    // Predictions are the listed places matching the query; a fetch gives the listed place with
+    // that id, or fails.
     class PlacesClient : Java.Lang.Object, IPlacesClient
     {
         public Task FindAutocompletePredictions(FindAutocompletePredictionsRequest request)
         {
             var predictions = new List<AutocompletePrediction>();
-            foreach (var p in PlaceList.Find(System.Net.WebUtility.UrlDecode(request.Query)))
+            foreach (var p in PlaceList.Find(request.Query))
                 predictions.Add(new AutocompletePrediction(p.Id, p.Name, p.Address));
             var source = new TaskCompletionSource();
             source.SetResult(new FindAutocompletePredictionsResponse(predictions));

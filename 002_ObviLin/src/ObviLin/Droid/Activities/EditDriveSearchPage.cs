@@ -156,6 +156,7 @@ namespace ObviLin.Droid.Activities
 			{
 				lastFind = find;
 				adapter.UpdateDataList(find: null);
+				adapter.UpdateDataList(new List<SearchHistoryEntity>());
 			}
 			else
 			{
@@ -180,7 +181,7 @@ namespace ObviLin.Droid.Activities
 								adapter.Loading = true;
 
 								var reqBuilder = FindAutocompletePredictionsRequest.InvokeBuilder()
-									.SetQuery(WebUtility.UrlEncode(find))
+									.SetQuery(find)
 									.SetSessionToken(SessionToken);
 								if (centerLocation != null)
 								{
@@ -266,8 +267,11 @@ namespace ObviLin.Droid.Activities
 		public void OnFailure(Java.Lang.Exception e)
 		{
 			DbController.AddLog("EditDriveSearchPage - 7");
-			// Shown for both autocomplete and place-detail failures. The loading indicator shown
-			// by RequestPlaceDetail is hidden only in Finish, so it stays up after a failed fetch.
+			// Shown for both autocomplete and place-detail failures. The loading row and the
+			// loading indicator shown by RequestPlaceDetail are both hidden here.
+			adapter.Loading = false;
+			adapter.UpdateDataList(find: null);
+			GetLoading().Hide();
 			Toast.MakeText(this, e.Message, ToastLength.Long).Show();
 		}
 		public void OnComplete(Task task)
