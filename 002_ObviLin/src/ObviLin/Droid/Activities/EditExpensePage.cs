@@ -702,7 +702,7 @@ namespace ObviLin.Droid.Activities
 					LoadExpense(expense.ID);
 					expenseController.GetExpenseReceiptList(expense.ReportID, expense.ID, list =>
 					{
-						receiptInput.ShowReceipts(list);
+						receiptInput?.ShowReceipts(list);
 					});
 				}
 			}
