@@ -202,7 +202,7 @@ namespace ObviLin.Droid.Activities
                 this.StartActivityForResult(intent, REQUEST_SelectGLSegmentPage);
             }, delegate
             {
-                billableSourceInput.SetValue(!billableSourceInput.GetSwitchValue(), expense.BillableSourceID.ToString(), expense.BillableSourceTitle, false);
+                billableSourceInput.SetValue(!glCodeInput.GetSwitchValue(), expense.BillableSourceID.ToString(), expense.BillableSourceTitle, false);
             });
             layout.AddView(glCodeInput);
 
@@ -377,7 +377,7 @@ namespace ObviLin.Droid.Activities
                 // on the category. SetupFormByCategory then reloads it.
                 if (expense.Category != new_category)
                 {
-                    expense.GLCodeList.Clear();
+                    expense.GLCodeList?.Clear();
                     expense.Category = new_category;
                     expense.CategoryID = new_category.ID;
                     expense.CategoryTitle = new_category.CategoryTitle;
@@ -720,7 +720,7 @@ namespace ObviLin.Droid.Activities
             if (lastChangingIdx == InputType.ChangeByPercent)
             {
                 expense.Total = Currency.Round(expense.ExpenseTotal * (decimal)expense.ChangeByPercent, 2);
-                expense.ReceiptTotal = Currency.Round(expense.Total / expense.ExchangeRate, 2);
+                expense.ReceiptTotal = expense.ExchangeRate != 0 ? Currency.Round(expense.Total / expense.ExchangeRate, 2) : expense.ReceiptTotal;
                 expense.TotalChanged = true;
                 expense.TaxesTotal = 0;
 
@@ -766,7 +766,7 @@ namespace ObviLin.Droid.Activities
                     keepUOrCPU = 1;
                     // When CPU is hidden and has a value, it acts as a fixed rate, so Units drives
                     // the totals forward instead of CPU being solved from them.
-                    if (expense.Category.LabelCostPerUnitState == 0 
+                    if (expense.Category?.LabelCostPerUnitState == 0 
                             && expense.CostPerUnit != 0)
                     {
                         expense.ReceiptNetTotal = Currency.Round(expense.Units * expense.CostPerUnit, 2);
@@ -822,11 +822,11 @@ namespace ObviLin.Droid.Activities
 
                     expense = expenseController.CalculateTaxes(expense, taxList, init: init, categoryChanged: categoryChanged);
 
-                    if (expense.Category.LabelCostPerUnitState == 0 && expense.CostPerUnit != 0)
+                    if (expense.Category?.LabelCostPerUnitState == 0 && expense.CostPerUnit != 0)
                     {
                         expense.Units = (expense.ReceiptTotal - expense.TaxesTotal) / expense.CostPerUnit;
                     }
-                    else if (expense.Category.LabelUnitsState != 0 && expense.Units != 0 && keepUOrCPU != 2)
+                    else if ((expense.Category?.LabelUnitsState ?? 0) != 0 && expense.Units != 0 && keepUOrCPU != 2)
                     {
                         expense.CostPerUnit = (expense.ReceiptTotal - expense.TaxesTotal) / expense.Units;
                     }
@@ -855,16 +855,16 @@ namespace ObviLin.Droid.Activities
                 else if (lastChangingIdx == InputType.Total)
                 {
                     // This division is not rounded here; the rounding at the end of the method
-                    // applies it for display. If ExchangeRate is 0, the decimal division throws.
-                    expense.ReceiptTotal = expense.Total / expense.ExchangeRate;
+                    // applies it for display. If ExchangeRate is 0, ReceiptTotal keeps its previous value.
+                    expense.ReceiptTotal = expense.ExchangeRate != 0 ? expense.Total / expense.ExchangeRate : expense.ReceiptTotal;
 
                     expense = expenseController.CalculateTaxes(expense, taxList, init: init, categoryChanged: categoryChanged);
 
-                    if (expense.Category.LabelCostPerUnitState == 0 && expense.CostPerUnit != 0)
+                    if (expense.Category?.LabelCostPerUnitState == 0 && expense.CostPerUnit != 0)
                     {
                         expense.Units = (expense.ReceiptTotal - expense.TaxesTotal) / expense.CostPerUnit;
                     }
-                    else if (expense.Category.LabelUnitsState != 0 && expense.Units != 0 && keepUOrCPU != 2)
+                    else if ((expense.Category?.LabelUnitsState ?? 0) != 0 && expense.Units != 0 && keepUOrCPU != 2)
                     {
                         expense.CostPerUnit = (expense.ReceiptTotal - expense.TaxesTotal) / expense.Units;
                     }
