@@ -340,7 +340,10 @@ namespace ObviLin.Droid.Activities
 			{
 				// Put tile to place
 				((RelativeLayout.LayoutParams)existedTile[0].LayoutParameters).AddRule(LayoutRules.Below, creditCardReminder.Id);
-				((RelativeLayout.LayoutParams)existedTile[1].LayoutParameters).AddRule(LayoutRules.Below, creditCardReminder.Id);
+				if (existedTile.Count > 1)
+				{
+					((RelativeLayout.LayoutParams)existedTile[1].LayoutParameters).AddRule(LayoutRules.Below, creditCardReminder.Id);
+				}
 			}
 
 			if (existedTile.Count > 0)
