@@ -125,8 +125,11 @@ namespace ObviLin.Droid.Activities
         /// </summary>
         public void DeleteRow(int position)
         {
+            var id = dataList[position].ID;
             dataList.RemoveAt(position);
+            SelectedIDs.Remove(id);
             NotifyItemRemoved(position);
+            RefreshMenuList();
         }
     }
 
@@ -213,8 +216,12 @@ namespace ObviLin.Droid.Activities
             {
                 walletController.DeleteLinkEmail(vh.ID, () =>
                 {
-                    // On success the row is removed in place rather than reloading the whole list.
+                    // On success the row is removed in place, and only an emptied list is reloaded.
                     adapter.DeleteRow(vh.BindingAdapterPosition);
+                    if (adapter.ItemCount == 0)
+                    {
+                        page.PopulateTable();
+                    }
                 }, () =>
                 {
                     adapter.NotifyItemChanged(vh.BindingAdapterPosition);
