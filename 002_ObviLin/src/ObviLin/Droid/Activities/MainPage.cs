@@ -40,6 +40,7 @@ namespace ObviLin.Droid.Activities
         ExpenseManagerPage expenseManagerPage;
         DrivePage drivePage;
         SettingsPage settingsPage;
+        Task pagesTask;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -133,9 +134,9 @@ namespace ObviLin.Droid.Activities
             // itself when it is off).
             Common.LocationJobService.Schedule(this);
 
-            // The other pages are built off the UI thread. If one of them is chosen before this
-            // task has assigned it, the handler below receives a null page.
-            Task.Run(() =>
+            // The other pages are built off the UI thread. The handler below waits for this
+            // task to finish before it uses any of them.
+            pagesTask = Task.Run(() =>
             {
                 dashboardPage = new DashboardPage();
                 settingsPage = new SettingsPage();
@@ -145,6 +146,7 @@ namespace ObviLin.Droid.Activities
 
         bool NavigationBarView.IOnItemSelectedListener.OnNavigationItemSelected(IMenuItem item)
         {
+            pagesTask?.Wait();
             if (item.ItemId == btnDashboardId)
             {
                 ShowFragment(dashboardPage);
