@@ -611,7 +611,15 @@ namespace ObviLin.Droid.Activities
 						var targetTranType = vh.Transaction.TransactionType == (int)TransactionEntity.TranType.REGULAR ? TransactionType.None : TransactionType.Regular;
                         page.SetTransactionType(vh.ID.ToString(), targetTranType, (b) =>
                         {
-                            adapter.RemoveRow(b, position);
+                            if (b)
+                            {
+                                adapter.RemoveRow(b, position);
+                            }
+                            else
+                            {
+                                adapter.DoneLoading(vh.ID);
+                                adapter.NotifyItemChanged(position);
+                            }
                         }, false);
                     }
                 }
