@@ -343,12 +343,15 @@ namespace ObviLin.Droid.Activities
 		}
 
 		/// <summary>
-		/// Removes only from the displayed list; dataListNoTouched loses the row only while both
-		/// fields refer to the same list.
+		/// Removes the row from the displayed list and, when a filter is active, from
+		/// dataListNoTouched as well.
 		/// </summary>
 		public void DeleteRow(int position)
 		{
+			TravelEntity travel = dataList[position];
 			dataList.RemoveAt(position);
+			if (!ReferenceEquals(dataListNoTouched, dataList))
+				dataListNoTouched.Remove(travel);
 			NotifyItemRemoved(position);
 		}
 
