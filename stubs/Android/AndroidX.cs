@@ -1369,6 +1369,16 @@ namespace AndroidX.ViewPager2.Adapter
 
         public abstract Fragment CreateFragment(int position);
 
+        public virtual long GetItemId(int position)
+        {
+            return position;
+        }
+
+        public virtual bool ContainsItem(long itemId)
+        {
+            return itemId >= 0 && itemId < ItemCount;
+        }
+
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var frame = new FrameLayout(parent.Context);

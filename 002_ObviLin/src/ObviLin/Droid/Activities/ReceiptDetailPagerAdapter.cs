@@ -22,6 +22,8 @@ namespace ObviLin.Droid.Activities
         List<SharedCode.Entity.ReceiptEntity> receiptList;
         Action ShowInfoView;
         long reloadId = 0;
+        Dictionary<long, long> itemIds = new Dictionary<long, long>();
+        long nextItemId = 0;
         public ReceiptDetailPagerAdapter(FragmentActivity fa, List<SharedCode.Entity.ReceiptEntity> receiptList, Action ShowInfoView) : base(fa)
         {
             this.receiptList = receiptList;
@@ -37,12 +39,35 @@ namespace ObviLin.Droid.Activities
             return new ReceiptDetailPagerFragment(receiptList[p0],ShowInfoView);
         }
 
+        public override long GetItemId(int position)
+        {
+            long key = receiptList[position].ID;
+            if (!itemIds.TryGetValue(key, out long itemId))
+            {
+                itemId = nextItemId++;
+                itemIds[key] = itemId;
+            }
+            return itemId;
+        }
+
+        public override bool ContainsItem(long itemId)
+        {
+            for (int i = 0; i < ItemCount; i++)
+            {
+                if (GetItemId(i) == itemId)
+                    return true;
+            }
+            return false;
+        }
+
         public void ReloadItem(SharedCode.Entity.ReceiptEntity receipt,int idx)
         {
             // The old entry's ID is recorded before the entry is overwritten, so it names the
             // receipt being replaced rather than the new one.
             this.reloadId = receiptList[idx].ID;
             this.receiptList[idx] = receipt;
+            itemIds.Remove(reloadId);
+            itemIds.Remove(receipt.ID);
             // Rebinds every page, not only the one at idx; idx must be within the list or the
             // indexer throws.
             NotifyDataSetChanged();
@@ -51,6 +76,7 @@ namespace ObviLin.Droid.Activities
         public void ReloadItem(long id)
         {
             this.reloadId = id;
+            itemIds.Remove(reloadId);
             NotifyDataSetChanged();
         }
     }
