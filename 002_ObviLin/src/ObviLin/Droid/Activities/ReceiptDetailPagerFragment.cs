@@ -69,6 +69,10 @@ namespace ObviLin.Droid.Activities
                 loading.Show();
                 Image.FromUrl(receipt, Image.Scale.Orginal, (img, route, changed) =>
                 {
+                    if (Context == null)
+                    {
+                        return;
+                    }
                     if (img != null)
                     {
                         var v = new DoubleTappingImageView(Context, root)
