@@ -30,8 +30,8 @@ namespace ObviLin.Droid.Activities
 			: base(refreshMenuListCallback)
 		{
 			this.dataList = dataList;
-			// dataList starts as the same list instance, so DeleteRow removals also drop the row
-			// from the unfiltered source until a filter assigns dataList a new list.
+			// dataList starts as the same list instance as the unfiltered source. A filter assigns
+			// dataList a new list, and DeleteRow then drops the row from both lists.
 			dataListNoTouched = dataList;
 			this.showVerifyMatchPage = showVerifyMatchPage;
 			this.showReceiptDetailPage = showReceiptDetailPage;
@@ -415,7 +415,10 @@ namespace ObviLin.Droid.Activities
         /// </summary>
         public void DeleteRow(int position)
         {
+            var removed = dataList[position];
             dataList.RemoveAt(position);
+            if (!ReferenceEquals(dataList, dataListNoTouched))
+                dataListNoTouched.Remove(removed);
             NotifyItemRemoved(position);
         }
 
