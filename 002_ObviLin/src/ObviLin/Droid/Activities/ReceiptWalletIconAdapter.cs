@@ -339,7 +339,10 @@ namespace ObviLin.Droid.Activities
         /// </summary>
         public void DeleteRow(int position)
         {
+            var removed = dataList[position];
             dataList.RemoveAt(position);
+            if (!ReferenceEquals(dataList, dataListNoTouched))
+                dataListNoTouched?.Remove(removed);
             NotifyItemRemoved(position);
         }
 
