@@ -112,6 +112,10 @@ namespace ObviLin.Droid.Activities
     {
         ChartView chartView;
 
+        public ReportDetailGraphViewPagerFragment()
+        {
+        }
+
         public ReportDetailGraphViewPagerFragment(ChartView chartView)
         {
             this.chartView = chartView;
