@@ -410,7 +410,12 @@ namespace ObviLin.Droid.Activities
                 needUpdateParent = true;
                 if (summaryView != null)
                 {
-                    LoadSummaryView();
+                    rootLayout.RemoveView(summaryView);
+                    summaryView = null;
+                    if (tab.SelectedTabPosition == 1)
+                    {
+                        LoadSummaryView();
+                    }
                 }
             }
             else if (requestCode == CommonActivity.REQUEST_EditExpensePage && resultCode == Result.Ok && data != null)
@@ -731,10 +736,10 @@ namespace ObviLin.Droid.Activities
             {
                 var curExpense = GetExpense(id);
                 ExpenseEntity parentExpense = null;
-                // A row whose ParentID differs from its own ID is a split, and its parent is
-                // looked up to judge resubmission. A row whose ParentID equals its ID is a parent
-                // or a normal expense.
-                if (curExpense.ID != curExpense.ParentID)
+                // A row with a positive ParentID that differs from its own ID is a split, and its
+                // parent is looked up to judge resubmission. A row whose ParentID equals its ID is
+                // a parent or a normal expense.
+                if (curExpense.ParentID != null && curExpense.ParentID > 0 && curExpense.ID != curExpense.ParentID)
                 {
                     parentExpense = GetExpense(curExpense.ParentID);
                 }
@@ -758,7 +763,7 @@ namespace ObviLin.Droid.Activities
                 {
                     cashAdvanceCount++;
                 }
-                else if (curExpense.ParentID != curExpense.ID)
+                else if (curExpense.ParentID != null && curExpense.ParentID > 0 && curExpense.ParentID != curExpense.ID)
                 {
                     splitExpenseCount++;
                 }
