@@ -67,7 +67,7 @@ namespace ObviLin.Droid.Activities
 
             // The add button appears only when sources may be added, either through the
             // session-wide setting or the expense's own permission.
-            if (Session.AllowPrivateBillableSources || expense.PrivateBillableSourcesPermission)
+            if (Session.AllowPrivateBillableSources || (expense?.PrivateBillableSourcesPermission ?? false))
             {
                 btnAdd = menu.Add(0, View.GenerateViewId(), 0, Resource.String.add).SetIcon(Resource.Drawable.toolbar_add);
                 btnAdd.SetShowAsAction(ShowAsAction.Always);
