@@ -81,7 +81,7 @@ namespace ObviLin.Droid.Activities
 
 		public override bool QueryTextChange(string s)
 		{
-			this.adapter.Filter.InvokeFilter(s);
+			this.adapter?.Filter.InvokeFilter(s);
 			return true;
 		}
 
@@ -158,6 +158,7 @@ namespace ObviLin.Droid.Activities
 	class SelectCategoryFilter : Android.Widget.Filter
 	{
 		private SelectCategoryAdapter adapter;
+		private List<CategoryEntity> filtered;
 
 		public SelectCategoryFilter(SelectCategoryAdapter adapter)
 		{
@@ -171,23 +172,24 @@ namespace ObviLin.Droid.Activities
 			string find = constraint.ToString();
 			if (String.IsNullOrEmpty(find))
 			{
-				this.adapter.dataListFiltered = adapter.dataList;
+				this.filtered = adapter.dataList;
 			}
 			else
 			{
 				// A category with a null title would throw here.
-				this.adapter.dataListFiltered = this.adapter.dataList.Where(w =>
+				this.filtered = this.adapter.dataList.Where(w =>
 					w.CategoryTitle.ToLower().Contains(find.ToLower())).ToList();
 			}
 
-			// Results are empty because the filter assigns the adapter's list directly;
-			// PublishResults only triggers a redraw.
+			// Results are empty because the filtered list is kept in a field;
+			// PublishResults assigns it to the adapter and triggers a redraw.
 			FilterResults results = new Android.Widget.Filter.FilterResults();
 			return results;
 		}
 
 		protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
 		{
+			this.adapter.dataListFiltered = this.filtered;
 			this.adapter.NotifyDataSetChanged();
 		}
 	}
