@@ -79,6 +79,7 @@ namespace ObviLin.Droid.Activities
         private ExpenseEntity expense;
         private GLCodeEntity glCode;
         private ExpenseController expenseController;
+        private int loadVersion;
 
         public SelectGLCodeAdapter(SelectGLCodePage page, string selectedId, ExpenseEntity expense, GLCodeEntity glCode)
         {
@@ -146,6 +147,7 @@ namespace ObviLin.Droid.Activities
                 return;
             }
             IsLoading = true;
+            int version = ++loadVersion;
             if (find != null)
             {
                 dataList.Clear();
@@ -159,6 +161,10 @@ namespace ObviLin.Droid.Activities
             NotifyItemInserted(dataList.Count - 1);
             bool loadMore = await expenseController.GetGLCodeList(glCode, expense, pageInfo, (List<GLCodeEntity> list, PageInfoEntity page) =>
             {
+                if (version != loadVersion)
+                {
+                    return;
+                }
                 dataList.RemoveAt(dataList.Count - 1);
                 NotifyItemRemoved(dataList.Count);
                 dataList.AddRange(list);
