@@ -128,6 +128,7 @@ namespace ObviLin.Droid.Activities
     class SelectLanguageFilter : Android.Widget.Filter
     {
         SelectLanguageAdapter adapter;
+        List<LanguageEntity> filtered;
         public SelectLanguageFilter(SelectLanguageAdapter adapter) : base()
         {
             this.adapter = adapter;
@@ -140,9 +141,9 @@ namespace ObviLin.Droid.Activities
 
             // An empty query restores the full list.
             if (string.IsNullOrEmpty(find))
-                adapter.dataListFiltered = adapter.dataList;
+                filtered = adapter.dataList;
             else
-                adapter.dataListFiltered = adapter.dataList.Where(w => w.LanguageName.ToLower().Contains(find) || w.LanguageNameTranslated.ToLower().Contains(find)).ToList();
+                filtered = adapter.dataList.Where(w => w.LanguageName.ToLower().Contains(find) || w.LanguageNameTranslated.ToLower().Contains(find)).ToList();
 
             var res = new Android.Widget.Filter.FilterResults();
             return res;
@@ -150,6 +151,7 @@ namespace ObviLin.Droid.Activities
 
         protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
         {
+            adapter.dataListFiltered = filtered;
             adapter.NotifyDataSetChanged();
         }
     }
