@@ -76,7 +76,7 @@ namespace ObviLin.Droid.Activities
                 var expenseController = new ExpenseController();
                 // The new project is returned at once as the selection, built only from the ID and
                 // title the server returns.
-                expenseController.AddProject(expense.AuthorID, expense.Category.LabelProjectNumber, (long id, string title) =>
+                expenseController.AddProject(expense.AuthorID, expense.Category?.LabelProjectNumber, (long id, string title) =>
                 {
                     var project = new ProjectEntity();
                     project.ID = id;
