@@ -72,7 +72,7 @@ namespace ObviLin.Droid.Activities
 
 		public override bool QueryTextChange(string s)
 		{
-			this.adapter.Filter.InvokeFilter(s);
+			this.adapter?.Filter.InvokeFilter(s);
 			return true;
 		}
 
@@ -186,6 +186,7 @@ namespace ObviLin.Droid.Activities
 	class SelectReportFilter : Android.Widget.Filter
 	{
 		private SelectReportAdapter adapter;
+		private List<ReportEntity> filtered;
 
 		public SelectReportFilter(SelectReportAdapter adapter)
 		{
@@ -201,22 +202,23 @@ namespace ObviLin.Droid.Activities
 			string find = constraint.ToString();
 			if (String.IsNullOrEmpty(find))
 			{
-				this.adapter.dataListFiltered = adapter.dataList;
+				this.filtered = adapter.dataList;
 			}
 			else
 			{
-				this.adapter.dataListFiltered = this.adapter.dataList.Where(w =>
+				this.filtered = this.adapter.dataList.Where(w =>
 					w.ReportTitle2.ToLower().Contains(find.ToLower())).ToList();
 			}
 
-			// Results are empty because the filter assigns the adapter's list directly;
-			// PublishResults only triggers a redraw.
+			// Results are empty because the filtered list is kept in a field;
+			// PublishResults assigns it to the adapter and triggers a redraw.
 			FilterResults results = new Android.Widget.Filter.FilterResults();
 			return results;
 		}
 
 		protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
 		{
+			this.adapter.dataListFiltered = this.filtered;
 			this.adapter.NotifyDataSetChanged();
 		}
 	}
