@@ -132,6 +132,7 @@ namespace ObviLin.Droid.Activities
 		private PageInfoEntity pageInfo;
 		private ExpenseEntity expense;
 		private ExpenseController expenseController;
+		private int requestVersion;
 
 		public event EventHandler<VendorEntity> RowClick;
 
@@ -210,6 +211,7 @@ namespace ObviLin.Droid.Activities
 				return;
 
 			IsLoading = true;
+			int version = ++this.requestVersion;
 
 			if (find != null)
 			{
@@ -227,6 +229,8 @@ namespace ObviLin.Droid.Activities
 
 			bool success = await this.expenseController.GetCategoryVendorList(this.expense, pageInfo, (list, page) =>
 			{
+				if (version != this.requestVersion)
+					return;
 				// Remove Progressbar item
 				this.dataList.RemoveAt(this.dataList.Count - 1);
 				// Count is read after RemoveAt, so it equals the removed row's former index.
@@ -239,6 +243,19 @@ namespace ObviLin.Droid.Activities
 				this.pageInfo.SetNextPageStart();
 				IsLoading = false;
 			}, null);
+
+			if (version != this.requestVersion)
+				return;
+
+			if (!success)
+			{
+				if (this.dataList.Count > 0 && this.dataList[this.dataList.Count - 1] == null)
+				{
+					this.dataList.RemoveAt(this.dataList.Count - 1);
+					NotifyItemRemoved(this.dataList.Count);
+				}
+				IsLoading = false;
+			}
 
 			// This runs after the await, so the no-data message reflects the list as filled by the
 			// callback.
