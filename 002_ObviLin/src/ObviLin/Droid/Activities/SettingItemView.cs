@@ -186,8 +186,16 @@ namespace ObviLin.Droid.Activities
                 layoutParams = new RelativeLayout.LayoutParams(size, size);
                 layoutParams.SetMargins(trailingMargin, trailingMargin, trailingMargin, trailingMargin);
                 layoutParams.AddRule(LayoutRules.CenterVertical, Id);
-                // When trailingId is still 0 this rule has no anchor view to sit next to.
-                layoutParams.AddRule(LayoutRules.StartOf, trailingId);
+                // When trailingId is still 0 there is no anchor view, so the icon aligns to the parent end.
+                if (trailingId == 0)
+                {
+                    layoutParams.SetMargins(trailingMargin, trailingMargin, sidePadding_, trailingMargin);
+                    layoutParams.AddRule(LayoutRules.AlignParentEnd);
+                }
+                else
+                {
+                    layoutParams.AddRule(LayoutRules.StartOf, trailingId);
+                }
 
                 infoIcon.LayoutParameters = layoutParams;
                 infoIcon.ImageTintList = new Android.Content.Res.ColorStateList(new int[][] { new int[] { } }, new int[] { Colour.C_DDDDDD.AndroidColor });
