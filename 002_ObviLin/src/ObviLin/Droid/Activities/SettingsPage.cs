@@ -397,9 +397,15 @@ namespace ObviLin.Droid.Activities
         {
             if (requestCode == PERMISSIONS_REQUEST_DRIVE_DETECTION && grantResults.Length > 0)
             {
-                // The result is only read into a local. The drive-detection switch is brought up
-                // to date by the next Refresh on resume.
-                var isSucceeded = grantResults[0] == Android.Content.PM.Permission.Granted;
+                // Tracking is turned on when every requested permission was granted. The switch is
+                // redrawn here and again by the next Refresh on resume.
+                var isSucceeded = grantResults.All(g => g == Android.Content.PM.Permission.Granted);
+                if (isSucceeded)
+                {
+                    Session.UseGPSTracker = true;
+                    Common.LocationJobService.Schedule(Context);
+                }
+                ShowGPSOptions();
             }
         }
 
