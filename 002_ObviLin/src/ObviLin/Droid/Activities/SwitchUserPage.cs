@@ -395,14 +395,20 @@ namespace ObviLin.Droid.Activities
                         // The loading spinner added on click sits at child index 1 of btnNext
                         // (index 0 is btnNextText), so removing index 1 takes the spinner off;
                         // both the success and failure paths must do this or the spinner stays.
-                        btnNext.RemoveViewAt(1);
+                        if (btnNext.ChildCount > 1)
+                        {
+                            btnNext.RemoveViewAt(1);
+                        }
                         btnNextText.Visibility = ViewStates.Visible;
                     },
                     (title, msg) =>
                     {
                         Popup.Alert(msg);
 
-                        btnNext.RemoveViewAt(1);
+                        if (btnNext.ChildCount > 1)
+                        {
+                            btnNext.RemoveViewAt(1);
+                        }
                         btnNextText.Visibility = ViewStates.Visible;
                     }
                 );
@@ -493,6 +499,7 @@ namespace ObviLin.Droid.Activities
                 btnNext.RemoveViewAt(1);
             }
             ((TextView)btnNext.GetChildAt(0)).Text = Lang.Text(Resource.String.m_449);
+            btnNextText.Visibility = ViewStates.Visible;
 
             CheckBtnNext();
 
@@ -679,10 +686,11 @@ namespace ObviLin.Droid.Activities
                     {
                         sso = ssoReturn;
 
-                        // On the sign-on branch the loading overlay is left showing while the
-                        // sign-on page opens; it is only hidden on the other branches.
+                        // The loading overlay is hidden on every branch before the next step
+                        // opens.
                         if (sso.AuthenticationMethod == "OpenID" || sso.AuthenticationMethod == "SAML")
                         {
+                            loading.Hide();
                             // Set here too because the row path skips the Next click, and
                             // OnActivityResult logs in with this address.
                             LoginPage.UserEmail = userEmail;
