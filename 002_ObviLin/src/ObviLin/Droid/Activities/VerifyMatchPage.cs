@@ -556,7 +556,7 @@ namespace ObviLin.Droid.Activities
                     selectedReportId = report.ID;
                     selectReport.SetValue(report.ID.ToString(), report.ReportTitle2);
                 }
-                else if (defaultReportId > 0)
+                else if (defaultReportId > 0 && reportList?.Any(w => w.ID == defaultReportId) == true)
                 {
                     report = reportList.Where(w => w.ID == defaultReportId).First();
                     selectedReportId = report.ID;
