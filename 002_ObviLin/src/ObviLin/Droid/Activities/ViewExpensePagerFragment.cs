@@ -107,6 +107,10 @@ namespace ObviLin.Droid.Activities
                             // Receipts are awaited before ShowExpense because ShowExpense reads
                             // mapReceipt to list the attachments of this expense.
                             bool result = await LoadReceipts(this.e.ReportID);
+                            if (Context == null)
+                            {
+                                return;
+                            }
                             // Both labels are inserted at index 0, so the policy label shown next
                             // ends up above the duplicate label, and both sit above the details.
                             ShowDuplicateExpense(currentDuplicateExpense, duplicateExpenseList, linear);
