@@ -486,9 +486,10 @@ namespace ObviLin.Droid.Controls
             newLabel.LayoutParameters = paramNewLabel;
             AddView(newLabel);
 
-            // Moves the bottom line and overlay below the added caption so the line stays the
-            // lowest element of the row.
+            // Moves the bottom line below the added caption so the line stays the lowest element
+            // of the row, and keeps the overlay over the edit box.
             SetBottomLine(newLabel.Id);
+            SetOverlay(txt.Id);
         }
     }
 
