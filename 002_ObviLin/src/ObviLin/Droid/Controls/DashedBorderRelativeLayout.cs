@@ -16,9 +16,9 @@ namespace ObviLin.Droid.Controls
         {
         }
 
-        protected override void OnDraw(Canvas canvas)
+        protected override void DispatchDraw(Canvas canvas)
         {
-            base.OnDraw(canvas);
+            base.DispatchDraw(canvas);
 
             float r = Tools.ConvertDpToPixel(12);
             float borderDiameter = Tools.ConvertDpToPixel(1);
