@@ -5,6 +5,7 @@ using SharedCode.Controller;
 using SharedCode.Entity;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace ObviLin.Droid.Controls
@@ -44,7 +45,7 @@ namespace ObviLin.Droid.Controls
             if (string.IsNullOrEmpty(route.RouteCoordinates))
             {
                 IEnumerable<CoordinateEntity> cos = GooglePoints.Decode(route.Route);
-                route.RouteCoordinates = string.Join(";", cos.Select(s => string.Format("{0},{1}", s.Latitude, s.Longitude)));
+                route.RouteCoordinates = string.Join(";", cos.Select(s => string.Format(CultureInfo.InvariantCulture, "{0},{1}", s.Latitude, s.Longitude)));
             }
 
             (var southWestCorner, var northEastCorner) = GetBounds(route.RouteCoordinates);
