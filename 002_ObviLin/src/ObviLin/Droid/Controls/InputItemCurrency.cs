@@ -171,13 +171,13 @@ namespace ObviLin.Droid.Controls
                 if (val.IndexOf(".") > -1)
                 {
                     var parts = val.Split(".");
-                    // If the fraction is too long for int, int.Parse throws.
-                    if (int.Parse(val.Split(".").Last()) == 0) val = parts[0];
+                    // The fraction is checked digit by digit, so its length does not matter.
+                    if (parts.Last().All(c => c == '0')) val = parts[0];
                 }
                 else if (val.IndexOf(",") > -1)
                 {
                     var parts = val.Split(",");
-                    if (int.Parse(val.Split(",").Last()) == 0) val = parts[0];
+                    if (parts.Last().All(c => c == '0')) val = parts[0];
                 }
 
                 txt.Text = val;
