@@ -34,6 +34,7 @@ namespace ObviLin.Droid.Controls
 
             swh = new Switch(context);
             swh.Id = View.GenerateViewId();
+            swh.Checked = value;
             RelativeLayout.LayoutParams param;
             param = new RelativeLayout.LayoutParams(-2, inputHeight);
             param.AddRule(LayoutRules.Below, label.Id);
