@@ -114,11 +114,12 @@ namespace ObviLin.Droid.Controls
 					var selectedItem = dataList[e.Position];
 					this.spinnerValue = selectedItem.Key;
 				}
-				// Only the spinner value is compared, so a selection change overwrites changed
-				// without regard to the switch.
-				changed = this.spinnerValue != spinnerOriginalValue;
+				// The spinner value is compared with its original and combined with the
+				// switch state, so either edit counts as changed.
+				spinnerChanged = this.spinnerValue != spinnerOriginalValue;
+				changed = spinnerChanged || switchChanged;
 
-				Validate(this.spinnerValue);
+				Validate(spinner.Visibility != ViewStates.Visible || Hidden ? 1 : this.spinnerValue);
 
 				if (spinnerAction != null)
 					spinnerAction();
