@@ -64,8 +64,8 @@ namespace ObviLin.Droid.Controls
             // Null is normalized to "" so later comparisons against trimmed text never compare
             // with null.
             this.txtCurrentValue = txtValue ?? "";
-            // Baseline for the switch. SetValue with init = true replaces it, but the switch click
-            // handler compares against the constructor argument instead.
+            // Baseline for the switch. SetValue with init = true replaces it, and the switch click
+            // handler compares against it.
             this.swhOriginalValue = swhValue;
             this.showTxtWhenSwitchValue = showTxtWhenSwitchValue;
             this.showTranslateBtn = showTranslateBtn;
@@ -135,9 +135,9 @@ namespace ObviLin.Droid.Controls
             // Switch action
             swh.Click += (s, e) =>
             {
-                // Compares against the constructor's swhValue captured by the lambda, not against
-                // swhOriginalValue.
-                swhChanged = swh.Checked != swhValue ? true : false;                                                                        // Compare to original value
+                // Compares against swhOriginalValue, which SetValue with init = true may have
+                // replaced.
+                swhChanged = swh.Checked != swhOriginalValue ? true : false;                                                                // Compare to original value
                 // Either flag is enough to mark the item for a server update.
                 changed = txtChanged || swhChanged;                                                                                         // Set item changed flag
                 txt.Visibility = swh.Checked == showTxtWhenSwitchValue ? ViewStates.Visible : ViewStates.Gone;                              // Hide or show text controlbased on switch value
