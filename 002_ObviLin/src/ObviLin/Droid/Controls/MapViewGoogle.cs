@@ -205,7 +205,7 @@ namespace ObviLin.Droid.Controls
                         points = trip.SnappedPoints.Split(";").Select(s =>
                         {
                             string[] latLong = s.Split(",");
-                            return new LatLng(double.Parse(latLong[0]), double.Parse(latLong[1]));
+                            return new LatLng(latLong[0].DoubleParse(), latLong[1].DoubleParse());
                         }).ToArray();
                         PolylineOptions polyOptions = new PolylineOptions().Add(points)
                             .InvokeColor((int)Colour.Blue.Alpha(0.4f).AndroidColor)
