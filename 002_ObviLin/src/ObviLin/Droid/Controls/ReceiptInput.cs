@@ -351,6 +351,10 @@ namespace ObviLin.Droid.Controls
                             // existing-expense branch.
                             expense.ID = expense2.ID;
                         }
+                        else
+                        {
+                            continue;
+                        }
                     }
                     else
                     {
@@ -358,7 +362,11 @@ namespace ObviLin.Droid.Controls
                         file.ReportID = reportId;
                         file.ExpenseID = expense.ID;
                         file.UnSaved = false;
-                        // This branch assumes receipts is not null, unlike the match branch above.
+                        // Like the match branch above, this branch creates receipts when it is null.
+                        if (receipts == null)
+                        {
+                            receipts = new List<ReceiptEntity>();
+                        }
                         receipts.Add(file);
                         // Lowers the badge immediately for each attached file; ShowReceipts
                         // recomputes it afterwards from Session.WalletCount.
@@ -367,8 +375,8 @@ namespace ObviLin.Droid.Controls
                     _NewList.Add(file);
                 }
                 _loading.Hide();
-                // The wallet count goes down by every file processed, including ones whose match
-                // returned no ID, because every file is added to _NewList.
+                // The wallet count goes down by every file attached; files whose match returned
+                // no ID are not added to _NewList.
                 Session.WalletCountMinus(_NewList.Count);
                 addReceiptToExpenseCallback?.Invoke(_NewList, expense.ID, reportId);
                 ShowReceipts();
