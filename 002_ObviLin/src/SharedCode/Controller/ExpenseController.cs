@@ -715,6 +715,7 @@ using System.Threading.Tasks;
                         // leaves it null while still returning policies and duplicates.
                         if (newExpenseId > 0) expenseList = Tools.CreateListFromTable<ExpenseEntity>(ds.Tables["Expenses"]);
 
+                        loading?.Hide();
                         return (newExpenseId, expenseList, policyList, duplicatedList);
                     }
 
@@ -1041,15 +1042,24 @@ using System.Threading.Tasks;
                 {
                     Popup.Alert2(Lang.Text("m_355"), Popup.AlertAction(Lang.Text("m_323"), async () =>
                     {
-                        loading?.Show();
-                        string ids = string.Join(",", expenseList.Select(s => s.ID).ToArray());
+                        try
+                        {
+                            loading?.Show();
+                            string ids = string.Join(",", expenseList.Select(s => s.ID).ToArray());
 
-                        var ds = await mainService.emDuplicate_Expenses(ids, 0, 0);
+                            var ds = await mainService.emDuplicate_Expenses(ids, 0, 0);
 
-                        // A null DataSet counts as a failed copy.
-                        if (ds != null) completed?.Invoke();
-                        else failed?.Invoke();
-                        loading?.Hide();
+                            // A null DataSet counts as a failed copy.
+                            if (ds != null) completed?.Invoke();
+                            else failed?.Invoke();
+                            loading?.Hide();
+                        }
+                        catch (Exception e)
+                        {
+                            loading?.Hide();
+                            Popup.Error(e);
+                            failed?.Invoke();
+                        }
                     }), Popup.AlertAction(Lang.Text("m_174"), () => { failed?.Invoke(); }, Colour.Red), Lang.Text("m_665"), cancelable: false);
                 }
                 catch (Exception e)
