@@ -796,15 +796,22 @@ namespace SharedCode.Controller
                 // The result handler is attached after the upload starts.
                 client.UploadDataCompleted += (s, e) =>
                 {
+                    if (e.Error != null || e.Cancelled)
+                    {
+                        completed(0);
+                        return;
+                    }
                     var responseString = System.Text.Encoding.UTF8.GetString(e.Result);
                     System.Console.WriteLine(responseString);
                     if (responseString.StartsWith("OK"))
                     {
                         // The ID is taken as the text after the first "=" in a reply that begins
-                        // with "OK". A reply not starting with "OK" never invokes completed.
+                        // with "OK". Any other reply invokes completed with 0.
                         var fileId = responseString.Split('=')[1];
                         completed(long.Parse(fileId));
                     }
+                    else
+                        completed(0);
                 };
             }
             catch (Exception ex)
@@ -843,6 +850,11 @@ namespace SharedCode.Controller
                 client.UploadDataCompleted += (s, e) =>
                 {
                     loading?.Hide();
+                    if (e.Error != null)
+                    {
+                        Popup.Error(e.Error);
+                        return;
+                    }
                     var responseString = System.Text.Encoding.UTF8.GetString(e.Result);
                     System.Console.WriteLine(responseString);
                     if (responseString.StartsWith("OK"))
