@@ -125,29 +125,36 @@ namespace SharedCode.Controller
 
                     ThreadPool.QueueUserWorkItem(async (s) =>
                     {
-                        // The file name acts as a search pattern; a match means this image was
-                        // already downloaded under the same name.
-                        var foundFiles = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
+                        try
+                        {
+                            // The file name acts as a search pattern; a match means this image was
+                            // already downloaded under the same name.
+                            var foundFiles = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
 
-                        if (foundFiles.Length > 0)
-                        {
-                            // This callback runs even when the cached file was already reported
-                            // above.
-                            callback(filepath, Session.BackgroundPosition);
-                        }
-                        else
-                        {
-                            using (HttpClientWithProgress client = new HttpClientWithProgress(url, filepath))
+                            if (foundFiles.Length > 0)
                             {
-                                await client.StartDownload();
-
-                                // Only reports the new file when nothing was shown earlier, so a
-                                // shown background is not swapped after the download.
-                                if (System.IO.File.Exists(filepath) && !fileExists)
+                                // This callback runs even when the cached file was already reported
+                                // above.
+                                callback(filepath, Session.BackgroundPosition);
+                            }
+                            else
+                            {
+                                using (HttpClientWithProgress client = new HttpClientWithProgress(url, filepath))
                                 {
-                                    callback(filepath, Session.BackgroundPosition);
+                                    await client.StartDownload();
+
+                                    // Only reports the new file when nothing was shown earlier, so a
+                                    // shown background is not swapped after the download.
+                                    if (System.IO.File.Exists(filepath) && !fileExists)
+                                    {
+                                        callback(filepath, Session.BackgroundPosition);
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            DbController.AddError(ex);
                         }
                     });
 
@@ -178,18 +185,25 @@ namespace SharedCode.Controller
                 {
                     var filename = "whitelabel_" + url.Substring(url.LastIndexOf("/") + 1);
                     var filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
-                    // Exceptions inside this worker lambda are not caught by the surrounding try.
+                    // Exceptions inside this worker lambda are logged here, not by the surrounding try.
                     ThreadPool.QueueUserWorkItem(async (s) =>
                     {
-                        using (HttpClientWithProgress client = new HttpClientWithProgress(url, filepath))
+                        try
                         {
-                            await client.StartDownload();
-
-                            if (System.IO.File.Exists(filepath))
+                            using (HttpClientWithProgress client = new HttpClientWithProgress(url, filepath))
                             {
-                                Session.WhiteLabelLogoURL = url;
-                                Session.WhiteLabelLogoPath = filepath;
+                                await client.StartDownload();
+
+                                if (System.IO.File.Exists(filepath))
+                                {
+                                    Session.WhiteLabelLogoURL = url;
+                                    Session.WhiteLabelLogoPath = filepath;
+                                }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            DbController.AddError(ex);
                         }
                     });
                 }
@@ -221,16 +235,23 @@ namespace SharedCode.Controller
             {
                 ThreadPool.QueueUserWorkItem(async (s) =>
                 {
-                    var filename = "whitelabel_" + Session.WhiteLabelLogoURL.Substring(Session.WhiteLabelLogoURL.LastIndexOf("/") + 1);
-                    var filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
-                    using (HttpClientWithProgress client = new HttpClientWithProgress(Session.WhiteLabelLogoURL, filepath))
+                    try
                     {
-                        await client.StartDownload();
-                        if (System.IO.File.Exists(filepath))
+                        var filename = "whitelabel_" + Session.WhiteLabelLogoURL.Substring(Session.WhiteLabelLogoURL.LastIndexOf("/") + 1);
+                        var filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filename);
+                        using (HttpClientWithProgress client = new HttpClientWithProgress(Session.WhiteLabelLogoURL, filepath))
                         {
-                            Session.WhiteLabelLogoPath = filepath;
-                            callback(filepath);
+                            await client.StartDownload();
+                            if (System.IO.File.Exists(filepath))
+                            {
+                                Session.WhiteLabelLogoPath = filepath;
+                                callback(filepath);
+                            }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        DbController.AddError(ex);
                     }
                 });
             }
