@@ -98,13 +98,21 @@ namespace SharedCode.Controller
                                             Lang.Text("m_323"),
                                             async () =>
                                               {
-                                                  loading?.Show();
-                                                  // Exceptions thrown inside this popup callback
-                                                  // happen after the surrounding try has returned, so
-                                                  // it does not catch them.
-                                                  bool res = await adminService.trSetTransactionType(transactionIds, (int)transactionType);
-                                                  loading?.Hide();
-                                                  cb.Invoke(res);
+                                                  try
+                                                  {
+                                                      loading?.Show();
+                                                      // Exceptions thrown inside this popup callback
+                                                      // happen after the surrounding try has returned,
+                                                      // so they are caught here.
+                                                      bool res = await adminService.trSetTransactionType(transactionIds, (int)transactionType);
+                                                      loading?.Hide();
+                                                      cb.Invoke(res);
+                                                  }
+                                                  catch (Exception ex)
+                                                  {
+                                                      loading?.Hide();
+                                                      Popup.Error(ex);
+                                                  }
                                                }
                         )
                     });
@@ -127,7 +135,7 @@ namespace SharedCode.Controller
 
         /// <summary>
         /// Empties the whole personal trash of the user being viewed, only after a destructive
-        /// confirmation. Errors in the confirmed call fall outside this try.
+        /// confirmation. Errors in the confirmed call fall outside this try and are caught inside it.
         /// </summary>
         public void DeleteTransactionsPersonal(Action<bool> cb, Loading loading = null)
         {
@@ -139,10 +147,18 @@ namespace SharedCode.Controller
                                         Lang.Text("m_674"),
                                         async () =>
                                           {
-                                              loading?.Show();
-                                              bool res = await mainService.trDeleteTransactionsPersonal(Session.ViewingTransactionsOfUserID);
-                                              loading?.Hide();
-                                              cb?.Invoke(res);
+                                              try
+                                              {
+                                                  loading?.Show();
+                                                  bool res = await mainService.trDeleteTransactionsPersonal(Session.ViewingTransactionsOfUserID);
+                                                  loading?.Hide();
+                                                  cb?.Invoke(res);
+                                              }
+                                              catch (Exception ex)
+                                              {
+                                                  loading?.Hide();
+                                                  Popup.Error(ex);
+                                              }
                                           },
                                         null,
                                         ActionStyle.Destructive
