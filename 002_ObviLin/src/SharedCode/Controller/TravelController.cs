@@ -198,16 +198,31 @@ namespace SharedCode.Controller
         }
 
         /// <summary>
-        /// async void with no catch: an exception from the service call leaves loading shown and
-        /// the callback never called.
+        /// async void; an exception from the service call hides loading, is reported and logged,
+        /// and the callback is then never called.
         /// </summary>
         public async void GetITSUrl(Action<string> callback, Loading loading = null)
         {
-            loading?.Show();
+            string url;
 
-            string url = await mainService.emGet_TravelURLMobile();
+            try
+            {
+                loading?.Show();
 
-            loading?.Hide();
+                url = await mainService.emGet_TravelURLMobile();
+
+                loading?.Hide();
+            }
+            catch (Exception ex)
+            {
+                loading?.Hide();
+
+                Popup.Error(ex);
+
+                DbController.AddError(ex);
+
+                return;
+            }
 
             callback(url);
         }
@@ -258,7 +273,7 @@ namespace SharedCode.Controller
 
                     // When a hotel list is present its first entry is used; otherwise the lodging
                     // object itself is read.
-                    if (data["hotel"].HasValues)
+                    if (data["hotel"]?.HasValues == true)
                         data = data["hotel"].First;
                 }
                 else if (travel.TripType == 3)
@@ -267,7 +282,7 @@ namespace SharedCode.Controller
 
                     // When a car list is present its first entry is used; otherwise the ground
                     // object itself is read.
-                    if (data["car"].HasValues)
+                    if (data["car"]?.HasValues == true)
                         data = data["car"].First;
                 }
             }
