@@ -93,7 +93,7 @@ namespace SharedCode
 				case "NZD": cultureName = "en-NZ"; break;
 				case "ZAR": cultureName = "en-ZA"; break;
 				case "JMD": cultureName = "en-JM"; break;
-				case "XCD": cultureName = "en-CB"; break;
+				case "XCD": cultureName = "en-029"; break;
 				case "BZD": cultureName = "en-BZ"; break;
 				case "TTD": cultureName = "en-TT"; break;
 				case "ZWD": cultureName = "en-ZW"; break;
@@ -127,7 +127,7 @@ namespace SharedCode
 				case "ROL": cultureName = "ro-RO"; break;
 				case "RUR": cultureName = "ru-RU"; break;
 				case "HRK": cultureName = "hr-HR"; break;
-				case "YUM": cultureName = "sr-SP-Latn"; break;
+				case "YUM": cultureName = "sr-Latn-RS"; break;
 				case "ALL": cultureName = "sq-AL"; break;
 				case "SEK": cultureName = "sv-SE"; break;
 				case "THB": cultureName = "th-TH"; break;
@@ -143,7 +143,7 @@ namespace SharedCode
 				case "IRR": cultureName = "fa-IR"; break;
 				case "VND": cultureName = "vi-VN"; break;
 				case "AMD": cultureName = "hy-AM"; break;
-				case "AZM": cultureName = "az-AZ-Latn"; break;
+				case "AZM": cultureName = "az-Latn-AZ"; break;
 				case "MKD": cultureName = "mk-MK"; break;
 				case "GEL": cultureName = "ka-GE"; break;
 				case "INR": cultureName = "hi-IN"; break;
@@ -152,7 +152,7 @@ namespace SharedCode
 				case "KZT": cultureName = "kk-KZ"; break;
 				case "KGS": cultureName = "ky-KG"; break;
 				case "KES": cultureName = "sw-KE"; break;
-				case "UZS": cultureName = "uz-UZ-Latn"; break;
+				case "UZS": cultureName = "uz-Latn-UZ"; break;
 				case "MNT": cultureName = "mn-MN"; break;
 				case "MVR": cultureName = "dv-MV"; break;
 				case "BSD": cultureName = "en-US"; break;
