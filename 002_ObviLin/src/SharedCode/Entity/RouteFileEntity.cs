@@ -81,10 +81,10 @@ namespace SharedCode.Entity
                     case "end": End = line[(index + 1)..].Base64Decode(); break;
                     case "distance":
                         var val = line[(index + 1)..];
-                        // Tries the current culture first, then swaps the decimal mark; "12.5"
-                        // under a comma culture retries as "12,5". If every attempt fails the
+                        // Tries invariant formatting first, then swaps the decimal mark; "12,5"
+                        // retries as "12.5". If every attempt fails the
                         // distance stays 0.
-                        if (!double.TryParse(val, out var dbl))
+                        if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out var dbl))
                         {
                             if (val.IndexOf(".") > -1)
                             {
@@ -92,7 +92,7 @@ namespace SharedCode.Entity
                             }
                             else if (val.IndexOf(",") > -1)
                             {
-                                double.TryParse(val.Replace(",", "."), out dbl);
+                                double.TryParse(val.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out dbl);
                             }
                         }
                         Distance = dbl;
