@@ -28,8 +28,8 @@ namespace SharedCode
         }
 
         /// <summary>
-        /// Errors, including HTTP failure status, are written to the console and not rethrown, so
-        /// callers cannot tell a failed download from a successful one.
+        /// Errors, including HTTP failure status, are written to the console and then rethrown, so
+        /// callers can tell a failed download from a successful one.
         /// </summary>
         public async Task StartDownload()
         {
@@ -46,6 +46,7 @@ namespace SharedCode
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.InnerException?.Message);
+                throw;
             }
         }
 
