@@ -322,9 +322,17 @@ namespace SharedCode
 				if (!r.IsRoute)
 				{
 					DownloadingDic.Add($"{r.ID}_{scale}", false);
-					using (var Client = new HttpClientWithProgress(URL, filepath))
+					try
 					{
-						await Client.StartDownload();
+						using (var Client = new HttpClientWithProgress(URL, filepath))
+						{
+							await Client.StartDownload();
+						}
+					}
+					catch
+					{
+						DownloadingDic.Remove($"{r.ID}_{scale}");
+						throw;
 					}
 
 					bool isCacelled = false;
