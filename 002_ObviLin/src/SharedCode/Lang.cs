@@ -527,7 +527,11 @@ namespace SharedCode
         {
             if (string.IsNullOrEmpty(Session.LanguageID))
             {
-                return Android.Content.Res.Resources.System.Configuration.Locales.Get(0);
+                if ((int)Build.VERSION.SdkInt >= 24)
+                {
+                    return Android.Content.Res.Resources.System.Configuration.Locales.Get(0);
+                }
+                return Android.Content.Res.Resources.System.Configuration.Locale;
             }
             else
             {
