@@ -25,6 +25,7 @@ namespace SharedCode {
 	public class LoadingCircle : RelativeLayout {
 		ProgressBar bar;
 		TextView txt;
+		bool hidden;
 
 		public long total;
 
@@ -91,6 +92,9 @@ namespace SharedCode {
 		}
 
 		public void Hide() {
+			if (hidden)
+				return;
+			hidden = true;
 			this.Visibility = ViewStates.Invisible;
 			// Disposes the view after hiding it, so it must not be shown or updated again.
 			this.Dispose();
@@ -112,7 +116,7 @@ namespace SharedCode {
 			t.Elapsed += delegate (object sender, ElapsedEventArgs e) {
 				t.Stop();
 				callback?.Invoke();
-				Hide();
+				Post(() => Hide());
 			};
 			t.Start();
 		}
@@ -134,12 +138,12 @@ namespace SharedCode {
 				Hide();
 			};
 
-			// Closes the error after 5 seconds even if it was already tapped away, so Hide can run
-			// twice.
+			// Closes the error after 5 seconds unless it was already tapped away; Hide only acts
+			// once.
 			var t = new System.Timers.Timer(5000) { AutoReset = false };
 			t.Elapsed += delegate (object sender, ElapsedEventArgs e) {
 				t.Stop();
-				Hide();
+				Post(() => Hide());
 			};
 			t.Start();
 		}
