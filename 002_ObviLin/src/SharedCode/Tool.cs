@@ -217,6 +217,8 @@ namespace SharedCode
                         if ((DateTime)pFrom.GetValue(from) != (DateTime)pFrom.GetValue(to))
                         {
                             var dt = (DateTime)pFrom.GetValue(to);
+                            if (dt == default(DateTime) || Overwrite)
+                                underModified = true;
                         }
                     }
                     else if (pFrom.PropertyType == typeof(string))
