@@ -44,12 +44,12 @@ namespace SharedCode {
 		}
 
 		/// <summary>
-		/// Tries the current culture first, then Lang.NFI with only a sign and decimal point
-		/// allowed. It returns 0 when both fail.
+		/// Tries Lang.NFI with only a sign and decimal point allowed first, then the current
+		/// culture. It returns 0 when both fail.
 		/// </summary>
 		public static double DoubleParse(this string s) {
-			if (!double.TryParse(s, out var r)) {
-				double.TryParse(s, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, Lang.NFI, out r);
+			if (!double.TryParse(s, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, Lang.NFI, out var r)) {
+				double.TryParse(s, out r);
 			}
 
 			return r;
