@@ -700,10 +700,10 @@ namespace ObviLin.Droid.Activities
             }
             else if (latestInputType == InputType.Total)
             {
-                // Divides by the exchange rate, so a rate of zero throws DivideByZeroException
-                // here. The rate starts at 1.0 for new entries and is reset to 1.0 when the
-                // currencies match.
-                expense.ReceiptTotal = expense.Total / expense.ExchangeRate;
+                // Divides by the exchange rate; with a rate of zero ReceiptTotal keeps its
+                // previous value. The rate starts at 1.0 for new entries and is reset to 1.0 when
+                // the currencies match.
+                expense.ReceiptTotal = expense.ExchangeRate != 0 ? expense.Total / expense.ExchangeRate : expense.ReceiptTotal;
             }
 
             // update
