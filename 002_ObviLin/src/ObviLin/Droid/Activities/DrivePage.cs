@@ -477,8 +477,8 @@ namespace ObviLin.Droid.Activities
                     }
                     else
                     {
-                        // On this path callback is never invoked.
                         Popup.Alert(Resource.String.ApiError_CannotSaveNoAddress);
+                        callback?.Invoke(false);
                     }
                 }
                 else if (sideActionType == SideActionType.LeftPlus)
@@ -490,10 +490,12 @@ namespace ObviLin.Droid.Activities
                         // REQUEST_EditExpensePage and its row is dropped there.
                         intent.PutExtra(KEY_Trip, JsonConvert.SerializeObject(trip));
                         StartActivityForResult2(intent, REQUEST_EditExpensePage);
+                        callback?.Invoke(false);
                     }
                     else
                     {
                         Popup.Alert(Resource.String.ApiError_CannotSaveNoAddress);
+                        callback?.Invoke(false);
                     }
                 }
                 // This runs for every action type, including when snapping failed, but not after
