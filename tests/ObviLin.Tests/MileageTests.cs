@@ -99,6 +99,18 @@ namespace ObviLin.Tests
         }
 
         [Fact]
+        public void AddressSearch_OfTwoWords_FindsThePlace()
+        {
+            using var phone = Driver();
+            phone.Tap("Drive");
+            phone.Menu("Add");
+            phone.Tap("End address");
+            phone.Type("Search address", "casa loma");
+            phone.Wait(800);
+            Assert.Contains("Casa Loma", phone.Screen());
+        }
+
+        [Fact]
         public void RecordedTrip_SwipedLeft_MovesToThePersonalList()
         {
             using var phone = Driver();

@@ -83,5 +83,37 @@ namespace ObviLin.Tests
             Assert.Equal(5.952, 5952.0.Meter2LocaleDistance("km"), 3);
             Assert.Equal(3.698, 5952.0.Meter2LocaleDistance("mi"), 3);
         }
+
+        [Fact]
+        public void RouteFile_WrittenWithDecimalPoints_ReadsTheSameUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var route = new RouteFileEntity(new[] { "[Route]", "distance=12.5", "markers=43.6453,-79.3806|43.6534,-79.3841" });
+                Assert.Equal(12.5, route.Distance);
+                Assert.Equal((43.6453, -79.3806), route.GetMarkerList()[0]);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void UpdateItemFromItem_FillsAnEmptyDateAndOverwritesOnlyWhenAsked()
+        {
+            var loaded = new ExpenseEntity { DateIncurred = new DateTime(2025, 4, 1) };
+            var empty = new ExpenseEntity();
+            Tools.UpdateItemFromItem(loaded, empty);
+            Assert.Equal(new DateTime(2025, 4, 1), empty.DateIncurred);
+
+            var dated = new ExpenseEntity { DateIncurred = new DateTime(2025, 3, 1) };
+            Tools.UpdateItemFromItem(loaded, dated);
+            Assert.Equal(new DateTime(2025, 3, 1), dated.DateIncurred);
+            Tools.UpdateItemFromItem(loaded, dated, true);
+            Assert.Equal(new DateTime(2025, 4, 1), dated.DateIncurred);
+        }
     }
 }

@@ -175,7 +175,8 @@ namespace ObviLin.Tests
 
             phone.Swipe("walt.receipts@inbox.example", false);
             phone.Tap("Delete");
-            Assert.DoesNotContain("walt.receipts@inbox.example", phone.Screen());
+            // With the last address gone the page shows its empty state again.
+            Assert.Contains("Your email walt.reyes@maplefield.example is not linked yet.", phone.Screen());
             Assert.DoesNotContain(app.Table("WalletEmails").Rows.Cast<DataRow>(), r => (string)r["EmailAddress"] == "walt.receipts@inbox.example");
         }
 
