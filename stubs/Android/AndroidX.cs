@@ -1187,6 +1187,11 @@ namespace AndroidX.RecyclerView.Widget
             {
                 Changed();
             }
+
+            public void NotifyItemRangeRemoved(int positionStart, int itemCount)
+            {
+                Changed();
+            }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -1363,6 +1368,16 @@ namespace AndroidX.ViewPager2.Adapter
         }
 
         public abstract Fragment CreateFragment(int position);
+
+        public virtual long GetItemId(int position)
+        {
+            return position;
+        }
+
+        public virtual bool ContainsItem(long itemId)
+        {
+            return itemId >= 0 && itemId < ItemCount;
+        }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
