@@ -21,10 +21,8 @@ namespace ObviLin.Droid.Controls
 
         public static GoogleMapOptions NewOptions(TripEntity trip, int mapWidth, int mapHeight, bool liteMode = false)
         {
-            (var southWestCorner, var northEastCorner) = GetBounds(trip.SnappedPoints);
-            // GetBounds returns the larger corner first, so the names are swapped here and the
-            // arguments end up southwest, northeast as LatLngBounds expects.
-            LatLngBounds bounds = new LatLngBounds(northEastCorner, southWestCorner);
+            (var northEastCorner, var southWestCorner) = GetBounds(trip.SnappedPoints);
+            LatLngBounds bounds = new LatLngBounds(southWestCorner, northEastCorner);
 
             float zoom = GetBoundsZoomLevel(bounds, mapWidth, mapHeight, liteMode);
 
@@ -48,8 +46,8 @@ namespace ObviLin.Droid.Controls
                 route.RouteCoordinates = string.Join(";", cos.Select(s => string.Format(CultureInfo.InvariantCulture, "{0},{1}", s.Latitude, s.Longitude)));
             }
 
-            (var southWestCorner, var northEastCorner) = GetBounds(route.RouteCoordinates);
-            LatLngBounds bounds = new LatLngBounds(northEastCorner, southWestCorner);
+            (var northEastCorner, var southWestCorner) = GetBounds(route.RouteCoordinates);
+            LatLngBounds bounds = new LatLngBounds(southWestCorner, northEastCorner);
 
             float zoom = GetBoundsZoomLevel(bounds, mapWidth, mapHeight, liteMode);
 
@@ -132,7 +130,7 @@ namespace ObviLin.Droid.Controls
             return Math.Log(mapPx / worldPx / fraction) / Math.Log(2);
         }
 
-        public static (LatLng southWestCorner, LatLng northEastCorner) GetBounds(string points)
+        public static (LatLng northEastCorner, LatLng southWestCorner) GetBounds(string points)
         {
             // No points gives a zero-size box at 0,0.
             if (string.IsNullOrEmpty(points))
@@ -160,8 +158,7 @@ namespace ObviLin.Droid.Controls
                     maxLongitude = longtitude;
             }
 
-            // Returns the maximum corner first even though the tuple names it southWestCorner;
-            // callers swap them back.
+            // The north-east (maximum) corner comes first.
             return (new Android.Gms.Maps.Model.LatLng(maxLatitude, maxLongitude), new Android.Gms.Maps.Model.LatLng(minLatitude, minLongitude));
         }
     }

@@ -237,8 +237,8 @@ namespace ObviLin.Droid.Controls
                     map.SetPadding(0, paddingTop, 0, 0);
 
                     // Normalise
-                    (southWestCorner, northEastCorner) = GoogleMapHelper.GetBounds(trip.SnappedPoints);
-                    bounds = new LatLngBounds(northEastCorner, southWestCorner);
+                    (northEastCorner, southWestCorner) = GoogleMapHelper.GetBounds(trip.SnappedPoints);
+                    bounds = new LatLngBounds(southWestCorner, northEastCorner);
                 }
                 else if (file != null)
                 {
@@ -284,8 +284,8 @@ namespace ObviLin.Droid.Controls
                     map.SetPadding(0, paddingTop, 0, 0);
 
                     // Normalise
-                    (southWestCorner, northEastCorner) = GoogleMapHelper.GetBounds(file.RouteCoordinates);
-                    bounds = new LatLngBounds(northEastCorner, southWestCorner);
+                    (northEastCorner, southWestCorner) = GoogleMapHelper.GetBounds(file.RouteCoordinates);
+                    bounds = new LatLngBounds(southWestCorner, northEastCorner);
                 }
                 else if (myLoc != null)
                 {
