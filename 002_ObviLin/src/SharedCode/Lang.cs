@@ -72,7 +72,7 @@ namespace SharedCode
             var lId = "";
             // From API 24 on, the first entry of the locale list is used. Earlier versions use the
             // single Locale.
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 lId = Android.Content.Res.Resources.System.Configuration.Locales.Get(0) + "";
             }
@@ -527,7 +527,7 @@ namespace SharedCode
         {
             if (string.IsNullOrEmpty(Session.LanguageID))
             {
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     return Android.Content.Res.Resources.System.Configuration.Locales.Get(0);
                 }

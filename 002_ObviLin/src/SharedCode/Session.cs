@@ -148,7 +148,7 @@ namespace SharedCode
                     var country = "";
                     // API level 24 added the locale list. Older devices only expose the single
                     // Locale property.
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 24) {
+                    if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N) {
                         country = Resources.System.Configuration.Locales.Get(0).Country;
                     } else {
                         country = Resources.System.Configuration.Locale.Country;

@@ -41,7 +41,7 @@ namespace ObviLin.Droid
                 !string.IsNullOrEmpty(Session.LanguageID) &&
                 Session.LanguageID != Lang.GetDeviceLanguageID())
             {
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+				if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
 				{
 					overrideConfiguration.SetLocale(Lang.GetCurrentLocale());
 				}
@@ -64,7 +64,7 @@ namespace ObviLin.Droid
             {
 				// From SDK 24 a new configuration context is created; older versions update the
 				// existing resources in place and keep the same context.
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+				if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
 				{
 					var config = context.Resources.Configuration;
 					config.SetLocale(Lang.GetCurrentLocale());

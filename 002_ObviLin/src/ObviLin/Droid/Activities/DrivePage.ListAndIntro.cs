@@ -417,7 +417,7 @@ namespace ObviLin.Droid.Activities
 
                 // ClipOutPath is API 26 and newer; older versions use ClipPath with Difference,
                 // which gives the same cut-out.
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     canvas.ClipOutPath(path);
                 }

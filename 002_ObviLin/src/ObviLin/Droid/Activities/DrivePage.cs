@@ -143,7 +143,7 @@ namespace ObviLin.Droid.Activities
             {
                 // From API 24 on, a manual trip opens the editor without checking permission;
                 // older releases need "always" location first.
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     var intent = new Intent(Activity, typeof(EditDrivePage));
                     StartActivityForResult2(intent, REQUEST_EditDrivePage);
@@ -374,10 +374,10 @@ namespace ObviLin.Droid.Activities
             bool bAccessFineLocation = ActivityCompat.ShouldShowRequestPermissionRationale(Activity, "android.permission.ACCESS_FINE_LOCATION");
             // On releases before Android 10 the value is forced true, so ACTIVITY_RECOGNITION is
             // never added to the request there.
-            bool bActivityRecognition = (int)Build.VERSION.SdkInt < (int)BuildVersionCodes.Q || ActivityCompat.ShouldShowRequestPermissionRationale(Activity, "android.permission.ACTIVITY_RECOGNITION");
+            bool bActivityRecognition = Build.VERSION.SdkInt < BuildVersionCodes.Q || ActivityCompat.ShouldShowRequestPermissionRationale(Activity, "android.permission.ACTIVITY_RECOGNITION");
             // Same pre-Android 10 shortcut: background location is never requested separately on
             // older releases.
-            bool bAccessBackgroundLocation = (int)Build.VERSION.SdkInt < (int)BuildVersionCodes.Q || ActivityCompat.ShouldShowRequestPermissionRationale(Activity, "android.permission.ACCESS_BACKGROUND_LOCATION");
+            bool bAccessBackgroundLocation = Build.VERSION.SdkInt < BuildVersionCodes.Q || ActivityCompat.ShouldShowRequestPermissionRationale(Activity, "android.permission.ACCESS_BACKGROUND_LOCATION");
 
             DbController.AddLog($"Build.VERSION.SdkInt = {Build.VERSION.SdkInt}");
             DbController.AddLog($"bAccessFineLocation = {bAccessFineLocation}");
@@ -398,7 +398,7 @@ namespace ObviLin.Droid.Activities
 
             // From Android 10 on, the request goes out only if at least one flag is false; force
             // alone does not trigger it there.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Q)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
             {
                 if (!bAccessFineLocation || !bAccessBackgroundLocation || !bActivityRecognition)
                 {

@@ -29,7 +29,7 @@ namespace ObviLin.Droid.Common
 			if (serviceIntent == null) serviceIntent = new Intent(this, typeof(LocationService));
 			// From API 26, a service started from the background must use StartForegroundService
 			// and then call StartForeground promptly.
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
 				StartForegroundService(serviceIntent);
 			}
