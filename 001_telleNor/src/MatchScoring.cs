@@ -150,7 +150,7 @@ namespace telleNor
                 matchScore = matchScore + 0.45m * GetTotalScore(DateIncurred1, Conversions.ToDecimal(Total1), CurrencyCode1, DateIncurred2, Conversions.ToDecimal(Total2), CurrencyCode2, ExchangeRates, ref GuessedCurrencyCode);
                 // Returns before the more costly vendor comparison when date and total already
                 // reach the minimum.
-                if (matchScore >= (decimal)MinimumMatch)
+                if (matchScore >= MinimumMatch)
                     return true;
             }
 
@@ -158,7 +158,7 @@ namespace telleNor
             if (matchScore >= (MinimumMatch - 0.15m) && !DBNull.Value.Equals(Vendor1) && !DBNull.Value.Equals(Vendor2))
             {
                 matchScore = matchScore + 0.15m * GetVendorScore(Conversions.ToString(Vendor1), Conversions.ToString(Vendor2));
-                if (matchScore >= (decimal)MinimumMatch)
+                if (matchScore >= MinimumMatch)
                     return true;
             }
 

@@ -292,7 +292,7 @@ namespace SharedCode
                     // 621355968000000000 is the tick count at 1970-01-01. Dividing by 10000 turns
                     // 100-ns ticks into Java milliseconds. Example: 2000-01-01 UTC,
                     // 630822816000000000 ticks, gives 946684800000 ms.
-                    datestr = dateFormat.Format(new Java.Util.Date((long)((date.Value.ToUniversalTime().Ticks - 621355968000000000L) / 10000L)));
+                    datestr = dateFormat.Format(new Java.Util.Date((date.Value.ToUniversalTime().Ticks - 621355968000000000L) / 10000L));
                 }
                 else
                 {
@@ -305,7 +305,7 @@ namespace SharedCode
                     }
                     else
                     {
-                        datestr = dateFormat.Format(new Java.Util.Date((long)((date.Value.Ticks - 621355968000000000L) / 10000L)));
+                        datestr = dateFormat.Format(new Java.Util.Date((date.Value.Ticks - 621355968000000000L) / 10000L));
                     }
                 }
 
@@ -326,12 +326,12 @@ namespace SharedCode
             if (date.Kind == DateTimeKind.Local)
             {
                 datestr = Java.Text.DateFormat.GetDateTimeInstance(Java.Text.DateFormat.Long, Java.Text.DateFormat.Short,
-                                                               SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L)));
+                                                               SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L));
             }
             else
             {
                 datestr = Java.Text.DateFormat.GetDateTimeInstance(Java.Text.DateFormat.Long, Java.Text.DateFormat.Short,
-                                                               SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.Ticks - 621355968000000000L) / 10000L)));
+                                                               SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.Ticks - 621355968000000000L) / 10000L));
             }
 
             return datestr;
@@ -347,11 +347,11 @@ namespace SharedCode
             string timestr;
             if (date.Kind == DateTimeKind.Local)
             {
-                timestr = Java.Text.DateFormat.GetTimeInstance(Java.Text.DateFormat.Short, SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L)));
+                timestr = Java.Text.DateFormat.GetTimeInstance(Java.Text.DateFormat.Short, SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L));
             }
             else
             {
-                timestr = Java.Text.DateFormat.GetTimeInstance(Java.Text.DateFormat.Short, SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.Ticks - 621355968000000000L) / 10000L)));
+                timestr = Java.Text.DateFormat.GetTimeInstance(Java.Text.DateFormat.Short, SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.Ticks - 621355968000000000L) / 10000L));
             }
 
             return timestr;
@@ -367,11 +367,11 @@ namespace SharedCode
             string str;
             if (date.Kind == DateTimeKind.Local)
             {                
-                str = new Java.Text.SimpleDateFormat("MMM", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L)));
+                str = new Java.Text.SimpleDateFormat("MMM", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L));
             }
             else
             {
-                str = new Java.Text.SimpleDateFormat("MMM", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.Ticks - 621355968000000000L) / 10000L)));
+                str = new Java.Text.SimpleDateFormat("MMM", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.Ticks - 621355968000000000L) / 10000L));
             }
             return str;
         }
@@ -395,11 +395,11 @@ namespace SharedCode
             string str;
             if (date.Kind == DateTimeKind.Local)
             {                
-                str = new Java.Text.SimpleDateFormat("EEEE", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L)));
+                str = new Java.Text.SimpleDateFormat("EEEE", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.ToUniversalTime().Ticks - 621355968000000000L) / 10000L));
             }
             else
             {
-                str = new Java.Text.SimpleDateFormat("EEEE", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((long)((date.Ticks - 621355968000000000L) / 10000L)));
+                str = new Java.Text.SimpleDateFormat("EEEE", SharedCode.Lang.GetCurrentLocale()).Format(new Java.Util.Date((date.Ticks - 621355968000000000L) / 10000L));
             }
 
             return str;

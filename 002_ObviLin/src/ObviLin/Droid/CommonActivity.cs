@@ -408,7 +408,7 @@ namespace ObviLin.Droid
 		public void OnActivityResult(Java.Lang.Object p0)
 		{
 			var result = p0 as AndroidX.Activity.Result.ActivityResult;
-			int resultCode = (int)result.ResultCode;
+			int resultCode = result.ResultCode;
 			Intent intent = result.Data;
 			OnActivityResult2(RequestCode, resultCode, intent);
 		}

@@ -740,8 +740,7 @@ namespace SharedCode.Controller
 
 			//create expense
 			var controller = new ExpenseController();
-			var result = await controller.AddExpense(trip, reportId, categoryId);
-			var expenseId = result;
+			var expenseId = await controller.AddExpense(trip, reportId, categoryId);
 			if (expenseId > 0)
 			{
 				trip.ExpenseID = expenseId;
@@ -786,8 +785,7 @@ namespace SharedCode.Controller
             }
 
             var emService = new MainService();
-			var result = await emService.emGet_FileUploadURL_BindExpense(trip.ExpenseID);
-            string uploadUrl = result;
+            string uploadUrl = await emService.emGet_FileUploadURL_BindExpense(trip.ExpenseID);
             var url = uploadUrl + "&ReturnFileID=1&Filename=routeinfo.route";
             using var client = new WebClient();
             try
@@ -834,14 +832,12 @@ namespace SharedCode.Controller
                     // The old file is removed first from the report or from the wallet, depending
                     // on where the receipt lives. The new upload URL comes from that same place.
                     await emService.emFile_Delete(receipt.ReportID.Value, receipt.ID.ToString(), false);
-                    var result = await emService.emGet_FileUploadURL_BindExpense(receipt.ExpenseID.Value);
-                    uploadURL = result;
+                    uploadURL = await emService.emGet_FileUploadURL_BindExpense(receipt.ExpenseID.Value);
                 }
                 else
                 {
                     await emService.emFile_Delete_Wallet(Session.UserID, receipt.ID.ToString());
-                    var result = await emService.emGet_WalletUploadURL(Session.UserID);
-                    uploadURL = result;
+                    uploadURL = await emService.emGet_WalletUploadURL(Session.UserID);
                 }
 
                 //upload string
@@ -908,8 +904,7 @@ namespace SharedCode.Controller
 
 				var emService = new MainService();
 				DbController.AddLog(url);
-				var result = await emService.mtGetGoogleDirection(url);
-				var response = result;
+				var response = await emService.mtGetGoogleDirection(url);
 				if (!string.IsNullOrEmpty(response))
 				{
 					var json = Newtonsoft.Json.Linq.JObject.Parse(response);
@@ -919,8 +914,7 @@ namespace SharedCode.Controller
 					if (!string.IsNullOrWhiteSpace(status) && status == "ZERO_RESULTS" && list.Count > 2)
 					{
                         url = urlBase + "&waypoints=" + waypoints.Replace("via:", "");
-                        result = await emService.mtGetGoogleDirection(url);
-                        response = result;
+                        response = await emService.mtGetGoogleDirection(url);
                         json = Newtonsoft.Json.Linq.JObject.Parse(response);
                     }
 

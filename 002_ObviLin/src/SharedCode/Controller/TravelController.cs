@@ -31,7 +31,7 @@ namespace SharedCode.Controller
         {
             try
             {                
-                int count = (int)await mainService.emGetItemCount((long)Session.UserID, 3);
+                int count = (int)await mainService.emGetItemCount(Session.UserID, 3);
 
                 callback(count);
             }

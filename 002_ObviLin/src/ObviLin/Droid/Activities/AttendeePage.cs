@@ -156,10 +156,7 @@ internal class AttendeePage : RecyclerViewActivity
 	public override void Finish()
 	{
 		Intent intent = new Intent();
-		Intent intent2 = intent;
-		string key = CommonActivity.KEY_AttendeeList;
-		List<AttendeeEntity> list = dataList;
-		intent2.PutStringArrayListExtra(key, (list != null) ? list.Select(JsonConvert.SerializeObject).ToList() : null);
+		intent.PutStringArrayListExtra(CommonActivity.KEY_AttendeeList, dataList?.Select(JsonConvert.SerializeObject).ToList());
 		SetResult(Result.Ok, intent);
 		base.Finish();
 	}

@@ -196,8 +196,7 @@ namespace ObviLin.Droid.Activities
 				// ADD IN THE /
 				if(ccExpiry.EndsWith("/") && ccExpiry.Substring(0, ccExpiry.Length - 1) == exp)
                 {
-					var temp = exp;
-					exp = temp.Substring(0, temp.Length - 1);
+					exp = exp.Substring(0, exp.Length - 1);
 					txtExpiry.txt.Text = exp;
 					txtExpiry.txt.SetSelection(exp.Length);
                 }

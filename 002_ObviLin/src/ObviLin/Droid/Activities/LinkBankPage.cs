@@ -144,7 +144,7 @@ namespace ObviLin.Droid.Activities
         /// </summary>
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            if (requestCode == (int)REQUEST_PlaidLinkPage && resultCode == Result.Ok && data != null)
+            if (requestCode == REQUEST_PlaidLinkPage && resultCode == Result.Ok && data != null)
             {
                 bool needUpdateParent = data.GetBooleanExtra(KEY_NeedUpdateParent, false);
                 if (needUpdateParent)
@@ -220,7 +220,7 @@ namespace ObviLin.Droid.Activities
         {
             var intent = new Intent(this, typeof(PlaidLinkPage));
             intent.PutExtra(KEY_ID, plaidId);
-            this.StartActivityForResult(intent, (int)REQUEST_PlaidLinkPage);
+            this.StartActivityForResult(intent, REQUEST_PlaidLinkPage);
         }
         /// <summary>
         /// Opens the template editor for one linked account; the result comes back under

@@ -169,7 +169,7 @@ namespace ObviLin.Droid.Controls
             var layoutParams = bar1.LayoutParameters;
             // The 2 px subtracted are the 1 px side margins; a fraction of 0.5 on a 302 px bar
             // gives a 150 px marker.
-            layoutParams.Width = (int)((bar.Width - Tools.ConvertDpToPixel(2)) * (double)targetValue);
+            layoutParams.Width = (int)((bar.Width - Tools.ConvertDpToPixel(2)) * targetValue);
             bar1.LayoutParameters = layoutParams;
 
 
