@@ -141,7 +141,7 @@ namespace SharedCode
 					if (!empty)
 					{
 						var modified = File.GetLastWriteTime(f);
-						modified = modified.AddDays(7);
+						modified = modified.AddDays(Constant.ImageCahgeExpiryDay);
 
 						if (modified.CompareTo(DateTime.Now) >= 0)
 						{
@@ -297,7 +297,7 @@ namespace SharedCode
 				if (File.Exists(filepath))
 				{
 					var modified = File.GetLastWriteTime(filepath);
-					modified = modified.AddDays(7);
+					modified = modified.AddDays(Constant.ImageCahgeExpiryDay);
 
 					// Uses the same 7-day age as CleanUpCache.
 					if (modified.CompareTo(DateTime.Now) > 0)

@@ -24,7 +24,7 @@ namespace SharedCode.Entity {
         #endregion
         public PageInfoEntity() {
             Paged = true;
-            PageLength = 20;
+            PageLength = Constant.DefaultPageLength;
             PageStart = 0;
             PageNumber = 1;
         }

@@ -91,8 +91,8 @@ namespace ObviLin.Droid.Activities
                 lblTrashNotice.SetBackgroundColor(Colour.C_FEDB72.AndroidColor); // צהוב - Caution
                 lblTrashNotice.SetTextColor(Colour.C_2B2B2B.AndroidColor);
                 lblTrashNotice.SetTextSize(Android.Util.ComplexUnitType.Sp, 14);
-                // The 60 is passed as the format argument of the localized text.
-                lblTrashNotice.Text = Lang.Text(Resource.String.text_will_be_deleted_at_end_of_days, 60);
+                // The number of days is passed as the format argument of the localized text.
+                lblTrashNotice.Text = Lang.Text(Resource.String.text_will_be_deleted_at_end_of_days, Constant.PersonalTransactionDeleteDays);
                 lblTrashNotice.SetPadding(CommonActivity.Dp10, CommonActivity.Dp10, CommonActivity.Dp10, CommonActivity.Dp10);
                 vlp = new Android.Widget.RelativeLayout.LayoutParams(Android.Widget.RelativeLayout.LayoutParams.MatchParent, Android.Widget.RelativeLayout.LayoutParams.WrapContent);
                 vlp.AddRule(Android.Widget.LayoutRules.Below, lblViewingOf.Id);
