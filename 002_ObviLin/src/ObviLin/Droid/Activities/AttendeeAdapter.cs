@@ -67,7 +67,7 @@ internal class AttendeeAdapter : CommonAdapter
 		RelativeLayout obj = new RelativeLayout(((View)parent).Context)
 		{
 			Id = View.GenerateViewId(),
-			LayoutParameters = new RelativeLayout.LayoutParams(-1, -2)
+			LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
 		};
 		((View)obj).SetPadding(0, 0, 0, 0);
 		((View)obj).SetBackgroundColor(Colour.C_FAFAFA.AndroidColor);
@@ -109,7 +109,7 @@ internal class AttendeeAdapter : CommonAdapter
 		TextView textView = new TextView(((View)parent).Context)
 		{
 			Id = View.GenerateViewId(),
-			LayoutParameters = new RelativeLayout.LayoutParams(-2, -1)
+			LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent)
 		};
 		textView.SetTextSize(ComplexUnitType.Sp, 14f);
 		((View)textView).SetPadding(0, num, 0, num);

@@ -182,7 +182,7 @@ namespace ObviLin.Droid.Activities
 
          RelativeLayout mainLayout = new RelativeLayout(parent.Context);
          mainLayout.Id = View.GenerateViewId();
-         RelativeLayout.LayoutParams mainLayoutParam = new RelativeLayout.LayoutParams(-1, -2);
+         RelativeLayout.LayoutParams mainLayoutParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
          mainLayout.LayoutParameters = mainLayoutParam;
          mainLayout.SetPadding(0, 0, 0, 0);
          mainLayout.Background = ObviLin.Droid.Common.PTools.GetRippleBackground(Colour.C_FAFAFA.AndroidColor, Colour.C_5CBDFF.AndroidColor, 4);
@@ -201,7 +201,7 @@ namespace ObviLin.Droid.Activities
          imgMore.Id = View.GenerateViewId();
          imgMore.SetImageResource(ObviLin.Droid.Resource.Drawable.ic_check);
          imgMore.ImageTintList = Common.PTools.GetColorStateList(Colour.C_5CBDFF.AndroidColor);
-         mainLayoutParam = new RelativeLayout.LayoutParams(-2, -2);
+         mainLayoutParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
          mainLayoutParam.AddRule(LayoutRules.AlignParentEnd);
          mainLayoutParam.AddRule(LayoutRules.CenterVertical);
          mainLayoutParam.SetMargins(0, m15dp, m20dp, m15dp);
@@ -211,7 +211,7 @@ namespace ObviLin.Droid.Activities
          mainLayout.AddView(imgMore);
 
          LinearLayout textLayout = new LinearLayout(parent.Context);
-         mainLayoutParam = new RelativeLayout.LayoutParams(-2, -2);
+         mainLayoutParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
          mainLayoutParam.AddRule(LayoutRules.EndOf, imgIcon.Id);
          mainLayoutParam.AddRule(LayoutRules.StartOf, imgMore.Id);
          textLayout.Orientation = Orientation.Vertical;

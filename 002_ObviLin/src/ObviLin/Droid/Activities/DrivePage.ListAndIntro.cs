@@ -101,10 +101,10 @@ namespace ObviLin.Droid.Activities
             mask.AddView(container);
             // scrollview
             var scv = new ScrollView(Context);
-            scv.LayoutParameters = new RelativeLayout.LayoutParams(-1, -1);
+            scv.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             container.AddView(scv);
             var contContainer = new LinearLayout(Context);
-            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             contContainer.Orientation = Orientation.Vertical;
             scv.AddView(contContainer);
 
@@ -127,7 +127,7 @@ namespace ObviLin.Droid.Activities
             contContainer.AddView(iv);
             // gotit
             var gotItBtn = new Button(Context);
-            var btnLp = new LinearLayout.LayoutParams(-2, Tools.ConvertDpToPixel(50));
+            var btnLp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Tools.ConvertDpToPixel(50));
             btnLp.SetMargins(0, Tools.ConvertDpToPixel(20), 0, Tools.ConvertDpToPixel(20));
             btnLp.Gravity = GravityFlags.Center;
             gotItBtn.LayoutParameters = btnLp;
@@ -186,7 +186,7 @@ namespace ObviLin.Droid.Activities
             mask.AddView(container);
 
             var contContainer = new LinearLayout(Context);
-            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             contContainer.Orientation = Orientation.Vertical;
             container.AddView(contContainer);
 
@@ -198,7 +198,7 @@ namespace ObviLin.Droid.Activities
             contContainer.AddView(title);
 
             var gotItBtn = new Button(Context);
-            var btnLp = new LinearLayout.LayoutParams(-2, Tools.ConvertDpToPixel(50));
+            var btnLp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Tools.ConvertDpToPixel(50));
             btnLp.SetMargins(0, 0, 0, Tools.ConvertDpToPixel(20));
             btnLp.Gravity = GravityFlags.Center;
             gotItBtn.LayoutParameters = btnLp;
@@ -232,7 +232,7 @@ namespace ObviLin.Droid.Activities
             var p = Tools.ConvertDpToPixel(20);
 
             var contContainer = new LinearLayout(Context);
-            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             contContainer.Orientation = Orientation.Vertical;
             container.AddView(contContainer);
 
@@ -277,7 +277,7 @@ namespace ObviLin.Droid.Activities
             var margin = Tools.ConvertDpToPixel(15);
 
             var yesBtn = new Button(Context);
-            var btnLp = new LinearLayout.LayoutParams(-1, -2);
+            var btnLp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             btnLp.SetMargins(p, p, Tools.ConvertDpToPixel(10), p);
             btnLp.Weight = 1;
             yesBtn.LayoutParameters = btnLp;
@@ -311,7 +311,7 @@ namespace ObviLin.Droid.Activities
             };
 
             var noBtn = new Button(Context);
-            btnLp = new LinearLayout.LayoutParams(-1, -2);
+            btnLp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             btnLp.SetMargins(Tools.ConvertDpToPixel(10), p, p, p);
             btnLp.Weight = 1;
             btnLp.Gravity = GravityFlags.Center;
@@ -348,7 +348,7 @@ namespace ObviLin.Droid.Activities
             var p = Tools.ConvertDpToPixel(20);
 
             var contContainer = new LinearLayout(Context);
-            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            contContainer.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             contContainer.Orientation = Orientation.Vertical;
             container.AddView(contContainer);
 
@@ -368,7 +368,7 @@ namespace ObviLin.Droid.Activities
             contContainer.AddView(video);
 
             var gotItBtn = new Button(Context);
-            var btnLp = new LinearLayout.LayoutParams(-2, Tools.ConvertDpToPixel(50));
+            var btnLp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Tools.ConvertDpToPixel(50));
             btnLp.SetMargins(0, Tools.ConvertDpToPixel(20), 0, Tools.ConvertDpToPixel(20));
             btnLp.Gravity = GravityFlags.Center;
             gotItBtn.LayoutParameters = btnLp;
@@ -398,7 +398,7 @@ namespace ObviLin.Droid.Activities
         RectF targetRect = null;
         public MaskView (Context context, RectF rect = null) : base(context)
         {
-            var lp = new RelativeLayout.LayoutParams(-1, -1);
+            var lp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             LayoutParameters = lp;
             targetRect = rect;
             // An empty click handler makes the mask clickable, so taps are consumed and do not

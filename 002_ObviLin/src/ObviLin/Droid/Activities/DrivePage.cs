@@ -72,7 +72,7 @@ namespace ObviLin.Droid.Activities
 
             toolbar = new AndroidX.AppCompat.Widget.Toolbar(Context);
             toolbar.Id = View.GenerateViewId();
-            toolbar.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            toolbar.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             toolbar.SetTitleTextColor((int)Android.Graphics.Color.White);
             toolbar.SetBackgroundColor(Colour.C_5CBDFF.AndroidColor);
             toolbar.SetTitle(Resource.String.most_page_drive);
@@ -87,7 +87,7 @@ namespace ObviLin.Droid.Activities
             permissionView.SetTextColor(Android.Graphics.Color.White);
             permissionView.SetPadding(permissionViewPadding, permissionViewPadding, permissionViewPadding, permissionViewPadding);
             permissionView.Visibility = ViewStates.Gone;
-            var rlp = new RelativeLayout.LayoutParams(-1, -2);
+            var rlp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             rlp.AddRule(LayoutRules.Below, toolbar.Id);
             permissionView.LayoutParameters = rlp;
             rootLayout.AddView(permissionView);
@@ -97,7 +97,7 @@ namespace ObviLin.Droid.Activities
 
             headView = new DriveHeadView(Context);
             headView.Id = View.GenerateViewId();
-            rlp = new RelativeLayout.LayoutParams(-1, Tools.ConvertDpToPixel(40));
+            rlp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(40));
             rlp.AddRule(LayoutRules.Below, permissionView.Id);
             headView.LayoutParameters = rlp;
             rootLayout.AddView(headView);
@@ -107,7 +107,7 @@ namespace ObviLin.Droid.Activities
 
             dataListView = new RecyclerView(Context);
             dataListView.Id = View.GenerateViewId();
-            rlp = new RelativeLayout.LayoutParams(-1, -2);
+            rlp = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             rlp.AddRule(LayoutRules.Below, headView.Id);
             rlp.AddRule(LayoutRules.AlignParentBottom);
             dataListView.LayoutParameters = rlp;

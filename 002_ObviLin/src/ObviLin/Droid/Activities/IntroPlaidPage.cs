@@ -99,12 +99,12 @@ namespace ObviLin.Droid.Activities
         void ShowIntro()
         {
             ScrollView scrollView = new ScrollView(this);
-            RelativeLayout.LayoutParams param0 = new RelativeLayout.LayoutParams(-1, -1);
+            RelativeLayout.LayoutParams param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             param0.AddRule(LayoutRules.AlignParentTop);
             param0.AddRule(LayoutRules.AlignParentBottom);
             scrollView.LayoutParameters = param0;
             LinearLayout linearLayoutContainer = new LinearLayout(this);
-            param0 = new RelativeLayout.LayoutParams(-1, -2);
+            param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             linearLayoutContainer.LayoutParameters = param0;
             linearLayoutContainer.Orientation = Orientation.Vertical;
             scrollView.AddView(linearLayoutContainer);
@@ -118,7 +118,7 @@ namespace ObviLin.Droid.Activities
             image.SetImageBitmap(bitmap);
             // The image takes 40% of the screen height whatever the device, e.g. 800 px on a 2000
             // px tall screen.
-            var param1 = new LinearLayout.LayoutParams(-1, (int)(Tools.ScreenHeightPixel * 0.4f));
+            var param1 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)(Tools.ScreenHeightPixel * 0.4f));
             param1.TopMargin = Dp20;
             param1.Gravity = GravityFlags.Bottom | GravityFlags.CenterHorizontal;
             image.LayoutParameters = param1;
@@ -150,7 +150,7 @@ namespace ObviLin.Droid.Activities
             btnContinue.SetTextColor(Android.Graphics.Color.White);
             btnContinue.SetTextSize(Android.Util.ComplexUnitType.Dip, 20);
             btnContinue.Background = PTools.GetRippleBackground(Colour.C_14C84B.AndroidColor, Colour.C_14C84B.Lighten(0.6f).AndroidColor, 32);
-            param0 = new RelativeLayout.LayoutParams(-2, -2);
+            param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             param0.AddRule(LayoutRules.CenterHorizontal);
             param0.SetMargins(0, Dp40, 0, Dp30);
             btnContinue.LayoutParameters = param0;
@@ -168,12 +168,12 @@ namespace ObviLin.Droid.Activities
         void ShowIntroAdmin()
         {
             ScrollView scrollView = new ScrollView(this);
-            RelativeLayout.LayoutParams param0 = new RelativeLayout.LayoutParams(-1, -1);
+            RelativeLayout.LayoutParams param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             param0.AddRule(LayoutRules.AlignParentTop);
             param0.AddRule(LayoutRules.AlignParentBottom);
             scrollView.LayoutParameters = param0;
             LinearLayout linearLayoutContainer = new LinearLayout(this);
-            param0 = new RelativeLayout.LayoutParams(-1, -2);
+            param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             linearLayoutContainer.LayoutParameters = param0;
             linearLayoutContainer.Orientation = Orientation.Vertical;
             scrollView.AddView(linearLayoutContainer);
@@ -188,7 +188,7 @@ namespace ObviLin.Droid.Activities
 
             image.Background = new GradientDrawable(GradientDrawable.Orientation.TopBottom, new int[] { (int)Colour.C_13316D.AndroidColor, (int)Colour.C_60DFEA.AndroidColor });
 
-            var param1 = new LinearLayout.LayoutParams(-1, (int)(Tools.ScreenHeightPixel * 0.4f));
+            var param1 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)(Tools.ScreenHeightPixel * 0.4f));
             param1.Gravity = GravityFlags.CenterHorizontal;
             image.SetPadding(0, Dp40, 0, Dp20);
             image.LayoutParameters = param1;
@@ -232,7 +232,7 @@ namespace ObviLin.Droid.Activities
             LinearLayout llBtn = new LinearLayout(this);
             // Given an id so RelativeLayout rules can refer to the button.
             llBtn.Id = View.GenerateViewId();
-            param0 = new RelativeLayout.LayoutParams(-2, -2);
+            param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             param0.AddRule(LayoutRules.CenterHorizontal);
             llBtn.LayoutParameters = param0;
             llBtn.Orientation = Orientation.Horizontal;
@@ -240,7 +240,7 @@ namespace ObviLin.Droid.Activities
             relativeLayout.AddView(llBtn);
 
             ImageView imgIcon = new ImageView(this);
-            var param2 = new LinearLayout.LayoutParams(Tools.ConvertDpToPixel(60), -1);
+            var param2 = new LinearLayout.LayoutParams(Tools.ConvertDpToPixel(60), ViewGroup.LayoutParams.MatchParent);
             param2.Gravity = GravityFlags.CenterVertical;
             imgIcon.LayoutParameters = param2;
             var stream = ApplicationContext.Assets.Open("plaidintroadminbutton.png");
@@ -254,7 +254,7 @@ namespace ObviLin.Droid.Activities
             tvCTA.SetPadding(Dp4, Dp20, Dp20, Dp20);
             tvCTA.SetTextColor(Android.Graphics.Color.Black);
             tvCTA.SetTextSize(Android.Util.ComplexUnitType.Dip, 20);
-            param2 = new LinearLayout.LayoutParams(-2, -2);
+            param2 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             tvCTA.LayoutParameters = param2;
             tvCTA.SetTypeface(Android.Graphics.Typeface.Default, TypefaceStyle.Bold);
             llBtn.AddView(tvCTA);

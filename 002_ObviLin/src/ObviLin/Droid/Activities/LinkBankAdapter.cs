@@ -42,7 +42,7 @@ namespace ObviLin.Droid.Activities
 
             var layout = new RelativeLayout(parent.Context);
             layout.Id = View.GenerateViewId();
-            layout.LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            layout.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layout.SetPadding(Dp20, Dp12, Dp20, Dp12);
             layout.SetBackgroundColor(Colour.C_FAFAFA.AndroidColor);
 
@@ -59,7 +59,7 @@ namespace ObviLin.Droid.Activities
             lblLastLogDate.Id = View.GenerateViewId();
             lblLastLogDate.SetTextSize(ComplexUnitType.Dip, 12f);
             lblLastLogDate.SetTextColor(Colour.C_585D66.AndroidColor);
-            layoutparams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutparams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutparams.AddRule(LayoutRules.AlignParentEnd);
             layoutparams.AddRule(LayoutRules.CenterVertical);
             lblLastLogDate.LayoutParameters = layoutparams;
@@ -70,7 +70,7 @@ namespace ObviLin.Droid.Activities
             lblInstitutionName.SetTextSize(ComplexUnitType.Dip, 15f);
             lblInstitutionName.SetTextColor(Color.Black);
             lblInstitutionName.SetTypeface(null, TypefaceStyle.Bold);
-            layoutparams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutparams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutparams.AddRule(LayoutRules.EndOf, imgBank.Id);
             layoutparams.AddRule(LayoutRules.StartOf, lblLastLogDate.Id);
             layoutparams.SetMargins(Dp12, 0, Dp6, 0);
@@ -81,7 +81,7 @@ namespace ObviLin.Droid.Activities
             lblAccountName.Id = View.GenerateViewId();
             lblAccountName.SetTextSize(ComplexUnitType.Dip, 13f);
             lblAccountName.SetTextColor(Colour.C_585D66.AndroidColor);
-            layoutparams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutparams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutparams.AddRule(LayoutRules.EndOf, imgBank.Id);
             layoutparams.AddRule(LayoutRules.StartOf, lblLastLogDate.Id);
             layoutparams.AddRule(LayoutRules.Below, lblInstitutionName.Id);

@@ -95,7 +95,7 @@ namespace ObviLin.Droid.Activities
 
             noDataView = new LinearLayout(this);
             noDataView.Orientation = Orientation.Vertical;
-            var noDataLayoutParams = new RelativeLayout.LayoutParams(-1, -2);
+            var noDataLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             noDataLayoutParams.AddRule(LayoutRules.CenterInParent);
             noDataView.LayoutParameters = noDataLayoutParams;
             rootLayout.AddView(noDataView);
@@ -114,7 +114,7 @@ namespace ObviLin.Droid.Activities
             noDataBtn.TextAlignment = TextAlignment.Center;
             noDataBtn.Background = PTools.GetRippleBackground(Colour.C_5CBDFF.AndroidColor, Colour.C_AAAAAA.AndroidColor, 4);
             noDataBtn.SetPadding(Dp20, Dp10, Dp20, Dp10);
-            LinearLayout.LayoutParams btnParams = new LinearLayout.LayoutParams(-2, -2)
+            LinearLayout.LayoutParams btnParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)
             {
                 Gravity = GravityFlags.Center
             };
@@ -143,7 +143,7 @@ namespace ObviLin.Droid.Activities
             lblHelp.SetTextSize(ComplexUnitType.Dip, 16f);
             lblHelp.Background = PTools.GetRoundCornerBackground(Colour.C_2B2B2B.Alpha(0.8f).AndroidColor, 4);
             lblHelp.SetPadding(Dp10, Dp10, Dp10, Dp10);
-            noDataLayoutParams = new RelativeLayout.LayoutParams(-2, -2);
+            noDataLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             noDataLayoutParams.SetMargins(Dp10, 0, Dp10, Dp10);
             noDataLayoutParams.AddRule(LayoutRules.AlignParentBottom);
             lblHelp.LayoutParameters = noDataLayoutParams;

@@ -57,7 +57,7 @@ namespace ObviLin.Droid.Activities
 
             var layout = new RelativeLayout(parent.Context);
             layout.Id = View.GenerateViewId();
-            RelativeLayout.LayoutParams layoutparams = new RelativeLayout.LayoutParams(-1, -2);
+            RelativeLayout.LayoutParams layoutparams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layout.LayoutParameters = layoutparams;
             layout.SetPadding(0, 0, 0, 0);
             layout.SetBackgroundColor(Colour.C_FAFAFA.AndroidColor);
@@ -71,7 +71,7 @@ namespace ObviLin.Droid.Activities
             lblVerify.SetLines(1);          
             // The status badge has a fixed 100dp width at the end of the row, and the address text
             // fills the space before it.
-            layoutparams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(100f), -2);
+            layoutparams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(100f), ViewGroup.LayoutParams.WrapContent);
             layoutparams.AddRule(LayoutRules.AlignParentEnd);
             layoutparams.AddRule(LayoutRules.CenterVertical);
             layoutparams.SetMargins(0, 0, Dp20, 0);
@@ -84,7 +84,7 @@ namespace ObviLin.Droid.Activities
             lblEmailAddress.SetTextSize(ComplexUnitType.Dip, 15f);
             lblEmailAddress.SetTextColor(Color.Black);
             lblEmailAddress.TextAlignment = TextAlignment.TextStart;
-            layoutparams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutparams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutparams.AddRule(LayoutRules.AlignParentStart);
             layoutparams.AddRule(LayoutRules.StartOf, lblVerify.Id);
             layoutparams.AddRule(LayoutRules.AlignParentTop);

@@ -48,7 +48,7 @@ namespace ObviLin.Droid.Activities
 
             var bottomNav = new BottomNavigationView(this);
             bottomNav.Id = View.GenerateViewId();
-            var layoutParams = new RelativeLayout.LayoutParams(-1, Tools.ConvertDpToPixel(56f));
+            var layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(56f));
             layoutParams.AddRule(LayoutRules.AlignParentBottom);
             bottomNav.LayoutParameters = layoutParams;
 
@@ -115,7 +115,7 @@ namespace ObviLin.Droid.Activities
 
             frameLayout = new FrameLayout(this);
             frameLayout.Id = View.GenerateViewId();
-            layoutParams = new RelativeLayout.LayoutParams(-1, -1);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             layoutParams.AddRule(LayoutRules.AlignParentTop);
             // The content area stops at the top of the bar, so fragments never lie under the
             // navigation.

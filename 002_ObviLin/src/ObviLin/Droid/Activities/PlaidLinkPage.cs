@@ -37,7 +37,7 @@ namespace ObviLin.Droid.Activities
             PlaidID = Intent.GetLongExtra(KEY_ID, 0);
 
             webView = new WebView(this);
-            var param1 = new RelativeLayout.LayoutParams(-1, -1);
+            var param1 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             param1.AddRule(LayoutRules.CenterInParent);
             webView.LayoutParameters = param1;
             webView.Settings.JavaScriptEnabled = true;

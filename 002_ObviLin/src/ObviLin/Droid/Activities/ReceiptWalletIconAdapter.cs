@@ -84,7 +84,7 @@ namespace ObviLin.Droid.Activities
             {
                 imgView = new ImageView(vh.Thumbnail.Context);
                 imgView.SetScaleType(ImageView.ScaleType.FitXy);
-                imgView.LayoutParameters = new RelativeLayout.LayoutParams(-1, -1);
+                imgView.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                 vh.Thumbnail.AddView2(imgView);
             }
 
@@ -98,7 +98,7 @@ namespace ObviLin.Droid.Activities
             }
 
             var loading = new Loading(vh.Thumbnail.Context);
-            lay = new RelativeLayout.LayoutParams(-2, -2);
+            lay = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             lay.AddRule(LayoutRules.CenterInParent);
             loading.LayoutParameters = lay;
             vh.Thumbnail.AddView2(loading);
@@ -128,7 +128,7 @@ namespace ObviLin.Droid.Activities
                     // The map is drawn 134dp tall inside a clipped frame and pushed 30dp past the
                     // bottom, so the lower 30dp is cut off by the clip.
                     var map = new MapViewGoogle(vh.Thumbnail.Context, GoogleMapHelper.NewOptions(route, size90, Tools.ConvertDpToPixel(134), true));
-                    lay = new RelativeLayout.LayoutParams(-1, -1);
+                    lay = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                     lay.AddRule(LayoutRules.AlignParentTop);
                     lay.SetMargins(0, 0, 0, -Tools.ConvertDpToPixel(30));
                     map.LayoutParameters = lay;
@@ -201,7 +201,7 @@ namespace ObviLin.Droid.Activities
 
             var viewLayout = new RelativeLayout(parent.Context);
             viewLayout.Id = View.GenerateViewId();
-            var layoutParams = new RelativeLayout.LayoutParams(-1, -2);
+            var layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.SetMargins(dp2, dp2, dp2, dp2);
             viewLayout.LayoutParameters = layoutParams;
 
@@ -212,7 +212,7 @@ namespace ObviLin.Droid.Activities
 
             var viewLayoutImg = new RelativeLayout(parent.Context);
             viewLayoutImg.Id = View.GenerateViewId();
-            layoutParams = new RelativeLayout.LayoutParams(-1, Tools.ConvertDpToPixel(154));
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(154));
             layoutParams.AddRule(LayoutRules.AlignParentTop);
             viewLayoutImg.LayoutParameters = layoutParams;
             viewLayoutImg.SetClipChildren(false);
@@ -229,7 +229,7 @@ namespace ObviLin.Droid.Activities
             viewStatus.SetTextColor(Colour.C_2B2B2B.AndroidColor);
             viewStatus.SetBackgroundColor(Colour.White.Alpha(0.8f).AndroidColor);
             viewStatus.TextAlignment = TextAlignment.Center;
-            layoutParams = new RelativeLayout.LayoutParams(-1, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.CenterInParent);
             viewStatus.LayoutParameters = layoutParams;
             viewStatus.SetZ(9f);
@@ -241,7 +241,7 @@ namespace ObviLin.Droid.Activities
             viewLayoutCaption.Orientation = Orientation.Vertical;
             viewLayoutCaption.SetGravity(GravityFlags.CenterHorizontal);
             viewLayoutCaption.SetPadding(dp5, 0, dp5, dp5);
-            layoutParams = new RelativeLayout.LayoutParams(-1, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.Below, viewLayoutImg.Id);
             viewLayoutCaption.LayoutParameters = layoutParams;
             viewLayout.AddView(viewLayoutCaption);
@@ -256,7 +256,7 @@ namespace ObviLin.Droid.Activities
 
             var viewBtnVerifyMatch = new VerifyMatchButton(parent.Context);
             viewBtnVerifyMatch.Id = View.GenerateViewId();
-            var layoutParamsBtnVerifyMatch = new LinearLayout.LayoutParams(-2, -2);
+            var layoutParamsBtnVerifyMatch = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutParamsBtnVerifyMatch.SetMargins(0, dp3, 0, 0);
             viewBtnVerifyMatch.LayoutParameters = layoutParamsBtnVerifyMatch;
             viewLayoutCaption.AddView(viewBtnVerifyMatch);

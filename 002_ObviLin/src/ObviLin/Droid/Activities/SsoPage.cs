@@ -26,7 +26,7 @@ namespace ObviLin.Droid.Activities
             // would fail at the method check below.
             sso = JsonConvert.DeserializeObject<SsoEntity>(Intent.GetStringExtra(KEY_SSO) ?? "");
             webView = new WebView(this);
-            RelativeLayout.LayoutParams param0 = new RelativeLayout.LayoutParams(-1, -1);
+            RelativeLayout.LayoutParams param0 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             param0.AddRule(LayoutRules.CenterInParent);
             webView.LayoutParameters = param0;
             // The sign-on pages need script and DOM storage; caching is turned off so every

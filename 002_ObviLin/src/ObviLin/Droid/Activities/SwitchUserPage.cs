@@ -154,7 +154,7 @@ namespace ObviLin.Droid.Activities
             }
 
             lgBackground = new RelativeLayout(this);
-            var lgBackground_lP = new RelativeLayout.LayoutParams(-1, -1);
+            var lgBackground_lP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             lgBackground_lP.AddRule(LayoutRules.Below, toolbar.Id);
             lgBackground.LayoutParameters = lgBackground_lP;
             lgBackground.SetBackgroundColor(Color.Argb(90, 255, 255, 255));
@@ -166,7 +166,7 @@ namespace ObviLin.Droid.Activities
             // example a width of 360 gives 324, and 500 gives 450, which is capped to 380.
             var padding = Tools.ScreenWidth * 0.9f;
             int formWidth = Tools.ConvertDpToPixel(padding > 380 ? 380 : padding);
-            var lgView_lP = new RelativeLayout.LayoutParams(formWidth, -2);
+            var lgView_lP = new RelativeLayout.LayoutParams(formWidth, ViewGroup.LayoutParams.WrapContent);
             lgView_lP.AddRule(LayoutRules.CenterInParent);
             lgView.LayoutParameters = lgView_lP;
             lgView.Orientation = Orientation.Vertical;
@@ -177,7 +177,7 @@ namespace ObviLin.Droid.Activities
             lgBackground.AddView(lgView);
 
             txtEmail = new EditText(this);
-            var txtEmail_lP = new LinearLayout.LayoutParams(-1, Dp40);
+            var txtEmail_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Dp40);
             txtEmail.LayoutParameters = txtEmail_lP;
             txtEmail.SetTextColor(Colour.C_2B2B2B.AndroidColor);
             txtEmail.SetTextSize(ComplexUnitType.Dip, 16);
@@ -192,7 +192,7 @@ namespace ObviLin.Droid.Activities
             lgView.AddView(txtEmail);
 
             txtPassword = new EditText(this);
-            var txtPassword_lP = new LinearLayout.LayoutParams(-1, Dp40);
+            var txtPassword_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Dp40);
             txtPassword_lP.SetMargins(0, Dp15, 0, 0);
             txtPassword.LayoutParameters = txtPassword_lP;
             txtPassword.SetTextColor(Colour.C_2B2B2B.AndroidColor);
@@ -207,7 +207,7 @@ namespace ObviLin.Droid.Activities
             lgView.AddView(txtPassword);
 
             btnForgotPassword = new TextView(this);
-            var btnForgotPassword_lP = new LinearLayout.LayoutParams(-2, -2);
+            var btnForgotPassword_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnForgotPassword_lP.SetMargins(0, Dp6, 0, 0);
             btnForgotPassword_lP.Gravity = GravityFlags.End;
             btnForgotPassword.LayoutParameters = btnForgotPassword_lP;
@@ -218,12 +218,12 @@ namespace ObviLin.Droid.Activities
             lgView.AddView(btnForgotPassword);
 
             btnNextView = new LinearLayout(this);
-            var btnNextView_lP = new LinearLayout.LayoutParams(-1, -2);
+            var btnNextView_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             btnNextView.LayoutParameters = btnNextView_lP;
             lgView.AddView(btnNextView);
 
             btnNext = new RelativeLayout(this);
-            var btnNext_lP = new LinearLayout.LayoutParams(-2, Dp40);
+            var btnNext_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Dp40);
             btnNext_lP.SetMargins(0, Dp20, 0, 0);
             // Weight 1 lets Next take the space left beside Cancel in the same row.
             btnNext_lP.Weight = 1;
@@ -232,7 +232,7 @@ namespace ObviLin.Droid.Activities
             btnNextView.AddView(btnNext);
 
             btnNextText = new TextView(this);
-            var btnNextText_lP = new RelativeLayout.LayoutParams(-2, -2);
+            var btnNextText_lP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnNextText_lP.AddRule(LayoutRules.CenterInParent);
             btnNextText.LayoutParameters = btnNextText_lP;
             btnNextText.TextAlignment = TextAlignment.Center;
@@ -242,7 +242,7 @@ namespace ObviLin.Droid.Activities
             btnNext.AddView(btnNextText);
 
             var btnCancel = new RelativeLayout(this);
-            var btnCancel_lP = new LinearLayout.LayoutParams(-2, Dp40);
+            var btnCancel_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Dp40);
             btnCancel_lP.SetMargins(Dp15, Dp20, 0, 0);
             btnCancel.LayoutParameters = btnCancel_lP;
             btnCancel.Background = PTools.GetRippleBackground(Color.Red, Colour.C_EEEEEE.AndroidColor, 4);
@@ -250,7 +250,7 @@ namespace ObviLin.Droid.Activities
             btnNextView.AddView(btnCancel);
 
             var btnCancelText = new TextView(this);
-            var btnCancelText_lP = new RelativeLayout.LayoutParams(-2, -2);
+            var btnCancelText_lP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnCancelText_lP.AddRule(LayoutRules.CenterInParent);
             btnCancelText.LayoutParameters = btnCancelText_lP;
             btnCancelText.TextAlignment = TextAlignment.Center;
@@ -260,7 +260,7 @@ namespace ObviLin.Droid.Activities
             btnCancel.AddView(btnCancelText);
 
             btnLogin = new RelativeLayout(this);
-            var btnLogin_lP = new LinearLayout.LayoutParams(-1, Dp40);
+            var btnLogin_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Dp40);
             btnLogin_lP.SetMargins(0, Dp20, 0, 0);
             btnLogin.LayoutParameters = btnLogin_lP;
             btnLogin.Background = PTools.GetRippleBackground(Colour.C_5CBDFF.AndroidColor, Colour.C_EEEEEE.AndroidColor, 4);
@@ -268,7 +268,7 @@ namespace ObviLin.Droid.Activities
             lgView.AddView(btnLogin);
 
             var btnLoginText = new TextView(this);
-            var btnLoginText_lP = new RelativeLayout.LayoutParams(-2, -2);
+            var btnLoginText_lP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnLoginText_lP.AddRule(LayoutRules.CenterInParent);
             btnLoginText.LayoutParameters = btnLoginText_lP;
             btnLoginText.TextAlignment = TextAlignment.Center;
@@ -278,13 +278,13 @@ namespace ObviLin.Droid.Activities
             btnLogin.AddView(btnLoginText);
 
             btnSSOView = new LinearLayout(this);
-            var btnSSOView_lP = new LinearLayout.LayoutParams(-1, -2);
+            var btnSSOView_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             btnSSOView.LayoutParameters = btnSSOView_lP;
             btnSSOView.Visibility = ViewStates.Gone;
             lgView.AddView(btnSSOView);
 
             var btnSSO = new RelativeLayout(this);
-            var btnSSO_lP = new LinearLayout.LayoutParams(-2, Dp40);
+            var btnSSO_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Dp40);
             btnSSO_lP.Weight = 1;
             btnSSO_lP.SetMargins(0, Dp20, 0, 0);
             btnSSO.LayoutParameters = btnSSO_lP;
@@ -292,7 +292,7 @@ namespace ObviLin.Droid.Activities
             btnSSOView.AddView(btnSSO);
 
             btnSSOText = new TextView(this);
-            var btnSSOText_lP = new RelativeLayout.LayoutParams(-2, -2);
+            var btnSSOText_lP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnSSOText_lP.AddRule(LayoutRules.CenterInParent);
             btnSSOText.LayoutParameters = btnSSOText_lP;
             btnSSOText.TextAlignment = TextAlignment.Center;
@@ -302,7 +302,7 @@ namespace ObviLin.Droid.Activities
             btnSSO.AddView(btnSSOText);
 
             btnPassword = new RelativeLayout(this);
-            var btnPassword_lP = new LinearLayout.LayoutParams(-2, Dp40);
+            var btnPassword_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Dp40);
             btnPassword_lP.SetMargins(Dp15, Dp20, 0, 0);
             btnPassword.LayoutParameters = btnPassword_lP;
             btnPassword.Background = PTools.GetRippleBackground(Colour.C_888888.AndroidColor, Colour.C_EEEEEE.AndroidColor, 4);
@@ -311,7 +311,7 @@ namespace ObviLin.Droid.Activities
             btnSSOView.AddView(btnPassword);
 
             var btnPasswordText = new TextView(this);
-            var btnPasswordText_lP = new RelativeLayout.LayoutParams(-2, -2);
+            var btnPasswordText_lP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnPasswordText_lP.AddRule(LayoutRules.CenterInParent);
             btnPasswordText.LayoutParameters = btnPasswordText_lP;
             btnPasswordText.TextAlignment = TextAlignment.Center;
@@ -321,7 +321,7 @@ namespace ObviLin.Droid.Activities
             btnPassword.AddView(btnPasswordText);
 
             btnBack = new LinearLayout(this);
-            var btnBack_lP = new LinearLayout.LayoutParams(-2, -2);
+            var btnBack_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnBack_lP.SetMargins(0, Dp10, 0, 0);
             btnBack.LayoutParameters = btnBack_lP;
             btnBack.SetPadding(0, Dp10, Dp10, Dp10);
@@ -336,7 +336,7 @@ namespace ObviLin.Droid.Activities
             btnBack.AddView(backIcon);
 
             var btnBackText = new TextView(this);
-            var btnBackText_lP = new LinearLayout.LayoutParams(-2, -2);
+            var btnBackText_lP = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             btnBackText_lP.Gravity = GravityFlags.CenterVertical;
             btnBackText.LayoutParameters = btnBackText_lP;
             btnBackText.SetText(Resource.String.m_286);

@@ -27,7 +27,7 @@ namespace ObviLin.Droid.Activities
 
         public VerifyMatchItemList(Context context, AndroidX.Fragment.App.FragmentManager supportFragmentManager, AndroidX.Lifecycle.Lifecycle lifeCycle, PossibleMatchesItemTypeEnum type, List<VerifyDataEntity> dataList, VerifyDataEntity targetData, VerifyMatchPage page, bool isTopOne, int defaultTopIndex = 0) : base(context)
         {
-            this.LayoutParameters = new LayoutParams(-1, -2);
+            this.LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             slideWidth = Math.Min(Tools.ScreenWidthPixel * slideWidthRate, Tools.ConvertDpToPixel(310));
             this.type = type;
             int panelHeight = 0;
@@ -95,7 +95,7 @@ namespace ObviLin.Droid.Activities
             pager = new ViewPager2(context);
             pager.Id = View.GenerateViewId();
             // The pager is 30 dp taller than the card panel.
-            pager.LayoutParameters = new LayoutParams(-1, Tools.ConvertDpToPixel(panelHeight + 30));
+            pager.LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(panelHeight + 30));
             // Children must not be clipped to the padding, otherwise the peeking neighbour cards
             // would be cut off.
             pager.SetClipToPadding(false);
@@ -120,7 +120,7 @@ namespace ObviLin.Droid.Activities
             if (!isTopOne)
             {
                 effectView = new View(context);
-                effectView.LayoutParameters = new LayoutParams(-1, Tools.ConvertDpToPixel(panelHeight + 30));
+                effectView.LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(panelHeight + 30));
                 effectView.SetBackgroundColor(Colour.C_888888.Alpha(0.8f).AndroidColor);
                 effectView.Visibility = ViewStates.Gone;
                 // The handler consumes taps so that, while the grey overlay is visible, touches do
@@ -131,7 +131,7 @@ namespace ObviLin.Droid.Activities
                 };
                 this.AddView(effectView);
                 swh = new Switch(context);
-                var swhParam = new RelativeLayout.LayoutParams(-2, -2);
+                var swhParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 swhParam.AddRule(LayoutRules.CenterVertical);
                 swhParam.AddRule(LayoutRules.AlignParentStart);
                 swhParam.SetMargins(Tools.ConvertDpToPixel(10), 0, 0, 0);
@@ -328,7 +328,7 @@ namespace ObviLin.Droid.Activities
             card.Radius = Tools.ConvertDpToPixel(4);
             card.SetCardBackgroundColor((int)Colour.C_F5F5F5.AndroidColor);
             card.CardElevation = Tools.ConvertDpToPixel(4);
-            card.LayoutParameters = new RelativeLayout.LayoutParams(-1, -1);
+            card.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             var holder = new VerifyMatchHolder(card, null);
             holder.card = card;
@@ -340,7 +340,7 @@ namespace ObviLin.Droid.Activities
             var vholder = holder as VerifyMatchHolder;
             vholder.card.RemoveAllViews();
             var contentLayout = new RelativeLayout(vholder.card.Context);
-            contentLayout.LayoutParameters = new RelativeLayout.LayoutParams(-1, -1);
+            contentLayout.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             vholder.card.AddView(contentLayout);
             contentLayout.SetBackgroundColor(Android.Graphics.Color.Red);
         }

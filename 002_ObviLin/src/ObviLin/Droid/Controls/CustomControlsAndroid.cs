@@ -128,7 +128,7 @@ namespace ObviLin.Droid.Controls
         /// </summary>
         public void SetBottomLine(int resId = 0)
         {
-            var paramLine = new LayoutParams(-1, Tools.ConvertDpToPixel(1));
+            var paramLine = new LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.ConvertDpToPixel(1));
             paramLine.SetMargins(0, paddingBottom, 0, 0);
             if (resId > 0)
             {

@@ -45,7 +45,7 @@ namespace ObviLin.Droid.Controls
             txt = new TextView(context);
 
             txt.Id = View.GenerateViewId();
-            var layoutParams = new RelativeLayout.LayoutParams(-1, inputHeight);
+            var layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, inputHeight);
             layoutParams.AddRule(LayoutRules.Below, label.Id);
             layoutParams.SetMargins(paddingLeft, Tools.ConvertDpToPixel(5), paddingRight, 0);
             txt.LayoutParameters = layoutParams;

@@ -35,7 +35,7 @@ namespace ObviLin.Droid.Controls
 
             bar = new RelativeLayout(context);
             bar.Id = View.GenerateViewId();
-            var layoutParams = new RelativeLayout.LayoutParams(-1, inputHeight);
+            var layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, inputHeight);
             layoutParams.AddRule(LayoutRules.Below, label.Id);
             layoutParams.SetMargins(paddingLeft, Tools.ConvertDpToPixel(5), paddingRight, 0);
             bar.SetBackgroundResource(Resource.Drawable.bg_password_strength);
@@ -50,13 +50,13 @@ namespace ObviLin.Droid.Controls
             GradientDrawable gradient = new GradientDrawable(GradientDrawable.Orientation.LeftRight, new int[] { (int)Android.Graphics.Color.White, (int)Colour.C_F9F0E6.AndroidColor });
             gradient.SetCornerRadius(rad);
             bar1.Background = gradient;
-            layoutParams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(0), -1);
+            layoutParams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(0), ViewGroup.LayoutParams.MatchParent);
             layoutParams.SetMargins(Tools.ConvertDpToPixel(1), Tools.ConvertDpToPixel(1), Tools.ConvertDpToPixel(1), Tools.ConvertDpToPixel(1));
             bar1.LayoutParameters = layoutParams;
             bar.AddView(bar1);
 
             targetLine = new View(context);
-            layoutParams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(1), -1);
+            layoutParams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(1), ViewGroup.LayoutParams.MatchParent);
             layoutParams.SetMargins(0, Tools.ConvertDpToPixel(1), 0, Tools.ConvertDpToPixel(1));
             layoutParams.AddRule(LayoutRules.AlignEnd, bar1.Id);
             targetLine.LayoutParameters = layoutParams;
@@ -68,7 +68,7 @@ namespace ObviLin.Droid.Controls
             // stops.
             ShapeDrawable shape = new ShapeDrawable(new RoundRectShape(new float[] { rad, rad, 0, 0, 0, 0, rad, rad }, null, null));
             bar2.Background = shape;
-            layoutParams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(0), -1);
+            layoutParams = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(0), ViewGroup.LayoutParams.MatchParent);
             layoutParams.SetMargins(Tools.ConvertDpToPixel(1), Tools.ConvertDpToPixel(1), Tools.ConvertDpToPixel(1), Tools.ConvertDpToPixel(1));
             bar2.LayoutParameters = layoutParams;
             bar.AddView(bar2);
@@ -79,7 +79,7 @@ namespace ObviLin.Droid.Controls
             txt1.SetTypeface(Typeface.Default, TypefaceStyle.Bold);
             txt1.SetTextSize(Android.Util.ComplexUnitType.Dip, 13);
             txt1.TextAlignment = TextAlignment.ViewEnd;
-            layoutParams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.AlignParentTop);
             layoutParams.AddRule(LayoutRules.AlignParentEnd);
             layoutParams.SetMargins(0, Tools.ConvertDpToPixel(2), Tools.ConvertDpToPixel(4), 0);
@@ -92,7 +92,7 @@ namespace ObviLin.Droid.Controls
             txt2.SetTypeface(Typeface.Default, TypefaceStyle.Bold);
             txt2.SetTextSize(Android.Util.ComplexUnitType.Dip, 11);
             txt2.TextAlignment = TextAlignment.ViewEnd;
-            layoutParams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.AlignParentEnd);
             layoutParams.AddRule(LayoutRules.AlignParentBottom);
             layoutParams.SetMargins(0, 0, Tools.ConvertDpToPixel(4), Tools.ConvertDpToPixel(4));
@@ -101,7 +101,7 @@ namespace ObviLin.Droid.Controls
 
             stack = new LinearLayout(context);
             stack.Id = View.GenerateViewId();
-            layoutParams = new RelativeLayout.LayoutParams(-1, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.Below, bar.Id);
             layoutParams.AddRule(LayoutRules.AlignStart, bar.Id);
             layoutParams.AddRule(LayoutRules.AlignEnd, bar.Id);
@@ -133,7 +133,7 @@ namespace ObviLin.Droid.Controls
             txtInfo.SetText(2131820825);
             txtInfo.SetTextColor(Colour.C_5CBDFF.AndroidColor);
             txtInfo.PaintFlags |= PaintFlags.UnderlineText;
-            layoutParams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.Below, stack.Id);
             layoutParams.AddRule(LayoutRules.AlignEnd, bar.Id);
             txtInfo.LayoutParameters = layoutParams;

@@ -41,7 +41,7 @@ namespace ObviLin.Droid.Controls
             txt = new TextView(context);
             txt.Id = View.GenerateViewId();
             RelativeLayout.LayoutParams param; ;
-            param = new RelativeLayout.LayoutParams(-1, -2);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             param.AddRule(LayoutRules.Below, label.Id);
             param.SetMargins(paddingLeft, innerGap, paddingRight, 0);
             txt.LayoutParameters = param;
@@ -65,7 +65,7 @@ namespace ObviLin.Droid.Controls
             ImageView img = new ImageView(context);
             img.SetImageResource(Resource.Drawable.ic_expand);
             img.SetScaleType(ImageView.ScaleType.Center);
-            param = new RelativeLayout.LayoutParams(-2, -2);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             // The icon is placed over the right end of the text view, not beside it.
             param.AddRule(LayoutRules.AlignEnd, txt.Id);
             param.AddRule(LayoutRules.AlignTop, txt.Id);

@@ -48,7 +48,7 @@ namespace ObviLin.Droid.Controls
 
             spinner = new Spinner(context);
             spinner.Id = View.GenerateViewId();
-            var layoutParams = new RelativeLayout.LayoutParams(-1, inputHeight);
+            var layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, inputHeight);
             layoutParams.AddRule(LayoutRules.Below, label.Id);
             layoutParams.SetMargins(paddingLeft, Tools.ConvertDpToPixel(5), paddingRight, 0);
             spinner.LayoutParameters = layoutParams;
@@ -92,7 +92,7 @@ namespace ObviLin.Droid.Controls
 
             ImageView icon = new ImageView(context);
             icon.SetImageResource(Resource.Drawable.ic_arrow_drop_down_30);
-            layoutParams = new RelativeLayout.LayoutParams(-2, -2);
+            layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.AlignEnd, spinner.Id);
             layoutParams.AddRule(LayoutRules.AlignTop, spinner.Id);
             layoutParams.SetMargins(0, Tools.ConvertDpToPixel(8), Tools.ConvertDpToPixel(6), 0);

@@ -36,7 +36,7 @@ namespace ObviLin.Droid.Controls
             swh.Id = View.GenerateViewId();
             swh.Checked = value;
             RelativeLayout.LayoutParams param;
-            param = new RelativeLayout.LayoutParams(-2, inputHeight);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, inputHeight);
             param.AddRule(LayoutRules.Below, label.Id);
             param.AddRule(LayoutRules.AlignParentStart);
             param.SetMargins(paddingLeft, innerGap, paddingRight, 0);

@@ -116,7 +116,7 @@ namespace ObviLin.Droid.Controls
             AddView(lbl); ;
 
             RelativeLayout.LayoutParams param;
-            param = new RelativeLayout.LayoutParams(-2, -2);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             param.AddRule(LayoutRules.AlignParentStart);
             // Switch and percentage label take their height from the amount field, so the field
             // must keep its box even when hidden.
@@ -125,21 +125,21 @@ namespace ObviLin.Droid.Controls
             param.SetMargins(paddingLeft, 0, innerGap, 0);
             swh.LayoutParameters = param;
 
-            param = new RelativeLayout.LayoutParams(-2, -2);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             param.AddRule(LayoutRules.EndOf, swh.Id);
             param.AddRule(LayoutRules.AlignTop, txt.Id);
             param.AddRule(LayoutRules.AlignBottom, txt.Id);
             param.SetMargins(0, 0, innerGap, 0);
             lbl2.LayoutParameters = param;
 
-            param = new RelativeLayout.LayoutParams(-2, inputHeight);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, inputHeight);
             param.AddRule(LayoutRules.Below, label.Id);
             param.AddRule(LayoutRules.EndOf, lbl2.Id);
             param.AddRule(LayoutRules.AlignParentEnd);
             param.SetMargins(0, innerGap, paddingRight, 0);
             txt.LayoutParameters = param;
 
-            param = new RelativeLayout.LayoutParams(-2, inputHeight);
+            param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, inputHeight);
             param.AddRule(LayoutRules.AlignTop, txt.Id);
             param.AddRule(LayoutRules.AlignBottom, txt.Id);
             param.AddRule(LayoutRules.AlignEnd, txt.Id);

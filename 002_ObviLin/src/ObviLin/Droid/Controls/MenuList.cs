@@ -361,7 +361,7 @@ namespace ObviLin.Droid.Controls
             var p10 = Tools.ConvertDpToPixel(10);
             var p15 = Tools.ConvertDpToPixel(15);
 
-            LayoutParameters = new RelativeLayout.LayoutParams(-1, -2);
+            LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             SetPadding(0, p4, 0, p4);
             Visibility = ViewStates.Visible;
             SetBackgroundColor(selected ? Colour.C_888888.Alpha(0.8f).AndroidColor : Color.Transparent);
