@@ -297,7 +297,7 @@ namespace SharedCode.Controller
                 JToken airLeg = data["airLegs"].First;
                 JToken airSegment = airLeg["airSegments"].First;
                 string firstLocation = airSegment["departAirportCityName"].Value<string>();
-                DateTime depatureDate = airSegment["departureDate"].Value<DateTime>();
+                DateTime arrivalDate = airSegment["departureDate"].Value<DateTime>();
 
                 string receiptNumber = airLeg["ticketInfo"]?["ticketNumber"]?.Value<string>();
                 string bookingDate = airLeg["ticketInfo"]?["issuedDate"]?.Value<string>();
@@ -328,7 +328,7 @@ namespace SharedCode.Controller
                         // Wednesday gives 56 hours, beating any shorter layover.
                         if (firstLocation == location)
                         {
-                            double duration = (departureDate - depatureDate).TotalHours;
+                            double duration = (departureDate - arrivalDate).TotalHours;
 
                             if (duration > largestDurationHours)
                             {
@@ -340,11 +340,11 @@ namespace SharedCode.Controller
                         // Reused as the previous arrival time for the next segment's gap, and as
                         // the arrival time printed in the row below, so it must be set before the
                         // rows are added.
-                        depatureDate = segment["arrivalDate"].Value<DateTime>();
+                        arrivalDate = segment["arrivalDate"].Value<DateTime>();
 
                         tripRows.Add($"{marketingAirlineName} #{marketingFlightNumber} ({marketingAirlineCode}{marketingFlightNumber})");
                         tripRows.Add($"{departAirportCityName} ({departureAirportCode}) → {arrivalAirportCityName} ({arrivalAirportCode})");
-                        tripRows.Add($"{Lang.Time(departureDate)} → {Lang.Time(depatureDate)}");
+                        tripRows.Add($"{Lang.Time(departureDate)} → {Lang.Time(arrivalDate)}");
                         tripRows.Add(airCabin);
                         tripRows.Add(" ");
                     }
@@ -466,7 +466,7 @@ namespace SharedCode.Controller
                 string firstLocation = segment["departureCityName"].Value<string>();
                 // Date and time are separate string fields joined by a space before parsing with
                 // the current culture.
-                DateTime depatureDate = DateTime.Parse(segment["departureDate"].Value<string>() + " " + segment["departureTime"].Value<string>());
+                DateTime arrivalDate = DateTime.Parse(segment["departureDate"].Value<string>() + " " + segment["departureTime"].Value<string>());
 
                 segment = data["segments"].Last;
 
@@ -487,7 +487,7 @@ namespace SharedCode.Controller
                     // and next departure marks the destination.
                     if (firstLocation == location)
                     {
-                        double duration = (departureDate - depatureDate).TotalHours;
+                        double duration = (departureDate - arrivalDate).TotalHours;
 
                         if (duration > largestDurationHours)
                         {
@@ -496,11 +496,11 @@ namespace SharedCode.Controller
                         }
                     }
 
-                    depatureDate = DateTime.Parse(iSegment["arrivalDate"].Value<string>() + " " + iSegment["arrivalTime"].Value<string>());
+                    arrivalDate = DateTime.Parse(iSegment["arrivalDate"].Value<string>() + " " + iSegment["arrivalTime"].Value<string>());
 
                     rows.Add($"{marketingAirlineName} #{marketingFlightNumber} ({marketingAirlineCode}{marketingFlightNumber})");
                     rows.Add($"{departAirportCityName} ({departureAirportCode}) → {arrivalAirportCityName} ({arrivalAirportCode})");
-                    rows.Add($"{Lang.Time(departureDate)} → {Lang.Time(depatureDate)}");
+                    rows.Add($"{Lang.Time(departureDate)} → {Lang.Time(arrivalDate)}");
                     rows.Add(" ");
                 }
 
@@ -584,7 +584,7 @@ namespace SharedCode.Controller
                 JToken segment = data["segments"].First;
 
                 string firstLocation = segment["departureCityName"].Value<string>();
-                DateTime depatureDate = DateTime.Parse(segment["departureDate"].Value<string>() + " " + segment["departureTime"].Value<string>());
+                DateTime arrivalDate = DateTime.Parse(segment["departureDate"].Value<string>() + " " + segment["departureTime"].Value<string>());
 
                 segment = data["segments"].Last;
 
@@ -601,7 +601,7 @@ namespace SharedCode.Controller
                     // Same round-trip rule as for flights, applied to rail segments.
                     if (firstLocation == location)
                     {
-                        double duration = (departureDate - depatureDate).TotalHours;
+                        double duration = (departureDate - arrivalDate).TotalHours;
 
                         if (duration > largestDurationHours)
                         {
@@ -610,14 +610,14 @@ namespace SharedCode.Controller
                         }
                     }
 
-                    depatureDate = DateTime.Parse(iSegment["arrivalDate"].Value<string>() + " " + iSegment["arrivalTime"].Value<string>());
+                    arrivalDate = DateTime.Parse(iSegment["arrivalDate"].Value<string>() + " " + iSegment["arrivalTime"].Value<string>());
 
                     // The company name is repeated above each segment when it is present.
                     if (!string.IsNullOrEmpty(railCompanyName))
                         rows.Add(railCompanyName);
 
                     rows.Add($"{departureCityName} → {arrivalCityName}");
-                    rows.Add($"{Lang.Time(departureDate)} → {Lang.Time(depatureDate)}");                    
+                    rows.Add($"{Lang.Time(departureDate)} → {Lang.Time(arrivalDate)}");                    
                     rows.Add(" ");
                 }
 

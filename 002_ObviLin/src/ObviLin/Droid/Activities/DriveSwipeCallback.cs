@@ -288,29 +288,29 @@ namespace ObviLin.Droid.Activities
 
             // The connector lines fade out over the first 20 dp of a swipe in either direction.
             // For example, at 10 dp the alpha is 0.5.
-            var join1BreakThreshold = Tools.ConvertDpToPixel(20);
+            var joinLineFadeDistance = Tools.ConvertDpToPixel(20);
 
             if (holder.JoinLine1.Visibility == ViewStates.Visible)
             {
-                if (dX >= join1BreakThreshold)
+                if (dX >= joinLineFadeDistance)
                 {
                     holder.JoinLine1.Alpha = 0;
                 }
                 else
                 {
-                    holder.JoinLine1.Alpha = 1 - (dX / join1BreakThreshold);
+                    holder.JoinLine1.Alpha = 1 - (dX / joinLineFadeDistance);
                 }
             }
 
             if (holder.JoinLine2.Visibility == ViewStates.Visible)
             {
-                if (dX >= join1BreakThreshold)
+                if (dX >= joinLineFadeDistance)
                 {
                     holder.JoinLine2.Alpha = 0;
                 }
                 else
                 {
-                    holder.JoinLine2.Alpha = 1 - (dX / join1BreakThreshold);
+                    holder.JoinLine2.Alpha = 1 - (dX / joinLineFadeDistance);
                 }
             }
         }
