@@ -264,7 +264,7 @@ namespace telleNor
         /// amounts and falls as (1 - relative difference)^50. It is 0 once the difference reaches
         /// 20%; for example, a 2% difference gives ≈ 0.36.
         /// </summary>
-        private static decimal GetTotalScore(object DateIncurred1, decimal Total1, object CurrencyCode1, object DateIncurred2, decimal Total2, object CurrencyCode2, DataTable ExchangeRates, ref object GuesssedCurrencyCode)
+        private static decimal GetTotalScore(object DateIncurred1, decimal Total1, object CurrencyCode1, object DateIncurred2, decimal Total2, object CurrencyCode2, DataTable ExchangeRates, ref object GuessedCurrencyCodeResult)
         {
             if (Total1 != 0 && Total2 != 0 && Math.Sign(Total1) == Math.Sign(Total2))
             {
@@ -348,7 +348,7 @@ namespace telleNor
                     {
                         // second object doesnt have a currency code, so we have tried to guess a currency code that will match by a best match on exchange rates
                         if (CurrencyCode2 == DBNull.Value)
-                            GuesssedCurrencyCode = GuessedCurrencyCode;
+                            GuessedCurrencyCodeResult = GuessedCurrencyCode;
 
                         // apply exchange rate
                         if (ExchangeRate != 0)
