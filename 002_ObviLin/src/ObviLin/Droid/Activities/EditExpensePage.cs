@@ -1210,8 +1210,8 @@ namespace ObviLin.Droid.Activities
 		/// </summary>
 		void CalculateForm(bool init = false, bool categoryChanged = false)
 		{
-			var it = inputItemList.Where(w => w.inputType != InputType.Empty);
-			var it2 = it.Count() == 0 ? InputType.Empty : it.Last().inputType;
+			var list = inputItemList.Where(w => w.inputType != InputType.Empty);
+			var latestInputType = list.Count() == 0 ? InputType.Empty : list.Last().inputType;
 			// Taxes are recalculated first, so every formula below works from the current
 			// TaxesTotal.
 			expense = expenseController.CalculateTaxes(expense, taxList, taxRegionList, init, categoryChanged);
@@ -1228,7 +1228,7 @@ namespace ObviLin.Droid.Activities
 					expense.ExchangeRate = loadedExchangeRate;
 				}
 
-				if (it2 == InputType.Units)
+				if (latestInputType == InputType.Units)
 				{
 					// A hidden cost-per-unit field with a nonzero rate means the cost is fixed by
 					// the category. Editing units then drives the totals, unless a total is
@@ -1257,7 +1257,7 @@ namespace ObviLin.Droid.Activities
 					// changed in this branch.
 					expense = expenseController.CalculateTaxes(expense, taxList, taxRegionList, init, categoryChanged);
 				}
-				else if (it2 == InputType.CostPerUnit)
+				else if (latestInputType == InputType.CostPerUnit)
 				{
 					if (expense.CostPerUnit != 0)
 					{
@@ -1270,7 +1270,7 @@ namespace ObviLin.Droid.Activities
 
 					expense = expenseController.CalculateTaxes(expense, taxList, taxRegionList, init, categoryChanged);
 				}
-				else if (it2 == InputType.Taxes || it2 == InputType.Region)
+				else if (latestInputType == InputType.Taxes || latestInputType == InputType.Region)
 				{
 					// A cost of 1 keeps the divisions in CalculateFormPartial2 defined, with units
 					// then equal to the pre-tax amount.
@@ -1281,11 +1281,11 @@ namespace ObviLin.Droid.Activities
 
 					CalculateFormPartial2();
 				}
-				else if (it2 == InputType.ExchangeRate)
+				else if (latestInputType == InputType.ExchangeRate)
 				{
 					expense.Total = Currency.Round(expense.ReceiptTotal * expense.ExchangeRate, 2);
 				}
-				else if (it2 == InputType.ReceiptTotal)
+				else if (latestInputType == InputType.ReceiptTotal)
 				{
 					expense.Total = Currency.Round(expense.ReceiptTotal * expense.ExchangeRate, 2);
 
@@ -1322,7 +1322,7 @@ namespace ObviLin.Droid.Activities
 						}
 					}
 				}
-				else if (it2 == InputType.Total)
+				else if (latestInputType == InputType.Total)
 				{
 					// A rate of 1 means the same currency, so the receipt total mirrors the total.
 					if (expense.ExchangeRate == 1)
@@ -1399,7 +1399,7 @@ namespace ObviLin.Droid.Activities
 
 			// The field being edited is not rewritten, so the user's text and cursor stay as they
 			// are. Every other field is rounded and refreshed.
-			if (it2 != InputType.Units)
+			if (latestInputType != InputType.Units)
 			{
 				// Units and cost per unit keep 5 decimals because they are often derived by
 				// division.
@@ -1407,36 +1407,36 @@ namespace ObviLin.Droid.Activities
 				unitsInput.SetValue(expense.Units, "");
 			}
 
-			if (it2 != InputType.CostPerUnit)
+			if (latestInputType != InputType.CostPerUnit)
 			{
 				expense.CostPerUnit = Currency.Round(expense.CostPerUnit, 5);
 				costPerUnitInput.SetValue(expense.CostPerUnit, expense.ExpenseCountryCode, true);
 			}
 
-			if (it2 != InputType.ExchangeRate)
+			if (latestInputType != InputType.ExchangeRate)
 			{
 				exchangeRateInput.SetValue(expense.ExchangeRate, "");
 			}
 
-			if (it2 != InputType.Taxes)
+			if (latestInputType != InputType.Taxes)
 			{
 				expense.TaxesTotal = Currency.Round(expense.TaxesTotal);
 				taxesInput.SetValue(expense.TaxesTotal, expense.ExpenseCountryCode, expense.IsTaxesValidated(regionInput.Hidden));
 			}
 
-			if (it2 != InputType.ReceiptTotal)
+			if (latestInputType != InputType.ReceiptTotal)
 			{
 				expense.ReceiptTotal = Currency.Round(expense.ReceiptTotal);
 				receiptTotalInput.SetValue(expense.ReceiptTotal, expense.ExpenseCountryCode, true);
 			}
 
-			if (it2 != InputType.Total)
+			if (latestInputType != InputType.Total)
 			{
 				expense.Total = Currency.Round(expense.Total);
 				totalInput.SetValue(expense.Total, expense.ExpenseUserCountryCode, true);
 			}
 
-			if (it2 != InputType.Region)
+			if (latestInputType != InputType.Region)
 			{
 				regionInput.SetValue(expense.RegionID, init, false, true);
 			}
