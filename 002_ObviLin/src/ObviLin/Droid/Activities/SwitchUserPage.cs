@@ -613,18 +613,19 @@ namespace ObviLin.Droid.Activities
                 // does nothing.
                 if (needUpdateParent)
                 {
-                    var oID = data.GetStringExtra(CommonActivity.KEY_P1);
+                    var openIdToken = data.GetStringExtra(CommonActivity.KEY_P1);
                     // The ?? "" keeps a missing extra from passing null to the parser; an empty
                     // string gives a null ssoData, which skips the SAML branch.
                     var ssoData = JsonConvert.DeserializeObject<SsoEntity>(data.GetStringExtra(CommonActivity.KEY_SSO) ?? "");
 
-                    // A non-empty oID means an OpenID result and wins over any SSO data; SAML is
-                    // only tried when there is no oID and the SSO extra parsed to an object.
-                    if (!string.IsNullOrEmpty(oID))
+                    // A non-empty openIdToken means an OpenID result and wins over any SSO data;
+                    // SAML is only tried when there is no openIdToken and the SSO extra parsed to
+                    // an object.
+                    if (!string.IsNullOrEmpty(openIdToken))
                     {
                         loadingFullscreen.Show();
 
-                        userController.UserLoginOpenID(LoginPage.UserEmail, oID,
+                        userController.UserLoginOpenID(LoginPage.UserEmail, openIdToken,
                             (r) =>
                             {
                                 Session.LoginPageByPass = true;
