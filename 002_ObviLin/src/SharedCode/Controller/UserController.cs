@@ -260,26 +260,26 @@ namespace SharedCode.Controller
                 var getSessionInfo = authenticationService.GetSessionInfo(Session.UserToken);
                 var getCurrencies = mainService.spGet_MyCurrencyList();
                 var dataSet = await getSessionInfo;
-                var row = dataSet.Tables["Session"].Rows[0];
-                var rows = dataSet.Tables["Permissions"].Rows;
-                var row2 = dataSet.Tables["Misc"].Rows[0];
+                var sessionRow = dataSet.Tables["Session"].Rows[0];
+                var permissionRows = dataSet.Tables["Permissions"].Rows;
+                var miscRow = dataSet.Tables["Misc"].Rows[0];
 
-                Session.UserID = (long)row["UserID"];
-                Session.UserCurrencyID = (long)row["DefaultCurrencyID"];
-                Session.UserCountryID = (long)row["CurrencyCountryID"];
-                Session.UserName = (string)row["UserName"];
-                Session.CompanyGUID = (string)row["CompanyGUID"];
-                Session.IsApprover = (bool)row2["IsApprover"];
-                Session.AllowCashAdvance = (bool)row2["AllowCashAdvance"];
-                Session.AllowTransactionModifications = (bool)row2["AllowTransactionModifications"];
-                Session.GDPREnabled = (bool)row2["GDPR_Enabled"];
-                Session.TravelSite = (int)row2["TravelSite"];
-                Session.IsPlaidAdmin = (bool)row2["IsPlaidAdmin"];
-                Session.ShowPlaidIntro = (bool)row2["ShowPlaidIntro"];
-                Session.ShowCreditCardReminder = (bool)row2["CreditCardReminder"];
-                Session.IsCreditCardReminderMandatory = (bool)row2["CreditCardMandatory"];
-                Session.CreditCardReminderNotice = (string)row2["CreditCardNotice"];
-                Session.HidePlaid = (bool)row2["HidePlaid"];
+                Session.UserID = (long)sessionRow["UserID"];
+                Session.UserCurrencyID = (long)sessionRow["DefaultCurrencyID"];
+                Session.UserCountryID = (long)sessionRow["CurrencyCountryID"];
+                Session.UserName = (string)sessionRow["UserName"];
+                Session.CompanyGUID = (string)sessionRow["CompanyGUID"];
+                Session.IsApprover = (bool)miscRow["IsApprover"];
+                Session.AllowCashAdvance = (bool)miscRow["AllowCashAdvance"];
+                Session.AllowTransactionModifications = (bool)miscRow["AllowTransactionModifications"];
+                Session.GDPREnabled = (bool)miscRow["GDPR_Enabled"];
+                Session.TravelSite = (int)miscRow["TravelSite"];
+                Session.IsPlaidAdmin = (bool)miscRow["IsPlaidAdmin"];
+                Session.ShowPlaidIntro = (bool)miscRow["ShowPlaidIntro"];
+                Session.ShowCreditCardReminder = (bool)miscRow["CreditCardReminder"];
+                Session.IsCreditCardReminderMandatory = (bool)miscRow["CreditCardMandatory"];
+                Session.CreditCardReminderNotice = (string)miscRow["CreditCardNotice"];
+                Session.HidePlaid = (bool)miscRow["HidePlaid"];
                 Session.BillingInfoUpdated = false;
                 Session.ViewingTransactionsOfUserID = Session.UserID;
                 Session.ViewingTravelBookingsOfUserID = Session.UserID;
@@ -291,7 +291,7 @@ namespace SharedCode.Controller
                 Session.WalletEnabled = false;
                 Session.MinMatchRate = 0;
                 Session.SubmitCompletedOnly = true;
-                foreach (DataRow r in rows)
+                foreach (DataRow r in permissionRows)
                 {
                     var name = (string)r["PermissionTitle"];
                     var value = (bool)r["PermissionValue"];
@@ -335,7 +335,7 @@ namespace SharedCode.Controller
                 }
 
                 SystemController systemController = new SystemController();
-                systemController.DownloadWhiteLabelLogo((string)row2["WhiteLabel_LoginLogoURL"]);
+                systemController.DownloadWhiteLabelLogo((string)miscRow["WhiteLabel_LoginLogoURL"]);
 
                 var currencies = await getCurrencies;
                 Session.CurrencyCode = (string)currencies.Tables["CurrencyList"].Rows[0]["CurrencyCode"];
@@ -596,14 +596,14 @@ namespace SharedCode.Controller
                         loading.Show();
 
                     var dataSet = await masterService.Impersonation_GetSingleUseTokenInfo(singleUserToken).ConfigureAwait(true);
-                    var row = dataSet.Tables["Info"].Rows[0];
+                    var infoRow = dataSet.Tables["Info"].Rows[0];
 
                     var authService = new AuthenticationService();
-                    Session.WebServer = (string)row["ServerAddress"];
-                    var result = await authService.GetSessionInfo((string)row["Token"]).ConfigureAwait(true);
-                    var row2 = result.Tables["Session"].Rows[0];
+                    Session.WebServer = (string)infoRow["ServerAddress"];
+                    var result = await authService.GetSessionInfo((string)infoRow["Token"]).ConfigureAwait(true);
+                    var sessionRow = result.Tables["Session"].Rows[0];
 
-                    if (row2["EmailAddress"] != null && !string.IsNullOrEmpty((string)row2["EmailAddress"]))
+                    if (sessionRow["EmailAddress"] != null && !string.IsNullOrEmpty((string)sessionRow["EmailAddress"]))
                     {
                         if (!Session.ImpersonateMode)
                         {
@@ -612,9 +612,9 @@ namespace SharedCode.Controller
                             Session.BackUserToken = Session.UserToken;
                         }
 
-                        Session.UserID = (long)row2["UserID"];
-                        Session.UserEmail = (string)row2["EmailAddress"];
-                        Session.UserToken = (string)row2["Token"];
+                        Session.UserID = (long)sessionRow["UserID"];
+                        Session.UserEmail = (string)sessionRow["EmailAddress"];
+                        Session.UserToken = (string)sessionRow["Token"];
 
                         Session.UserPass = "";
                         Session.ImpersonateMode = true;
