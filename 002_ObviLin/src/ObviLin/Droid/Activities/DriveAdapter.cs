@@ -291,31 +291,31 @@ namespace ObviLin.Droid.Activities
                 viewHolder.SetBackgroundColor(Android.Graphics.Color.Transparent);
 
 
-                var framebofr = new RelativeLayout(parent.Context);
-                RelativeLayout.LayoutParams framebofrParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                framebofrParam.AddRule(LayoutRules.AlignParentEnd);
-                framebofr.LayoutParameters = framebofrParam;
+                var joinButton = new RelativeLayout(parent.Context);
+                RelativeLayout.LayoutParams joinButtonParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                joinButtonParams.AddRule(LayoutRules.AlignParentEnd);
+                joinButton.LayoutParameters = joinButtonParams;
 
                 GradientDrawable background2 = new GradientDrawable(GradientDrawable.Orientation.TopBottom, new int[] { Colour.C_5CBDFF.AndroidColor, Colour.C_5CBDFF.AndroidColor });
                 background2.SetCornerRadius(Tools.ConvertDpToPixel(4));
                 // The ripple colour is white over the blue rounded background. The background also
                 // serves as the ripple's bounds, so the ripple stays inside the rounded corners.
                 RippleDrawable content2 = new RippleDrawable(new ColorStateList(new int[][] { new int[] { } }, new int[] { Color.White }), background2, null);
-                framebofr.Background = content2;
-                framebofr.SetPadding(pad10, pad10, pad10, pad10);
-                viewHolder.AddView(framebofr);
+                joinButton.Background = content2;
+                joinButton.SetPadding(pad10, pad10, pad10, pad10);
+                viewHolder.AddView(joinButton);
 
                 int iconSize = Tools.ConvertDpToPixel(24);
                 ImageView iconImage = new ImageView(parent.Context);
                 iconImage.Id = View.GenerateViewId();
                 iconImage.SetImageResource(Resource.Drawable.ic_join);
                 iconImage.SetScaleType(ImageView.ScaleType.FitCenter);
-                RelativeLayout.LayoutParams imagebofrParam = new RelativeLayout.LayoutParams(iconSize, iconSize);
-                imagebofrParam.AddRule(LayoutRules.AlignParentStart);
-                imagebofrParam.AddRule(LayoutRules.CenterVertical);
-                iconImage.LayoutParameters = imagebofrParam;
+                RelativeLayout.LayoutParams joinIconParams = new RelativeLayout.LayoutParams(iconSize, iconSize);
+                joinIconParams.AddRule(LayoutRules.AlignParentStart);
+                joinIconParams.AddRule(LayoutRules.CenterVertical);
+                iconImage.LayoutParameters = joinIconParams;
                 iconImage.ImageTintList = new ColorStateList(new int[][] { new int[] { } }, new int[] { Color.White });
-                framebofr.AddView(iconImage);
+                joinButton.AddView(iconImage);
 
 
                 TextView textview = new TextView(parent.Context);
@@ -323,17 +323,17 @@ namespace ObviLin.Droid.Activities
                 textview.SetTextSize(ComplexUnitType.Sp, 16);
                 textview.SetTextColor(Color.White);
                 textview.SetPadding(pad5, pad2, pad2, pad2);
-                RelativeLayout.LayoutParams txtbofrParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                txtbofrParam.AddRule(LayoutRules.EndOf, iconImage.Id);
-                textview.LayoutParameters = txtbofrParam;
-                framebofr.AddView(textview);
+                RelativeLayout.LayoutParams joinTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                joinTextParams.AddRule(LayoutRules.EndOf, iconImage.Id);
+                textview.LayoutParameters = joinTextParams;
+                joinButton.AddView(textview);
 
 
                 // viewHolder has no parent yet at this point, so RootView is viewHolder itself.
                 var holder = new JoinHolder(viewHolder.RootView);
                 // holder.Trip is read when the button is clicked, not when the holder is created.
                 // A recycled JoinHolder therefore always joins the trip it is currently bound to.
-                framebofr.Click += (s, e) => {
+                joinButton.Click += (s, e) => {
                     Popup.Alert2(Resource.String.strJoinAlertMsg, Popup.AlertAction(Resource.String.strJoin, () =>
                     {
                         var con = new SharedCode.Controller.LocationController();
@@ -349,7 +349,7 @@ namespace ObviLin.Droid.Activities
                         }
                     }));
                 };
-                holder.Btn = framebofr;
+                holder.Btn = joinButton;
                 return holder;
             }
             else
@@ -370,9 +370,9 @@ namespace ObviLin.Droid.Activities
                 textview.SetTextColor(Colour.C_888888.AndroidColor);
                 textview.SetPadding(pad10, 0, pad10, pad10);
                 textview.TextAlignment = TextAlignment.Center;
-                RelativeLayout.LayoutParams txtbofrParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                txtbofrParam.AddRule(LayoutRules.CenterInParent);
-                textview.LayoutParameters = txtbofrParam;
+                RelativeLayout.LayoutParams footerTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                footerTextParams.AddRule(LayoutRules.CenterInParent);
+                textview.LayoutParameters = footerTextParams;
                 viewHolder.AddView(textview);
 
                 var holder = new FooterHolder(viewHolder.RootView);
