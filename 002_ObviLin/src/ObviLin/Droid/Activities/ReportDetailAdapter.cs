@@ -348,8 +348,8 @@ namespace ObviLin.Droid.Activities
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            int padding5 = Tools.ConvertDpToPixel(2);
-            int padding15 = Tools.ConvertDpToPixel(6);
+            int padding2 = Tools.ConvertDpToPixel(2);
+            int padding6 = Tools.ConvertDpToPixel(6);
 
             int paddingH20 = Tools.ConvertDpToPixel(20);
             int size = Tools.ConvertDpToPixel(30);
@@ -383,24 +383,24 @@ namespace ObviLin.Droid.Activities
             checkBox.Clickable = false;
             row.AddView(checkBox);
 
-            LinearLayout lvh = new LinearLayout(parent.Context);
-            lvh.Id = View.GenerateViewId();
-            lvh.Orientation = Orientation.Vertical;
+            LinearLayout textColumn = new LinearLayout(parent.Context);
+            textColumn.Id = View.GenerateViewId();
+            textColumn.Orientation = Orientation.Vertical;
             param2 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-            param2.SetMargins(paddingH20, padding15, paddingH20, padding15);
+            param2.SetMargins(paddingH20, padding6, paddingH20, padding6);
             param2.AddRule(LayoutRules.EndOf, checkBox.Id);
             param2.AddRule(LayoutRules.AlignParentTop);
             param2.AddRule(LayoutRules.AlignParentEnd);
-            lvh.LayoutParameters = param2;
-            row.AddView(lvh);
+            textColumn.LayoutParameters = param2;
+            row.AddView(textColumn);
 
-            LinearLayout mm2 = new LinearLayout(parent.Context);
-            mm2.Id = View.GenerateViewId();
-            mm2.Orientation = Orientation.Horizontal;
+            LinearLayout categoryRow = new LinearLayout(parent.Context);
+            categoryRow.Id = View.GenerateViewId();
+            categoryRow.Orientation = Orientation.Horizontal;
             LinearLayout.LayoutParams param = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            mm2.LayoutParameters = param;
-            mm2.SetGravity(GravityFlags.CenterVertical);
-            lvh.AddView(mm2);
+            categoryRow.LayoutParameters = param;
+            categoryRow.SetGravity(GravityFlags.CenterVertical);
+            textColumn.AddView(categoryRow);
 
             TextView Split = new TextView(parent.Context);
             Split.Id = View.GenerateViewId();
@@ -409,17 +409,17 @@ namespace ObviLin.Droid.Activities
             Split.Background = shape;
             Split.SetTextColor(Android.Graphics.Color.White);
             Split.SetTextSize(Android.Util.ComplexUnitType.Dip, 12);
-            Split.SetPadding(padding15, padding5, padding15, padding5);
+            Split.SetPadding(padding6, padding2, padding6, padding2);
             Split.Visibility = ViewStates.Gone;
             Split.Text = Lang.Text(Resource.String.split);
             param = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-            param.SetMargins(0, 0, padding15, 0);
+            param.SetMargins(0, 0, padding6, 0);
             Split.LayoutParameters = param;
-            mm2.AddView(Split);
+            categoryRow.AddView(Split);
 
             TextView CategoryTitle = new TextView(parent.Context);
             CategoryTitle.Id = View.GenerateViewId();
-            CategoryTitle.SetPadding(0, padding5, padding5, padding5);
+            CategoryTitle.SetPadding(0, padding2, padding2, padding2);
             CategoryTitle.SetTextSize(Android.Util.ComplexUnitType.Dip, 15);
             CategoryTitle.SetTypeface(Typeface.Default, TypefaceStyle.Bold);
             CategoryTitle.SetTextColor(Android.Graphics.Color.Black);
@@ -427,70 +427,70 @@ namespace ObviLin.Droid.Activities
             param = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             param.Weight = 1;
             CategoryTitle.LayoutParameters = param;
-            mm2.AddView(CategoryTitle);
+            categoryRow.AddView(CategoryTitle);
 
             TextView DateIncurred = new TextView(parent.Context);
             DateIncurred.Id = View.GenerateViewId();
-            DateIncurred.SetPadding(padding5, padding5, 0, padding5);
+            DateIncurred.SetPadding(padding2, padding2, 0, padding2);
             DateIncurred.SetTextColor(Android.Graphics.Color.Black);
             DateIncurred.TextAlignment = TextAlignment.TextEnd;
             DateIncurred.LayoutParameters = param;
-            mm2.AddView(DateIncurred);
+            categoryRow.AddView(DateIncurred);
 
-            LinearLayout mmt2 = new LinearLayout(parent.Context);
-            mmt2.Id = View.GenerateViewId();
-            mmt2.Orientation = Orientation.Horizontal;
-            mmt2.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            mmt2.SetGravity(GravityFlags.CenterVertical);
-            lvh.AddView(mmt2);
+            LinearLayout vendorRow = new LinearLayout(parent.Context);
+            vendorRow.Id = View.GenerateViewId();
+            vendorRow.Orientation = Orientation.Horizontal;
+            vendorRow.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
+            vendorRow.SetGravity(GravityFlags.CenterVertical);
+            textColumn.AddView(vendorRow);
             TextView Vendor = new TextView(parent.Context);
             Vendor.Id = View.GenerateViewId();
-            Vendor.SetPadding(0, padding5, padding5, padding5);
+            Vendor.SetPadding(0, padding2, padding2, padding2);
 
             Vendor.SetTextColor(Android.Graphics.Color.Black);
             Vendor.TextAlignment = TextAlignment.TextStart;
             Vendor.LayoutParameters = param;
-            mmt2.AddView(Vendor);
+            vendorRow.AddView(Vendor);
 
-            LinearLayout mmmm2 = new LinearLayout(parent.Context);
-            mmmm2.Id = View.GenerateViewId();
-            mmmm2.SetPadding(padding5, padding5, 0, padding5);
-            mmmm2.Orientation = Orientation.Horizontal;
+            LinearLayout vendorBadges = new LinearLayout(parent.Context);
+            vendorBadges.Id = View.GenerateViewId();
+            vendorBadges.SetPadding(padding2, padding2, 0, padding2);
+            vendorBadges.Orientation = Orientation.Horizontal;
             // RTL direction lays the icons out from the end edge, so the first icon added sits
             // rightmost.
-            mmmm2.LayoutDirection = Android.Views.LayoutDirection.Rtl;
-            mmmm2.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-            mmt2.AddView(mmmm2);
+            vendorBadges.LayoutDirection = Android.Views.LayoutDirection.Rtl;
+            vendorBadges.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+            vendorRow.AddView(vendorBadges);
 
-            LinearLayout mmm2 = new LinearLayout(parent.Context);
-            mmm2.Id = View.GenerateViewId();
-            mmm2.Orientation = Orientation.Horizontal;
-            mmm2.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            mmm2.SetGravity(GravityFlags.CenterVertical);
-            lvh.AddView(mmm2);
+            LinearLayout totalRow = new LinearLayout(parent.Context);
+            totalRow.Id = View.GenerateViewId();
+            totalRow.Orientation = Orientation.Horizontal;
+            totalRow.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
+            totalRow.SetGravity(GravityFlags.CenterVertical);
+            textColumn.AddView(totalRow);
             TextView Total = new TextView(parent.Context);
             Total.Id = View.GenerateViewId();
-            Total.SetPadding(0, padding5, padding5, padding5);
+            Total.SetPadding(0, padding2, padding2, padding2);
 
             Total.SetTextColor(Android.Graphics.Color.Black);
             Total.TextAlignment = TextAlignment.TextStart;
             Total.LayoutParameters = param;
-            mmm2.AddView(Total);
+            totalRow.AddView(Total);
             TextView Status = new TextView(parent.Context);
             Status.Id = View.GenerateViewId();
-            Status.SetPadding(padding5, padding5, 0, padding5);
+            Status.SetPadding(padding2, padding2, 0, padding2);
             Status.SetTextColor(Android.Graphics.Color.Black);
             Status.TextAlignment = TextAlignment.TextEnd;
             Status.LayoutParameters = param;
-            mmm2.AddView(Status);
+            totalRow.AddView(Status);
 
             SplitLine SplitLineLine = new SplitLine(parent.Context);
             SplitLineLine.Id = View.GenerateViewId();
             param2 = new RelativeLayout.LayoutParams(Tools.ConvertDpToPixel(8), ViewGroup.LayoutParams.WrapContent);
             param2.AddRule(LayoutRules.AlignParentStart);
-            param2.AddRule(LayoutRules.AlignTop, lvh.Id);
-            param2.AddRule(LayoutRules.AlignBottom, lvh.Id);
-            param2.SetMargins(padding15, -padding15, 0, -padding15);
+            param2.AddRule(LayoutRules.AlignTop, textColumn.Id);
+            param2.AddRule(LayoutRules.AlignBottom, textColumn.Id);
+            param2.SetMargins(padding6, -padding6, 0, -padding6);
             SplitLineLine.LayoutParameters = param2;
             SplitLineLine.Visibility = ViewStates.Gone;
             row.AddView(SplitLineLine);
@@ -500,7 +500,7 @@ namespace ObviLin.Droid.Activities
             param = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             param.Gravity = GravityFlags.End;
             btnVerifyMatch.LayoutParameters = param;
-            lvh.AddView(btnVerifyMatch);
+            textColumn.AddView(btnVerifyMatch);
 
             // row.RootView is the row itself at this point, because the row is not yet attached to
             // a parent.
@@ -516,7 +516,7 @@ namespace ObviLin.Droid.Activities
             vh.Vendor = Vendor;
             vh.Status = Status;
             vh.Total = Total;
-            vh.IconView = mmmm2;
+            vh.IconView = vendorBadges;
             vh.SplitLineLine = SplitLineLine;
             vh.BtnVerifyMatch = btnVerifyMatch;
             return vh;
