@@ -108,7 +108,7 @@ namespace ObviLin.Droid.Activities
             this.AddView(fakeView);
 
             var pad = Tools.ConvertDpToPixel(3);
-            var pad2 = Tools.ConvertDpToPixel(5);
+            var pad5 = Tools.ConvertDpToPixel(5);
             var arrowWidth = Tools.ConvertDpToPixel(8);
             var iconWidth = Tools.ConvertDpToPixel(10);
             var trimWidth = Tools.ConvertDpToPixel(15);
@@ -129,7 +129,7 @@ namespace ObviLin.Droid.Activities
             paramsMid = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent);
             paramsMid.AddRule(LayoutRules.AlignParentStart);
             paramsMid.AddRule(LayoutRules.StartOf, fakeView.Id);
-            paramsMid.SetMargins(iconWidth, pad2, pad, pad2);
+            paramsMid.SetMargins(iconWidth, pad5, pad, pad5);
             headLeftView.LayoutParameters = paramsMid;
             this.AddView(headLeftView);
 
@@ -142,7 +142,7 @@ namespace ObviLin.Droid.Activities
             paramsMid = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent);
             paramsMid.AddRule(LayoutRules.AlignParentEnd);
             paramsMid.AddRule(LayoutRules.EndOf, fakeView.Id);
-            paramsMid.SetMargins(pad, pad2, iconWidth, pad2);
+            paramsMid.SetMargins(pad, pad5, iconWidth, pad5);
             headRightView.LayoutParameters = paramsMid;
             this.AddView(headRightView);
 
@@ -170,7 +170,7 @@ namespace ObviLin.Droid.Activities
             // to fill the gap.
             lblLeft.TextAlignment = TextAlignment.ViewEnd;
             lblLeft.SetSingleLine(true);
-            lblLeft.SetPadding(0, 0, pad2, 0);
+            lblLeft.SetPadding(0, 0, pad5, 0);
             lblLeft.Gravity = GravityFlags.CenterVertical;
             paramsMid = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent);
             paramsMid.AddRule(LayoutRules.AlignParentEnd);
@@ -185,7 +185,7 @@ namespace ObviLin.Droid.Activities
             lblRight.SetTextColor(Colour.C_AAAAAA.AndroidColor);
             lblRight.TextAlignment = TextAlignment.ViewStart;
             lblRight.SetSingleLine(true);
-            lblRight.SetPadding(pad2, 0, 0, 0);
+            lblRight.SetPadding(pad5, 0, 0, 0);
             lblRight.Gravity = GravityFlags.CenterVertical;
             paramsMid = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent);
             paramsMid.AddRule(LayoutRules.AlignParentLeft);

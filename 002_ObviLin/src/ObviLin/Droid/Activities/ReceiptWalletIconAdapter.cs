@@ -194,15 +194,15 @@ namespace ObviLin.Droid.Activities
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var dp1 = Tools.ConvertDpToPixel(2);
-            var dp2 = Tools.ConvertDpToPixel(4);
-            var dp3 = Tools.ConvertDpToPixel(5);
-            var dp5 = Tools.ConvertDpToPixel(10);
+            var dp2 = Tools.ConvertDpToPixel(2);
+            var dp4 = Tools.ConvertDpToPixel(4);
+            var dp5 = Tools.ConvertDpToPixel(5);
+            var dp10 = Tools.ConvertDpToPixel(10);
 
             var viewLayout = new RelativeLayout(parent.Context);
             viewLayout.Id = View.GenerateViewId();
             var layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            layoutParams.SetMargins(dp2, dp2, dp2, dp2);
+            layoutParams.SetMargins(dp4, dp4, dp4, dp4);
             viewLayout.LayoutParameters = layoutParams;
 
             GradientDrawable background = new GradientDrawable(GradientDrawable.Orientation.TopBottom, new int[] { (int)Colour.C_F5F5F5.AndroidColor, (int)Colour.C_F5F5F5.AndroidColor });
@@ -225,7 +225,7 @@ namespace ObviLin.Droid.Activities
             var viewStatus = new TextView(parent.Context);
             viewStatus.Id = View.GenerateViewId();
             viewStatus.SetTextSize(Android.Util.ComplexUnitType.Sp, 14f);
-            viewStatus.SetPadding(dp3, dp1, dp3, dp1);
+            viewStatus.SetPadding(dp5, dp2, dp5, dp2);
             viewStatus.SetTextColor(Colour.C_2B2B2B.AndroidColor);
             viewStatus.SetBackgroundColor(Colour.White.Alpha(0.8f).AndroidColor);
             viewStatus.TextAlignment = TextAlignment.Center;
@@ -234,13 +234,13 @@ namespace ObviLin.Droid.Activities
             viewStatus.LayoutParameters = layoutParams;
             viewStatus.SetZ(9f);
             viewStatus.Elevation = 10f;
-            viewStatus.SetPadding(dp1, dp1, dp1, dp1);
+            viewStatus.SetPadding(dp2, dp2, dp2, dp2);
             viewLayoutImg.AddView(viewStatus);
 
             var viewLayoutCaption = new LinearLayout(parent.Context);
             viewLayoutCaption.Orientation = Orientation.Vertical;
             viewLayoutCaption.SetGravity(GravityFlags.CenterHorizontal);
-            viewLayoutCaption.SetPadding(dp5, 0, dp5, dp5);
+            viewLayoutCaption.SetPadding(dp10, 0, dp10, dp10);
             layoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             layoutParams.AddRule(LayoutRules.Below, viewLayoutImg.Id);
             viewLayoutCaption.LayoutParameters = layoutParams;
@@ -257,7 +257,7 @@ namespace ObviLin.Droid.Activities
             var viewBtnVerifyMatch = new VerifyMatchButton(parent.Context);
             viewBtnVerifyMatch.Id = View.GenerateViewId();
             var layoutParamsBtnVerifyMatch = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-            layoutParamsBtnVerifyMatch.SetMargins(0, dp3, 0, 0);
+            layoutParamsBtnVerifyMatch.SetMargins(0, dp5, 0, 0);
             viewBtnVerifyMatch.LayoutParameters = layoutParamsBtnVerifyMatch;
             viewLayoutCaption.AddView(viewBtnVerifyMatch);
 

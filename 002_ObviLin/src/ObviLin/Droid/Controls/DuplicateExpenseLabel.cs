@@ -22,26 +22,25 @@ namespace ObviLin.Droid.Controls
     {
         public DuplicateExpenseLabel(Context context, List<DuplicateExpenseEntity> list, Action callback) : base(context)
         {
-            // As elsewhere, names do not match the values: pix5 is 10dp and pix10 is 20dp.
-            int pix5 = Tools.ConvertDpToPixel(10f); // padding
-            int pix10 = Tools.ConvertDpToPixel(20f); // icon size
+            int pix10 = Tools.ConvertDpToPixel(10f); // padding
+            int pix20 = Tools.ConvertDpToPixel(20f); // icon size
 
             SetBackgroundColor(Colour.DuplicateExpense.AndroidColor);
 
             Orientation = Orientation.Vertical;
-            SetPadding(pix5, pix5, pix5, pix5);
+            SetPadding(pix10, pix10, pix10, pix10);
 
             var lay1 = new LinearLayout(context);
             lay1.Orientation = Orientation.Horizontal;
-            lay1.SetPadding(0, 0, 0, pix5);
+            lay1.SetPadding(0, 0, 0, pix10);
 
             ImageView img = new ImageView(context);
             img.SetImageResource(Resource.Drawable.warn);
             img.SetScaleType(ImageView.ScaleType.FitXy);
             img.ImageTintList = new ColorStateList(new int[][] { new int[] { } }, new int[] { Color.White });
             // RelativeLayout params inside a LinearLayout: only width, height and margins apply.
-            RelativeLayout.LayoutParams layout2 = new RelativeLayout.LayoutParams(pix10, pix10);
-            layout2.SetMargins(0, 0, pix5, 0);
+            RelativeLayout.LayoutParams layout2 = new RelativeLayout.LayoutParams(pix20, pix20);
+            layout2.SetMargins(0, 0, pix10, 0);
             img.LayoutParameters = layout2;
 
             lay1.AddView(img);
@@ -60,7 +59,7 @@ namespace ObviLin.Droid.Controls
 
             TextView dot = new TextView(context);
             dot.Text = "•";
-            dot.SetPadding(0, 0, pix5, 0);
+            dot.SetPadding(0, 0, pix10, 0);
             dot.SetTypeface(Android.Graphics.Typeface.Default, Android.Graphics.TypefaceStyle.Bold);
             dot.SetTextColor(Color.White);
 

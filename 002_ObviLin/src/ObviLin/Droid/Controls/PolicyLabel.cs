@@ -21,19 +21,19 @@ namespace ObviLin.Droid.Controls
     {
         public PolicyLabel(Context context, List<PolicyEntity> list) : base(context)
         {
-            // pix5 is 10dp and pix10 is 20dp: both used as padding and as the icon's end margin,
-            // with pix10 as icon size.
-            int pix5 = Tools.ConvertDpToPixel(10f); // padding
-            int pix10 = Tools.ConvertDpToPixel(20f); // icon size
+            // pix10 and pix20 are both used as padding and as the icon's end margin, with pix20 as
+            // icon size.
+            int pix10 = Tools.ConvertDpToPixel(10f); // padding
+            int pix20 = Tools.ConvertDpToPixel(20f); // icon size
 
             SetBackgroundColor(Color.Red);
 
             Orientation = Orientation.Vertical;
-            SetPadding(pix5, pix5, pix5, pix5);
+            SetPadding(pix10, pix10, pix10, pix10);
 
             var lay1 = new LinearLayout(context);
             lay1.Orientation = Orientation.Horizontal;
-            lay1.SetPadding(0, 0, 0, pix5);
+            lay1.SetPadding(0, 0, 0, pix10);
 
             ImageView img = new ImageView(context);
             img.SetImageResource(Resource.Drawable.warn);
@@ -41,8 +41,8 @@ namespace ObviLin.Droid.Controls
             img.ImageTintList = new ColorStateList(new int[][] { new int[] { } }, new int[] { Color.White });
             // RelativeLayout params on a LinearLayout child: only width, height and margins have
             // effect.
-            RelativeLayout.LayoutParams layout2 = new RelativeLayout.LayoutParams(pix10, pix10);
-            layout2.SetMargins(0, 0, pix5, 0);
+            RelativeLayout.LayoutParams layout2 = new RelativeLayout.LayoutParams(pix20, pix20);
+            layout2.SetMargins(0, 0, pix10, 0);
             img.LayoutParameters = layout2;
 
             lay1.AddView(img);
@@ -65,7 +65,7 @@ namespace ObviLin.Droid.Controls
 
                 TextView dot = new TextView(context);
                 dot.Text = "•";
-                dot.SetPadding(0, 0, pix5, 0);
+                dot.SetPadding(0, 0, pix10, 0);
                 dot.SetTypeface(Android.Graphics.Typeface.Default, Android.Graphics.TypefaceStyle.Bold);
                 dot.SetTextColor(Color.White);
 

@@ -109,11 +109,11 @@ namespace ObviLin.Droid.Controls
                 param = new RelativeLayout.LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
                 param.AddRule(LayoutRules.AlignParentRight);
                 param.AddRule(LayoutRules.AlignParentTop);
-                int px5 = Tools.ConvertDpToPixel(4);
-                int px10 = Tools.ConvertDpToPixel(5);
-                param.SetMargins(0, px10, px10, 0);
+                int px4 = Tools.ConvertDpToPixel(4);
+                int px5 = Tools.ConvertDpToPixel(5);
+                param.SetMargins(0, px5, px5, 0);
                 BadgeLabel.LayoutParameters = param;
-                BadgeLabel.SetPadding(px5, px5, px5, px5);
+                BadgeLabel.SetPadding(px4, px4, px4, px4);
                 BadgeLabel.SetMinimumWidth(Tools.ConvertDpToPixel(24));
                 // The badge starts at the session wallet count; ShowReceipts later subtracts
                 // unsaved local entries.
@@ -413,7 +413,7 @@ namespace ObviLin.Droid.Controls
                 int px10 = Tools.ConvertDpToPixel(10);
                 int dp80 = Tools.ConvertDpToPixel(80);
                 int dp90 = Tools.ConvertDpToPixel(90);
-                int dp130 = Tools.ConvertDpToPixel(128);
+                int dp128 = Tools.ConvertDpToPixel(128);
 
                 for (int i = 0; i < receipts.Count; i++)
                 {
@@ -432,7 +432,7 @@ namespace ObviLin.Droid.Controls
                     // handler, but no image, size or delete button.
                     if (r.UploadStatus != 1 && r.UploadStatus != 2 && r.UploadStatus != 4)
                     {
-                        var sub = new LinearLayout.LayoutParams(dp90, dp130);
+                        var sub = new LinearLayout.LayoutParams(dp90, dp128);
                         sub.SetMargins(0, 0, dpRightPadding, 0);
                         thumbnailView.LayoutParameters = sub;
 

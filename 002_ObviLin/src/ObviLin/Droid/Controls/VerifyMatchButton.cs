@@ -25,13 +25,11 @@ namespace ObviLin.Droid.Controls
             Visibility = ViewStates.Gone;
             Orientation = Orientation.Horizontal;
 
-            // Variable names do not match their dp values: pix is 8dp, pix5 is 10dp, pix10 is
-            // 20dp.
-            int pix = Tools.ConvertDpToPixel(8f); // top/bottom padding
-            int pix5 = Tools.ConvertDpToPixel(10f); // side padding
-            int pix10 = Tools.ConvertDpToPixel(20f); // icon size
+            int pix8 = Tools.ConvertDpToPixel(8f); // top/bottom padding
+            int pix10 = Tools.ConvertDpToPixel(10f); // side padding
+            int pix20 = Tools.ConvertDpToPixel(20f); // icon size
 
-            SetPadding(pix5, pix, pix5, pix);
+            SetPadding(pix10, pix8, pix10, pix8);
 
             LayoutParams lp = new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
             LayoutParameters = lp;
@@ -52,7 +50,7 @@ namespace ObviLin.Droid.Controls
             ImageView star = new ImageView(context);
             star.SetImageResource(Resource.Drawable.radar);
             star.SetScaleType(ImageView.ScaleType.FitXy);
-            lp = new LayoutParams(pix10, pix10);
+            lp = new LayoutParams(pix20, pix20);
             star.LayoutParameters = lp;
 
             AddView(star);
@@ -63,7 +61,7 @@ namespace ObviLin.Droid.Controls
             txtView.SetTextSize(ComplexUnitType.Dip, 14);
             // One line keeps the pill's height fixed next to the 20dp icon.
             txtView.SetMaxLines(1);
-            txtView.SetPadding(pix5, 0, 0, 0);
+            txtView.SetPadding(pix10, 0, 0, 0);
 
             AddView(txtView);
         }

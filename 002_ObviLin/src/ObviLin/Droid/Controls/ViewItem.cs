@@ -24,14 +24,14 @@ namespace ObviLin.Droid.Controls
         /// </summary>
         public static LinearLayout GenerateTopItem(Context context, string title, string status, ExpenseEntity expense)
         {
-            int pix5 = Tools.ConvertDpToPixel(10f); // top/bottom padding
+            int pix10 = Tools.ConvertDpToPixel(10f); // top/bottom padding
             int pix15 = Tools.ConvertDpToPixel(15f); // side padding
-            // Named pix20 but 40dp; used as both icon width and height.
-            int pix20 = Tools.ConvertDpToPixel(40f); // icon size
+            // Used as both icon width and height.
+            int pix40 = Tools.ConvertDpToPixel(40f); // icon size
 
             LinearLayout mainLay = new LinearLayout(context);
             mainLay.Orientation = Orientation.Vertical;
-            mainLay.SetPadding(pix15, pix5, pix15, pix5);
+            mainLay.SetPadding(pix15, pix10, pix15, pix10);
 
             TextView lblTitle = new TextView(context);
             lblTitle.Id = View.GenerateViewId();
@@ -42,7 +42,7 @@ namespace ObviLin.Droid.Controls
             lblTitle.SetTextColor(Color.Black);
             // A null or empty title hides the label, so its bottom padding leaves no gap.
             lblTitle.Visibility = String.IsNullOrEmpty(title) ? ViewStates.Gone : ViewStates.Visible;
-            lblTitle.SetPadding(0, 0, 0, pix5);
+            lblTitle.SetPadding(0, 0, 0, pix10);
 
             mainLay.AddView(lblTitle);
 
@@ -55,8 +55,8 @@ namespace ObviLin.Droid.Controls
             ImageView iconView = new ImageView(context);
             iconView.Id = View.GenerateViewId();
             iconView.SetScaleType(ImageView.ScaleType.FitXy);
-            LinearLayout.LayoutParams lp = new LinearLayout.LayoutParams(pix20, pix20);
-            lp.SetMargins(0, 0, pix5, 0);
+            LinearLayout.LayoutParams lp = new LinearLayout.LayoutParams(pix40, pix40);
+            lp.SetMargins(0, 0, pix10, 0);
             iconView.LayoutParameters = lp;
             // NeedsAttention wins over state, so an approved expense that needs attention shows
             // the yellow warning.
