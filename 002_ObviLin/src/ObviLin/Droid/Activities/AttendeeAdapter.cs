@@ -58,19 +58,19 @@ internal class AttendeeAdapter : CommonAdapter
 
 	public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
 	{
-		int num = Tools.ConvertDpToPixel(2f);
-		int num2 = Tools.ConvertDpToPixel(6f);
-		int num3 = Tools.ConvertDpToPixel(10f);
-		int num4 = Tools.ConvertDpToPixel(15f);
-		int num5 = Tools.ConvertDpToPixel(20f);
-		int num6 = Tools.ConvertDpToPixel(30f);
-		RelativeLayout obj = new RelativeLayout(((View)parent).Context)
+		int dp2 = Tools.ConvertDpToPixel(2f);
+		int dp6 = Tools.ConvertDpToPixel(6f);
+		int dp10 = Tools.ConvertDpToPixel(10f);
+		int dp15 = Tools.ConvertDpToPixel(15f);
+		int dp20 = Tools.ConvertDpToPixel(20f);
+		int dp30 = Tools.ConvertDpToPixel(30f);
+		RelativeLayout row = new RelativeLayout(parent.Context)
 		{
 			Id = View.GenerateViewId(),
 			LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
 		};
-		((View)obj).SetPadding(0, 0, 0, 0);
-		((View)obj).SetBackgroundColor(Colour.C_FAFAFA.AndroidColor);
+		row.SetPadding(0, 0, 0, 0);
+		row.SetBackgroundColor(Colour.C_FAFAFA.AndroidColor);
 		// The first state is the checked state; the empty array matches any other state. Checked
 		// boxes are tinted blue, others grey.
 		int[][] states = new int[2][]
@@ -84,42 +84,42 @@ internal class AttendeeAdapter : CommonAdapter
 			Colour.C_9A9A9A.AndroidColor
 		};
 		ColorStateList buttonTintList = new ColorStateList(states, colors);
-		CheckBox checkBox = new CheckBox(((View)parent).Context)
+		CheckBox checkBox = new CheckBox(parent.Context)
 		{
 			Id = View.GenerateViewId(),
-			LayoutParameters = new RelativeLayout.LayoutParams(num6, num6)
+			LayoutParameters = new RelativeLayout.LayoutParams(dp30, dp30)
 			{
-				MarginStart = -num6
+				MarginStart = -dp30
 			},
 			ButtonTintList = buttonTintList,
 			Clickable = false
 		};
 		((RelativeLayout.LayoutParams)checkBox.LayoutParameters).AddRule(LayoutRules.CenterVertical);
 		((RelativeLayout.LayoutParams)checkBox.LayoutParameters).AddRule(LayoutRules.AlignParentStart);
-		((ViewGroup)obj).AddView((View)checkBox);
-		ImageView imageView = new ImageView(((View)parent).Context)
+		row.AddView(checkBox);
+		ImageView imageView = new ImageView(parent.Context)
 		{
 			Id = View.GenerateViewId(),
 			LayoutParameters = new RelativeLayout.LayoutParams(SharedCode.Tools.ConvertDpToPixel(28f), SharedCode.Tools.ConvertDpToPixel(28f))
 		};
-		((ViewGroup.MarginLayoutParams)imageView.LayoutParameters).SetMargins(num3, 0, num3, 0);
+		((ViewGroup.MarginLayoutParams)imageView.LayoutParameters).SetMargins(dp10, 0, dp10, 0);
 		((RelativeLayout.LayoutParams)imageView.LayoutParameters).AddRule(LayoutRules.EndOf, checkBox.Id);
 		((RelativeLayout.LayoutParams)imageView.LayoutParameters).AddRule(LayoutRules.CenterVertical);
-		((ViewGroup)obj).AddView((View)imageView);
-		TextView textView = new TextView(((View)parent).Context)
+		row.AddView(imageView);
+		TextView textView = new TextView(parent.Context)
 		{
 			Id = View.GenerateViewId(),
 			LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.MatchParent)
 		};
 		textView.SetTextSize(ComplexUnitType.Sp, 14f);
-		((View)textView).SetPadding(0, num, 0, num);
+		textView.SetPadding(0, dp2, 0, dp2);
 		textView.SetTextColor(Colour.C_2B2B2B.AndroidColor);
-		((RelativeLayout.LayoutParams)textView.LayoutParameters).SetMargins(0, num4, num5, num4);
+		((RelativeLayout.LayoutParams)textView.LayoutParameters).SetMargins(0, dp15, dp20, dp15);
 		((RelativeLayout.LayoutParams)textView.LayoutParameters).AddRule(LayoutRules.EndOf, imageView.Id);
 		((RelativeLayout.LayoutParams)textView.LayoutParameters).AddRule(LayoutRules.AlignParentTop);
 		((RelativeLayout.LayoutParams)textView.LayoutParameters).AddRule(LayoutRules.AlignParentEnd);
-		((ViewGroup)obj).AddView((View)textView);
-		return new AttendeeHolder(((View)obj).RootView, RowClickHandler)
+		row.AddView(textView);
+		return new AttendeeHolder(row.RootView, RowClickHandler)
 		{
 			chkBox = checkBox,
 			imgIcon = imageView,

@@ -33,7 +33,7 @@ internal class AttendeeSearchPage : RecyclerViewActivity
     {
         base.OnCreate(savedInstanceState);
         pageFrom = Intent.GetStringExtra(CommonActivity.KEY_P1);
-        selectedAttendeeList = Intent.GetStringArrayListExtra(CommonActivity.KEY_AttendeeList)?.Select<string, AttendeeEntity>(new Func<string, AttendeeEntity>(JsonConvert.DeserializeObject<AttendeeEntity>)).ToList();
+        selectedAttendeeList = Intent.GetStringArrayListExtra(CommonActivity.KEY_AttendeeList)?.Select(JsonConvert.DeserializeObject<AttendeeEntity>).ToList();
         // The caller name passed in KEY_P1 picks the title. Any other value keeps the default
         // title.
         if (pageFrom == "AttendeePage")
@@ -47,8 +47,8 @@ internal class AttendeeSearchPage : RecyclerViewActivity
             SetTitle(2131821396);
         }
         FilterOn = true;
-        menuList = new MenuList((Context)this, ((View)toolbar).Id);
-        rootLayout.AddView((View)menuList);
+        menuList = new MenuList(this, toolbar.Id);
+        rootLayout.AddView(menuList);
         MenuButton menuButton1 = menuList.AddButton(this, "btnNewAttendee", 2131165277, Lang.Text(2131821381));
         MenuButton menuButton2 = menuList.AddButton(this, "btnNewGroup", 2131165278, Lang.Text(2131821384));
         // ID 0 means a new item. Type 1 is an attendee and type 2 is a group.
@@ -98,7 +98,7 @@ internal class AttendeeSearchPage : RecyclerViewActivity
         // AttendeePage ignores it.
         if (returnList?.Count > 0) {
             Intent data = new Intent();
-            data.PutStringArrayListExtra(CommonActivity.KEY_AttendeeList, (IList<string>)returnList.Select<AttendeeEntity, string>(new Func<AttendeeEntity, string>(JsonConvert.SerializeObject)).ToList());
+            data.PutStringArrayListExtra(CommonActivity.KEY_AttendeeList, returnList.Select(JsonConvert.SerializeObject).ToList());
             SetResult(global::Android.App.Result.Ok, data);
         }
         base.Finish();
@@ -112,7 +112,7 @@ internal class AttendeeSearchPage : RecyclerViewActivity
 
     public void EditItem(long itemId, int itemType)
     {
-        Intent intent = new Intent((Context)this, typeof(AttendeeEditPage));
+        Intent intent = new Intent(this, typeof(AttendeeEditPage));
         intent.PutExtra(CommonActivity.KEY_RequestID, itemId);
         intent.PutExtra(CommonActivity.KEY_P1, itemType);
         StartActivityForResult(intent, CommonActivity.REQUEST_AttendeeEditPage);

@@ -24,7 +24,7 @@ internal class AttendeeSwipeCallback : CommonSwipeCallback
 	public override void OnChildDraw(Canvas c, RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, float dX, float dY, int actionState, bool isCurrentlyActive)
 	{
 		base.OnChildDraw(c, recyclerView, viewHolder, dX, dY, actionState, isCurrentlyActive);
-		Drawable drawable = ((View)recyclerView).Context.GetDrawable(2131165578);
+		Drawable drawable = recyclerView.Context.GetDrawable(2131165578);
 		ColorDrawable background = new ColorDrawable(Colour.Red.AndroidColor);
 		string text = "";
 		OnChildDraw(c, dX, viewHolder.ItemView, background, drawable, text);

@@ -103,7 +103,7 @@ namespace ObviLin.Droid.Activities
 
 
          
-            (itemHolder.IconView as ViewGroup).RemoveAllViews();
+            itemHolder.IconView.RemoveAllViews();
             var iconSize = Tools.ConvertDpToPixel(18);
             var layoutParams = new LinearLayout.LayoutParams(iconSize, iconSize);
 
@@ -117,14 +117,14 @@ namespace ObviLin.Droid.Activities
                 var iconImage = new ImageView(itemHolder.IconView.Context);
                 iconImage.SetImageResource(Resource.Drawable.s_declined);
                 iconImage.LayoutParameters = layoutParams;
-                (itemHolder.IconView as ViewGroup).AddView(iconImage);
+                itemHolder.IconView.AddView(iconImage);
             }
             else if (data.IsApproved)
             {
                 var iconImage = new ImageView(itemHolder.IconView.Context);
                 iconImage.SetImageResource(Resource.Drawable.l_tick);
                 iconImage.LayoutParameters = layoutParams;
-                (itemHolder.IconView as ViewGroup).AddView(iconImage);
+                itemHolder.IconView.AddView(iconImage);
             }
 
             if (data.HasAttachments)
@@ -132,7 +132,7 @@ namespace ObviLin.Droid.Activities
                 var iconImage = new ImageView(itemHolder.IconView.Context);
                 iconImage.SetImageResource(Resource.Drawable.s_attachment);
                 iconImage.LayoutParameters = layoutParams;
-                (itemHolder.IconView as ViewGroup).AddView(iconImage);
+                itemHolder.IconView.AddView(iconImage);
             }
 
             if (data.HasComments)
@@ -141,7 +141,7 @@ namespace ObviLin.Droid.Activities
                 var iconImage = new ImageView(itemHolder.IconView.Context);
                 iconImage.SetImageResource(Resource.Drawable.s_comment);
                 iconImage.LayoutParameters = layoutParams;
-                (itemHolder.IconView as ViewGroup).AddView(iconImage);
+                itemHolder.IconView.AddView(iconImage);
             }
 
 
@@ -284,7 +284,7 @@ namespace ObviLin.Droid.Activities
             lineOne.Orientation = Orientation.Horizontal;
             lineOne.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             lineOne.SetGravity(GravityFlags.CenterVertical);
-            (layout as ViewGroup).AddView(lineOne);
+            layout.AddView(lineOne);
 
             var reportTitle = new TextView(parent.Context);
             reportTitle.Id = View.GenerateViewId();
@@ -293,14 +293,14 @@ namespace ObviLin.Droid.Activities
             reportTitle.SetTypeface(Android.Graphics.Typeface.Default, Android.Graphics.TypefaceStyle.Bold);
             reportTitle.SetTextColor(Android.Graphics.Color.Black);
             reportTitle.TextAlignment = TextAlignment.TextStart;
-            (lineOne as ViewGroup).AddView(reportTitle);
+            lineOne.AddView(reportTitle);
 
             var expenseLL = new LinearLayout(parent.Context);
             expenseLL.Id = View.GenerateViewId();
             expenseLL.Orientation = Orientation.Horizontal;
             expenseLL.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             expenseLL.SetGravity(GravityFlags.CenterVertical);
-            (layout as ViewGroup).AddView(expenseLL);
+            layout.AddView(expenseLL);
 
             var expenseCount = new TextView(parent.Context);
             expenseCount.Id = View.GenerateViewId();
@@ -310,7 +310,7 @@ namespace ObviLin.Droid.Activities
             expenseCount.SetPadding(padding, padding, padding, padding);
             expenseCount.SetTextColor(Android.Graphics.Color.Black);
             expenseCount.TextAlignment = TextAlignment.TextStart;
-            (expenseLL as ViewGroup).AddView(expenseCount);
+            expenseLL.AddView(expenseCount);
 
             var status = new TextView(parent.Context);
             status.Id = View.GenerateViewId();
@@ -321,21 +321,21 @@ namespace ObviLin.Droid.Activities
             status.SetTextColor(Android.Graphics.Color.Black);
             status.TextAlignment = TextAlignment.TextEnd;
             status.SetLines(1);
-            (expenseLL as ViewGroup).AddView(status);
+            expenseLL.AddView(status);
 
             var lineTwo = new LinearLayout(parent.Context);
             lineTwo.Id = View.GenerateViewId();
             lineTwo.Orientation = Orientation.Horizontal;
             lineTwo.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             lineTwo.SetGravity(GravityFlags.CenterVertical);
-            (layout as ViewGroup).AddView(lineTwo);
+            layout.AddView(lineTwo);
 
             var totalCount = new TextView(parent.Context);
             totalCount.Id = View.GenerateViewId();
             totalCount.SetPadding(padding, padding, padding, padding);
             totalCount.SetTextColor(Android.Graphics.Color.Black);
             totalCount.TextAlignment = TextAlignment.TextStart;
-            (lineTwo as ViewGroup).AddView(totalCount);
+            lineTwo.AddView(totalCount);
 
             var iconView = new LinearLayout(parent.Context);
             iconView.Id = View.GenerateViewId();
@@ -345,7 +345,7 @@ namespace ObviLin.Droid.Activities
             // added icon rightmost.
             iconView.LayoutDirection = Android.Views.LayoutDirection.Rtl;
             iconView.LayoutParameters = expenseCount.LayoutParameters;
-            (lineTwo as ViewGroup).AddView(iconView);
+            lineTwo.AddView(iconView);
 
             MyReportHolder vh = new MyReportHolder(rootLayout.RootView, RowClickHandler);
             vh.ChkBox = chkBox;
