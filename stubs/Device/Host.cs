@@ -494,7 +494,7 @@ namespace ObviLin.Device
             }
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                var candidate = Path.Combine(dir.FullName, "002_ObviLin", "src", "ObviLin", "Droid", "Resources");
+                var candidate = Path.Combine(dir.FullName, "ObviLin", "src", "ObviLin", "Droid", "Resources");
                 if (Directory.Exists(candidate))
                 {
                     return candidate;
