@@ -221,88 +221,88 @@ namespace ObviLin.Droid.Activities
                 llContent.LayoutParameters = layIcon;
 
                 string txtType = "";
-                // Paired codes share one label, so both members of a pair show the same text; 8
-                // shows the institution's own name and any other code, null included, falls to the
-                // default label.
+                // Paired codes share one label, so both members of a pair show the same text;
+                // Plaid shows the institution's own name and any other code, null included, falls
+                // to the default label.
                 switch (data.TransactionIcon)
                 {
-                    case 1:
-                    case 10:
+                    case (long)TransactionTemplateIconEnum.AMEX:
+                    case (long)TransactionTemplateIconEnum.AMEX2:
                         txtType = Lang.Text(Resource.String.l0798);
                         break;
-                    case 2:
-                    case 11:
+                    case (long)TransactionTemplateIconEnum.VISA:
+                    case (long)TransactionTemplateIconEnum.VISA2:
                         txtType = Lang.Text(Resource.String.l0799);
                         break;
-                    case 3:
-                    case 12:
+                    case (long)TransactionTemplateIconEnum.MASTERCARD:
+                    case (long)TransactionTemplateIconEnum.Mastercard2:
                         txtType = Lang.Text(Resource.String.l0800);
                         break;
-                    case 4:
-                    case 13:
+                    case (long)TransactionTemplateIconEnum.DISCOVER:
+                    case (long)TransactionTemplateIconEnum.Discover2:
                         txtType = Lang.Text(Resource.String.l0801);
                         break;
-                    case 5:
-                    case 14:
+                    case (long)TransactionTemplateIconEnum.DINERS:
+                    case (long)TransactionTemplateIconEnum.DinersClub2:
                         txtType = Lang.Text(Resource.String.l0802);
                         break;
-                    case 6:
-                    case 15:
+                    case (long)TransactionTemplateIconEnum.JCB:
+                    case (long)TransactionTemplateIconEnum.JCB2:
                         txtType = Lang.Text(Resource.String.l0803);
                         break;
-                    case 7:
-                    case 16:
+                    case (long)TransactionTemplateIconEnum.HSBC:
+                    case (long)TransactionTemplateIconEnum.HSBC2:
                         txtType = Lang.Text(Resource.String.l0804);
                         break;
-                    case 9:
-                    case 17:
+                    case (long)TransactionTemplateIconEnum.Keybank:
+                    case (long)TransactionTemplateIconEnum.Keybank2:
                         txtType = Lang.Text(Resource.String.l0805);
                         break;
-                    case 24:
-                    case 25:
+                    case (long)TransactionTemplateIconEnum.AmerisBank:
+                    case (long)TransactionTemplateIconEnum.AmerisBank2:
                         txtType = Lang.Text(Resource.String.l0806);
                         break;
-                    case 26:
-                    case 27:
+                    case (long)TransactionTemplateIconEnum.BankofAmerica:
+                    case (long)TransactionTemplateIconEnum.BankofAmerica2:
                         txtType = Lang.Text(Resource.String.l0807);
                         break;
-                    case 28:
-                    case 29:
+                    case (long)TransactionTemplateIconEnum.Barclays:
+                    case (long)TransactionTemplateIconEnum.Barclays2:
                         txtType = Lang.Text(Resource.String.l0808);
                         break;
-                    case 30:
-                    case 31:
+                    case (long)TransactionTemplateIconEnum.CentralBank:
+                    case (long)TransactionTemplateIconEnum.CentralBank2:
                         txtType = Lang.Text(Resource.String.l0809);
                         break;
-                    case 32:
-                    case 33:
+                    case (long)TransactionTemplateIconEnum.Chase:
+                    case (long)TransactionTemplateIconEnum.Chase2:
                         txtType = Lang.Text(Resource.String.l0810);
                         break;
-                    case 34:
-                    case 35:
+                    case (long)TransactionTemplateIconEnum.Citibank:
+                    case (long)TransactionTemplateIconEnum.Citibank2:
                         txtType = Lang.Text(Resource.String.l0811);
                         break;
-                    case 36:
-                    case 37:
+                    case (long)TransactionTemplateIconEnum.ObviLin:
+                    case (long)TransactionTemplateIconEnum.ObviLin2:
                         txtType = Lang.Text(Resource.String.l0812);
                         break;
-                    case 38:
-                    case 39:
+                    case (long)TransactionTemplateIconEnum.FirstHorizon:
+                    case (long)TransactionTemplateIconEnum.FirstHorizon2:
                         txtType = Lang.Text(Resource.String.l0813);
                         break;
-                    case 40:
-                    case 41:
+                    case (long)TransactionTemplateIconEnum.WellsFargo:
+                    case (long)TransactionTemplateIconEnum.WellsFargo2:
                         txtType = Lang.Text(Resource.String.l0814);
                         break;
-                    case 42:
-                    case 43:
+                    case (long)TransactionTemplateIconEnum.Jefferson:
+                    case (long)TransactionTemplateIconEnum.Jefferson2:
                         txtType = Lang.Text(Resource.String.l1319);
                         break;
-                    case 44:
-                    case 45:
+                    case (long)TransactionTemplateIconEnum.CPX:
+                    case (long)TransactionTemplateIconEnum.CPX2:
                         txtType = Lang.Text(Resource.String.l1320);
                         break;
-                    case 8:
+                    case (long)TransactionTemplateIconEnum.Plaid:
                         txtType = data.InstitutionName;
                         break;
                     default:
