@@ -90,7 +90,7 @@ namespace ObviLin.Tests
         {
             var rates = Rates(("CAD", "USD", 1.25m), ("CAD", "EUR", 0.70m), ("GBP", "USD", 1.10m));
 
-            // The second record has no currency: the closest rate from the first one's currency is guessed.
+            // The second record has no currency: the target of the closest rate from the first one's currency is guessed.
             var guessed = Score(DBNull.Value, DBNull.Value, 100m, "CAD", DBNull.Value, DBNull.Value, 125m, DBNull.Value, rates);
             Assert.Equal("USD", guessed.guess);
             Assert.Equal(1m, guessed.total);
