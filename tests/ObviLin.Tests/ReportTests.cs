@@ -9,7 +9,7 @@ namespace ObviLin.Tests
 {
     /// <summary>
     /// My reports, report detail and submission, approval (J16, J17, J18): Jo Reyes authors,
-    /// Max Olsen approves (seed.reports.json).
+    /// Max Olsen approves; Tess Amari approves Kai Dunn's reports (seed.reports.json).
     /// </summary>
     [Collection("app")]
     public class ReportTests
@@ -126,6 +126,25 @@ namespace ObviLin.Tests
             screen = Screen(phone);
             Assert.StartsWith("== ApprovedReportPage", screen);
             Assert.Contains("Quebec City offsite", screen);
+        }
+
+        [Fact]
+        public void ApproveSelectedReports_LeavesNoApproveActionBehind()
+        {
+            using var phone = app.SignedIn("tess.amari@maplefield.example", "Amari2024");
+            phone.Tap("Approve Reports");
+            phone.Menu("More");
+            phone.Tap("Select");
+            phone.Tap("Calgary trade show");
+            phone.Tap("Winnipeg site visit");
+            phone.Tap("Approve Report");
+            phone.Tap("Approve");
+
+            var screen = Screen(phone);
+            Assert.DoesNotContain("Calgary trade show", screen);
+            Assert.DoesNotContain("\n  Approve Report\n", screen);
+            Assert.Equal(2, Report(7005)["Status"]);
+            Assert.Equal(2, Report(7006)["Status"]);
         }
 
         [Fact]
