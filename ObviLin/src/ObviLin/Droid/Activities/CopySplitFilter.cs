@@ -4,6 +4,7 @@ using Java.Lang;
 using SharedCode;
 using SharedCode.Entity;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace ObviLin.Droid.Activities
@@ -11,7 +12,7 @@ namespace ObviLin.Droid.Activities
     internal class CopySplitFilter : Filter
     {
         private CopySplitAdapter adapter;
-        private volatile Action pendingSwap;
+        private List<ExpenseEntity> filtered;
 
         public CopySplitFilter(CopySplitAdapter adapter)
         {
@@ -29,11 +30,11 @@ namespace ObviLin.Droid.Activities
             string find = constraint?.ToString()?.ToLower();
             if (string.IsNullOrEmpty(find))
             {
-                this.pendingSwap = () => this.adapter.dataList = this.adapter.dataListNoTouched;
+                this.filtered = this.adapter.dataListNoTouched;
             }
             else
             {
-                var filtered =
+                this.filtered =
                     this.adapter.dataListNoTouched.Where(w =>
                         (!string.IsNullOrEmpty(w.CategoryTitle) && w.CategoryTitle.ToLower().Contains(find))
                         ||
@@ -41,7 +42,6 @@ namespace ObviLin.Droid.Activities
                         ||
                         (Lang.Date(w.DateIncurred).ToLower().Contains(find))
                     ).ToList();
-                this.pendingSwap = () => this.adapter.dataList = filtered;
             }
             // Empty results are returned on purpose, because PublishResults swaps the list on the
             // UI thread and then tells the adapter to redraw.
@@ -51,7 +51,7 @@ namespace ObviLin.Droid.Activities
 
         protected override void PublishResults(ICharSequence constraint, FilterResults results)
         {
-            this.pendingSwap?.Invoke();
+            this.adapter.dataList = this.filtered;
             this.adapter.NotifyDataSetChanged();
         }
     }
