@@ -361,9 +361,11 @@ namespace ObviLin.Droid.Activities
         void CancelSwipe(RecyclerView.ViewHolder viewHolder)
         {
             var holder = viewHolder as DriveHolder;
+            // The idle-state call passes no holder, so the trip swiped last is looked up instead.
+            var tripId = holder == null ? selectedTrip.ID : holder.ID;
             for (int i = 0; i < adapter.dataList.Count; i++)
             {
-                if (holder == null ? selectedTrip.ID == adapter.dataList[i].ID : holder.ID == adapter.dataList[i].ID)
+                if (tripId == adapter.dataList[i].ID)
                 {
                     adapter.NotifyItemChanged(i);
                     break;
