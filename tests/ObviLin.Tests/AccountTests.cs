@@ -157,6 +157,10 @@ namespace ObviLin.Tests
 
             Assert.Contains("Welcome, Tom Reid", SkipIntro(phone));
             Assert.Equal(1, app.Devices("tom.reid@maplefield.example"));
+            // The saved accounts' passwords stay out of the database that the error log exports.
+            var db = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "expense.db"));
+            Assert.DoesNotContain("Reid2024", db);
+            Assert.DoesNotContain("Park2024", db);
         }
 
         [Fact]

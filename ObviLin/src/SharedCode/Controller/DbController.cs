@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json;
 using SQLite;
+using Xamarin.Essentials;
 
 namespace SharedCode.Controller
 {
@@ -77,18 +78,22 @@ namespace SharedCode.Controller
         public static void InsertUserLocal(string emailAddress, string password, string userName)
         {
             DeleteUserLocal(emailAddress);
+            // The password is kept in secure storage, not in this database, which is also zipped
+            // for export.
             UserLocalEntity entity = new UserLocalEntity
             {
                 EmailAddress = emailAddress,
-                Password = password,
                 UserName = userName
             };
             db.InsertOrReplace(entity);
+            SecureStorage.SetAsync("UserLocal_" + emailAddress, password ?? "").GetAwaiter().GetResult();
         }
 
         public static List<UserLocalEntity> GetUserLocalStore()
         {
-            return db.Table<UserLocalEntity>()?.OrderBy(v => v.UserName).ThenBy(v => v.EmailAddress).ToList();
+            var list = db.Table<UserLocalEntity>()?.OrderBy(v => v.UserName).ThenBy(v => v.EmailAddress).ToList();
+            list?.ForEach(v => v.Password = SecureStorage.GetAsync("UserLocal_" + v.EmailAddress).GetAwaiter().GetResult() ?? v.Password);
+            return list;
         }
 
         public static void DeleteUserLocal(string emailAddress)
@@ -96,6 +101,7 @@ namespace SharedCode.Controller
             UserLocalEntity entity = new UserLocalEntity();
             entity.EmailAddress = emailAddress;
             db.Delete(entity);
+            SecureStorage.Remove("UserLocal_" + emailAddress);
         }
         #endregion
 
