@@ -150,20 +150,29 @@ namespace SharedCode.Controller
                     failed?.Invoke();
                 }), Popup.AlertAction(Lang.Text("m_089"), async () =>
                 {
-                    loading?.Show();
-
-                    var result = await mainService.emDelete_Reports(ids);
-
-                    if (result != null)
+                    try
                     {
-                        completed?.Invoke();
+                        loading?.Show();
+
+                        var result = await mainService.emDelete_Reports(ids);
+
+                        if (result != null)
+                        {
+                            completed?.Invoke();
+                        }
+                        else
+                        {
+                            failed?.Invoke();
+                        }
+
+                        loading?.Hide();
                     }
-                    else
+                    catch (Exception e)
                     {
+                        loading?.Hide();
+                        Popup.Error(e);
                         failed?.Invoke();
                     }
-
-                    loading?.Hide();
                 }, Colour.Red, ActionStyle.Cancel), Lang.Text("m_365"), false);
             }
             catch (Exception e)
@@ -180,20 +189,29 @@ namespace SharedCode.Controller
             {
                 Popup.Alert2(Lang.Text("m_355"), Popup.AlertAction(Lang.Text("m_323"), async () =>
                 {
-                    loading?.Show();
-
-                    var result = await mainService.emDuplicate_Report(id);
-
-                    if (result != null)
+                    try
                     {
-                        completed?.Invoke();
+                        loading?.Show();
+
+                        var result = await mainService.emDuplicate_Report(id);
+
+                        if (result != null)
+                        {
+                            completed?.Invoke();
+                        }
+                        else
+                        {
+                            failed?.Invoke();
+                        }
+
+                        loading?.Hide();
                     }
-                    else
+                    catch (Exception e)
                     {
+                        loading?.Hide();
+                        Popup.Error(e);
                         failed?.Invoke();
                     }
-
-                    loading?.Hide();
                 }), Popup.AlertAction(Lang.Text("m_174"), () =>
                 {
                     failed?.Invoke();
@@ -213,18 +231,27 @@ namespace SharedCode.Controller
             {
                 Popup.Alert2(Lang.Text("m_046"), Popup.AlertAction(Lang.Text("m_259"), async () =>
                 {
-                    loading?.Show();
-
-                    // The ID arrives as text and is parsed here. Unlike delete and copy, a null
-                    // result does not call failed, so the caller hears nothing back.
-                    var result = await mainService.emClose_Report(long.Parse(id));
-
-                    if (result != null)
+                    try
                     {
-                        completed?.Invoke();
-                    }
+                        loading?.Show();
 
-                    loading?.Hide();
+                        // The ID arrives as text and is parsed here. Unlike delete and copy, a null
+                        // result does not call failed, so the caller hears nothing back.
+                        var result = await mainService.emClose_Report(long.Parse(id));
+
+                        if (result != null)
+                        {
+                            completed?.Invoke();
+                        }
+
+                        loading?.Hide();
+                    }
+                    catch (Exception e)
+                    {
+                        loading?.Hide();
+                        Popup.Error(e);
+                        failed?.Invoke();
+                    }
                 }), Popup.AlertAction(Lang.Text("m_174"), () =>
                 {
                     failed?.Invoke();
@@ -386,16 +413,25 @@ namespace SharedCode.Controller
                     // nor failed is called.
                     if (!string.IsNullOrEmpty(reportIds))
                     {
-                        loading?.Show();
-                        // The reports are approved one after another. A parse or service failure
-                        // part way through leaves the earlier ones approved, and completed is not
-                        // called.
-                        foreach (var rpId in reportIds.Split(",", StringSplitOptions.None))
+                        try
                         {
-                            var d = await mainService.emApproveDecline_Report(long.Parse(rpId), true, null);
+                            loading?.Show();
+                            // The reports are approved one after another. A parse or service
+                            // failure part way through leaves the earlier ones approved, and
+                            // failed is called instead of completed.
+                            foreach (var rpId in reportIds.Split(",", StringSplitOptions.None))
+                            {
+                                var d = await mainService.emApproveDecline_Report(long.Parse(rpId), true, null);
+                            }
+                            completed?.Invoke();
+                            loading?.Hide();
                         }
-						completed?.Invoke();
-						loading?.Hide();
+                        catch (Exception e)
+                        {
+                            loading?.Hide();
+                            Popup.Error(e);
+                            failed?.Invoke();
+                        }
                     }
                 }), Popup.AlertAction(Lang.Text("m_061"), () =>
                 {
@@ -434,6 +470,7 @@ namespace SharedCode.Controller
                         {
                             loading?.Hide();
                             Popup.Error(e);
+                            failed?.Invoke();
                         }
                     }
                 }, Lang.Text("m_085"), ActionStyle.Default, () =>
