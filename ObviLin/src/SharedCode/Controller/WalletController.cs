@@ -246,6 +246,12 @@ namespace SharedCode.Controller
 					};
 
 					client.UploadDataCompleted += (s, e) => {
+						if (e.Error != null) {
+							loading?.ShowError();
+							Popup.Error(e.Error);
+							failed?.Invoke();
+							return;
+						}
 						var data = Encoding.UTF8.GetString(e.Result);
 						Console.WriteLine(data);
 
@@ -261,9 +267,10 @@ namespace SharedCode.Controller
 						// Create cache file
                         Image.CreateCache(savedImagePath, strID);
 
+						if (loading == null)
+							completed?.Invoke(strID);
 						loading?.ShowDone(() => {
-							// completed is called without a null check, unlike failed.
-							completed(strID);
+							completed?.Invoke(strID);
 						});
 
 					};
@@ -291,10 +298,17 @@ namespace SharedCode.Controller
 		public async void UploadReceiptToExpense(string savedImagePath, byte[] uploadImage, long userId, long? expenseId = 0L, Action<string> completed = null, Action failed = null, LoadingBar loading = null) 
 		{
 			string uploadURL = "";
-			if (expenseId > 0L)
-				uploadURL = await mainService.emGet_FileUploadURL_BindExpense(expenseId.Value);
-			else 
-				uploadURL = await mainService.emGet_WalletUploadURL(userId);
+			try {
+				if (expenseId > 0L)
+					uploadURL = await mainService.emGet_FileUploadURL_BindExpense(expenseId.Value);
+				else 
+					uploadURL = await mainService.emGet_WalletUploadURL(userId);
+			} catch (Exception x) {
+				loading?.ShowError();
+				Popup.Error(x);
+				failed?.Invoke();
+				return;
+			}
 
 			string sDesc = string.Format("IMG{0:yyyyMMddHHmmss}", DateTime.Now);
 			string sURL = uploadURL + "&ReturnFileID=1&Filename=" + Uri.EscapeUriString(sDesc);
@@ -312,6 +326,12 @@ namespace SharedCode.Controller
 				};
 
 				client.UploadDataCompleted += (s, e) => {
+					if (e.Error != null) {
+						loading?.ShowError();
+						Popup.Error(e.Error);
+						failed?.Invoke();
+						return;
+					}
 					var data = Encoding.UTF8.GetString(e.Result);
 					Console.WriteLine(data);
 
@@ -327,11 +347,15 @@ namespace SharedCode.Controller
 					// Create cache file
 					Image.CreateCache(savedImagePath, strID);
 
-					loading?.ShowDone(() => {
-						// The wallet count is incremented locally instead of being refreshed from
-						// the server.
+					// The wallet count is incremented locally instead of being refreshed from
+					// the server.
+					if (loading == null) {
 						Session.WalletCount += 1;
-						completed(strID);
+						completed?.Invoke(strID);
+					}
+					loading?.ShowDone(() => {
+						Session.WalletCount += 1;
+						completed?.Invoke(strID);
 					});
 
 				};
