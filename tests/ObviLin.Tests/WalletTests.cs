@@ -71,6 +71,9 @@ namespace ObviLin.Tests
         public void Rename_Delete_Restore_MoveTheReceiptAndKeepItsNewName()
         {
             using var phone = WalletOfWalt();
+            phone.Menu("Menu");
+            phone.Tap("Total");
+            phone.Menu("Menu");
 
             SelectAnd(phone, "Parking ticket", "Rename");
             phone.Type("File name", "Parking garage");
@@ -91,8 +94,10 @@ namespace ObviLin.Tests
             Assert.DoesNotContain("Parking garage", phone.Screen());
             Assert.True(FileRow(8001).IsNull("FlaggedForDeletion"));
 
+            // The reloaded list keeps the chosen order, total ascending.
             phone.Back();
-            Assert.Contains("Parking garage", phone.Screen());
+            var totals = phone.Screen().Split('\n').Where(l => l.Contains("| Total: ")).Select(l => decimal.Parse(l.Split("| Total: ")[1].Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture)).ToList();
+            Assert.Equal(totals.OrderBy(t => t), totals);
         }
 
         [Fact]

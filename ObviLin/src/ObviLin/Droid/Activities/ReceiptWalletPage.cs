@@ -830,8 +830,9 @@ namespace ObviLin.Droid.Activities
                     // The saved sort setting is signed. Its absolute value is the sort field and
                     // its sign is the direction, so -3 means field 3 in the -1 direction and 3
                     // means field 3 in the +1 direction. The sort runs before the adapter is
-                    // built, so SortBy falls back to receiptList while the adapter field is still
-                    // null or still holds the previous adapter.
+                    // built, so the previous adapter is dropped first and SortBy falls back to
+                    // receiptList.
+                    detailAdapter = null;
                     SortBy((SharedCode.ReceiptWalletSortBy)Math.Abs(Session.ReceiptWalletSortBy), Session.ReceiptWalletSortBy < 0 ? -1 : 1);
                 }
 
@@ -923,6 +924,7 @@ namespace ObviLin.Droid.Activities
                         receiptList = ls;
                     }
 
+                    iconAdapter = null;
                     SortBy((SharedCode.ReceiptWalletSortBy)Math.Abs(Session.ReceiptWalletSortBy), Session.ReceiptWalletSortBy < 0 ? -1 : 1);
                 }
 
