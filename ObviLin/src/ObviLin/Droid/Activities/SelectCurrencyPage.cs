@@ -132,7 +132,7 @@ namespace ObviLin.Droid.Activities
                 // Matching ignores case and looks for the text anywhere in the currency title or
                 // the country letter code; a null letter code never matches.
                 find = find.ToLower();
-                dataList = dataListNoTouched.Where(w => w.CurrencyTitle.ToLower().Contains(find) || (w.CountryLetterCode?.ToLower().Contains(find) ?? false)).ToList();
+                dataList = dataListNoTouched?.Where(w => w.CurrencyTitle.ToLower().Contains(find) || (w.CountryLetterCode?.ToLower().Contains(find) ?? false)).ToList();
             }
             NotifyDataSetChanged();
         }
