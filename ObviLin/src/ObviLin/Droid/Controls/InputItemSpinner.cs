@@ -67,7 +67,7 @@ namespace ObviLin.Droid.Controls
                 // to 0.
                 if (position == dataList.Count)
                 {
-                    item.SetTextColor(Colour.C_AAAAAA.AndroidColor);
+                    item?.SetTextColor(Colour.C_AAAAAA.AndroidColor);
                     currentValue = 0;
                 }
                 else
