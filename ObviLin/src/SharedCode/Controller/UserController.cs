@@ -447,6 +447,7 @@ namespace SharedCode.Controller
                     loading.Hide();
 
                 Console.WriteLine(e.StackTrace);
+                Popup.Error(e);
             }
         }
         public async void SetPassword(string oldPassword, string newPassword, Action callback = null, Loading loading = null)
