@@ -196,6 +196,12 @@ namespace SharedCode
             set => Preferences.Set("BackUserToken", value);
         }
 
+        public static string BackWebServer
+        {
+            get => Preferences.Get("BackWebServer", null);
+            set => Preferences.Set("BackWebServer", value);
+        }
+
         public static string BackgroundPath
         {
             get => Preferences.Get("BackgroundPath", null);

@@ -611,6 +611,7 @@ namespace SharedCode.Controller
                             Session.BackUserEmail = Session.UserEmail;
                             Session.BackUserPass = Session.UserPass;
                             Session.BackUserToken = Session.UserToken;
+                            Session.BackWebServer = backupAddress;
                         }
 
                         Session.UserID = (long)sessionRow["UserID"];
@@ -653,6 +654,7 @@ namespace SharedCode.Controller
                     Session.UserEmail = Session.BackUserEmail;
                     Session.UserPass = Session.BackUserPass;
                     Session.UserToken = Session.BackUserToken;
+                    Session.WebServer = Session.BackWebServer;
                     Session.ImpersonateMode = false;
                 }
                 Tools.BackToRoot();
