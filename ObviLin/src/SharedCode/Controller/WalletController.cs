@@ -347,16 +347,16 @@ namespace SharedCode.Controller
 					// Create cache file
 					Image.CreateCache(savedImagePath, strID);
 
-					// The wallet count is incremented locally instead of being refreshed from
-					// the server.
-					if (loading == null) {
+					Action done = () => {
+						// The wallet count is incremented locally instead of being refreshed from
+						// the server.
 						Session.WalletCount += 1;
 						completed?.Invoke(strID);
-					}
-					loading?.ShowDone(() => {
-						Session.WalletCount += 1;
-						completed?.Invoke(strID);
-					});
+					};
+					if (loading != null)
+						loading.ShowDone(done);
+					else
+						done();
 
 				};
 
